@@ -1,0 +1,56 @@
+using ChatPointX.Models;
+using System.Collections.Generic;
+using Forms9Patch;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ChatPointX.Resx;
+using Xamarin.Essentials;
+using System.Security.Cryptography;
+
+namespace ChatPointX.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ChatRoomOutgoingMessageViewCell : Xamarin.Forms.ViewCell
+    {
+        /// <summary>
+        /// Bindable backing for ParentContext, typed object so any page's binding context can be
+        /// passed in. Changes are routed through OnParentContextPropertyChanged.
+        /// </summary>
+        public static readonly BindableProperty ParentContextProperty = BindableProperty.Create("ParentContext", typeof(object), typeof(ChatRoomOutgoingMessageViewCell), propertyChanged: OnParentContextPropertyChanged);
+        
+        /// <summary>
+        /// Menu items for this message, starting empty; nothing in this file adds to it.
+        /// </summary>
+        protected List<Xamarin.Forms.MenuItem> menu_items = new List<Xamarin.Forms.MenuItem>();
+
+        public ChatRoomOutgoingMessageViewCell()
+        {
+            InitializeComponent();
+        }
+
+        public object ParentContext
+        {
+            get
+            {
+                return GetValue(ParentContextProperty);
+            }
+
+            set
+            {
+                SetValue(ParentContextProperty, value);
+            }
+        }
+
+        /// <summary>
+        /// This is a Xamarin bug fix.
+        /// </summary>
+        static void OnParentContextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            // Only a non-null value that differs from the old one is written back through the
+            // setter. SetValue with an unchanged value does not raise propertyChanged again, so
+            // this does not recurse.
+            if (newValue != oldValue && newValue != null)
+                (bindable as ChatRoomOutgoingMessageViewCell).ParentContext = newValue;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using ChatPointX.Views;
+using Prism.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ChatPointX.Views {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class DomainPage : ContentPage, Prism.Navigation.IDestructible {
+	}
+}

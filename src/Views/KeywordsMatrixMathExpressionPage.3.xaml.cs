@@ -1,0 +1,11 @@
+using Prism.Navigation;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ChatPointX.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class KeywordsMatrixMathExpressionPage : ContentPage, IDestructible
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using ChatPointX.Helpers;
+using ChatPointX.Models;
+using Prism.Navigation;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ChatPointX.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class KeywordsMatrixRelationPage : ContentPage, IDestructible
+    {
+        
+    }
+}
