@@ -1,4 +1,3 @@
-using SQLite;
 using Prism.Mvvm;
 using Xamarin.Forms;
 using Xamarin.Essentials;

@@ -8,7 +8,6 @@ using System.Dynamic;
 using Xamarin.Forms;
 using MonkeyCache.SQLite;
 using Prism.Events;
-using Plugin.LocalNotifications;
 using ChatPointX.Events;
 using ChatPointX.Models;
 using ChatPointX.Helpers;

@@ -86,7 +86,7 @@ namespace ChatPointX.Services
 
                 dynamic dynObj = JsonConvert.DeserializeObject(returnCbMessage);
 
-                if (dynObj["Result"]["valid"])
+                if ((bool)dynObj["Result"]["valid"])
                 {
                     msg_out = dynObj["Result"]["login_info"]["session_token"];
                     string nameOnAccount = dynObj["Result"]["login_info"]["loginuserid"];

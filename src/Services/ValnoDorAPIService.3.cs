@@ -2,22 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ChatPointX.ValnoDor;
-using ChatPointX.Localization;
 using ChatPointX.Models;
-using ChatPointX.Utils;
-using ChatPointX.Views.UserViewer;
 using Newtonsoft.Json;
-using Prism.Ioc;
-using Prism.Unity;
 using Xamarin.Essentials;
 
 namespace ChatPointX.Services
 {
     public partial class ValnoDorAPIService
     {
-        protected string wcf_v2_uri;
-        protected string wcf_filefolder_uri;
         #region Domain
         public async Task<dynamic> GetDomainInfoAndLicense()
         {

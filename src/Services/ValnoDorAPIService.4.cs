@@ -8,17 +8,6 @@ namespace ChatPointX.Services
 {
     public partial class ValnoDorAPIService
     {
-        /// <summary>
-        /// Base address for the chat, group, contact, conference and template endpoints. Endpoint
-        /// names are appended with no separator, so this value must already end with whatever
-        /// separator the endpoints need.
-        /// </summary>
-        protected string wcf_filefolder_uri;
-        /// <summary>
-        /// Base address used only by the statistics calls; it is concatenated the same way as
-        /// wcf_filefolder_uri.
-        /// </summary>
-        protected string wcf_stat_uri;
 
         /// <summary>
         /// The photo analysis result is cached under cache_hours 5 even though the request only

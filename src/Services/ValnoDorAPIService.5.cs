@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using ChatPointX.Helpers;
 
 namespace ChatPointX.Services
 {
@@ -15,16 +16,6 @@ namespace ChatPointX.Services
     /// </summary>
     public partial class ValnoDorAPIService
     {
-        /// <summary>
-        /// ValnoDorAPIに使用するURL
-        /// </summary>
-        protected string wcf_v2_uri;
-        /// <summary>
-        /// ファイル転送系に使用するURL
-        /// </summary>
-        protected string wcf_filefolder_uri;
-
-        private static System.Net.Http.HttpClient client;
 
         /// <summary>
         /// アカウント情報からアクセス先のURIを取得する
@@ -35,7 +26,7 @@ namespace ChatPointX.Services
         private async Task<string> GetServiceDestination(string domain_code)
         {
             string result = string.Empty;
-            string url = "https://dpauth.example/dpAuth/svc/post/";
+            string url = Settings.DirectoryUrl;
             if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
             {
                 throw new Exception("#ChatPointX_Exception#No_Internet_Connection#");
@@ -77,9 +68,21 @@ namespace ChatPointX.Services
         /// <param name="cache_renew">キャッシュ内に保存されているデータを更新するかどうか</param>
         /// <param name="account_key">アカウント情報に含まれるURIを替えるときに使用するキー</param>
         /// <param name="retry">ネットワークエラーの際のリトライ要否</param>
+        /// <param name="jsonData">dp_input_json under the name the account, domain and search-key calls use; those calls cache unless cacheEnabled is false</param>
+        /// <param name="cache_hours">the cache's lifetime in hours, in place of cache_duration</param>
+        /// <param name="host_domain">the host to send to, as in_host</param>
         /// <returns>API結果のオブジェクト</returns>
-        private async Task<object> GetDataFromValnoDorAPI(string api_uri, string dp_input_json, bool cache_enabled = false, int cache_duration = 5, bool cache_renew = false, string account_key = "", string in_host = "", string in_token = "", bool retry = true, bool allow_unauthorized_device = false)
+        private async Task<object> GetDataFromValnoDorAPI(string api_uri, string dp_input_json = null, bool cache_enabled = false, int cache_duration = 5, bool cache_renew = false, string account_key = "", string in_host = "", string in_token = "", bool retry = true, bool allow_unauthorized_device = false,
+            string jsonData = null, bool cacheEnabled = true, int? cacheDuration = null, int? cache_hours = null, bool post_as_json = true, bool contentType = true, string host_domain = "")
         {
+            if (jsonData != null)
+            {
+                dp_input_json = jsonData;
+                cache_enabled = cacheEnabled;
+            }
+            cache_duration = cacheDuration ?? cache_duration;
+            var cache_seconds = cache_hours.HasValue ? cache_hours.Value * 3600 : cache_duration * 60;
+            in_host = string.IsNullOrEmpty(host_domain) ? in_host : host_domain;
             var validation_result = ChatPointX.Plugins.ValnoDorSDK.DPSDK.Validate();
 
             var current_host = Preferences.Get(Constants.DPAPI_HOST, "");
@@ -95,7 +98,7 @@ namespace ChatPointX.Services
 
             if (validation_result.Result)
             {
-                response_dsjson = await ChatPointX.Plugins.ValnoDorSDK.DPSDK.PostValnoDorAPI(validation_result, api_uri, dp_input_json, cache_enabled, cache_duration, cache_renew, account_key, in_host, in_token, allow_unauthorized_device);
+                response_dsjson = await ValnoDorRequestAsync(dp_input_json, api_uri, allow_unauthorized_device, account_key, retry, in_host, in_token, cache_enabled, cache_seconds, cache_renew);
             }
             else
             {
@@ -173,9 +176,9 @@ namespace ChatPointX.Services
         /// <param name="api_uri"></param>
         /// <param name="dp_input_json"></param>
         /// <returns></returns>
-        private async Task<object> GetDataFromValnoDorAPIAnonymously(string host, string api_uri, string dp_input_json)
+        private async Task<object> GetDataFromValnoDorAPIAnonymously(string host, string api_uri, string jsonData)
         {
-            StringContent queryString = new StringContent(dp_input_json, Encoding.UTF8, "application/json");
+            StringContent queryString = new StringContent(jsonData, Encoding.UTF8, "application/json");
 
             return await (await client.PostAsync(host + api_uri, queryString)).Content.ReadAsStringAsync();
         }

@@ -9,8 +9,6 @@ namespace ChatPointX.Services
 {
     public partial class ValnoDorAPIService
     {
-        protected string wcf_filefolder_uri;
-
         public async Task PreloadFileDetail(List<Object> files, long group_id = 0)
         {
             try

@@ -1,4 +1,3 @@
-using ChatPointX.Views.Templates;
 using Microsoft.CSharp.RuntimeBinder;
 using MonkeyCache.SQLite;
 using Newtonsoft.Json;
@@ -8,9 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static ChatPointX.Helpers.Encryption;
 using static ChatPointX.Helpers.Settings;
-using static ChatPointX.Helpers.Thunder;
 
 namespace ChatPointX.Services
 {
@@ -28,7 +25,10 @@ namespace ChatPointX.Services
             string account_key = "",
             bool retry = true,
             string in_host = "",
-            string in_token = "")
+            string in_token = "",
+            bool cache_enabled = false,
+            int cache_duration = 0,
+            bool cache_renew = false)
         {
             String result = "";
 
@@ -174,7 +174,7 @@ namespace ChatPointX.Services
 
                     // The upgrade check runs before validity, so a required upgrade throws even
                     // when the login itself succeeded.
-                    if (login_res["Result"]["login_info"]["upgrade_available"])
+                    if ((bool)login_res["Result"]["login_info"]["upgrade_available"])
                     {
                         MessagingCenter.Send(this, "UpgradeRequired");
                         throw new Exception(@"#ChatPointX_Exception#Upgrade_Required#");

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using ChatPointX.Views;
 using Xamarin.Forms;
 using ZXing;
 

@@ -14,7 +14,7 @@ using Prism.Mvvm;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-namespace SyneRen.Models
+namespace ChatPointX.Models
 {
 
 	public class KeywordsMatrix : ObservableCollection<KeywordsMatrix.KeywordsMatrixRow>, INotifyPropertyChanged

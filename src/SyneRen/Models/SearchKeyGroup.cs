@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using SyneRen.Helpers;
+using ChatPointX.Helpers;
 
-namespace SyneRen.Models
+namespace ChatPointX.Models
 {
     public class SearchKeyGroup : ObservableRangeCollection<SearchKey>, INotifyPropertyChanged
     {

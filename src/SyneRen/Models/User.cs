@@ -3,10 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Dynamic;
-using SyneRen.Helpers;
-using SyneRen.i18n;
+using ChatPointX.Helpers;
+using ChatPointX.i18n;
 
-namespace SyneRen.Models
+namespace ChatPointX.Models
 {
     public class User : BindableBase
     {

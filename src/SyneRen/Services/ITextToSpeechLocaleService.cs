@@ -1,4 +1,4 @@
-namespace SyneRen.Services
+namespace ChatPointX.Services
 {
     /// <summary>
     /// Supplies the locale string handed to text-to-speech, chosen from the current language.

@@ -1,9 +1,8 @@
-using SyneRen.Events;
-using SyneRen.ScanPlugin.Model;
+using ChatPointX.Events;
 using System;
 using System.Threading.Tasks;
 
-namespace SyneRen.Services
+namespace ChatPointX.Services
 {
     public enum MultiMediaFileType
     {

@@ -1,5 +1,5 @@
-using SyneRen.Helpers;
-using SyneRen.Models;
+using ChatPointX.Helpers;
+using ChatPointX.Models;
 using Newtonsoft.Json;
 using Prism.Services;
 using System;
@@ -10,7 +10,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
-namespace SyneRen.Services
+namespace ChatPointX.Services
 {
     public class JitsiVideoConferenceService
     {

@@ -4,20 +4,16 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.Web;
-using SyneRen.Helpers;
-using Plugin.Media;
-using SyneRen.Models;
+using ChatPointX.Helpers;
+using ChatPointX.Models;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Crashes;
 using System.Runtime.CompilerServices;
-using SyneRen.ViewModels;
 
-namespace SyneRen.Services
+namespace ChatPointX.Services
 {
     public partial class ValnoDorAPIService
     {
-        protected string wcf_filefolder_uri;
-        protected string default_account_key = null;
 
         static HttpClient client = new HttpClient();
 

@@ -1,0 +1,6 @@
+namespace ChatPointX.Events
+{
+    public class UploadEventArgs
+    {
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ChatPointX.i18n;
+using Prism.Services;
+using Xamarin.Essentials;
+
+namespace ChatPointX.Helpers
+{
+    /// <summary>
+    /// Helpers shared by the services, models and screens.
+    /// </summary>
+    public static class Common
+    {
+        public const string PlanCode_Free = "F";
+        public const string PlanCode_Pro = "P";
+        public const string PlanCode_Enterprise = "E";
+
+        /// <summary>How many Free-plan companies one phone may be signed in to.</summary>
+        public const int Max_Allowed_PlanCode_Free = 2;
+
+        /// <summary>The key of the signed-in account in Settings.AccountDirectory.</summary>
+        public static string GetAccountKey() => Settings.CompanyCode + "|" + Settings.LoginName;
+
+        /// <summary>A per-install device ID, made once and kept in the preferences.</summary>
+        public static string GetDeviceId()
+        {
+            var id = Preferences.Get("DeviceId", "");
+            if (string.IsNullOrEmpty(id))
+            {
+                id = Guid.NewGuid().ToString("N");
+                Preferences.Set("DeviceId", id);
+            }
+            return id;
+        }
+
+        public static string GetPlatform() => DeviceInfo.Platform.ToString();
+
+        public static DateTime ConvertToLocalDateTime(DateTime date) =>
+            DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();
+
+        public static DateTime ConvertToUniversalDateTime(DateTime date) => date.ToUniversalTime();
+
+        /// <summary>A UTC date in the form the ValnoDor server reads.</summary>
+        public static string ConvertToWCFDate(DateTime date) => date.ToString("yyyy-MM-dd'T'HH:mm:ss");
+
+        private static string Host(string host) => string.IsNullOrEmpty(host) ? Settings.CompanyHost : host;
+
+        /// <summary>The address of a user's icon, or an empty string when the user has none.</summary>
+        public static string GetCompanyUserImageSource(string user_id, string icon_filename, string host = "") =>
+            string.IsNullOrEmpty(icon_filename) ? string.Empty : $"{Host(host)}/dpmobile/icon/user/{user_id}/{Uri.EscapeDataString(icon_filename)}";
+
+        /// <summary>The address of a group's icon, or an empty string when the group has none.</summary>
+        public static string GetChatGroupImageSource(string group_id, string icon_filename, string host = "") =>
+            string.IsNullOrEmpty(icon_filename) ? string.Empty : $"{Host(host)}/dpmobile/icon/group/{group_id}/{Uri.EscapeDataString(icon_filename)}";
+
+        /// <summary>The address of a file's preview; thumbnail asks for the small one.</summary>
+        public static string GetFileImageSource(string file_type, string folder_user_id, string physical_file_name, bool thumbnail = false, string host = "") =>
+            $"{Host(host)}/dpmobile/preview/{folder_user_id}/{Uri.EscapeDataString(physical_file_name ?? string.Empty)}?type={file_type}&thumbnail={thumbnail.ToString().ToLower()}";
+
+        public static string GetLocalFileImageSource(string file_path) => File.Exists(file_path) ? file_path : string.Empty;
+
+        /// <summary>The shown name of a photo analysis class.</summary>
+        public static string GetLocalizedPhotoClass(string class_name, string lang_code) => class_name;
+
+        /// <summary>A link preview's image address with the page's scheme when it has none.</summary>
+        public static string AddUriSchemeToMessageLinkImage(string address, string image)
+        {
+            if (string.IsNullOrEmpty(image) || !image.StartsWith("//")) return image;
+            return (Uri.TryCreate(address, UriKind.Absolute, out var uri) ? uri.Scheme : "https") + ":" + image;
+        }
+
+        public static string GetFileExtensionFromFilePath(string file_path) => Path.GetExtension(file_path ?? string.Empty).TrimStart('.').ToLower();
+
+        private static bool IsType(string file_type, params string[] types) => types.Contains((file_type ?? string.Empty).TrimStart('.').ToLower());
+
+        public static bool IsImageFile(string file_type) => IsType(file_type, "jpg", "jpeg", "png", "gif", "bmp", "heic", "tif", "tiff");
+        public static bool IsVideoFile(string file_type) => IsType(file_type, "mp4", "mov", "avi", "wmv", "mkv", "3gp", "m4v");
+        public static bool IsPdfFile(string file_type) => IsType(file_type, "pdf");
+        public static bool IsMSDocFile(string file_type) => IsType(file_type, "doc", "docx", "xls", "xlsx", "ppt", "pptx");
+        public static bool IsAiFile(string file_type) => IsType(file_type, "ai");
+        public static bool IsSvgFile(string file_type) => IsType(file_type, "svg");
+        public static bool IsWebpFile(string file_type) => IsType(file_type, "webp");
+        public static bool IsNote(string file_type) => IsType(file_type, "note");
+
+        /// <summary>Login names: letters, digits and . _ - @, 3 to 50 of them.</summary>
+        public static bool ValidateLoginNameFormat(string login_name) =>
+            !string.IsNullOrEmpty(login_name) && Regex.IsMatch(login_name, @"^[A-Za-z0-9._@-]{3,50}$");
+
+        /// <summary>At least 8 characters with a letter and a digit.</summary>
+        public static bool ValidateLoginPasswordStrength(string password) =>
+            !string.IsNullOrEmpty(password) && password.Length >= 8 && password.Any(char.IsLetter) && password.Any(char.IsDigit);
+
+        public static bool ValidateEmailFormat(string email) =>
+            !string.IsNullOrEmpty(email) && Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+
+        /// <summary>
+        /// Tells the user what went wrong: the app's own "#ChatPointX_Exception#…#" errors in their
+        /// words, anything else as a system error.
+        /// </summary>
+        public static async void HandleCommonException(Exception ex, IPageDialogService pageDialogService)
+        {
+            var message = ex.Message.Contains("#No_Internet_Connection#") ? AppResources.ErrorMsg_FailedToConnectToChatPoint : AppResources.ErrorMsg_SystemError;
+            if (pageDialogService != null)
+            {
+                await pageDialogService.DisplayAlertAsync(AppResources.Error, message, AppResources.OK);
+            }
+        }
+    }
+}

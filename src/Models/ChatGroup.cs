@@ -1,0 +1,6 @@
+namespace ChatPointX.Models
+{
+    public class ChatGroup
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace ChatPointX.Services
+{
+    public class MultiMediaFile
+    {
+    }
+}

@@ -1,0 +1,149 @@
+// Stand-in for the ValnoDor server the app talks to: the answers, each computed from the state and the request.
+using System.Text.Json.Nodes;
+
+namespace ValnoDorServer
+{
+    public delegate object Handler(ServerState state, Session session, JsonNode body);
+
+    public static class Endpoints
+    {
+        // Endpoints that need a live session, by name (the same table serves /wcf_v2/svc/post/,
+        // /wcf_filefolder/svc/post/ and /wcf_filefolder/stat/post/). Each returns the "Result" object.
+        public static readonly Dictionary<string, Handler> Handlers = new()
+        {
+            ["GetUserJson"] = (state, session, body) =>
+            {
+                var id = long.TryParse(Arg(body, 1), out var v) ? v : 0;
+                var user = state.Users.FirstOrDefault(u => u.Id == id && u.CompanyCode == session.CompanyCode);
+                return Table(user == null ? Array.Empty<object>() : new[] { UserRow(state, user) });
+            },
+            ["GetUserListJson"] = (state, session, body) =>
+            {
+                // A non-empty p1 (key conditions) asks for inactive users too.
+                var withInactive = !string.IsNullOrEmpty(Arg(body, 1));
+                return Table(state.Users
+                    .Where(u => u.CompanyCode == session.CompanyCode && (withInactive || u.UserStatus == "A"))
+                    .OrderBy(u => u.Id).Select(u => UserRow(state, u)));
+            },
+        };
+
+        public static object Table(IEnumerable<object> rows) => new Dictionary<string, object> { ["Table"] = rows.ToList() };
+
+        // The request classes of the client serialise their values as p1, p2, ...
+        public static string Arg(JsonNode body, int n)
+        {
+            var node = body is JsonObject o ? o["p" + n] : null;
+            if (node == null) return null;
+            return node is JsonValue val && val.TryGetValue<string>(out var s) ? s : node.ToJsonString();
+        }
+
+        public static object SessionExpired() =>
+            new Dictionary<string, object> { ["error_code"] = "-403", ["error"] = "Session Expired" };
+
+        public static Dictionary<string, object> UserRow(ServerState state, User u)
+        {
+            var company = state.FindCompany(u.CompanyCode);
+            var folders = state.Folders.Select(f => f.Id).ToHashSet();
+            var usedBytes = state.Files.Where(f => f.UploaderId == u.Id && folders.Contains(f.FolderId)).Sum(f => f.Size);
+            return new Dictionary<string, object>
+            {
+                ["id"] = u.Id,
+                ["company_id"] = company?.Id ?? 0,
+                ["login_name"] = u.LoginName,
+                ["login_password"] = "",
+                ["username"] = u.UserName,
+                ["user_name"] = u.UserName,
+                ["email"] = u.Email,
+                ["icon_filename"] = u.IconFilename,
+                ["team_owner"] = u.TeamOwner,
+                ["team_admin"] = u.TeamAdmin,
+                ["externaluser"] = u.ExternalUser,
+                ["external_user"] = u.ExternalUser,
+                ["superuser"] = false,
+                ["data_manager"] = false,
+                ["enable_tfa"] = u.Tfa,
+                ["user_status"] = u.UserStatus,
+                ["locked"] = false,
+                ["team_id"] = 0,
+                ["system_group_code"] = "",
+                ["internal_reference"] = "",
+                ["spaceused"] = Math.Round(usedBytes / 1048576.0, 2),
+                ["max_diskquota"] = company?.DiskQuotaMb ?? 0,
+                ["allow_mobile_login"] = true,
+                ["allow_share_external"] = !u.ExternalUser,
+                ["allow_empty_recyclebin"] = u.TeamOwner || u.TeamAdmin,
+                ["allow_admin_request"] = u.TeamOwner || u.TeamAdmin,
+                ["allow_export_data"] = u.TeamOwner || u.TeamAdmin,
+                ["allow_create_cp_group"] = u.AllowCreateCpGroup,
+                ["allow_invite_cp_contact"] = u.AllowInviteCpContact,
+                ["allow_admin_cp_user"] = u.AllowAdminCpUser,
+                ["allow_admin_cp_search_key"] = u.AllowAdminCpSearchKey,
+                ["allow_admin_cp_device"] = u.AllowAdminCpDevice,
+                ["create_datetime"] = "2026-01-05T09:00:00Z",
+            };
+        }
+
+        // /dpAuth/svc/post/GetServiceDestinationJson: company code -> host of its service.
+        public static object ServiceDestination(ServerState state, JsonNode body, string ownHost)
+        {
+            var company = state.FindCompany(Arg(body, 1)?.ToUpperInvariant());
+            return Table(company == null ? Array.Empty<object>() : new object[] { new Dictionary<string, object> { ["host_address"] = ownHost } });
+        }
+
+        // /wcf_v2/svc/post/ValidLoginJson. tfaToken is the DP-Token header: a token issued to the
+        // same user before (the client sends its old session token when it re-logs in silently)
+        // stands in for the 2FA PIN.
+        public static object ValidLogin(ServerState state, JsonNode body, string tfaToken)
+        {
+            string S(string key) => body?[key] is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
+            var loginName = S("login_name")?.Trim();
+            var company = state.FindCompany(S("company_code"));
+            var deviceId = body?["requestinfo"]?["deviceid"] is JsonValue d && d.TryGetValue<string>(out var ds) ? ds : "";
+            var user = company == null ? null : state.Users.FirstOrDefault(u =>
+                u.CompanyCode == company.Code && string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
+
+            lock (state.Lock)
+            {
+                if (user == null || user.Password != S("password") || user.UserStatus != "A")
+                    return LoginAnswer(state, null, null, null, "Invalid Login");
+                if (company.LicenceExpiry.Date < DateTime.Today)
+                    return LoginAnswer(state, null, null, null, "Domain Expired");
+                if (user.Tfa)
+                {
+                    var pin = S("tfa_pin");
+                    var pinOk = !string.IsNullOrEmpty(pin) && pin == user.TfaPin;
+                    var tokenOk = !string.IsNullOrEmpty(tfaToken) && state.Sessions.TryGetValue(tfaToken, out var old) && old.UserId == user.Id;
+                    if (!pinOk && !tokenOk)
+                        return LoginAnswer(state, null, null, null, "2FA Failed");
+                }
+                if (company.DeviceRestriction && !user.Devices.Any(x => string.Equals(x.Trim(), deviceId?.Trim(), StringComparison.OrdinalIgnoreCase)))
+                    return LoginAnswer(state, null, null, state.NewSession(user, deviceId, false), "Device Not Authorized");
+                return LoginAnswer(state, user, company, state.NewSession(user, deviceId, true), "");
+            }
+        }
+
+        static object LoginAnswer(ServerState state, User u, Company c, Session session, string error)
+        {
+            var info = new Dictionary<string, object>
+            {
+                ["session_token"] = session?.Token ?? "",
+                ["loginuserid"] = u?.Id.ToString() ?? "",
+                ["username"] = u?.UserName ?? "",
+                ["companyname"] = c?.Name ?? "",
+                ["plan_code"] = c?.Plan ?? "",
+                ["icon_filename"] = u?.IconFilename ?? "",
+                ["team_owner"] = u?.TeamOwner ?? false,
+                ["team_admin"] = u?.TeamAdmin ?? false,
+                ["external_user"] = u?.ExternalUser ?? false,
+                ["allow_create_cp_group"] = u?.AllowCreateCpGroup ?? false,
+                ["allow_invite_cp_contact"] = u?.AllowInviteCpContact ?? false,
+                ["allow_admin_cp_user"] = u?.AllowAdminCpUser ?? false,
+                ["allow_admin_cp_search_key"] = u?.AllowAdminCpSearchKey ?? false,
+                ["allow_admin_cp_device"] = u?.AllowAdminCpDevice ?? false,
+                ["upload_filesize_limit"] = c?.UploadFilesizeLimit ?? 0,
+                ["upgrade_available"] = state.UpgradeAvailable,
+            };
+            return new Dictionary<string, object> { ["valid"] = u != null, ["error"] = error, ["login_info"] = info };
+        }
+    }
+}

@@ -1,0 +1,99 @@
+// Stand-in for the ValnoDor server the app talks to (the real server cannot be had): an in-memory minimal API seeded from seed.json.
+using System.Net;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using ValnoDorServer;
+
+var url = "http://[::1]:5080";
+for (int i = 0; i < args.Length; i++)
+{
+    if (args[i] == "--urls" && i + 1 < args.Length) url = args[i + 1];
+    else if (args[i].StartsWith("--urls=")) url = args[i].Substring("--urls=".Length);
+}
+await using var server = await ServerHost.StartAsync(url);
+Console.WriteLine(server.DirectoryUrl);
+await server.App.WaitForShutdownAsync();
+
+namespace ValnoDorServer
+{
+    public static class ServerHost
+    {
+        static readonly JsonSerializerOptions Json = new();
+
+        // Binds to the IPv6 loopback only, taking just the port from the given URL (0 = a free port).
+        public static async Task<RunningServer> StartAsync(string url, string seedPath = null)
+        {
+            var port = new Uri(url.Split(';')[0]).Port;
+            var state = ServerState.Load(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+
+            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+            builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            builder.WebHost.UseUrls($"http://[::1]:{port}");
+            var app = builder.Build();
+
+            app.MapPost("/dpAuth/svc/post/GetServiceDestinationJson", async (HttpContext ctx) =>
+            {
+                var body = await Read(ctx, state, "GetServiceDestinationJson");
+                var ownHost = new IPEndPoint(ctx.Connection.LocalIpAddress, ctx.Connection.LocalPort).ToString(); // "[::1]:PORT"
+                return Answer(Endpoints.ServiceDestination(state, body, ownHost));
+            });
+
+            app.MapPost("/wcf_v2/svc/post/ValidLoginJson", async (HttpContext ctx) =>
+            {
+                var body = await Read(ctx, state, "ValidLoginJson");
+                return Answer(Endpoints.ValidLogin(state, body, ctx.Request.Headers["DP-Token"].ToString()));
+            });
+
+            foreach (var prefix in new[] { "/wcf_v2/svc/post/", "/wcf_filefolder/svc/post/", "/wcf_filefolder/stat/post/" })
+            {
+                app.MapPost(prefix + "{name}", async (HttpContext ctx, string name) =>
+                {
+                    var body = await Read(ctx, state, name);
+                    if (!Endpoints.Handlers.TryGetValue(name, out var handler)) return Results.NotFound();
+                    // The app sends the session token as DP-Token; its fallback path sends it as user_key.
+                    var token = ctx.Request.Headers["DP-Token"].ToString();
+                    if (string.IsNullOrEmpty(token)) token = ctx.Request.Headers["user_key"].ToString();
+                    var session = state.LiveSession(token);
+                    if (session == null) return Answer(Endpoints.SessionExpired());
+                    lock (state.Lock) return Answer(handler(state, session, body));
+                });
+            }
+
+            await app.StartAsync();
+            var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            return new RunningServer(app, address.TrimEnd('/'), state);
+        }
+
+        static async Task<JsonNode> Read(HttpContext ctx, ServerState state, string endpoint)
+        {
+            var text = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
+            state.Log(endpoint, text);
+            return string.IsNullOrWhiteSpace(text) ? null : JsonNode.Parse(text);
+        }
+
+        static IResult Answer(object result) => Results.Json(new Dictionary<string, object> { ["Result"] = result }, Json);
+    }
+
+    public sealed class RunningServer : IAsyncDisposable
+    {
+        internal RunningServer(WebApplication app, string baseAddress, ServerState state)
+        {
+            App = app;
+            BaseAddress = baseAddress;
+            State = state;
+        }
+
+        internal WebApplication App { get; }
+        public string BaseAddress { get; }
+        public string DirectoryUrl => BaseAddress + "/dpAuth/svc/post/";
+        public ServerState State { get; }
+
+        public async ValueTask DisposeAsync()
+        {
+            await App.StopAsync();
+            await App.DisposeAsync();
+        }
+    }
+}

@@ -1,0 +1,91 @@
+// Stand-in for Xamarin.Essentials: the device side of the phone. Preferences are kept in a JSON file
+// under the app's data folder; what the phone would open is printed.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+
+namespace Xamarin.Essentials
+{
+    public static class FileSystem
+    {
+        /// <summary>The app's data folder: CHATPOINTX_DATA when set, else the user's local application data.</summary>
+        public static string AppDataDirectory
+        {
+            get
+            {
+                var dir = Environment.GetEnvironmentVariable("CHATPOINTX_DATA");
+                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ChatPointX");
+                Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
+
+        public static string CacheDirectory => Directory.CreateDirectory(Path.Combine(AppDataDirectory, "cache")).FullName;
+    }
+
+    /// <summary>A dictionary of string keys kept in one JSON file in the app's data folder.</summary>
+    public class JsonFileStore
+    {
+        private readonly string fileName;
+
+        public JsonFileStore(string fileName) => this.fileName = fileName;
+
+        private string FilePath => Path.Combine(FileSystem.AppDataDirectory, fileName);
+
+        public T Read<T>() where T : new()
+        {
+            lock (this) return File.Exists(FilePath) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(FilePath)) ?? new T() : new T();
+        }
+
+        public void Write<T>(T data)
+        {
+            lock (this) File.WriteAllText(FilePath, JsonConvert.SerializeObject(data));
+        }
+    }
+
+    public static class Preferences
+    {
+        private static readonly JsonFileStore store = new JsonFileStore("preferences.json");
+
+        public static string Get(string key, string defaultValue) => store.Read<Dictionary<string, string>>().TryGetValue(key, out var v) ? v : defaultValue;
+
+        public static void Set(string key, string value)
+        {
+            var values = store.Read<Dictionary<string, string>>();
+            values[key] = value;
+            store.Write(values);
+        }
+    }
+
+    public readonly struct DevicePlatform
+    {
+        private readonly string name;
+
+        private DevicePlatform(string name) => this.name = name;
+
+        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
+
+        public override string ToString() => name;
+    }
+
+    /// <summary>The stand-in device: an Android phone.</summary>
+    public static class DeviceInfo
+    {
+        public static DevicePlatform Platform => DevicePlatform.Android;
+    }
+
+    public enum BrowserLaunchMode { SystemPreferred, External }
+
+    public static class Browser
+    {
+        public static Task<bool> OpenAsync(string uri, BrowserLaunchMode launchMode = BrowserLaunchMode.SystemPreferred)
+        {
+            Console.WriteLine($"[browser] {uri}");
+            return Task.FromResult(true);
+        }
+
+        public static Task<bool> OpenAsync(Uri uri, BrowserLaunchMode launchMode = BrowserLaunchMode.SystemPreferred) => OpenAsync(uri.ToString(), launchMode);
+    }
+}
