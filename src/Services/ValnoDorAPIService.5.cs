@@ -71,6 +71,7 @@ namespace ChatPointX.Services
         /// <param name="jsonData">dp_input_json under the name the account, domain and search-key calls use; those calls cache unless cacheEnabled is false</param>
         /// <param name="cache_hours">the cache's lifetime in hours, in place of cache_duration</param>
         /// <param name="host_domain">the host to send to, as in_host</param>
+        /// <param name="post_as_json">every request is posted as JSON, so both flags only say so</param>
         /// <returns>API結果のオブジェクト</returns>
         private async Task<object> GetDataFromValnoDorAPI(string api_uri, string dp_input_json = null, bool cache_enabled = false, int cache_duration = 5, bool cache_renew = false, string account_key = "", string in_host = "", string in_token = "", bool retry = true, bool allow_unauthorized_device = false,
             string jsonData = null, bool cacheEnabled = true, int? cacheDuration = null, int? cache_hours = null, bool post_as_json = true, bool contentType = true, string host_domain = "")

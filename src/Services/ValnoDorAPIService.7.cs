@@ -18,6 +18,7 @@ namespace ChatPointX.Services
         /// when no token is available, cache mode finds nothing, or re-login cannot recover the
         /// session. The order is fixed: choose credentials, build the URI, then consult the cache.
         /// </summary>
+        /// <param name="cache_duration">how long an answer stays fresh in the cache, in seconds</param>
         public async Task<string> ValnoDorRequestAsync(
             string dp_input_json,
             string api_uri,
