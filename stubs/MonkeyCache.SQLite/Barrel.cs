@@ -37,16 +37,12 @@ namespace MonkeyCache.SQLite
 
         public void Add<T>(string key, T data, TimeSpan expireIn)
         {
-            lock (this)
+            var entry = new Entry
             {
-                var entries = Entries;
-                entries[key] = new Entry
-                {
-                    Contents = data is string text ? text : JsonConvert.SerializeObject(data, settings),
-                    ExpirationDate = DateTime.UtcNow.Add(expireIn)
-                };
-                Store.Write(entries);
-            }
+                Contents = data is string text ? text : JsonConvert.SerializeObject(data, settings),
+                ExpirationDate = DateTime.UtcNow.Add(expireIn)
+            };
+            Store.Update<Dictionary<string, Entry>>(entries => entries[key] = entry);
         }
 
         public T Get<T>(string key)
@@ -59,9 +55,6 @@ namespace MonkeyCache.SQLite
 
         public bool Exists(string key) => Entries.ContainsKey(key);
 
-        public void EmptyAll()
-        {
-            lock (this) Store.Write(new Dictionary<string, Entry>());
-        }
+        public void EmptyAll() => Store.Write(new Dictionary<string, Entry>());
     }
 }

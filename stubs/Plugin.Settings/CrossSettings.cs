@@ -41,12 +41,7 @@ namespace Plugin.Settings
 
         private bool Set(string key, object value)
         {
-            lock (store)
-            {
-                var values = store.Read<Dictionary<string, string>>();
-                values[key] = Convert.ToString(value, CultureInfo.InvariantCulture);
-                store.Write(values);
-            }
+            store.Update<Dictionary<string, string>>(values => values[key] = Convert.ToString(value, CultureInfo.InvariantCulture));
             return true;
         }
 
@@ -59,15 +54,7 @@ namespace Plugin.Settings
         public bool AddOrUpdateValue(string key, int value, string fileName = null) => Set(key, value);
         public bool AddOrUpdateValue(string key, long value, string fileName = null) => Set(key, value);
 
-        public void Remove(string key, string fileName = null)
-        {
-            lock (store)
-            {
-                var values = store.Read<Dictionary<string, string>>();
-                values.Remove(key);
-                store.Write(values);
-            }
-        }
+        public void Remove(string key, string fileName = null) => store.Update<Dictionary<string, string>>(values => values.Remove(key));
 
         public void Clear(string fileName = null) => store.Write(new Dictionary<string, string>());
 

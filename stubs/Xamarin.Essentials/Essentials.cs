@@ -28,6 +28,7 @@ namespace Xamarin.Essentials
     /// <summary>A dictionary of string keys kept in one JSON file in the app's data folder.</summary>
     public class JsonFileStore
     {
+        private static readonly object fileLock = new object();
         private readonly string fileName;
 
         public JsonFileStore(string fileName) => this.fileName = fileName;
@@ -36,12 +37,23 @@ namespace Xamarin.Essentials
 
         public T Read<T>() where T : new()
         {
-            lock (this) return File.Exists(FilePath) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(FilePath)) ?? new T() : new T();
+            lock (fileLock) return File.Exists(FilePath) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(FilePath)) ?? new T() : new T();
         }
 
         public void Write<T>(T data)
         {
-            lock (this) File.WriteAllText(FilePath, JsonConvert.SerializeObject(data));
+            lock (fileLock) File.WriteAllText(FilePath, JsonConvert.SerializeObject(data));
+        }
+
+        /// <summary>Reads the data, changes it and writes it back, with no other change in between.</summary>
+        public void Update<T>(Action<T> change) where T : new()
+        {
+            lock (fileLock)
+            {
+                var data = Read<T>();
+                change(data);
+                Write(data);
+            }
         }
     }
 
@@ -51,12 +63,7 @@ namespace Xamarin.Essentials
 
         public static string Get(string key, string defaultValue) => store.Read<Dictionary<string, string>>().TryGetValue(key, out var v) ? v : defaultValue;
 
-        public static void Set(string key, string value)
-        {
-            var values = store.Read<Dictionary<string, string>>();
-            values[key] = value;
-            store.Write(values);
-        }
+        public static void Set(string key, string value) => store.Update<Dictionary<string, string>>(values => values[key] = value);
     }
 
     public readonly struct DevicePlatform
