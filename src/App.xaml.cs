@@ -335,13 +335,14 @@ namespace ChatPointX
         {
             // Prism registers each page under its class name, which is the segment name used in
             // the navigation URIs. Renaming a class breaks those URIs.
+            // The pages commented out are not in the build yet; each comes back with its issue.
             containerRegistry.RegisterForNavigation<NavigationPage>();
 
-            containerRegistry.RegisterForNavigation<CustomTabbedPage, CustomTabbedPageViewModel>();
-            containerRegistry.RegisterForNavigation<CustomMasterDetailPage, CustomMasterDetailPageViewModel>();
+            // containerRegistry.RegisterForNavigation<CustomTabbedPage, CustomTabbedPageViewModel>();
+            // containerRegistry.RegisterForNavigation<CustomMasterDetailPage, CustomMasterDetailPageViewModel>();
             containerRegistry.RegisterForNavigation<CustomNavigationPage>();
 
-            containerRegistry.RegisterForNavigation<ExternalUserTabbedPage, ExternalUserTabbedPageViewModel>();
+            // containerRegistry.RegisterForNavigation<ExternalUserTabbedPage, ExternalUserTabbedPageViewModel>();
 
             containerRegistry.RegisterForNavigation<AccountDirectoryPage, AccountDirectoryPageViewModel>();
             containerRegistry.RegisterForNavigation<LoginPage, LoginPageViewModel>();
@@ -353,67 +354,67 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<RequestDeviceAuthorizationPage, RequestDeviceAuthorizationPageViewModel>();
             containerRegistry.RegisterForNavigation<UpgradeNotificationPage, UpgradeNotificationPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<RecentMessages, RecentMessagesViewModel>();
-            containerRegistry.RegisterForNavigation<MyGroups, MyGroupsViewModel>();
-            containerRegistry.RegisterForNavigation<AllGroups, AllGroupsViewModel>();
-            containerRegistry.RegisterForNavigation<Contacts, ContactsViewModel>();
+            // containerRegistry.RegisterForNavigation<RecentMessages, RecentMessagesViewModel>();
+            // containerRegistry.RegisterForNavigation<MyGroups, MyGroupsViewModel>();
+            // containerRegistry.RegisterForNavigation<AllGroups, AllGroupsViewModel>();
+            // containerRegistry.RegisterForNavigation<Contacts, ContactsViewModel>();
 
-            containerRegistry.RegisterForNavigation<AddContactPage, AddContactPageViewModel>();
-            containerRegistry.RegisterForNavigation<AddChatGroupPage, AddChatGroupPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AddContactPage, AddContactPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AddChatGroupPage, AddChatGroupPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<GroupMainPage, GroupMainPageViewModel>();
-            containerRegistry.RegisterForNavigation<GroupDetailPage, GroupDetailPageViewModel>();
-            containerRegistry.RegisterForNavigation<GroupRecycleBinPage, GroupRecycleBinPageViewModel>();
+            // containerRegistry.RegisterForNavigation<GroupMainPage, GroupMainPageViewModel>();
+            // containerRegistry.RegisterForNavigation<GroupDetailPage, GroupDetailPageViewModel>();
+            // containerRegistry.RegisterForNavigation<GroupRecycleBinPage, GroupRecycleBinPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<ConferenceManagementPage, ConferenceManagementPageViewModel>();
+            // containerRegistry.RegisterForNavigation<ConferenceManagementPage, ConferenceManagementPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<UserDetailPage, UserDetailPageViewModel>();
+            // containerRegistry.RegisterForNavigation<UserDetailPage, UserDetailPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<FileDetailPage, FileDetailPageViewModel>();
-            containerRegistry.RegisterForNavigation<FileKeyPage, FileKeyPageViewModel>();
-            containerRegistry.RegisterForNavigation<FileVersionPage, FileVersionPageViewModel>();
-            containerRegistry.RegisterForNavigation<PhotoAnalysisPage, PhotoAnalysisPageViewModel>();
+            // containerRegistry.RegisterForNavigation<FileDetailPage, FileDetailPageViewModel>();
+            // containerRegistry.RegisterForNavigation<FileKeyPage, FileKeyPageViewModel>();
+            // containerRegistry.RegisterForNavigation<FileVersionPage, FileVersionPageViewModel>();
+            // containerRegistry.RegisterForNavigation<PhotoAnalysisPage, PhotoAnalysisPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<NotePage, NotePageViewModel>();
-            containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();
-            containerRegistry.RegisterForNavigation<KeywordsMatrixHistoryPage, KeywordsMatrixHistoryPageViewModel>();
-            containerRegistry.RegisterForNavigation<KeywordsMatrixMathExpressionPage, KeywordsMatrixMathExpressionPageViewModel>();
-            containerRegistry.RegisterForNavigation<KeywordsMatrixRelationPage, KeywordsMatrixRelationPageViewModel>();
+            // containerRegistry.RegisterForNavigation<NotePage, NotePageViewModel>();
+            // containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();
+            // containerRegistry.RegisterForNavigation<KeywordsMatrixHistoryPage, KeywordsMatrixHistoryPageViewModel>();
+            // containerRegistry.RegisterForNavigation<KeywordsMatrixMathExpressionPage, KeywordsMatrixMathExpressionPageViewModel>();
+            // containerRegistry.RegisterForNavigation<KeywordsMatrixRelationPage, KeywordsMatrixRelationPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<ChatRoomPro, ChatRoomProViewModel>();
-            containerRegistry.RegisterForNavigation<ChatRoomProOutgoingMessageList, ChatRoomProOutgoingMessageListViewModel>();
-            containerRegistry.RegisterForNavigation<ChatRoomProChatTextTemplateList, ChatRoomProChatTextTemplateListViewModel>();
-            containerRegistry.RegisterForNavigation<ChatRoomProMessageDetailPage, ChatRoomProMessageDetailPageViewModel>();
+            // containerRegistry.RegisterForNavigation<ChatRoomPro, ChatRoomProViewModel>();
+            // containerRegistry.RegisterForNavigation<ChatRoomProOutgoingMessageList, ChatRoomProOutgoingMessageListViewModel>();
+            // containerRegistry.RegisterForNavigation<ChatRoomProChatTextTemplateList, ChatRoomProChatTextTemplateListViewModel>();
+            // containerRegistry.RegisterForNavigation<ChatRoomProMessageDetailPage, ChatRoomProMessageDetailPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
-            containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();
-            containerRegistry.RegisterForNavigation<VersionPage, VersionPageViewModel>();
-            containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
-            containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();
+            // containerRegistry.RegisterForNavigation<VersionPage, VersionPageViewModel>();
+            // containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
+            // containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
-            containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();
-            containerRegistry.RegisterForNavigation<SearchMessagePage, SearchMessagePageViewModel>();
-            containerRegistry.RegisterForNavigation<SearchLinkPage, SearchLinkPageViewModel>();
-            containerRegistry.RegisterForNavigation<SearchPhotoPage, SearchPhotoPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchMessagePage, SearchMessagePageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchLinkPage, SearchLinkPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchPhotoPage, SearchPhotoPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<SearchDocumentResultPage, SearchDocumentResultPageViewModel>();
-            containerRegistry.RegisterForNavigation<SearchMessageResultPage, SearchMessageResultPageViewModel>();
-            containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
-            containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchDocumentResultPage, SearchDocumentResultPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchMessageResultPage, SearchMessageResultPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
+            // containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
 
-            containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();
-            containerRegistry.RegisterForNavigation<DocumentSelectionPage, DocumentSelectionPageViewModel>();
-            containerRegistry.RegisterForNavigation<UserSelectionPage, UserSelectionPageViewModel>();
-            containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
+            // containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();
+            // containerRegistry.RegisterForNavigation<DocumentSelectionPage, DocumentSelectionPageViewModel>();
+            // containerRegistry.RegisterForNavigation<UserSelectionPage, UserSelectionPageViewModel>();
+            // containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
             
-            containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
-            containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
-            containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
-            containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
-            containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
-            containerRegistry.RegisterForNavigation<AdminSearchKeyPage, AdminSearchKeyPageViewModel>();
-            containerRegistry.RegisterForNavigation<AdminSearchKeyDetailPage, AdminSearchKeyDetailPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
+            // containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AdminSearchKeyPage, AdminSearchKeyPageViewModel>();
+            // containerRegistry.RegisterForNavigation<AdminSearchKeyDetailPage, AdminSearchKeyDetailPageViewModel>();
 
         }
         /// <summary>

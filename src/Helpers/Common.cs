@@ -38,6 +38,29 @@ namespace ChatPointX.Helpers
 
         public static string GetPlatform() => DeviceInfo.Platform.ToString();
 
+        /// <summary>Set once the push-notification tap handler is attached, so it is attached once.</summary>
+        public static bool IsOpenPushNotificationEventHandlerInit = false;
+
+        /// <summary>The app's languages; Settings.Language holds an index into this list.</summary>
+        public static List<string> GetLanguageList() => new List<string> { "en", "zh-Hant", "zh-Hans", "ja", "ko", "fr" };
+
+        /// <summary>
+        /// Points each themed style key ("ContentPageStyle", "EntryStyle", …) at its Gray, Light or
+        /// Dark variant in App.xaml, for theme "0", "1" or "2"; an empty theme is Gray.
+        /// </summary>
+        public static void SetTheme(string theme)
+        {
+            var name = theme == "1" ? "Light" : theme == "2" ? "Dark" : "Gray";
+            var resources = Xamarin.Forms.Application.Current.Resources;
+            foreach (var key in resources.Keys.Where(k => k.EndsWith("BasicStyle")).ToList())
+            {
+                var themed = key.Replace("BasicStyle", name + "ThemeStyle");
+                resources[key.Replace("BasicStyle", "Style")] = resources.ContainsKey(themed) ? resources[themed] : resources[key];
+            }
+        }
+
+        public static string GetWebSiteRegistrationURL() => "https://www.chatpointx.example/register";
+
         public static DateTime ConvertToLocalDateTime(DateTime date) =>
             DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();
 
@@ -108,5 +131,10 @@ namespace ChatPointX.Helpers
                 await pageDialogService.DisplayAlertAsync(AppResources.Error, message, AppResources.OK);
             }
         }
+
+        /// <summary>Tells the user that a file is over the company's upload size limit, given in MB.</summary>
+        public static void HandleMaxUploadLimitError(string file_name, int max_file_size_mb) =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
+                AppResources.Error, $"{file_name}: the file is larger than the {max_file_size_mb} MB upload limit.", AppResources.OK));
     }
 }

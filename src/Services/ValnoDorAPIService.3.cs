@@ -180,7 +180,7 @@ namespace ChatPointX.Services
             // The list is serialized twice: first to a JSON string, then wrapped in the request,
             // so the server receives the list as a string field, not as a nested array.
             string json = JsonConvert.SerializeObject(new CWCF3Request<string>(JsonConvert.SerializeObject(request_list)));
-            return await GetDataFromValnoDorAPI(wcf_v2_uri + "RequestUserDeviceLoginJson", jsonData: json, cacheEnabled: false, cacheDuration: 0, contentType: true);
+            return await GetDataFromValnoDorAPI(wcf_v2_uri + "RequestUserDeviceLoginJson", jsonData: json, cacheEnabled: false, cacheDuration: 0, contentType: true, allow_unauthorized_device: true);
         }
 
         public async Task<dynamic> UpdateUserDevices(List<dynamic> update_list)

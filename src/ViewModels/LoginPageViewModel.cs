@@ -1,5 +1,4 @@
 using ChatPointX.Services;
-using Microcharts;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Mvvm;

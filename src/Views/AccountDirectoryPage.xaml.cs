@@ -13,6 +13,10 @@ namespace ChatPointX.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AccountDirectoryPage : ContentPage, IDestructible
 	{
+		private AccountDirectoryPage user_list_page;
+		private Entry filter_bar;
+		private ListView lstView;
+
 		public AccountDirectoryPage ()
 		{
 			InitializeComponent ();
@@ -43,7 +47,7 @@ namespace ChatPointX.Views
 			// background is partly see-through.
 			loginBoxFrameStyle.Setters.Add (new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.FromHex ("#aaeeeeee") });
 			loginBoxFrameStyle.Setters.Add (new Setter { Property = Frame.OutlineColorProperty, Value = Color.FromHex ("#213123") });
-			loginBoxFrameStyle.Setters.Add (new Setter { Property = Layout.PaddingProperty, Value = new Thickness (10) });
+			loginBoxFrameStyle.Setters.Add (new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness (10) });
 			loginBoxFrameStyle.Setters.Add (new Setter { Property = View.MarginProperty, Value = new Thickness (10, 10, 10, 20) });
 			loginBoxFrameStyle.Setters.Add (new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center });
 			Resources.Add ("LoginBoxFrameStyle", loginBoxFrameStyle);
@@ -280,6 +284,32 @@ namespace ChatPointX.Views
 			grid.Children.Add (bottomBar);
 
 			Content = grid;
+		}
+
+		void IDestructible.Destroy ()
+		{
+			NavigationPage.SetTitleView (this, null);
+		}
+
+		/// <summary>
+		/// Builds one row of the account list: the company, and who is signed in to it.
+		/// </summary>
+		private sealed class ItemTemplateLoader
+		{
+			internal object[] parentValues;
+			internal AccountDirectoryPage root;
+
+			internal object LoadDataTemplate ()
+			{
+				var company = new Label { FontAttributes = FontAttributes.Bold, FontSize = 16 };
+				company.SetBinding (Label.TextProperty, "CompanyName");
+				var user = new Label { FontSize = 13 };
+				user.SetBinding (Label.TextProperty, new MultiBinding {
+					Bindings = { new Binding ("UserName"), new Binding ("LoginName"), new Binding ("CompanyCode") },
+					StringFormat = "{0} ({1}@{2})"
+				});
+				return new ViewCell { View = new StackLayout { Padding = new Thickness (5), Children = { company, user } } };
+			}
 		}
 	}
 }

@@ -6,11 +6,9 @@ using Windows = Xamarin.Forms.PlatformConfiguration.WindowsSpecific;
 using ChatPointX;
 using ChatPointX.Models;
 using ChatPointX.Helpers;
-using ChatPointX.Abstractions;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Prism.Navigation;
-using ChatPointX.Extensions;
 using Xamarin.Forms;
 
 namespace ChatPointX.Views

@@ -91,15 +91,14 @@ namespace Prism.Navigation
 
     public interface INavigationService
     {
-        Task<INavigationResult> GoBackAsync();
-        Task<INavigationResult> GoBackAsync(INavigationParameters parameters);
-        Task<INavigationResult> GoBackAsync(INavigationParameters parameters, bool? useModalNavigation, bool animated);
-        Task<INavigationResult> NavigateAsync(string name);
-        Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters);
-        Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters, bool? useModalNavigation, bool animated);
-        Task<INavigationResult> NavigateAsync(Uri uri);
-        Task<INavigationResult> NavigateAsync(Uri uri, INavigationParameters parameters);
-        Task<INavigationResult> NavigateAsync(Uri uri, INavigationParameters parameters, bool? useModalNavigation, bool animated);
+        Task<INavigationResult> GoBackAsync(INavigationParameters parameters = null);
+        Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true);
+        Task<INavigationResult> NavigateAsync(Uri uri, INavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true);
+    }
+
+    public interface IMasterDetailPageOptions
+    {
+        bool IsPresentedAfterNavigation { get; }
     }
 
     public interface INavigatedAware

@@ -5,6 +5,9 @@ namespace ValnoDorServer
 {
     public delegate object Handler(ServerState state, Session session, JsonNode body);
 
+    // An endpoint that needs no session; token is the DP-Token (or user_key) header, if any.
+    public delegate object AnonymousHandler(ServerState state, string token, JsonNode body);
+
     public static class Endpoints
     {
         // Endpoints that need a live session, by name (the same table serves /wcf_v2/svc/post/,
@@ -25,7 +28,99 @@ namespace ValnoDorServer
                     .Where(u => u.CompanyCode == session.CompanyCode && (withInactive || u.UserStatus == "A"))
                     .OrderBy(u => u.Id).Select(u => UserRow(state, u)));
             },
+            ["RequestUserDeviceLoginJson"] = (state, session, body) =>
+            {
+                // p1 is the JSON list of devices: device_id, device_type, mobile_type, description.
+                var devices = JsonNode.Parse(Arg(body, 1) ?? "[]").AsArray();
+                foreach (var d in devices)
+                    state.DeviceRequests.Add(new DeviceRequest(session.UserId, (string)d["device_id"], (string)d["description"]));
+                return Success(devices.Count > 0);
+            },
+            ["RegisterUserDeviceRemoteNotificationJson"] = (state, session, body) =>
+            {
+                var token = (string)body?["registered_token"];
+                if (!string.IsNullOrEmpty(token)) state.PushTokens[session.UserId] = token;
+                return Success(!string.IsNullOrEmpty(token));
+            },
         };
+
+        // Endpoints reached before sign-in: password recovery and reset, public registration.
+        public static readonly Dictionary<string, AnonymousHandler> Anonymous = new()
+        {
+            ["RecoverUserPasswordJson"] = (state, token, body) =>
+            {
+                // p1 login name, p2 company code, p3 the e-mail address on the account.
+                var user = state.Users.FirstOrDefault(u => string.Equals(u.CompanyCode, Arg(body, 2)?.Trim(), StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(u.LoginName, Arg(body, 1)?.Trim(), StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(u.Email, Arg(body, 3)?.Trim(), StringComparison.OrdinalIgnoreCase));
+                if (user == null) return Success(false, "User Not Found");
+                var reset = Guid.NewGuid().ToString("N");
+                state.ResetTokens[reset] = user.Id;
+                state.SendMail(user.Email, "Password recovery", $"https://app.messenger.example/ext/password-reset/{user.CompanyCode}?{reset}");
+                return Success(true);
+            },
+            ["ResetUserPasswordJson"] = (state, token, body) =>
+            {
+                // The reset token from the recovery mail comes as the header; p1 is the new password.
+                if (token == null || !state.ResetTokens.Remove(token, out var userId)) return Success(false, "Invalid Token");
+                state.FindUser(userId).Password = Arg(body, 1);
+                return Success(true);
+            },
+            ["GetCompanyInfoByPublicUserRegistrationKeyJson"] = (state, token, body) =>
+            {
+                var key = (string)body?["publicRegistrationKey"];
+                var company = state.Companies.FirstOrDefault(c => !string.IsNullOrEmpty(key) && c.PublicRegistrationKey == key);
+                return Table(company == null ? Array.Empty<object>() : new object[] { new Dictionary<string, object>
+                {
+                    ["company_code"] = company.Code,
+                    ["company_name"] = company.Name,
+                    ["description"] = company.PublicRegistrationDescription ?? "",
+                } });
+            },
+            ["VerifyPublicUserRegistrationJson"] = (state, token, body) =>
+            {
+                // p1 key, p2 user name, p3 e-mail: a passcode goes to the address to prove it.
+                var company = state.Companies.FirstOrDefault(c => c.PublicRegistrationKey != null && c.PublicRegistrationKey == Arg(body, 1));
+                if (company == null) return Success(false, "Invalid Key");
+                var email = Arg(body, 3)?.Trim() ?? "";
+                if (state.Users.Any(u => u.CompanyCode == company.Code && string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase)))
+                    return Success(false, "Email Registered");
+                var registration = new PublicRegistration
+                {
+                    Id = state.PublicRegistrations.Count + 1, CompanyCode = company.Code, UserName = Arg(body, 2)?.Trim(), Email = email,
+                    Passcode = Random.Shared.Next(100000, 1000000).ToString(),
+                };
+                state.PublicRegistrations.Add(registration);
+                state.SendMail(email, "Registration passcode", registration.Passcode);
+                var answer = Success(true);
+                answer["id"] = registration.Id;
+                return answer;
+            },
+            ["ConfirmPublicUserRegistrationJson"] = (state, token, body) =>
+            {
+                // p1 key, p2 the registration's id, p3 the mailed passcode: the user is created as
+                // an external user, and the answer carries the login that signs in.
+                var registration = state.PublicRegistrations.FirstOrDefault(r => r.Id.ToString() == Arg(body, 2));
+                var company = registration == null ? null : state.FindCompany(registration.CompanyCode);
+                if (company == null || company.PublicRegistrationKey != Arg(body, 1) || registration.Passcode != Arg(body, 3)?.Trim())
+                    return Success(false, "Invalid Passcode");
+                state.PublicRegistrations.Remove(registration);
+                var user = new User
+                {
+                    Id = state.Users.Max(u => u.Id) + 1, CompanyCode = company.Code, LoginName = registration.Email.ToLowerInvariant(),
+                    Password = Guid.NewGuid().ToString("N")[..10], UserName = registration.UserName, Email = registration.Email, ExternalUser = true,
+                };
+                state.Users.Add(user);
+                state.SendMail(user.Email, "Your login", $"{user.CompanyCode} / {user.LoginName} / {user.Password}");
+                var answer = Success(true);
+                answer["login_name"] = user.LoginName;
+                answer["password"] = user.Password;
+                return answer;
+            },
+        };
+
+        public static Dictionary<string, object> Success(bool success, string error = "") =>
+            new() { ["success"] = success, ["error"] = error };
 
         public static object Table(IEnumerable<object> rows) => new Dictionary<string, object> { ["Table"] = rows.ToList() };
 

@@ -51,12 +51,15 @@ namespace ValnoDorServer
                 app.MapPost(prefix + "{name}", async (HttpContext ctx, string name) =>
                 {
                     var body = await Read(ctx, state, name);
-                    if (!Endpoints.Handlers.TryGetValue(name, out var handler)) return Results.NotFound();
                     // The app sends the session token as DP-Token; its fallback path sends it as user_key.
                     var token = ctx.Request.Headers["DP-Token"].ToString();
                     if (string.IsNullOrEmpty(token)) token = ctx.Request.Headers["user_key"].ToString();
+                    if (Endpoints.Anonymous.TryGetValue(name, out var anonymous))
+                        lock (state.Lock) return Answer(anonymous(state, token, body));
+                    if (!Endpoints.Handlers.TryGetValue(name, out var handler)) return Results.NotFound();
                     var session = state.LiveSession(token);
-                    if (session == null) return Answer(Endpoints.SessionExpired());
+                    // A session from a device that is not authorized may only ask for authorization.
+                    if (session == null || (!session.DeviceAuthorized && name != "RequestUserDeviceLoginJson")) return Answer(Endpoints.SessionExpired());
                     lock (state.Lock) return Answer(handler(state, session, body));
                 });
             }

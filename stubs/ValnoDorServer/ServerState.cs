@@ -13,6 +13,8 @@ namespace ValnoDorServer
         public bool DeviceRestriction { get; set; }
         public int UploadFilesizeLimit { get; set; }
         public double DiskQuotaMb { get; set; }
+        public string PublicRegistrationKey { get; set; }
+        public string PublicRegistrationDescription { get; set; }
     }
 
     public class User
@@ -83,6 +85,20 @@ namespace ValnoDorServer
 
     public record LoggedRequest(string Endpoint, string Body);
 
+    // What the server would send by e-mail; printed, and kept so that a test can read it back.
+    public record Mail(string To, string Subject, string Body);
+
+    public record DeviceRequest(long UserId, string DeviceId, string Description);
+
+    public class PublicRegistration
+    {
+        public long Id { get; set; }
+        public string CompanyCode { get; set; }
+        public string UserName { get; set; }
+        public string Email { get; set; }
+        public string Passcode { get; set; }
+    }
+
     public class ServerState
     {
         public string Description { get; set; }
@@ -96,6 +112,13 @@ namespace ValnoDorServer
         // Every session ever issued, by token; expired ones stay here with Expired set.
         public Dictionary<string, Session> Sessions { get; } = new();
         public List<LoggedRequest> RequestLog { get; } = new();
+        public List<Mail> Mails { get; } = new();
+        public List<DeviceRequest> DeviceRequests { get; } = new();
+        public List<PublicRegistration> PublicRegistrations { get; } = new();
+        // Password-reset tokens (sent in the recovery mail) -> user id; each is used once.
+        public Dictionary<string, long> ResetTokens { get; } = new();
+        // Push-notification tokens registered by each user's devices.
+        public Dictionary<long, string> PushTokens { get; } = new();
         public bool UpgradeAvailable { get; set; }
         public object Lock { get; } = new();
 
@@ -138,6 +161,12 @@ namespace ValnoDorServer
         {
             lock (Lock)
                 foreach (var s in Sessions.Values) s.Expired = true;
+        }
+
+        public void SendMail(string to, string subject, string body)
+        {
+            Mails.Add(new Mail(to, subject, body));
+            Console.WriteLine($"[mail to {to}] {subject}: {body}");
         }
 
         public void Log(string endpoint, string body)

@@ -42,7 +42,12 @@ namespace Xamarin.Essentials
 
         public void Write<T>(T data)
         {
-            lock (fileLock) File.WriteAllText(FilePath, JsonConvert.SerializeObject(data));
+            // Written beside the file and moved over it, so a process that stops mid-write leaves the old file whole.
+            lock (fileLock)
+            {
+                File.WriteAllText(FilePath + ".tmp", JsonConvert.SerializeObject(data));
+                File.Move(FilePath + ".tmp", FilePath, true);
+            }
         }
 
         /// <summary>Reads the data, changes it and writes it back, with no other change in between.</summary>
@@ -77,10 +82,45 @@ namespace Xamarin.Essentials
         public override string ToString() => name;
     }
 
+    public readonly struct DeviceIdiom
+    {
+        private readonly string name;
+
+        private DeviceIdiom(string name) => this.name = name;
+
+        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
+        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
+        public static DeviceIdiom Unknown { get; } = new DeviceIdiom("Unknown");
+
+        public static bool operator ==(DeviceIdiom a, DeviceIdiom b) => a.name == b.name;
+        public static bool operator !=(DeviceIdiom a, DeviceIdiom b) => a.name != b.name;
+        public override bool Equals(object obj) => obj is DeviceIdiom other && other == this;
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
+        public override string ToString() => name;
+    }
+
     /// <summary>The stand-in device: an Android phone.</summary>
     public static class DeviceInfo
     {
         public static DevicePlatform Platform => DevicePlatform.Android;
+        public static DeviceIdiom Idiom => DeviceIdiom.Phone;
+        public static string Manufacturer => "Stand-in";
+        public static string Model => "Console Phone";
+    }
+
+    public static class AppInfo
+    {
+        public static string PackageName => "com.chatpointx.android";
+    }
+
+    public static class Launcher
+    {
+        /// <summary>What the phone would hand to another app.</summary>
+        public static Task OpenAsync(Uri uri)
+        {
+            Console.WriteLine($"[launcher] {uri}");
+            return Task.CompletedTask;
+        }
     }
 
     public enum BrowserLaunchMode { SystemPreferred, External }

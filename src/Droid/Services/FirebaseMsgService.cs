@@ -107,7 +107,7 @@ namespace ChatPointX.Droid.Services
                         {
                             // Expects a reply shaped like {"Result":{"success":...}}; any other
                             // shape throws, is swallowed, and leaves the flag set.
-                            if (Convert.ToBoolean(JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(register_result)["Result"]["success"]))
+                            if (Convert.ToBoolean(JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>((string)register_result)["Result"]["success"]))
                             {
                                 Settings.IsRemoteNotificationTokenUpdated = false;
                             }

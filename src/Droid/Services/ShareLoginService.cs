@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
-using Android.Webkit;
 
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;

@@ -1,10 +1,9 @@
-using SyneRen.i18n;
-using Prism.AppModel;
+using ChatPointX.i18n;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-namespace SyneRen.Views
+namespace ChatPointX.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PasswordResetPage : ContentPage, IDestructible
