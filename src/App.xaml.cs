@@ -338,11 +338,11 @@ namespace ChatPointX
             // The pages commented out are not in the build yet; each comes back with its issue.
             containerRegistry.RegisterForNavigation<NavigationPage>();
 
-            // containerRegistry.RegisterForNavigation<CustomTabbedPage, CustomTabbedPageViewModel>();
-            // containerRegistry.RegisterForNavigation<CustomMasterDetailPage, CustomMasterDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<CustomTabbedPage, CustomTabbedPageViewModel>();
+            containerRegistry.RegisterForNavigation<CustomMasterDetailPage, CustomMasterDetailPageViewModel>();
             containerRegistry.RegisterForNavigation<CustomNavigationPage>();
 
-            // containerRegistry.RegisterForNavigation<ExternalUserTabbedPage, ExternalUserTabbedPageViewModel>();
+            containerRegistry.RegisterForNavigation<ExternalUserTabbedPage, ExternalUserTabbedPageViewModel>();
 
             containerRegistry.RegisterForNavigation<AccountDirectoryPage, AccountDirectoryPageViewModel>();
             containerRegistry.RegisterForNavigation<LoginPage, LoginPageViewModel>();
@@ -354,13 +354,13 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<RequestDeviceAuthorizationPage, RequestDeviceAuthorizationPageViewModel>();
             containerRegistry.RegisterForNavigation<UpgradeNotificationPage, UpgradeNotificationPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<RecentMessages, RecentMessagesViewModel>();
-            // containerRegistry.RegisterForNavigation<MyGroups, MyGroupsViewModel>();
-            // containerRegistry.RegisterForNavigation<AllGroups, AllGroupsViewModel>();
-            // containerRegistry.RegisterForNavigation<Contacts, ContactsViewModel>();
+            containerRegistry.RegisterForNavigation<RecentMessages, RecentMessagesViewModel>();
+            containerRegistry.RegisterForNavigation<MyGroups, MyGroupsViewModel>();
+            containerRegistry.RegisterForNavigation<AllGroups, AllGroupsViewModel>();
+            containerRegistry.RegisterForNavigation<Contacts, ContactsViewModel>();
 
-            // containerRegistry.RegisterForNavigation<AddContactPage, AddContactPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AddChatGroupPage, AddChatGroupPageViewModel>();
+            containerRegistry.RegisterForNavigation<AddContactPage, AddContactPageViewModel>();
+            containerRegistry.RegisterForNavigation<AddChatGroupPage, AddChatGroupPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<GroupMainPage, GroupMainPageViewModel>();
             // containerRegistry.RegisterForNavigation<GroupDetailPage, GroupDetailPageViewModel>();

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ChatPointX.i18n;
+using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Essentials;
 
@@ -23,6 +24,10 @@ namespace ChatPointX.Helpers
 
         /// <summary>The key of the signed-in account in Settings.AccountDirectory.</summary>
         public static string GetAccountKey() => Settings.CompanyCode + "|" + Settings.LoginName;
+
+        /// <summary>Whether a company code and login name are the signed-in account's (case ignored).</summary>
+        public static bool IsMyAccount(string domain, string login_name) =>
+            string.Equals(domain, Settings.CompanyCode, StringComparison.OrdinalIgnoreCase) && string.Equals(login_name, Settings.LoginName, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>A per-install device ID, made once and kept in the preferences.</summary>
         public static string GetDeviceId()
@@ -130,6 +135,25 @@ namespace ChatPointX.Helpers
             {
                 await pageDialogService.DisplayAlertAsync(AppResources.Error, message, AppResources.OK);
             }
+        }
+
+        /// <summary>
+        /// Signs an account out on this phone (the current one when no key is given): its token is
+        /// dropped from the settings and the account directory, which keeps the account to sign in
+        /// again. Signing out the current account starts the app over on the account directory.
+        /// </summary>
+        public static async void Logout(INavigationService navigationService, string account_key = "", bool animated = true)
+        {
+            var key = string.IsNullOrEmpty(account_key) ? GetAccountKey() : account_key;
+            var directory = Settings.AccountDirectory;
+            if (directory.ContainsKey(key))
+            {
+                directory[key]["Token"] = string.Empty;
+                Settings.AccountDirectory = directory;
+            }
+            if (key != GetAccountKey()) return;
+            Settings.Token = string.Empty;
+            await navigationService.NavigateAsync(new Uri(directory.Count > 0 ? "/CustomNavigationPage/AccountDirectoryPage" : "/LoginPage", UriKind.Absolute), null, null, animated);
         }
 
         /// <summary>Tells the user that a file is over the company's upload size limit, given in MB.</summary>

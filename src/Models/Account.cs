@@ -16,5 +16,9 @@ namespace ChatPointX.Models
         public string UserImageSource { get; set; }
         public bool IsSignedIn { get; set; }
         public bool IsCurrent { get; set; }
+
+        private long _unreadNum;
+        /// <summary>Messages not read yet across the account's recent conversations (side menu).</summary>
+        public long UnreadNum { get => _unreadNum; set => SetProperty(ref _unreadNum, value); }
     }
 }

@@ -1,6 +1,69 @@
+using System;
+using System.Collections.Generic;
+using Prism.Mvvm;
+using ChatPointX.Helpers;
+
 namespace ChatPointX.Models
 {
-    public class ChatGroup
+    /// <summary>
+    /// A chat group, a direct contact or a conference, read from a ValnoDor API row (folder_* keys,
+    /// with target_* / contact_* / conference_* keys for contacts and conferences). An invitation
+    /// shown in a list is a ChatGroup too, with InvitationID set.
+    /// </summary>
+    public class ChatGroup : BindableBase
     {
+        public long GroupID { get; set; }
+        public string GroupName { get; set; } = string.Empty;
+        public string Description { get; set; } = string.Empty;
+        public long OwnerUserID { get; set; }
+        public string OwnerName { get; set; } = string.Empty;
+        public string IconFileName { get; set; } = string.Empty;
+        public string ImageSource { get; set; } = string.Empty;
+        public ContactTarget Target { get; set; } = new ContactTarget();
+
+        public bool IsOwner
+        {
+            get { return OwnerUserID.ToString() == Settings.UserID; }
+        }
+
+        bool _notificationAllowed = true;
+        /// <summary>Whether this user gets push notifications for the group; a row shows its mute state.</summary>
+        public bool NotificationAllowed
+        {
+            get { return _notificationAllowed; }
+            set { SetProperty(ref _notificationAllowed, value); }
+        }
+
+        /// <summary>Above 0 for an invitation row: the invitation's id.</summary>
+        public long InvitationID { get; set; }
+        /// <summary>An invitation this user sent (else one received).</summary>
+        public bool IsInvitationSender { get; set; }
+        /// <summary>When the invitation was made, local time.</summary>
+        public string CreatedDate { get; set; } = string.Empty;
+        /// <summary>A conference invitation's host company and number of work domains.</summary>
+        public string CountDescription { get; set; } = string.Empty;
+
+        public ChatGroup()
+        {
+        }
+
+        public ChatGroup(Dictionary<string, object> d)
+        {
+            string Text(string key) => d.TryGetValue(key, out var v) && v != null ? Convert.ToString(v) : string.Empty;
+            long Number(string key) => d.TryGetValue(key, out var v) && v != null ? Convert.ToInt64(v) : 0;
+
+            Target = new ContactTarget(d);
+            GroupID = Number("folder_id");
+            // A contact's row is named after the contact.
+            GroupName = Target.IsContact ? Target.ContactUserName : Text("folder_name");
+            Description = Text("folder_desc");
+            OwnerUserID = Number("folder_user_id");
+            OwnerName = Text("folder_username");
+            IconFileName = Text("folder_icon_filename");
+            NotificationAllowed = !d.TryGetValue("notification_allowed", out var n) || n == null || Convert.ToBoolean(n);
+            ImageSource = Target.IsContact ? Common.GetCompanyUserImageSource(Target.ContactUserID.ToString(), Target.ContactIconFilename)
+                : Target.IsConnectedConference ? Common.GetChatGroupImageSource(Target.ConferenceUserID.ToString(), Target.ConferenceIconFilename)
+                : Common.GetChatGroupImageSource(OwnerUserID.ToString(), IconFileName);
+        }
     }
 }

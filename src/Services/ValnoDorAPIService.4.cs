@@ -176,7 +176,9 @@ namespace ChatPointX.Services
             {
                 active_user = active_user
             });
-            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetRecentDocumentCommentsDSJson", allParameter, cache_enabled: true, cache_hours: 5, cache_renew: false, account_key: account_key);
+            // Every caller wants the live list (the cache-mode service reads the cache anyway):
+            // without renewing, a fresh cache entry answered the 15 s poll for 5 hours.
+            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetRecentDocumentCommentsDSJson", allParameter, cache_enabled: true, cache_hours: 5, cache_renew: true, account_key: account_key);
         }
 
         public async Task<object> SearchMessages(object search_criteria, int pageset_no, int page_reccount)
@@ -456,13 +458,13 @@ namespace ChatPointX.Services
             return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "DeleteDirectContactInvitationJson", allParameter, cache_enabled: false);
         }
 
-        public async Task<object> GetDirectContactInvitationList()
+        public async Task<object> GetDirectContactInvitationList(bool cache_renew = false)
         {
             string allParameter = JsonConvert.SerializeObject(new
             {
                 
             });
-            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetDirectContactInvitationListJson", allParameter, cache_enabled: true, post_as_json: true);
+            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetDirectContactInvitationListJson", allParameter, cache_enabled: true, cache_renew: cache_renew, post_as_json: true);
         }
 
         public async Task<object> AddConferenceParticipantDomainRepresentatives(long conference_id, long rep_user_id)

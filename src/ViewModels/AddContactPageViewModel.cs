@@ -376,7 +376,7 @@ namespace ChatPointX.ViewModels
                 var invitation_id = invitation_ids_dictionary[UID];
 
                 var response = await api_service.AcceptDirectContactInvitation(new List<long> { invitation_id });
-                Dictionary<string, Dictionary<string, object>> result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(response);
+                Dictionary<string, Dictionary<string, object>> result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>((string)response);
 
                 if (Convert.ToBoolean(result["Result"]["success"]))
                 {

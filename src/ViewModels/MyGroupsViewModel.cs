@@ -10,8 +10,6 @@ using Prism.Navigation;
 using Prism.Services;
 using Prism.Commands;
 using Prism.Events;
-using Prism.Services.Dialogs;
-using Prism.AppModel;
 using ChatPointX.Helpers;
 using ChatPointX.Models;
 using ChatPointX.Events;
@@ -368,7 +366,7 @@ namespace ChatPointX.ViewModels
                 // The payload is a one-element list holding folder_id and notification_allowed.
                 var res = await api_service.SetChatGroupUserSettings(new List<dynamic>(){json_object});
                 if(res != null) {
-                    Dictionary<string, Dictionary<string, dynamic>> result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>(res);
+                    Dictionary<string, Dictionary<string, dynamic>> result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>((string)res);
                     // The list is requested again only after the server reports success. Its
                     // result is not used here.
                     if(Convert.ToBoolean(result["Result"]["success"]) == true) {

@@ -10,6 +10,8 @@ namespace ChatPointX.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddContactPage : ContentPage, IDestructible
     {
+        private ZXing.Net.Mobile.Forms.ZXingScannerView chatpoint_id_scan_view;
+
         public AddContactPage()
         {
             InitializeComponent();

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AllGroups : ContentPage
     {
         #region Const and var

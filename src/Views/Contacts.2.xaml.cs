@@ -1,4 +1,3 @@
-using ChatPointX.Models.ViewModels;
 using ChatPointX.i18n;
 using Prism.Behaviors;
 using Prism.Mvvm;
@@ -12,16 +11,9 @@ using ChatPointX.Helpers;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Contacts : ContentPage
     {
         private ListView lstView;
-
-        public Contacts()
-        {
-            InitializeComponent();
-
-        }
 
         /// <summary>
         /// Builds the page in code instead of XAML. The converters are registered first because the
@@ -36,7 +28,7 @@ namespace ChatPointX.Views
                 { "transformer", new FFImageTransformationConverter() }
             };
             ViewModelLocator.SetAutowireViewModel(this, true);
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
             SetDynamicResource(StyleProperty, "ContentPageStyle");
 
             var addContactItem = new ToolbarItem
@@ -363,6 +355,49 @@ namespace ChatPointX.Views
         {
             // ProvideValue receives null, so TranslateExtension must not need a service provider.
             return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+        }
+
+        /// <summary>
+        /// A contact or invitation row: the person's picture, name, and company (with the state of
+        /// an invitation sent).
+        /// </summary>
+        private object LoadItemTemplate()
+        {
+            var grid = new Grid { ColumnSpacing = 0, RowSpacing = 0 };
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(90) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+
+            var icon = new FFImageLoading.Forms.CachedImage
+            {
+                Aspect = Aspect.AspectFill,
+                WidthRequest = 64,
+                HeightRequest = 64,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                DownsampleToViewSize = true,
+                ErrorPlaceholder = "cp_user_unknown.png",
+                LoadingPlaceholder = "cp_user_unknown.png",
+                CacheDuration = TimeSpan.FromDays(7),
+                RetryCount = 1
+            };
+            icon.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, "ImageSource");
+            icon.SetBinding(FFImageLoading.Forms.CachedImage.TransformationsProperty,
+                new Binding("ImageSource", converter: (IValueConverter)Resources["transformer"]));
+            grid.Children.Add(icon, 0, 1, 0, 2);
+
+            var name = new Label();
+            name.SetBinding(Label.TextProperty, "GroupName");
+            name.SetDynamicResource(StyleProperty, "ViewCellHeaderLabelStyle");
+            grid.Children.Add(name, 1, 0);
+
+            var description = new Label { MaxLines = 2, LineBreakMode = LineBreakMode.TailTruncation };
+            description.SetBinding(Label.TextProperty, "Description");
+            description.SetDynamicResource(StyleProperty, "ViewCellContentLabelStyle");
+            grid.Children.Add(description, 1, 1);
+
+            return new ViewCell { View = grid };
         }
 
         private void ListView_Refreshing(object sender, EventArgs e)

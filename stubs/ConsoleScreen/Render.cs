@@ -43,7 +43,8 @@ namespace ConsoleScreen
             var chain = VisibleChain().ToList();
             var page = chain[^1];
             text.AppendLine("title: " + page.Title);
-            if (NavigationPage.GetTitleView(page) is View titleView) Walk(titleView, false);
+            // The title bar is the one of the page its navigation page shows (a tab page's, not its tab's).
+            if (NavigationPage.GetTitleView(chain.LastOrDefault(p => p.Parent is NavigationPage) ?? page) is View titleView) Walk(titleView, false);
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
                 Add(item, "toolbar " + (string.IsNullOrEmpty(item.Text) ? Short(item.IconImageSource) : item.Text));
             if (chain.OfType<TabbedPage>().LastOrDefault() is TabbedPage tabs)

@@ -8,7 +8,7 @@ namespace ValnoDorServer
     // An endpoint that needs no session; token is the DP-Token (or user_key) header, if any.
     public delegate object AnonymousHandler(ServerState state, string token, JsonNode body);
 
-    public static class Endpoints
+    public static partial class Endpoints
     {
         // Endpoints that need a live session, by name (the same table serves /wcf_v2/svc/post/,
         // /wcf_filefolder/svc/post/ and /wcf_filefolder/stat/post/). Each returns the "Result" object.
@@ -42,6 +42,136 @@ namespace ValnoDorServer
                 if (!string.IsNullOrEmpty(token)) state.PushTokens[session.UserId] = token;
                 return Success(!string.IsNullOrEmpty(token));
             },
+
+            // The main tabs: recent chats, groups, contacts and invitations (rows: Endpoints.Chats.cs).
+            ["GetRecentDocumentCommentsDSJson"] = (state, session, body) => Table(RecentRows(state, session.UserId)),
+            ["GetShareOutInternalFolderDsJson"] = (state, session, body) =>
+            {
+                // The user's own groups; a fourth key condition of "1" asks for the contacts too.
+                var me = session.UserId;
+                var withContacts = Str(JsonNode.Parse(Arg(body, 1) ?? "{}")?["p4"]?[0]) == "1";
+                return Table(state.Groups.Where(g => g.OwnerId == me).Select(g => GroupRow(state, me, g))
+                    .Concat(withContacts ? ContactsOf(state, me).Select(c => ContactRow(state, me, c)) : [])
+                    .OrderBy(r => (string)r["folder_name"]));
+            },
+            ["GetGrantedFolderDSJson"] = (state, session, body) =>
+                // The groups others own that the user is a member of.
+                Table(state.Groups.Where(g => g.OwnerId != session.UserId && g.MemberIds.Contains(session.UserId))
+                    .Select(g => GroupRow(state, session.UserId, g)).OrderBy(r => (string)r["folder_name"])),
+            ["GetDirectContactListJson"] = (state, session, body) =>
+                Table(ContactsOf(state, session.UserId).Select(c => ContactRow(state, session.UserId, c)).OrderBy(r => (string)r["folder_name"])),
+            ["SetChatGroupUserSettingsJson"] = (state, session, body) =>
+            {
+                // setting_list is a JSON string: a list of folder_id and notification_allowed.
+                var settings = (JsonNode.Parse(Str(body?["setting_list"]) ?? "null") as JsonArray) ?? new JsonArray();
+                if (settings.Count == 0 || settings.Any(x => !InChat(state, session.UserId, (long)x["folder_id"]))) return Success(false, "Group Not Found");
+                foreach (var x in settings)
+                {
+                    var setting = state.GroupUserSettings.FirstOrDefault(s => s.UserId == session.UserId && s.GroupId == (long)x["folder_id"]);
+                    if (setting == null) state.GroupUserSettings.Add(setting = new GroupUserSetting { UserId = session.UserId, GroupId = (long)x["folder_id"] });
+                    setting.NotificationAllowed = (bool)x["notification_allowed"];
+                }
+                return Success(true);
+            },
+            ["CreateChatGroupJson"] = (state, session, body) =>
+            {
+                // A chatgroup_sub_type of "conference" makes a conference hosted by the user, with
+                // the user's company taking part through the new group; the answer's id is the group's.
+                var me = state.FindUser(session.UserId);
+                var name = Str(body?["group_name"])?.Trim();
+                if (me.ExternalUser || !(me.AllowCreateCpGroup || me.TeamOwner || me.TeamAdmin)) return Success(false, "No Privileges");
+                if (string.IsNullOrEmpty(name)) return Success(false, "Group Name Required");
+                var group = new Group { CompanyCode = me.CompanyCode, Name = name, OwnerId = me.Id, MemberIds = { me.Id } };
+                if (Str(body["chatgroup_sub_type"]) == "conference")
+                {
+                    var conference = new Conference { Id = state.NewId(), Name = name, HostUserId = me.Id };
+                    state.Conferences.Add(conference);
+                    group.ConferenceId = conference.Id;
+                }
+                group.Id = state.NewId();
+                state.Groups.Add(group);
+                var answer = Success(true);
+                answer["id"] = group.Id;
+                return answer;
+            },
+            ["GetUserForInvitationJson"] = (state, session, body) =>
+            {
+                // p1 is the ChatPoint ID, "COMPANYCODE:login_name" (the app's ContactTarget.ContactUID).
+                var uid = (Arg(body, 1) ?? "").Trim().Split(':', 2);
+                var user = uid.Length < 2 ? null : state.Users.FirstOrDefault(u => u.UserStatus == "A"
+                    && string.Equals(u.CompanyCode, uid[0], StringComparison.OrdinalIgnoreCase) && string.Equals(u.LoginName, uid[1], StringComparison.OrdinalIgnoreCase));
+                return Table(user == null ? [] : new object[] { new Dictionary<string, object>
+                {
+                    ["id"] = user.Id,
+                    ["username"] = user.UserName,
+                    ["login_name"] = user.LoginName,
+                    ["domain"] = user.CompanyCode,
+                    ["company_name"] = state.FindCompany(user.CompanyCode).Name,
+                    ["icon_filename"] = user.IconFilename,
+                    ["host"] = "", // every company is on this server: the app's own host
+                } });
+            },
+            ["GetDirectContactInvitationListJson"] = (state, session, body) =>
+            {
+                // The invitations the user sent (also rejected ones) and those awaiting the user's answer,
+                // each with the other user as its contact.
+                var me = session.UserId;
+                return Table(state.ContactInvitations.Where(i => i.InviterId == me || (i.InviteeId == me && i.Status == "Sent"))
+                    .Select(i => InvitationRow(state, i).With(ContactFields(state, state.FindUser(i.InviterId == me ? i.InviteeId : i.InviterId)))));
+            },
+            ["CreateDirectContactInvitationJson"] = (state, session, body) =>
+            {
+                // contact_target names the user by domain and login_name; an earlier rejected
+                // invitation between the two gives way to the new one.
+                var me = state.FindUser(session.UserId);
+                var target = body?["contact_target"];
+                var other = state.Users.FirstOrDefault(u => u.UserStatus == "A"
+                    && string.Equals(u.CompanyCode, Str(target?["domain"]), StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(u.LoginName, Str(target?["login_name"]), StringComparison.OrdinalIgnoreCase));
+                if (!(me.AllowInviteCpContact || me.TeamOwner || me.TeamAdmin)) return Success(false, "No Privileges");
+                if (other == null || other.Id == me.Id) return Success(false, "User Not Found");
+                if (ContactsOf(state, me.Id).Any(c => c.OwnerId == other.Id || c.ContactUserId == other.Id)) return Success(false, "Contact Exists");
+                var between = state.ContactInvitations.Where(i => (i.InviterId == me.Id && i.InviteeId == other.Id) || (i.InviterId == other.Id && i.InviteeId == me.Id)).ToList();
+                if (between.Any(i => i.Status == "Sent")) return Success(false, "Invitation Exists");
+                between.ForEach(i => state.ContactInvitations.Remove(i));
+                var invitation = new Invitation { Id = state.NewId(), InviterId = me.Id, InviteeId = other.Id, CreateDatetime = DateTime.UtcNow };
+                state.ContactInvitations.Add(invitation);
+                var answer = Success(true);
+                answer["id"] = invitation.Id;
+                return answer;
+            },
+            ["AcceptDirectContactInvitationJson"] = (state, session, body) => OnInvitations(state.ContactInvitations, body,
+                i => i.InviteeId == session.UserId && i.Status == "Sent", i =>
+                {
+                    state.ContactInvitations.Remove(i);
+                    state.Contacts.Add(new Contact { Id = state.NewId(), OwnerId = i.InviterId, ContactUserId = i.InviteeId });
+                }),
+            ["RejectDirectContactInvitationJson"] = (state, session, body) => OnInvitations(state.ContactInvitations, body,
+                i => i.InviteeId == session.UserId && i.Status == "Sent", i => i.Status = "Rejected"),
+            ["DeleteDirectContactInvitationJson"] = (state, session, body) => OnInvitations(state.ContactInvitations, body,
+                i => i.InviterId == session.UserId || i.InviteeId == session.UserId, i => state.ContactInvitations.Remove(i)),
+            ["GetConferenceInvitationListJson"] = (state, session, body) =>
+            {
+                // conference_id 0: the invitations awaiting the user's answer; else all of that
+                // conference's, for a user taking part in it.
+                var me = session.UserId;
+                var conferenceId = (long?)body?["conference_id"] ?? 0;
+                var invitations = conferenceId == 0
+                    ? state.ConferenceInvitations.Where(i => i.InviteeId == me && i.Status == "Sent")
+                    : state.ConferenceInvitations.Where(i => i.ConferenceId == conferenceId && state.Groups.Any(g => g.ConferenceId == conferenceId && g.MemberIds.Contains(me)));
+                return Table(invitations.Select(i => InvitationRow(state, i).With(ConferenceFields(state, state.Conferences.First(c => c.Id == i.ConferenceId)))));
+            },
+            ["AcceptConferenceInvitationJson"] = (state, session, body) => OnInvitations(state.ConferenceInvitations, body,
+                i => i.InviteeId == session.UserId && i.Status == "Sent", i =>
+                {
+                    // The user's company takes part through a new group that the user owns.
+                    state.ConferenceInvitations.Remove(i);
+                    var me = state.FindUser(i.InviteeId);
+                    var conference = state.Conferences.First(c => c.Id == i.ConferenceId);
+                    state.Groups.Add(new Group { Id = state.NewId(), CompanyCode = me.CompanyCode, Name = conference.Name, OwnerId = me.Id, MemberIds = { me.Id }, ConferenceId = conference.Id });
+                }),
+            ["RejectConferenceInvitationJson"] = (state, session, body) => OnInvitations(state.ConferenceInvitations, body,
+                i => i.InviteeId == session.UserId && i.Status == "Sent", i => i.Status = "Rejected"),
         };
 
         // Endpoints reached before sign-in: password recovery and reset, public registration.

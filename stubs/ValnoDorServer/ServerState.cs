@@ -45,8 +45,61 @@ namespace ValnoDorServer
         public long Id { get; set; }
         public string CompanyCode { get; set; }
         public string Name { get; set; }
+        public string Description { get; set; } = "";
+        public string IconFilename { get; set; } = "";
         public long OwnerId { get; set; }
         public List<long> MemberIds { get; set; } = new();
+        // A group of a conference is its company's part of it (the owner represents the company); 0 for a plain group.
+        public long ConferenceId { get; set; }
+    }
+
+    // A group spanning companies: each company takes part through a group of its own (Group.ConferenceId).
+    public class Conference
+    {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; } = "";
+        public string IconFilename { get; set; } = "";
+        public long HostUserId { get; set; }
+    }
+
+    // A chat message. RoomId names the chat it is in, the answers' file_id: a group's or a
+    // contact's id for its chat, a conference's id for the chat of all its companies, a file's id
+    // for the discussion of that file.
+    public class ChatMessage
+    {
+        public long Id { get; set; }
+        public long RoomId { get; set; }
+        public long UserId { get; set; }
+        public string Text { get; set; }
+        public DateTime Time { get; set; }
+    }
+
+    // The last message of a chat that a user has read.
+    public class ReadPointer
+    {
+        public long UserId { get; set; }
+        public long RoomId { get; set; }
+        public long MessageId { get; set; }
+    }
+
+    // A user's own setting for a group or contact: whether its messages notify (false = muted).
+    public class GroupUserSetting
+    {
+        public long UserId { get; set; }
+        public long GroupId { get; set; }
+        public bool NotificationAllowed { get; set; }
+    }
+
+    // An invitation to become contacts, or (ConferenceId set) to take part in a conference. Status: "Sent" or "Rejected".
+    public class Invitation
+    {
+        public long Id { get; set; }
+        public long ConferenceId { get; set; }
+        public long InviterId { get; set; }
+        public long InviteeId { get; set; }
+        public string Status { get; set; } = "Sent";
+        public DateTime CreateDatetime { get; set; }
     }
 
     public class Contact
@@ -108,6 +161,12 @@ namespace ValnoDorServer
         public List<Contact> Contacts { get; set; } = new();
         public List<Folder> Folders { get; set; } = new();
         public List<FileItem> Files { get; set; } = new();
+        public List<Conference> Conferences { get; set; } = new();
+        public List<ChatMessage> Messages { get; set; } = new();
+        public List<ReadPointer> ReadPointers { get; set; } = new();
+        public List<GroupUserSetting> GroupUserSettings { get; set; } = new();
+        public List<Invitation> ContactInvitations { get; set; } = new();
+        public List<Invitation> ConferenceInvitations { get; set; } = new();
 
         // Every session ever issued, by token; expired ones stay here with Expired set.
         public Dictionary<string, Session> Sessions { get; } = new();
@@ -132,6 +191,23 @@ namespace ValnoDorServer
             Companies.FirstOrDefault(c => string.Equals(c.Code, code?.Trim(), StringComparison.OrdinalIgnoreCase));
 
         public User FindUser(long id) => Users.FirstOrDefault(u => u.Id == id);
+
+        // Ids are unique across all these lists, so that a chat's room id names one thing, and
+        // never given twice, even after what had one is removed.
+        long lastId;
+        public long NewId() => lastId = new[] { Groups.Select(x => x.Id), Contacts.Select(x => x.Id), Conferences.Select(x => x.Id), Folders.Select(x => x.Id),
+            Files.Select(x => x.Id), Messages.Select(x => x.Id), ContactInvitations.Select(x => x.Id), ConferenceInvitations.Select(x => x.Id), new[] { lastId } }
+            .SelectMany(x => x).Max() + 1;
+
+        // Messages of a chat from others that the user has not read.
+        public int Unread(long userId, long roomId)
+        {
+            var read = ReadPointers.FirstOrDefault(p => p.UserId == userId && p.RoomId == roomId)?.MessageId ?? 0;
+            return Messages.Count(m => m.RoomId == roomId && m.Id > read && m.UserId != userId);
+        }
+
+        public bool NotificationAllowed(long userId, long groupId) =>
+            GroupUserSettings.FirstOrDefault(x => x.UserId == userId && x.GroupId == groupId)?.NotificationAllowed ?? true;
 
         public void SetPlan(string companyCode, string planCode)
         {

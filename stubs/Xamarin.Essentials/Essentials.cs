@@ -113,6 +113,23 @@ namespace Xamarin.Essentials
         public static string PackageName => "com.chatpointx.android";
     }
 
+    /// <summary>The phone's clipboard: what the app copies is held (and printed) for a later paste.</summary>
+    public static class Clipboard
+    {
+        private static string text;
+
+        public static bool HasText => !string.IsNullOrEmpty(text);
+
+        public static Task<string> GetTextAsync() => Task.FromResult(text);
+
+        public static Task SetTextAsync(string value)
+        {
+            text = value;
+            Console.WriteLine($"[clipboard] {value}");
+            return Task.CompletedTask;
+        }
+    }
+
     public static class Launcher
     {
         /// <summary>What the phone would hand to another app.</summary>

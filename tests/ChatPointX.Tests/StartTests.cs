@@ -27,6 +27,8 @@ namespace ChatPointX.Tests
 
         public async Task InitializeAsync()
         {
+            // The previous test's app is closed first, so none of its timers or calls outlive it.
+            Screen.Current?.Load(() => new Xamarin.Forms.Application());
             server = await ServerHost.StartAsync("http://[::1]:0");
             CrossSettings.Current.Clear();
             Barrel.Current.EmptyAll();

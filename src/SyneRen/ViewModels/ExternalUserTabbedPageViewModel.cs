@@ -2,10 +2,10 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
 using Prism.Mvvm;
-using SyneRen.i18n;
-using SyneRen.Events;
+using ChatPointX.i18n;
+using ChatPointX.Events;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public class ExternalUserTabbedPageViewModel : BindableBase
     {

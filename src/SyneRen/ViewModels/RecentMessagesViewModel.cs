@@ -5,25 +5,24 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using SyneRen.Events;
-using SyneRen.Helpers;
-using SyneRen.i18n;
-using SyneRen.Models;
-using SyneRen.Services;
-using SyneRen.Views;
+using ChatPointX.Events;
+using ChatPointX.Helpers;
+using ChatPointX.i18n;
+using ChatPointX.Models;
+using ChatPointX.Services;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Plugin.Multilingual;
 using Plugin.Permissions.Abstractions;
+using Prism;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Forms;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public class RecentMessagesViewModel : BindableBase, IActiveAware
     {
@@ -344,7 +343,7 @@ namespace SyneRen.ViewModels
         {
             try
             {
-                var res = await api_service.GetRecentChatMessageList();
+                dynamic res = await api_service.GetRecentChatMessageList();
                 if (res != null)
                 {
                     IsLoading = false;
@@ -385,8 +384,10 @@ namespace SyneRen.ViewModels
 
                     // Each chat adds two preload entries, one for its folder and one for its file.
                     // For example, 3 chats give 6 chatroom entries but at most 3 group IDs.
-                    chatrooms.Add(new { ssse = "chat", del2 = messageMapping.ParentFolderID, umn = messageMapping.UnreadNum });
-                    chatrooms.Add(new { ssse = "doc", del2 = messageMapping.FileID, umn = messageMapping.UnreadNum });
+                    // The entries are named as the preload methods read them (type, id, unread_num;
+                    // folder_id, file_id); other names made every preload fail on its first entry.
+                    chatrooms.Add(new { type = "chat", id = messageMapping.ParentFolderID, unread_num = messageMapping.UnreadNum });
+                    chatrooms.Add(new { type = "doc", id = messageMapping.FileID, unread_num = messageMapping.UnreadNum });
                 }
                 else if (messageMapping.Type == "#conf.chat#")
                 {
@@ -395,13 +396,13 @@ namespace SyneRen.ViewModels
                         group_ids.Add(messageMapping.ParentFolderID);
                     }
 
-                    chatrooms.Add(new { ssse = "conf.chat", del2 = messageMapping.ParentFolderID, umn = messageMapping.UnreadNum });
-                    chatrooms.Add(new { ssse = "doc", del2 = messageMapping.FileID, umn = messageMapping.UnreadNum });
+                    chatrooms.Add(new { type = "conf.chat", id = messageMapping.ParentFolderID, unread_num = messageMapping.UnreadNum });
+                    chatrooms.Add(new { type = "doc", id = messageMapping.FileID, unread_num = messageMapping.UnreadNum });
                 }
                 else
                 {
-                    files.Add(new { del1 = messageMapping.ParentFolderID, del2 = messageMapping.FileID });
-                    chatrooms.Add(new { ssse = "doc", del2 = messageMapping.FileID, umn = messageMapping.UnreadNum });
+                    files.Add(new { folder_id = messageMapping.ParentFolderID, file_id = messageMapping.FileID });
+                    chatrooms.Add(new { type = "doc", id = messageMapping.FileID, unread_num = messageMapping.UnreadNum });
                 }
             }
 

@@ -1,0 +1,34 @@
+// Stand-in for Plugin.Permissions: the stand-in device has granted every permission the app asks about.
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Plugin.Permissions.Abstractions;
+
+namespace Plugin.Permissions.Abstractions
+{
+    public enum Permission { Camera, Storage }
+
+    public enum PermissionStatus { Granted }
+
+    public interface IPermissions
+    {
+        Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission);
+        Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions);
+    }
+}
+
+namespace Plugin.Permissions
+{
+    public static class CrossPermissions
+    {
+        public static IPermissions Current { get; } = new PermissionsImplementation();
+    }
+
+    public class PermissionsImplementation : IPermissions
+    {
+        public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission) => Task.FromResult(PermissionStatus.Granted);
+
+        public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions) =>
+            Task.FromResult(permissions.Distinct().ToDictionary(p => p, _ => PermissionStatus.Granted));
+    }
+}
