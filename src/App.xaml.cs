@@ -362,7 +362,7 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<AddContactPage, AddContactPageViewModel>();
             containerRegistry.RegisterForNavigation<AddChatGroupPage, AddChatGroupPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<GroupMainPage, GroupMainPageViewModel>();
+            containerRegistry.RegisterForNavigation<GroupMainPage, GroupMainPageViewModel>();
             // containerRegistry.RegisterForNavigation<GroupDetailPage, GroupDetailPageViewModel>();
             // containerRegistry.RegisterForNavigation<GroupRecycleBinPage, GroupRecycleBinPageViewModel>();
 
@@ -375,7 +375,7 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<FileVersionPage, FileVersionPageViewModel>();
             // containerRegistry.RegisterForNavigation<PhotoAnalysisPage, PhotoAnalysisPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<NotePage, NotePageViewModel>();
+            containerRegistry.RegisterForNavigation<NotePage, NotePageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixHistoryPage, KeywordsMatrixHistoryPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixMathExpressionPage, KeywordsMatrixMathExpressionPageViewModel>();
@@ -404,7 +404,7 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();
-            // containerRegistry.RegisterForNavigation<DocumentSelectionPage, DocumentSelectionPageViewModel>();
+            containerRegistry.RegisterForNavigation<DocumentSelectionPage, DocumentSelectionPageViewModel>();
             // containerRegistry.RegisterForNavigation<UserSelectionPage, UserSelectionPageViewModel>();
             // containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
             

@@ -22,6 +22,17 @@ namespace ChatPointX.Helpers
         /// <summary>How many Free-plan companies one phone may be signed in to.</summary>
         public const int Max_Allowed_PlanCode_Free = 2;
 
+        /// <summary>The plan as a level (Free 0, Pro 1, Enterprise 2); a feature is open when the level reaches its RequiredDomainLevel.</summary>
+        public static int GetDomainLevel() => Settings.PlanCode == PlanCode_Enterprise ? 2 : Settings.PlanCode == PlanCode_Pro ? 1 : 0;
+        public const int RequiredDomainLevel_KeywordsMatrix = 1;
+        public const int RequiredDomainLevel_Statistics = 1;
+        public const int RequiredDomainLevel_SharePublicLinks_File = 1;
+        public const int RequiredDomainLevel_SharePublicLinks_Folder = 1;
+        public const int RequiredDomainLevel_PhotoAnalysis = 2;
+
+        /// <summary>Files picked for a forward, waiting for the folder that receives them.</summary>
+        public static List<Models.ForwardMessage> ForwardMessageList = new List<Models.ForwardMessage>();
+
         /// <summary>The key of the signed-in account in Settings.AccountDirectory.</summary>
         public static string GetAccountKey() => Settings.CompanyCode + "|" + Settings.LoginName;
 
@@ -89,6 +100,7 @@ namespace ChatPointX.Helpers
             $"{Host(host)}/dpmobile/preview/{folder_user_id}/{Uri.EscapeDataString(physical_file_name ?? string.Empty)}?type={file_type}&thumbnail={thumbnail.ToString().ToLower()}";
 
         public static string GetLocalFileImageSource(string file_path) => File.Exists(file_path) ? file_path : string.Empty;
+        public static string GetLocalFileImageSource(string file_path, string file_name, byte[] file_data) => GetLocalFileImageSource(file_path);
 
         /// <summary>The shown name of a photo analysis class.</summary>
         public static string GetLocalizedPhotoClass(string class_name, string lang_code) => class_name;
@@ -155,6 +167,11 @@ namespace ChatPointX.Helpers
             Settings.Token = string.Empty;
             await navigationService.NavigateAsync(new Uri(directory.Count > 0 ? "/CustomNavigationPage/AccountDirectoryPage" : "/LoginPage", UriKind.Absolute), null, null, animated);
         }
+
+        /// <summary>Tells the user that the phone has no room for a file.</summary>
+        public static void HandleNotEnoughSpaceError(string file_name) =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
+                AppResources.Error, $"{file_name}: not enough space on the phone.", AppResources.OK));
 
         /// <summary>Tells the user that a file is over the company's upload size limit, given in MB.</summary>
         public static void HandleMaxUploadLimitError(string file_name, int max_file_size_mb) =>

@@ -43,6 +43,17 @@ namespace ChatPointX.Models
         /// <summary>A conference invitation's host company and number of work domains.</summary>
         public string CountDescription { get; set; } = string.Empty;
 
+        public bool IsAdmin { get; set; }
+        public bool IsSupervisor { get; set; }
+        /// <summary>Whether this user may add, change or remove the group's files; search, whether they may read them.</summary>
+        public bool IsWritePermitted { get; set; } = true;
+        public bool IsSearchPermitted { get; set; } = true;
+        public string UnreadNum { get; set; } = string.Empty;
+        /// <summary>A conference's quick chat: the conference's own group.</summary>
+        public string QuickChatGroupName { get; set; } = string.Empty;
+        public string QuickChatIconFileName { get; set; } = string.Empty;
+        public string QuickChatImageSource { get; set; } = string.Empty;
+
         public ChatGroup()
         {
         }
@@ -64,6 +75,25 @@ namespace ChatPointX.Models
             ImageSource = Target.IsContact ? Common.GetCompanyUserImageSource(Target.ContactUserID.ToString(), Target.ContactIconFilename)
                 : Target.IsConnectedConference ? Common.GetChatGroupImageSource(Target.ConferenceUserID.ToString(), Target.ConferenceIconFilename)
                 : Common.GetChatGroupImageSource(OwnerUserID.ToString(), IconFileName);
+        }
+
+        /// <summary>A GetChatGroupSettings row: the group, its contact or conference, and this user's rights in it.</summary>
+        public void InitFromChatGroupSettings(Dictionary<string, object> d)
+        {
+            string Text(string key) => d.TryGetValue(key, out var v) && v != null ? Convert.ToString(v) : string.Empty;
+            bool Flag(string key, bool otherwise) => d.TryGetValue(key, out var v) && v != null ? Convert.ToBoolean(v) : otherwise;
+
+            Target = new ContactTarget(d);
+            GroupID = d.TryGetValue("folder_id", out var id) && id != null ? Convert.ToInt64(id) : 0;
+            GroupName = Target.IsContact ? Target.ContactUserName : Text("folder_name");
+            Description = Text("folder_desc");
+            OwnerUserID = d.TryGetValue("user_id", out var owner) && owner != null ? Convert.ToInt64(owner) : 0;
+            IconFileName = Text("icon_filename");
+            IsAdmin = Flag("is_admin", false);
+            IsSupervisor = Flag("is_supervisor", false);
+            IsWritePermitted = Flag("is_write_permitted", true);
+            IsSearchPermitted = Flag("is_search_permitted", true);
+            ImageSource = Common.GetChatGroupImageSource(OwnerUserID.ToString(), IconFileName);
         }
     }
 }

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using ChatPointX.Helpers;
+using Prism.Mvvm;
 
 namespace ChatPointX.Models
 {
     /// <summary>
     /// A file or folder of a group's document store, read from a ValnoDor API row.
     /// </summary>
-    public class Document
+    public class Document : BindableBase
     {
         public long ID { get; set; }
         public string Type { get; set; }
@@ -25,6 +26,48 @@ namespace ChatPointX.Models
         public string ImageSource { get; set; }
         public string ImageSourceL { get; set; }
         public ContactTarget Target { get; set; }
+        public string FolderName { get; set; } = string.Empty;
+        public bool IsFile => Type == "file";
+        /// <summary>A document that stands in this store for one in a contact's store (MasterHost).</summary>
+        public bool IsTargetDocLink => Target != null && MasterID > 0;
+        /// <summary>A folder that holds a contact's shared documents.</summary>
+        public bool IsTargetDocLinkFolder => Type == "folder" && Target != null;
+        public string DisplayFileSize => !IsFile ? string.Empty : FileSize < 1024 ? $"{FileSize} B" : FileSize < 1024 * 1024 ? $"{FileSize / 1024d:0.#} KB" : $"{FileSize / 1024d / 1024d:0.#} MB";
+
+        /// <summary>Rights are checked by the server on each action; the rows it sends carry none.</summary>
+        public bool HasOwnerRight { get; set; } = true;
+        /// <summary>Notes and mail files are shown, not downloaded.</summary>
+        public bool IsDownloadableFile => IsFile && !Common.IsNote(FileType) && FileType?.ToLower() != "msg";
+        public bool IsLocalFileExist { get; set; }
+        public int ImageSourceRetry { get; set; }
+        public bool IsDownloading { get; set; }
+        public bool IsHighlighted { get; set; }
+        public string ImageName { get; set; } = string.Empty;
+        public string file_path { get; set; } = string.Empty;
+        public string Link { get; set; } = string.Empty;
+        /// <summary>Where an upload row came from ("CrossForward" for a forward from another account).</summary>
+        public string Comments { get; set; } = string.Empty;
+
+        private string _lastUserMessage = string.Empty;
+        public string LastUserMessage { get => _lastUserMessage; set => SetProperty(ref _lastUserMessage, value); }
+
+        private bool _showProgressBar;
+        public bool ShowProgressBar { get => _showProgressBar; set => SetProperty(ref _showProgressBar, value); }
+
+        private double _progress;
+        public double Progress { get => _progress; set => SetProperty(ref _progress, value); }
+
+        /// <summary>A row that is no API row: the "back" row, an upload in progress, a placeholder.</summary>
+        public Document(long id, long parent_folder_id, string type, string file_type, string name, string last_user_message, string file_size)
+        {
+            ID = id;
+            ParentFolderID = parent_folder_id;
+            Type = type;
+            FileType = file_type;
+            Name = name;
+            LastUserMessage = last_user_message;
+            FileSize = Convert.ToInt64(file_size);
+        }
 
         /// <summary>type is "file" or "folder"; d is the API row.</summary>
         public Document(string type, Dictionary<string, object> d, ContactTarget target = null)
@@ -40,6 +83,7 @@ namespace ChatPointX.Models
             FileSize = Number("filesize");
             ParentFolderID = type == "folder" ? Number("parent_folder_id") : Number("folder_id");
             FolderPath = Text("folder_path");
+            FolderName = Text("folder_name");
             FolderUserID = Number("folder_user_id");
             PhysicalFileName = Text("physical_filename");
             MasterID = Number("master_id");

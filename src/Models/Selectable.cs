@@ -18,13 +18,28 @@ namespace ChatPointX.Models
         public bool IsSelected
         {
             get { return _isSelected; }
-            set { SetProperty(ref _isSelected, value); }
+            set { SetProperty(ref _isSelected, value, () => { RaisePropertyChanged(nameof(Selected)); _selectionChanged?.Invoke(this); }); }
+        }
+
+        /// <summary>The name the list pages and their row triggers use for IsSelected.</summary>
+        public bool Selected
+        {
+            get { return IsSelected; }
+            set { IsSelected = value; }
         }
 
         public Selectable(T data, bool isSelected = false)
         {
             _data = data;
             _isSelected = isSelected;
+        }
+
+        private readonly System.Action<Selectable<T>> _selectionChanged;
+
+        /// <summary>selectionChanged is called after each change of the selection.</summary>
+        public Selectable(T data, bool isSelected, System.Action<Selectable<T>> selectionChanged) : this(data, isSelected)
+        {
+            _selectionChanged = selectionChanged;
         }
     }
 }

@@ -369,7 +369,7 @@ namespace ChatPointX.ViewModels
                     // session token. All others are fetched by their own id.
                     if (d.MasterID > 0)
                     {
-                        _downloadService.DownloadFile(d.MasterHost, Settings.Token, d.MasterID, d.Name, Convert.ToInt64(d.FileSize), d, true);
+                        _downloadService.DownloadFile(d.MasterHost, Helpers.Settings.Token, d.MasterID, d.Name, Convert.ToInt64(d.FileSize), d, true);
                     }
                     else
                     {
@@ -634,10 +634,10 @@ namespace ChatPointX.ViewModels
                 //from cached data.
                 try
                 {
-                    response = await cache_service.GetFolderList(id, SortBy, SortAsc);
+                    response = await cache_service.GetFolderList(id, SortBy, SortAsc, 1, 1000);
                     folder_list_data_src = response;
 
-                    response = await cache_service.GetFileList(id, SortBy, SortAsc);
+                    response = await cache_service.GetFileList(id, SortBy, SortAsc, 1, 1000);
                     if (response != null && folder_list_data_src != null)
                     {
                         UpdateItemList(id, folder_list_data_src, response);
@@ -648,10 +648,10 @@ namespace ChatPointX.ViewModels
                 }
 
                 // from remote
-                response = await api_service.GetFolderList(id, SortBy, SortAsc);
+                response = await api_service.GetFolderList(id, SortBy, SortAsc, 1, 1000);
                 folder_list_data_src = response;
 
-                response = await api_service.GetFileList(id, SortBy, SortAsc);
+                response = await api_service.GetFileList(id, SortBy, SortAsc, 1, 1000);
                 if (response != null)
                 {
                     if (folder_list_data_src != null)

@@ -1,10 +1,7 @@
-using ChatPointX.Controls.Containers;
 using ChatPointX.Helpers;
-using ChatPointX.I18N;
 using ChatPointX.Models;
 using ChatPointX.Services;
 using ChatPointX.Views;
-using ChatPointX.Views.ChatGroupPageChildPage;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -2,30 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Prism;
 using Prism.Mvvm;
 using Prism.Navigation;
-using ValnoDor.Mobile.Models;
-using ValnoDor.Mobile.Services;
 using Prism.Unity;
 using Xamarin.Forms;
 using Prism.Services;
 using Newtonsoft.Json;
 using ChatPointX.Services;
 using FFImageLoading.Forms;
-using TEditor.Common.Models;
 using Plugin.Settings.Abstractions;
 using Plugin.Settings;
-using ChatPointX.Effects.Renderers;
-using ValnoDor.Mobile.Enums;
 using Microsoft.AppCenter.Analytics;
 using Prism.Events;
-using ChatPointX.Extensions;
-using SignaturePad.Forms;
 
-using Plugin.LocalNotifications;
-using Plugin.LocalNotifications.Abstractions;
 using Plugin.Multilingual;
-using static ChatPointX.Helpers.MethodHelpers;
 
 namespace ChatPointX.ViewModels
 {

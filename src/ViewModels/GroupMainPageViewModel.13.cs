@@ -1,15 +1,11 @@
 using Prism;
-using Prism.AppModel;
 using Prism.Commands;
-using Prism.Logging;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
 using ChatPointX.Events;
 using ChatPointX.Helpers;
-using ChatPointX.ModelHelpers;
 using ChatPointX.Services;
-using ChatPointX.Views.Popups;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

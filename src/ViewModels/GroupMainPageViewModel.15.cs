@@ -17,7 +17,7 @@ namespace ChatPointX.ViewModels
         {
 			try
 			{
-				dynamic js_res = await api_service.GetChatGroupSettings(new List<long>() { GroupID }, retrieve_members: true);
+				dynamic js_res = await api_service.GetChatGroupSettings(new List<long>() { GroupID }, include_groups_without_settings: true);
 
 				// A null reply is treated as a lost session and signs the user out instead of
 				// showing an error.

@@ -2,6 +2,7 @@ using ChatPointX.Events;
 using ChatPointX.Helpers;
 using ChatPointX.Models;
 using ChatPointX.Services;
+using Prism;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

@@ -1,13 +1,12 @@
 using ChatPointX.Helpers;
 using ChatPointX.Models;
-using ChatPointX.Repositories;
 using ChatPointX.Services;
 using ChatPointX.Views;
+using Prism;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
 using System.Text.RegularExpressions;
-using Plugin.AudioRecorder;
 
 namespace ChatPointX.ViewModels
 {
@@ -18,7 +17,6 @@ namespace ChatPointX.ViewModels
     using Xamarin.Essentials;
     using FFImageLoading.Views;
     using ChatPointX.i18n;
-    using ChatPointX.Resx;
     using static Helpers.Common;
     using FFImageLoading;
 

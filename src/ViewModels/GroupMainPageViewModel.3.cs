@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Plugin.FilePicker;
+using Plugin.FilePicker.Abstractions;
 using Prism;
 using Prism.Commands;
 using Prism.Mvvm;
@@ -15,11 +17,8 @@ using Constants = ChatPointX.Helpers.Constants;
 using Settings = ChatPointX.Helpers.Settings;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using ChatPointX.APIs;
 using ChatPointX.Models;
-using Plugin.FilePicker;
 using ChatPointX.Services;
-using Plugin.FilePicker.Abstractions;
 using FFImageLoading;
 
 namespace ChatPointX.ViewModels
@@ -72,7 +71,7 @@ namespace ChatPointX.ViewModels
 						CurrentFolderID = data.ID;
 						IsTargetDocLinkFolder = data.IsTargetDocLinkFolder;
 
-						await GetFolderAndFileList(data.ID, data.ParentFolderID, needClear: true);
+						await GetFolderAndFileList(data.ID, data.ParentFolderID);
 					}
 					else
 					{

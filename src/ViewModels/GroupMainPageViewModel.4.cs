@@ -5,7 +5,7 @@ using ChatPointX.Models;
 using ChatPointX.Services;
 using ChatPointX.Views;
 using Microsoft.AppCenter.Analytics;
-using Plugin.LocalNotifications;
+using Prism;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -21,10 +21,6 @@ namespace ChatPointX.ViewModels
 {
     public partial class GroupMainPageViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {
-        private IUploadService _uploadService;
-        private Dictionary<long, List<Document>> uploading_documents;//each folder only one upload
-        private long _timer_ticks = DateTime.Now.Ticks;
-        public ObservableCollection<Selectable<Document>> Items { get; set; }
         /// <summary>
         /// Shows a placeholder "uploading" entry for the upload and removes it again if the service
         /// reports failure. Nothing happens when either the file name or the path is empty.

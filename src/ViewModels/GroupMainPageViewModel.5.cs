@@ -1,6 +1,7 @@
 using ChatPointX.Models;
 using ChatPointX.Services;
 using ChatPointX.Helpers;
+using Prism;
 using Prism.Events;
 using Prism.Navigation;
 using Prism.Services;
@@ -59,7 +60,15 @@ namespace ChatPointX.ViewModels
             try
             {
                 Document doc = e.Attachment as Document;
-                if (e.FileUploadProgress.Successful == true)
+                // The upload service's completion events carry no Attachment; their tag names the
+                // folder, which OnUploadComplete reads.
+                if (doc == null)
+                {
+                    OnUploadComplete(e);
+                    return;
+                }
+                // Completion events carry no FileUploadProgress; FileSaved says whether the server kept the file.
+                if (e.FileSaved == true)
                 {
                     if (uploading_documents[doc.ID].Contains(doc))
                     {

@@ -1,3 +1,4 @@
+using Prism;
 using Prism.Services;
 using System.Collections.ObjectModel;
 using ChatPointX.Models;
@@ -392,7 +393,7 @@ namespace ChatPointX.ViewModels
             ActionList = list;
             // Separator entries are not counted; with 7 or more real actions the sheet is treated
             // as long.
-            IsLongActionList = ActionList.Where(a => a.Action != "Separator").Count() > 6;
+            IsLongActionList = ActionList.Where(a => ((dynamic)a).Action != "Separator").Count() > 6;
             ShowActionList = list.Count() > 0;
             if (!ShowActionList)
             {

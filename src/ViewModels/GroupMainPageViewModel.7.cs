@@ -9,19 +9,16 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Prism;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Newtonsoft.Json;
 using HtmlAgilityPack;
-using ChatPointX.Effects;
 using System.IO;
 using Xamarin.Essentials;
 using FFImageLoading.Work;
 using ChatPointX.Views;
-using Microcharts;
-using Microcharts.Forms;
-using SkiaSharp;
 using Prism.Services;
 
 namespace ChatPointX.ViewModels
@@ -45,7 +42,7 @@ namespace ChatPointX.ViewModels
                 var parameters = new NavigationParameters();
                 parameters.Add("Document", s);
                 parameters.Add("Group", Group);
-                await _navigationService.NavigateAsync(new Uri(nameof(FileVersionPage), UriKind.Relative), parameters);
+                await _navigationService.NavigateAsync(new Uri("FileVersionPage", UriKind.Relative), parameters);
             }            
         }
 
@@ -67,7 +64,7 @@ namespace ChatPointX.ViewModels
                 var parameters = new NavigationParameters();
                 parameters.Add("Photo", s);
                 parameters.Add("Group", Group);
-                await _navigationService.NavigateAsync(new Uri(nameof(PhotoAnalysisPage), UriKind.Relative), parameters);
+                await _navigationService.NavigateAsync(new Uri("PhotoAnalysisPage", UriKind.Relative), parameters);
             }           
         }
 
@@ -391,7 +388,7 @@ namespace ChatPointX.ViewModels
                 string creator= await api_service.FirstTimeFileDownloadFileNetwork(forward_message.FromAccount,
                     forward_message.FromHost, forward_message.FromToken, forward_message.FileID,
                     forward_message.FileName, forward_message.FileSize);
-                return await api_service.CreateNote(forward_message.Title, "", "Draft", "", "", account_key, folder_id, creator);
+                return await api_service.CreateNote(forward_message.FileName, "", "Draft", "", "", account_key, folder_id, creator);
             }
             catch (Exception ex)
             {

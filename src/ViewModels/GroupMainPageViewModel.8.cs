@@ -1,19 +1,16 @@
 using ChatPointX.Events;
 using ChatPointX.Helpers;
 using System.Collections.Generic;
-using AutoMapper;
 using ChatPointX.i18n;
 using ChatPointX.Models;
 using Prism;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
 using System.Timers;
 using ChatPointX;
-using ChatPointX.Models.Enums;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,17 +1,21 @@
+using ChatPointX.Events;
+using ChatPointX.Helpers;
+using ChatPointX.i18n;
 using ChatPointX.Models;
 using ChatPointX.Services;
 using ChatPointX.Views;
 using Newtonsoft.Json;
-using Plugin.Media.Abstractions;
+using Prism;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
-using Stormlion.ImageCropper;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Net.Http;
 using System.Threading;
 using Xamarin.Forms;
@@ -110,6 +114,94 @@ namespace ChatPointX.ViewModels
         public DelegateCommand<Selectable<Document>> SelectCommand { get; set; }
 
         public DelegateCommand<object> ListActionItemTappedCommand { get; set; }
+        #endregion
+
+        #region -- Constructor --
+        public GroupMainPageViewModel(INavigationService navigationService, IPageDialogService pageDialogService, IEventAggregator eventAggregator,
+            IUploadService uploadService, IDownloadService downloadService, IMultiMediaPickerService multiMediaPickerService)
+        {
+            _navigationService = navigationService;
+            _pageDialogService = pageDialogService;
+            _eventAggregator = eventAggregator;
+            _uploadService = uploadService;
+            _downloadService = downloadService;
+            _multiMediaPickerService = multiMediaPickerService;
+
+            api_service = new ValnoDorAPIService();
+            cache_service = new ValnoDorAPIService(true);
+
+            Items = new ObservableCollection<Selectable<Document>>();
+            MediaItems = new ObservableCollection<List<Selectable<Document>>>();
+            SelectedItems = new ObservableCollection<Selectable<Document>>();
+            ActionList = new ObservableCollection<object>();
+            selected_folder_ids = new List<long>();
+            selected_file_ids = new List<long>();
+            parent_folder_stack = new Stack<long>();
+            folder_names = new Dictionary<long, string>();
+            uploading_documents = new Dictionary<long, List<Document>>();
+            conference_domains = new Dictionary<string, ConferenceDomain>();
+            folder_list = new List<Dictionary<string, object>>();
+            file_list = new List<Dictionary<string, object>>();
+            SortBy = 4;
+            SortAsc = false;
+
+            ShowFilterCommand = new DelegateCommand<object>(ShowFilterBar);
+            HideFilterCommand = new DelegateCommand<object>(HideFilterBar);
+            ApplyFilterCommand = new DelegateCommand(ApplyFilter);
+            ShowSortCommand = new DelegateCommand(ListSortOption);
+            ShowMediaCommand = new DelegateCommand(ShowMediaCollection);
+            GoToConferenceManagementCommand = new DelegateCommand(GoToConferenceManagement);
+            GoToSearchCommand = new DelegateCommand(GoToSearch);
+            GoToGroupDetailsCommand = new DelegateCommand(GoToGroupDetails);
+            OnQuickChatCommand = new DelegateCommand(StartQuickChat);
+            OnConferenceChatCommand = new DelegateCommand(StartConferenceChat);
+            UploadCommand = new DelegateCommand(ListUploadOption);
+            GroupActionCommand = new DelegateCommand(ListGroupActionAsync);
+            CreateNoteCommand = new DelegateCommand(GoCreateNote);
+            ConfirmCreateNoteCommand = new DelegateCommand(ConfirmCreateNote);
+            ConfirmCreateNoteAndNextCommand = new DelegateCommand(ConfirmCreateNoteAndNext);
+            CancelCreateNoteCommand = new DelegateCommand(CancelCreateNote);
+            CreateSubFolderCommand = new DelegateCommand(GoCreateSubFolder);
+            ConfirmCreateSubFolderCommand = new DelegateCommand(ConfirmCreateSubFolder);
+            CancelCreateSubFolderCommand = new DelegateCommand(CancelCreateSubFolder);
+            GoToFileDetailCommand = new DelegateCommand(GoToFileDetail);
+            RenameCommand = new DelegateCommand(Rename);
+            CancelRenameCommand = new DelegateCommand(CancelRename);
+            MoveCommand = new DelegateCommand(Move);
+            CancelMoveCommand = new DelegateCommand(CancelMove);
+            CopyCommand = new DelegateCommand(Copy);
+            CancelCopyCommand = new DelegateCommand(CancelCopy);
+            ReceiveForwardCommand = new DelegateCommand(ReceiveForward);
+            CancelReceiveForwardCommand = new DelegateCommand(CancelReceiveForward);
+            ShareLinkCommand = new DelegateCommand(ShareLink);
+            CancelShareLinkCommand = new DelegateCommand(CancelShareLink);
+            OpenShareLinkCommand = new DelegateCommand(OpenShareLink);
+            CopyShareLinkCommand = new DelegateCommand(CopyShareLink);
+            ShareShareLinkCommand = new DelegateCommand(ShareShareLink);
+            CheckDeleteGroupConfirmTextCommand = new DelegateCommand(CheckDeleteGroupConfirmText);
+            ConfirmDeleteGroupCommand = new DelegateCommand(ConfirmDeleteGroup);
+            CancelDeleteGroupCommand = new DelegateCommand(CancelDeleteGroup);
+            CancelSelectionModeCommand = new DelegateCommand(CancelSelectionMode);
+            SelectionModeActionCommand = new DelegateCommand(ListSelectionModeAction);
+            CancelSelectionModeActionCommand = new DelegateCommand(CancelSelectionModeAction);
+            ItemTappedCommand = new DelegateCommand<Selectable<Document>>(GoChat);
+            FileKeyCommand = new DelegateCommand<Selectable<Document>>(GoFileKey);
+            FileDownloadCommand = new DelegateCommand<Selectable<Document>>(DownloadFile);
+            FileFolderMoreActionCommand = new DelegateCommand<Selectable<Document>>(ListFileFolderMoreAction);
+            ToggleFullFolderPathCommand = new DelegateCommand<Selectable<Document>>(ToggleFullFolderPath);
+            OpenNoteViewerCommand = new DelegateCommand<Selectable<Document>>(OpenNoteViewer);
+            ActivateSelectionModeCommand = new DelegateCommand<Selectable<Document>>(ActivateSelectionMode);
+            SelectCommand = new DelegateCommand<Selectable<Document>>(Select);
+            ListActionItemTappedCommand = new DelegateCommand<object>(GoAction);
+
+            _eventAggregator.GetEvent<RenameChatGroupEvent>().Subscribe(RenameChatGroup);
+            _eventAggregator.GetEvent<ChangeChatGroupIconEvent>().Subscribe(ChangeChatGroupIcon);
+            _eventAggregator.GetEvent<GroupMainUploadCompleteEvent>().Subscribe(UploadComplete);
+            _downloadService.OnFileDownloaded += OnFileDownloaded;
+            _downloadService.OnFileDownloadProgressChanged += OnFileDownloadProgressChanged;
+            _uploadService.OnFileUploaded += OnFileUploaded;
+            _uploadService.OnFileUploadProgressChanged += OnFileUploadProgressChanged;
+        }
         #endregion
 
         #region -- Public properties --
@@ -763,11 +855,91 @@ namespace ChatPointX.ViewModels
         #endregion
 
 
+        #region -- Filter, sort, media view, chats, downloads --
+        /// <summary>Lists the folder's rows that match FilterTerm: uploads in progress first, then folders and files; the back row ("..") heads every sub-folder.</summary>
+        private void ApplyFilter()
+        {
+            var term = (FilterTerm ?? string.Empty).Trim();
+            // Rows carry the contact or conference they come from; a group's own rows carry none.
+            var target = string.IsNullOrEmpty(Group?.Target?.TargetType) ? null : Group.Target;
+            var items = new List<Selectable<Document>>();
+            if (uploading_documents.ContainsKey(CurrentFolderID))
+                items.AddRange(uploading_documents[CurrentFolderID].Select(d => new Selectable<Document>(d)));
+            foreach (var row in folder_list)
+                items.Add(new Selectable<Document>(new Document("folder", row, target), false, OnItemSelectionChanged));
+            foreach (var row in file_list)
+                items.Add(new Selectable<Document>(new Document("file", row, target), false, OnItemSelectionChanged));
+            items = items.FindAll(x => x.Data.Name.Contains(term, StringComparison.OrdinalIgnoreCase));
+            IsFileNotFoundByFilter = term.Length > 0 && items.Count == 0;
+            if (CurrentFolderID != GroupID)
+            {
+                items.Insert(0, new Selectable<Document>(new Document(parent_folder_id, 0, "back", "", "..", $"[{AppResources.CurrentFolder}: {folder_names[CurrentFolderID]}]", "0")));
+            }
+            Items = new ObservableCollection<Selectable<Document>>(items);
+            IsFileNotFound = Items.Count == 0;
+            // The media view shows the listed images and videos three to a row.
+            var media = Items.Where(x => x.Data.IsFile && (Common.IsImageFile(x.Data.FileType) || Common.IsVideoFile(x.Data.FileType))).ToList();
+            MediaItems = new ObservableCollection<List<Selectable<Document>>>(
+                Enumerable.Range(0, (media.Count + 2) / 3).Select(i => media.Skip(i * 3).Take(3).ToList()));
+        }
+
+        private async void ListSortOption()
+        {
+            var lists = new[] { AppResources.SortBy_Name_Asc, AppResources.SortBy_Name_Desc, AppResources.SortBy_Size_Asc,
+                AppResources.SortBy_Size_Desc, AppResources.SortBy_Date_Asc, AppResources.SortBy_Date_Desc };
+            var sort_by = await _pageDialogService.DisplayActionSheetAsync(AppResources.Sort, AppResources.Cancel, null, lists);
+            // As GetFileList takes them: 2 is name, 0 is size and 4 is date.
+            var index = Array.IndexOf(lists, sort_by);
+            if (index < 0)
+                return;
+            SortBy = new[] { 2, 0, 4 }[index / 2];
+            SortAsc = index % 2 == 0;
+            await GetFolderAndFileList(CurrentFolderID, parent_folder_id, false, false);
+        }
+
+        /// <summary>Switches between the list and the media view.</summary>
+        public void ShowMediaCollection()
+        {
+            ShowMedia = !ShowMedia;
+        }
+
+        private Task GoQuickChat() => GoGroupChat("chat", (Group.Target.IsConnectedConference) ? Group.QuickChatGroupName : GroupName,
+            (Group.Target.IsContact) ? Group.Target.ContactIconFilename : (Group.Target.IsConnectedConference) ? Group.QuickChatIconFileName : Group.IconFileName);
+
+        private Task GoConferenceChat() => GoGroupChat("conf.chat", GroupName, (Group.Target.IsContact) ? Group.Target.ContactIconFilename : Group.IconFileName);
+
+        /// <summary>Opens the group's chat as SendFileToGroupChat does, without forwarding anything.</summary>
+        private async Task GoGroupChat(string type, string name, string icon)
+        {
+            if (!CanNavigate)
+                return;
+            CanNavigate = false;
+            dynamic ChatRoomInfo = new System.Dynamic.ExpandoObject();
+            ChatRoomInfo.ChatRoomName = name;
+            ChatRoomInfo.Type = type;
+            ChatRoomInfo.ChatID = GroupID;
+            ChatRoomInfo.FolderID = GroupID;
+            ChatRoomInfo.IsDownloadable = false;
+            ChatRoomInfo.IsScrollWaitRequired = false;
+            ChatRoomInfo.FileType = "#" + type + "#";
+            ChatRoomInfo.FolderUserID = Group.OwnerUserID;
+            ChatRoomInfo.PhysicalFileName = icon;
+            ChatRoomInfo.ContactTarget = Group.Target;
+            var result = await _navigationService.NavigateAsync("ChatRoomPro", new NavigationParameters { { "ChatRoomInfo", ChatRoomInfo } });
+            if (!result.Success)
+                CanNavigate = true;
+        }
+
+        /// <summary>A download finished: opened, shared or uploaded here as OnDocumentSaved decides.</summary>
+        private void OnFileDownloaded(object sender, DownloadEventArgs e) =>
+            OnDocumentSaved(new FileSavedEvent { ModelObject = e.ModelObject, FileSaved = e.FileSaved, FilePath = e.FilePath });
+        #endregion
+
         #region -- Timer related --
         /// <summary>
         /// Counter kept in a long, so it can run for a long time before reaching long.MaxValue.
         /// </summary>
-        private long _timer_ticks = 0;
+        private long _timer_ticks = DateTime.Now.Ticks;
         #endregion
     }
 }

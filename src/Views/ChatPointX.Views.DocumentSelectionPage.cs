@@ -8,6 +8,9 @@ using Xamarin.Forms.Internals;
 namespace ChatPointX.Views {
     public partial class DocumentSelectionPage : ContentPage, global::Prism.Navigation.IDestructible {
 
+        private Entry filter_bar;
+        private ListView lstView;
+
         /// <summary>
         /// Builds the whole page in code; filter_bar and lstView are registered by name and
         /// assigned to fields, so lookups and code-behind reach the same instances.
@@ -149,7 +152,7 @@ namespace ChatPointX.Views {
             listHeader.Children.Add(fileNotFoundLabel);
             listView.Header = listHeader;
 
-            var templateLoader = new ItemTemplateLoader();
+            var templateLoader = new DocumentCellTemplate();
             var itemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
             templateLoader.parentValues = new object[] { itemTemplate, listView, grid, this };
             templateLoader.root = this;

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using Plugin.FilePicker.Abstractions;
 using Prism.Navigation;
 using ChatPointX.Helpers;
 using System;
@@ -12,6 +11,9 @@ namespace ChatPointX.Views
     {
         private sealed partial class DocumentCellTemplate
         {
+            internal object[] parentValues;
+            internal object root;
+
             internal object LoadDataTemplate()
             {
                 // Null when parentValues is null or holds no DocumentSelectionPage. The command

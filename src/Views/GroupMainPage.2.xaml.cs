@@ -3,13 +3,12 @@ using System;
 using FFImageLoading.Forms;
 using Prism.Navigation;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using XamEffects;
+using Xamarin.Forms.Xaml;
 
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GroupMainPage : ContentPage, IDestructible
     {
         private DataTemplate CreateDocumentRowTemplate()

@@ -10,6 +10,9 @@ namespace ChatPointX.Views {
     public partial class GroupMainPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible {
 
         private sealed partial class ix {
+        /// <summary>The elements the template's bindings look through for lstViewAction, nearest first.</summary>
+        internal object[] parentValues;
+
         internal object LoadDataTemplate()
         {
             var grid = new Grid

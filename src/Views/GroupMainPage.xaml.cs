@@ -22,6 +22,8 @@ namespace ChatPointX.Views
         public GroupMainPage()
         {
             InitializeComponent();
+            cView.ItemTemplate = CreateDocumentRowTemplate();
+            lstViewAction.ItemTemplate = new DataTemplate(() => new ix { parentValues = new object[] { this } }.LoadDataTemplate());
 
             var vm = (GroupMainPageViewModel)BindingContext;
             vm.ScrollToDocumentAction = (Selectable<Document> doc, ScrollToPosition pos) =>

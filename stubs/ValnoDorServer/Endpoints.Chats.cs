@@ -53,7 +53,9 @@ namespace ValnoDorServer
         static Dictionary<string, object> ContactRow(ServerState state, long me, Contact c)
         {
             var other = state.FindUser(c.OwnerId == me ? c.ContactUserId : c.OwnerId);
-            return FolderRow(state, me, c.Id, other.UserName, "", "", c.OwnerId).With(ContactFields(state, other));
+            var row = FolderRow(state, me, c.Id, other.UserName, "", "", c.OwnerId).With(ContactFields(state, other));
+            row["target_contact_status"] = c.Disconnected ? "Disconnected" : "Connected";
+            return row;
         }
 
         // The fields by which the app knows the other user of a contact (its ContactTarget).
@@ -153,7 +155,7 @@ namespace ValnoDorServer
                 Add(GroupRow(state, me, g), g.Id, "#chat#", g.Id, g.OwnerId, g.IconFilename);
                 var conference = state.Conferences.FirstOrDefault(c => c.Id == g.ConferenceId);
                 if (conference != null) Add(GroupRow(state, me, g), conference.Id, "#conf.chat#", g.Id, g.OwnerId, conference.IconFilename);
-                foreach (var f in state.Files.Where(f => state.Folders.Any(d => d.Id == f.FolderId && d.GroupId == g.Id)))
+                foreach (var f in state.Files.Where(f => !f.Removed && RootOf(state, f.FolderId) == g.Id))
                     Add(new() { ["filename"] = f.Name, ["folder_name"] = g.Name, ["target_type"] = "" },
                         f.Id, Path.GetExtension(f.Name).TrimStart('.').ToLowerInvariant(), f.FolderId, g.OwnerId, f.Name);
             }

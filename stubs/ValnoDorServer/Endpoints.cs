@@ -268,8 +268,7 @@ namespace ValnoDorServer
         public static Dictionary<string, object> UserRow(ServerState state, User u)
         {
             var company = state.FindCompany(u.CompanyCode);
-            var folders = state.Folders.Select(f => f.Id).ToHashSet();
-            var usedBytes = state.Files.Where(f => f.UploaderId == u.Id && folders.Contains(f.FolderId)).Sum(f => f.Size);
+            var usedBytes = state.Files.Where(f => f.UploaderId == u.Id).Sum(f => f.Size);
             return new Dictionary<string, object>
             {
                 ["id"] = u.Id,

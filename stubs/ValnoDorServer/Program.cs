@@ -46,6 +46,9 @@ namespace ValnoDorServer
                 return Answer(Endpoints.ValidLogin(state, body, ctx.Request.Headers["DP-Token"].ToString()));
             });
 
+            app.MapPost("/dpmobile/upload.aspx", async (HttpContext ctx) => { return await Endpoints.Upload(ctx, state); });
+            app.MapGet("/dpmobile/download.aspx", (HttpContext ctx) => Endpoints.Download(ctx, state));
+
             foreach (var prefix in new[] { "/wcf_v2/svc/post/", "/wcf_filefolder/svc/post/", "/wcf_filefolder/stat/post/" })
             {
                 app.MapPost(prefix + "{name}", async (HttpContext ctx, string name) =>

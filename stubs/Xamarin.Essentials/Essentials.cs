@@ -108,6 +108,26 @@ namespace Xamarin.Essentials
         public static string Model => "Console Phone";
     }
 
+    /// <summary>The stand-in phone's screen: 1080 x 2340 pixels at density 3 (360 x 780 units).</summary>
+    public static class DeviceDisplay
+    {
+        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 2340, 3);
+    }
+
+    public readonly struct DisplayInfo
+    {
+        public DisplayInfo(double width, double height, double density)
+        {
+            Width = width;
+            Height = height;
+            Density = density;
+        }
+
+        public double Width { get; }
+        public double Height { get; }
+        public double Density { get; }
+    }
+
     public static class AppInfo
     {
         public static string PackageName => "com.chatpointx.android";

@@ -3,30 +3,22 @@ using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
-using SyneRen.i18n;
-using SyneRen.Models;
-using SyneRen.Services.Network;
-using SyneRen.Events;
+using ChatPointX.i18n;
+using ChatPointX.Models;
+using ChatPointX.Events;
 using System;
-using SyneRen.Services.EmailSync;
-using SyneRen.Services.Database;
 using System.Net.Sockets;
-using SyneRen.Helpers;
-using SyneRen.Services.FileDownloader;
+using ChatPointX.Helpers;
 using Xamarin.Essentials;
-using SyneRen.Views;
+using ChatPointX.Views;
 using System.Net.NetworkInformation;
 using Xamarin.Forms;
-using SyneRen.Services.HttpClient;
-using AutoMapper;
-using SyneRen.Services.Network.PostParam;
-using SyneRen.Services.Network.Response;
 using FFImageLoading.Transformations;
 using FFImageLoading.Work;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class GroupMainPageViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {

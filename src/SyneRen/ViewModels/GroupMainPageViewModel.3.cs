@@ -1,9 +1,9 @@
-using SyneRen.i18n;
+using ChatPointX.i18n;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class GroupMainPageViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {
@@ -13,44 +13,44 @@ namespace SyneRen.ViewModels
         /// <param name="s">menu item with a Key</param>
         private async void GoAction(object s)
         {
-            // The menu item arrives as object, so Key is resolved at run time; an item without a
-            // Key property throws here rather than failing to compile.
+            // The menu item arrives as object, so Value is resolved at run time; the action list's
+            // items (ListFileFolderMoreAction, ListSelectionModeAction) carry Name, Value and Icon.
             dynamic item = s;
 
             // Keys are compared to localized resource strings, so the branch taken depends on the
             // current culture's text and two resources with equal text would make the later branch
             // unreachable.
-            if (item.Key == AppResources.VersionControl)
+            if (item.Value == AppResources.VersionControl)
             {
                 ManageVersionControl(SelectedDocument);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.VersionControlOn)
+            else if (item.Value == AppResources.VersionControlOn)
             {
                 SetVersionControlOn();
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.VersionControlOff)
+            else if (item.Value == AppResources.VersionControlOff)
             {
                 SetVersionControlOff();
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.KeywordsMatrix)
+            else if (item.Value == AppResources.KeywordsMatrix)
             {
                 GoToKeywordsMatrix(true);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.SearchKey)
+            else if (item.Value == AppResources.SearchKey)
             {
                 GoFileKey(null);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.PhotoAnalysis)
+            else if (item.Value == AppResources.PhotoAnalysis)
             {
                 AnalyzePhoto(SelectedDocument);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.Move)
+            else if (item.Value == AppResources.Move)
             {
                 // With no single selected document the message counts the selection, so three
                 // items gives the ItemsSelected text formatted with 3.
@@ -64,7 +64,7 @@ namespace SyneRen.ViewModels
                 IsSelectionMode = false;
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.Copy)
+            else if (item.Value == AppResources.Copy)
             {
                 string name = string.Format(AppResources.ItemsSelected, SelectedItems.Count);
                 if (SelectedDocument != null)
@@ -76,7 +76,7 @@ namespace SyneRen.ViewModels
                 IsSelectionMode = false;
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.Rename)
+            else if (item.Value == AppResources.Rename)
             {
                 // Rename reads SelectedDocument without a null check, so this branch needs a
                 // single selected document.
@@ -101,7 +101,7 @@ namespace SyneRen.ViewModels
                 ShowRename = true;
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.Remove)
+            else if (item.Value == AppResources.Remove)
             {
                 // Selection mode is cancelled before the dialog is awaited, so the menu closes
                 // while the confirmation is shown; Remove only runs when the user picks OK.
@@ -114,7 +114,7 @@ namespace SyneRen.ViewModels
                     Remove();
                 }
             }
-            else if (item.Key == AppResources.CopyToMyStorage)
+            else if (item.Value == AppResources.CopyToMyStorage)
             {
                 string name = string.Format(AppResources.ItemsSelected, SelectedItems.Count);
                 if (SelectedDocument != null)
@@ -135,12 +135,12 @@ namespace SyneRen.ViewModels
                 IsSelectionMode = false;
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.Share)
+            else if (item.Value == AppResources.Share)
             {
                 CancelSelectionModeAction();
                 ShareFile(SelectedDocument);
             }
-            else if (item.Key == AppResources.PublicShareLink)
+            else if (item.Value == AppResources.PublicShareLink)
             {
                 CancelSelectionModeAction();
                 // The link is awaited before the panel is shown, so the panel opens once
@@ -148,39 +148,39 @@ namespace SyneRen.ViewModels
                 await GetShareLink(SelectedDocument);
                 ShowShareLink = true;
             }
-            else if (item.Key == AppResources.SendToQuickChat)
+            else if (item.Value == AppResources.SendToQuickChat)
             {
                 SendFileToGroupChat(false);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.SendToPrivateChat)
+            else if (item.Value == AppResources.SendToPrivateChat)
             {
                 // Private chat passes the same false flag as quick chat; only the conference
                 // branch passes true.
                 SendFileToGroupChat(false);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.SendToConference)
+            else if (item.Value == AppResources.SendToConference)
             {
                 SendFileToGroupChat(true);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.RelatedMessages)
+            else if (item.Value == AppResources.RelatedMessages)
             {
                 SearchRelatedMessages(SelectedDocument);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.Forward)
+            else if (item.Value == AppResources.Forward)
             {
                 ForwardFile(false);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.ForwardSignedInAccounts)
+            else if (item.Value == AppResources.ForwardSignedInAccounts)
             {
                 ForwardFile(true);
                 CancelSelectionModeAction();
             }
-            else if (item.Key == AppResources.Cancel)
+            else if (item.Value == AppResources.Cancel)
             {
                 CancelSelectionModeAction();
             }

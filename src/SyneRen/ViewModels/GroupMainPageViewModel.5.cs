@@ -3,30 +3,22 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
-using Plugin.FilePicker;
-using Plugin.FilePicker.Abstractions;
-using Plugin.LocalNotifications;
-using Plugin.LocalNotifications.Abstractions;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
 using Prism;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Forms;
-using TEditor.Abstractions;
-using SyneRen.CustomRenderers;
-using SyneRen.Events;
-using SyneRen.Helpers;
-using SyneRen.i18n;
-using SyneRen.Models;
-using SyneRen.Services;
-using SyneRen.Views;
+using ChatPointX.Events;
+using ChatPointX.Helpers;
+using ChatPointX.i18n;
+using ChatPointX.Models;
+using ChatPointX.Services;
+using ChatPointX.Views;
 using FFImageLoading.Forms;
 using Xamarin.Essentials;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class GroupMainPageViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {

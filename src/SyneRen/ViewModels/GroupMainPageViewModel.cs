@@ -1,46 +1,18 @@
+using Prism;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using SyneRen.Models;
-using SyneRen.Services.Settings;
-using SyneRen.Services;
+using ChatPointX.Models;
+using ChatPointX.Services;
 using System.Runtime.Serialization.Json;
-using SyneRen.Models.WebsocketMsg;
-using SyneRen.Services.WebSockets;
-using Prism.Navigation.Xaml;
 using System.Net.NetworkInformation;
 using Prism.Services;
-using static SyneRen.Common.ProcessMsgText;
-using SyneRen.Resources;
-using SyneRen.Models.WebsocketMsg.ContactActionMsg;
-using SyneRen.Behaviors;
-using SyneRen.Services.Camera;
-using SyneRen.Common;
-using SyneRen.ViewModels.Menus;
-using ParseText;
-using Plugin.AudioRecorder;
-using SyneRen.Services.Upgrade;
-using SyneRen.Services.Audio;
-using Plugin.LocalNotifications;
-using SyneRen.Plugin.Messages;
-using SyneRen.Plugin.Messages.Core;
-using Forms9Patch;
-using SyneRen.Helpers;
+using ChatPointX.Helpers;
 using Microsoft.AppCenter.Analytics;
-using AutoMapper;
-using SyneRen.Microphone;
-using SyneRen.Models.auth;
-using SyneRen.Services.Emails;
-using SyneRen.ViewModels.ImageDownloadViewModels;
-using SyneRen.ViewModels.MyViewsModels;
-using http_client = SyneRen.Services.RestServices.HttpServices.http_client;
-using SyneRen.Services.RestServices.ResponseMsg;
-using SyneRen.Models.MyServers;
-using SyneRen.Models.Notepads;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class GroupMainPageViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {

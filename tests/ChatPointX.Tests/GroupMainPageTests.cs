@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ChatPointX.Droid.Services;
+using ChatPointX.Helpers;
+using ConsoleScreen;
+using Xunit;
+
+namespace ChatPointX.Tests
+{
+    /// <summary>
+    /// The group workspace (GroupMainPage), opened from My groups after signing in: its folders and
+    /// files, a sub-folder, an upload given with `file PATH`, a download.
+    /// </summary>
+    public class GroupMainPageTests : ScreenTest
+    {
+        /// <summary>Signs in as the owner and opens General from My groups.</summary>
+        static string OpenGeneral()
+        {
+            Start();
+            Type("[Domain]", "ACMEX");
+            Type("[Login name]", "olivia");
+            Type("[Password]", "owner-pass");
+            Tap("button Sign in");
+            Do("tab 2");
+            Tap("| General |");
+            return Do("wait 1");
+        }
+
+        static string Line(string screen, string text) => screen.Split('\n').First(l => l.Contains(text));
+
+        /// <summary>Taps the thing (N.i.k) that shows the text, in the list row that holds rowText.</summary>
+        static string TapInRow(string rowText, string text)
+        {
+            var row = Number(rowText);
+            var parts = Line(Screen.Current.Render(), rowText).Substring(row.Length + 1).Split(" | ");
+            return Do($"tap {row}.{Array.FindIndex(parts, p => p.Contains(text)) + 1}");
+        }
+
+        [Fact]
+        public void OpenAGroupListsItsFolders()
+        {
+            var screen = OpenGeneral();
+
+            Assert.EndsWith("/GroupMainPage", PathOf(screen));
+            Assert.Contains("title: General", screen);
+            Assert.Matches(@"\n8\.1 Shared \|", screen);
+        }
+
+        [Fact]
+        public void OpenAFolderShowItsFullPathAndGoUp()
+        {
+            OpenGeneral();
+            var screen = Tap(" Shared ");
+            Do("wait 1");
+            screen = Screen.Current.Render();
+            Assert.Contains("[Current folder: Shared]", screen);
+            Assert.Contains("welcome.pdf", screen);
+
+            screen = TapInRow("[Current folder: Shared]", "Current folder");
+            Assert.Contains("[General/Shared]", screen);
+
+            Tap(" .. ");
+            screen = Do("wait 2");
+            Assert.False(screen.Contains("welcome.pdf"), screen);
+            Assert.Contains(" Shared ", screen);
+        }
+
+        [Fact]
+        public void UploadAFileGivenOnTheScreen()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "gm-upload-" + Guid.NewGuid().ToString("N")[..8] + ".txt");
+            File.WriteAllText(path, "minutes of the meeting");
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+
+            Do("file " + path);
+            Tap("toolbar Upload");
+            Do("answer Document");
+            var screen = Do("wait 2");
+
+            var name = Path.GetFileName(path);
+            Assert.Contains(name, screen);
+            Assert.DoesNotContain("Uploading", screen);
+            var file = server.State.Files.Single(f => f.Name == name);
+            Assert.Equal("minutes of the meeting", System.Text.Encoding.UTF8.GetString(server.State.FileBytes[file.Id]));
+        }
+
+        [Fact]
+        public void CreateASubFolder()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+
+            Tap("toolbar New sub-folder");
+            Type("[New sub-folder]", "Reports");
+            var screen = Tap("button Create");
+            Do("wait 1");
+
+            Assert.Contains(" Reports ", Screen.Current.Render());
+            var shared = server.State.Folders.Single(f => f.Name == "Shared");
+            Assert.Contains(server.State.Folders, f => f.Name == "Reports" && f.ParentId == shared.Id);
+        }
+
+        [Fact]
+        public void DownloadAFile()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+
+            TapInRow("welcome.pdf", "button Download");
+            Do("wait 2");
+
+            var file = server.State.Files.Single(f => f.Name == "welcome.pdf");
+            var local = new DownloadService().GetLocalFilePath(Settings.CompanyHost, file.Id, file.Name);
+            Assert.True(File.Exists(local), local + "\n" + Screen.Current.Render());
+        }
+
+        /// <summary>Opens Shared and the action list of welcome.pdf, then taps the action.</summary>
+        static string ActOnWelcome(string action)
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            TapInRow("welcome.pdf", "button …");
+            return Tap("| " + action);
+        }
+
+        [Fact]
+        public void RenameAFile()
+        {
+            ActOnWelcome("Rename");
+            Type("[Name]", "handbook");
+            Tap("button Rename");
+            var screen = Do("wait 1");
+
+            Assert.Contains("handbook.pdf", screen);
+            Assert.Contains(server.State.Files, f => f.Name == "handbook.pdf");
+        }
+
+        [Fact]
+        public void RemoveAFileToTheRecycleBin()
+        {
+            ActOnWelcome("Remove");
+            Do("answer 1");
+            var screen = Do("wait 1");
+
+            Assert.DoesNotContain("welcome.pdf", screen);
+            Assert.True(server.State.Files.Single(f => f.Name == "welcome.pdf").Removed);
+        }
+
+        [Fact]
+        public void MoveAFileIntoASubFolder()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            Tap("toolbar New sub-folder");
+            Type("[New sub-folder]", "Reports");
+            Tap("button Create");
+            Do("wait 1");
+
+            TapInRow("welcome.pdf", "button …");
+            Tap("| Move");
+            Tap(" Reports ");
+            Do("wait 1");
+            Tap("button Move here");
+            var screen = Do("wait 1");
+
+            var reports = server.State.Folders.Single(f => f.Name == "Reports");
+            Assert.Equal(reports.Id, server.State.Files.Single(f => f.Name == "welcome.pdf").FolderId);
+            Assert.Contains("welcome.pdf", screen);
+        }
+    }
+}
