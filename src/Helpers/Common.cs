@@ -75,6 +75,37 @@ namespace ChatPointX.Helpers
             }
         }
 
+        /// <summary>
+        /// Makes a saved account the signed-in one: its values in Settings.AccountDirectory go back
+        /// into the settings that every call reads, and it becomes the most recently used.
+        /// </summary>
+        public static void SwitchToAccount(string account_key)
+        {
+            var directory = Settings.AccountDirectory;
+            var entry = directory[account_key];
+            Settings.CompanyHost = Convert.ToString(entry["CompanyHost"]);
+            Settings.UserID = Convert.ToString(entry["UserID"]);
+            Settings.LoginName = Convert.ToString(entry["LoginName"]);
+            Settings.Password = Convert.ToString(entry["Password"]);
+            Settings.CompanyCode = Convert.ToString(entry["CompanyCode"]);
+            Settings.UserName = Convert.ToString(entry["UserName"]);
+            Settings.CompanyName = Convert.ToString(entry["CompanyName"]);
+            Settings.PlanCode = Convert.ToString(entry["PlanCode"]);
+            Settings.IconFileName = Convert.ToString(entry["IconFileName"]);
+            Settings.IsOwner = Convert.ToBoolean(entry["IsOwner"]);
+            Settings.IsAdmin = Convert.ToBoolean(entry["IsAdmin"]);
+            Settings.IsExternal = Convert.ToBoolean(entry["IsExternal"]);
+            Settings.AllowCreateCpGroup = Convert.ToBoolean(entry["AllowCreateCpGroup"]);
+            Settings.AllowInviteCpContact = Convert.ToBoolean(entry["AllowInviteCpContact"]);
+            Settings.AllowAdminCpUser = Convert.ToBoolean(entry["AllowAdminCpUser"]);
+            Settings.AllowAdminCpSearchKey = Convert.ToBoolean(entry["AllowAdminCpSearchKey"]);
+            Settings.AllowAdminCpDevice = Convert.ToBoolean(entry["AllowAdminCpDevice"]);
+            Settings.UploadFilesizeLimit = Convert.ToInt32(entry["UploadFilesizeLimit"]);
+            Settings.Token = Convert.ToString(entry["Token"]);
+            entry["LastAccessTime"] = DateTime.Now.Ticks;
+            Settings.AccountDirectory = directory;
+        }
+
         public static string GetWebSiteRegistrationURL() => "https://www.chatpointx.example/register";
 
         public static DateTime ConvertToLocalDateTime(DateTime date) =>

@@ -126,30 +126,7 @@ namespace ChatPointX.ViewModels
                     return;
                 }
 
-                // The chosen account becomes the signed-in one: its saved values go back into the
-                // settings that every call reads.
-                var entry = directory[account.Key];
-                Settings.CompanyHost = Convert.ToString(entry["CompanyHost"]);
-                Settings.UserID = Convert.ToString(entry["UserID"]);
-                Settings.LoginName = Convert.ToString(entry["LoginName"]);
-                Settings.Password = Convert.ToString(entry["Password"]);
-                Settings.CompanyCode = Convert.ToString(entry["CompanyCode"]);
-                Settings.UserName = Convert.ToString(entry["UserName"]);
-                Settings.CompanyName = Convert.ToString(entry["CompanyName"]);
-                Settings.PlanCode = Convert.ToString(entry["PlanCode"]);
-                Settings.IconFileName = Convert.ToString(entry["IconFileName"]);
-                Settings.IsOwner = Convert.ToBoolean(entry["IsOwner"]);
-                Settings.IsAdmin = Convert.ToBoolean(entry["IsAdmin"]);
-                Settings.IsExternal = Convert.ToBoolean(entry["IsExternal"]);
-                Settings.AllowCreateCpGroup = Convert.ToBoolean(entry["AllowCreateCpGroup"]);
-                Settings.AllowInviteCpContact = Convert.ToBoolean(entry["AllowInviteCpContact"]);
-                Settings.AllowAdminCpUser = Convert.ToBoolean(entry["AllowAdminCpUser"]);
-                Settings.AllowAdminCpSearchKey = Convert.ToBoolean(entry["AllowAdminCpSearchKey"]);
-                Settings.AllowAdminCpDevice = Convert.ToBoolean(entry["AllowAdminCpDevice"]);
-                Settings.UploadFilesizeLimit = Convert.ToInt32(entry["UploadFilesizeLimit"]);
-                Settings.Token = Convert.ToString(entry["Token"]);
-                entry["LastAccessTime"] = DateTime.Now.Ticks;
-                Settings.AccountDirectory = directory;
+                Common.SwitchToAccount(account.Key);
 
                 ((App)Application.Current).NavigateToFirstPage();
             }
