@@ -7,10 +7,13 @@ namespace ValnoDorServer
 {
     public static partial class Endpoints
     {
-        // The workspace endpoints join the session table (a static constructor runs after every field initializer).
+        // Each screen's endpoint table (a static field named *Handlers in any part of this class) joins the
+        // session table; a static constructor runs after every field initializer.
         static Endpoints()
         {
-            foreach (var (name, handler) in FileHandlers) Handlers[name] = handler;
+            foreach (var field in typeof(Endpoints).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+                if (field.FieldType == typeof(Dictionary<string, Handler>) && field.Name.EndsWith("Handlers"))
+                    foreach (var (name, handler) in (Dictionary<string, Handler>)field.GetValue(null)) Handlers[name] = handler;
         }
 
         static readonly Dictionary<string, Handler> FileHandlers = new()

@@ -173,7 +173,7 @@ namespace ValnoDorServer
         public string Passcode { get; set; }
     }
 
-    public class ServerState
+    public partial class ServerState
     {
         public string Description { get; set; }
         public List<Company> Companies { get; set; } = new();
