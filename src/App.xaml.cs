@@ -376,7 +376,7 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<PhotoAnalysisPage, PhotoAnalysisPageViewModel>();
 
             containerRegistry.RegisterForNavigation<NotePage, NotePageViewModel>();
-            // containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();
+            containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixHistoryPage, KeywordsMatrixHistoryPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixMathExpressionPage, KeywordsMatrixMathExpressionPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixRelationPage, KeywordsMatrixRelationPageViewModel>();

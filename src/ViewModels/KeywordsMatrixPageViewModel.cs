@@ -1088,7 +1088,7 @@ namespace ChatPointX.ViewModels
                                         old_value = old_relation_value;
                                         new_value = new_relation_value;
                                     }
-                                    KeywordsMatrixHistory.KeywordsMatrixHistoryLog hl = new KeywordsMatrixHistory.KeywordsMatrixHistoryLog(j.Value.Row, j.Value.SearchKey, old_value, new_value, original_old_value);
+                                    KeywordsMatrixHistory.KeywordsMatrixHistoryLog hl = new KeywordsMatrixHistory.KeywordsMatrixHistoryLog(j.Value.row, j.Value.sk, old_value, new_value, original_old_value);
                                     KeywordsMatrixHistory.PushSearcKeyUpdateLog(hl);
                                 }
                             }
