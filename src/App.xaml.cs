@@ -377,7 +377,7 @@ namespace ChatPointX
 
             containerRegistry.RegisterForNavigation<NotePage, NotePageViewModel>();
             containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();
-            // containerRegistry.RegisterForNavigation<KeywordsMatrixHistoryPage, KeywordsMatrixHistoryPageViewModel>();
+            containerRegistry.RegisterForNavigation<KeywordsMatrixHistoryPage, KeywordsMatrixHistoryPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixMathExpressionPage, KeywordsMatrixMathExpressionPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixRelationPage, KeywordsMatrixRelationPageViewModel>();
 

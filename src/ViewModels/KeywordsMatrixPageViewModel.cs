@@ -965,7 +965,9 @@ namespace ChatPointX.ViewModels
                     if (file_ids.Count > 0) { matrix_criteria.file_ids = file_ids; }
                     if (SelectedSearchKeyGroup != null) { matrix_criteria.search_key_group_ids = new List<long>() { Convert.ToInt64(SelectedSearchKeyGroup.Key) }; }
 
-                    keywords_matrix_data_src = await api_service.GetSearchKeywordsMatrix(matrix_criteria);
+                    // Read from the server, not the cache: the values may have changed since (an
+                    // undo on the history page does not renew the cached matrix).
+                    keywords_matrix_data_src = await api_service.GetSearchKeywordsMatrix(matrix_criteria, cache_renew: true);
 
                     if (keywords_matrix_data_src != null)
                     {

@@ -3,23 +3,16 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Prism.Navigation;
 
-using ChatPointX.Constants;
 using ChatPointX.Helpers;
 using ChatPointX.Models;
-using AutoMapper;
-using ChatPointX.UILibrary;
-using NeoSmart.Unicode;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.Multilingual;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
-using Plugin.LocalNotifications;
 using ChatPointX.Services;
-using Forms9Patch;
 using FFImageLoading.Forms;
 using ChatPointX.i18n;
-using System.Security.Policy;
 
 namespace ChatPointX.Views
 {

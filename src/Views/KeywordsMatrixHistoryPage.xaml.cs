@@ -10,6 +10,10 @@ namespace ChatPointX.Views
 {
     public partial class KeywordsMatrixHistoryPage : ContentPage, IDestructible
     {
+        private KeywordsMatrixHistoryPage keywords_matrix__history_page;
+        private Entry filter_bar;
+        private ListView lstView;
+
         /// <summary>
         /// Resolves a resource key through TranslateExtension with a null service provider, so the
         /// extension must not depend on one.
@@ -242,7 +246,7 @@ namespace ChatPointX.Views
 
             lstView.Header = header;
 
-            lstView.ItemTemplate = new DataTemplate(LoadHistoryItemTemplate);
+            lstView.ItemTemplate = new DataTemplate(new HistoryItemTemplate().LoadDataTemplate);
 
             var itemTappedBehavior = new EventToCommandBehavior
             {

@@ -43,7 +43,20 @@ namespace ChatPointX.Tests
         public void Explore()
         {
             Log(OpenMatrix());
+            Do("type 15.3.3 450");
+            Do("done 15.3.3");
+            Do("wait 6");
+            Do("type 15.3.3 500");
+            Do("done 15.3.3");
+            Log(Do("wait 6"));
+            Log(Do("tap 2"));
             Log(Do("wait 1"));
+            Log(Do("tap 7.1"));
+            Log(Tap("button Undo"));
+            Log(Do("answer 1"));
+            Log(Do("wait 1"));
+            Log(Tap("button Cancel"));
+            Log(Do("wait 2"));
         }
     }
 }
