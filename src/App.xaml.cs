@@ -379,7 +379,7 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();
             containerRegistry.RegisterForNavigation<KeywordsMatrixHistoryPage, KeywordsMatrixHistoryPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixMathExpressionPage, KeywordsMatrixMathExpressionPageViewModel>();
-            // containerRegistry.RegisterForNavigation<KeywordsMatrixRelationPage, KeywordsMatrixRelationPageViewModel>();
+            containerRegistry.RegisterForNavigation<KeywordsMatrixRelationPage, KeywordsMatrixRelationPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<ChatRoomPro, ChatRoomProViewModel>();
             // containerRegistry.RegisterForNavigation<ChatRoomProOutgoingMessageList, ChatRoomProOutgoingMessageListViewModel>();

@@ -388,7 +388,7 @@ namespace ChatPointX.Views
             lstView.Header = listHeader;
 
             var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new ItemTemplateLoader();
+            var itemTemplateLoader = new fz();
             itemTemplateLoader.parentValues = new object[] { itemTemplate, lstView, mainGrid, this };
             itemTemplateLoader.root = this;
             ((Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = itemTemplateLoader.LoadDataTemplate;

@@ -7,6 +7,9 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 {
 	private sealed partial class fz
 	{
+		internal object[] parentValues;
+		internal KeywordsMatrixRelationPage root;
+
 		/// <summary>
 		/// Builds the context that markup extensions and converters need while the template is
 		/// built. It supplies the target and its parents, the XML prefixes the page declares, type

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class KeywordsMatrixRelationPage : ContentPage, IDestructible
     {
         

@@ -43,20 +43,15 @@ namespace ChatPointX.Tests
         public void Explore()
         {
             Log(OpenMatrix());
-            Do("type 15.3.3 450");
-            Do("done 15.3.3");
-            Do("wait 6");
-            Do("type 15.3.3 500");
-            Do("done 15.3.3");
-            Log(Do("wait 6"));
-            Log(Do("tap 2"));
+            Log(Do("pick 6 3"));
+            Log(Tap("button cp_calculate_w.png"));
             Log(Do("wait 1"));
-            Log(Do("tap 7.1"));
-            Log(Tap("button Undo"));
-            Log(Do("answer 1"));
-            Log(Do("wait 1"));
-            Log(Tap("button Cancel"));
-            Log(Do("wait 2"));
+            Log(Tap("button cp_statistics_w.png"));
+            Log(Do("back"));
+            Log(Do("tap 6"));
+            Log(Do("tap 10"));
+            Log(Do("tap 11.1"));
+            Log(Do("tap 1"));
         }
     }
 }

@@ -1,27 +1,21 @@
-using SyneRen.Events;
-using SyneRen.Extensions;
-using SyneRen.Helpers;
-using SyneRen.i18n;
-using SyneRen.Models;
-using SyneRen.Services;
-using SyneRen.Views;
-using MonkeyCache;
+using ChatPointX.Events;
+using ChatPointX.Helpers;
+using ChatPointX.i18n;
+using ChatPointX.Models;
+using ChatPointX.Services;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
-using SignaturePad.Forms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyneRen.Validations;
 using Xamarin.Essentials;
 using System.Collections.ObjectModel;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public class KeywordsMatrixRelationPageViewModel : BindableBase, INavigatedAware
     {
@@ -44,6 +38,7 @@ namespace SyneRen.ViewModels
         public DelegateCommand ShowChartCommand { get; set; }
         public DelegateCommand HideChartCommand { get; set; }
         public DelegateCommand SelectedSearchKeyChanged { get; set; }
+        public DelegateCommand<object> ItemTappedCommand { get; set; }
 
         public bool CanNavigate { get => _canNavigate; set => SetProperty(ref _canNavigate, value); }
         #endregion
@@ -123,6 +118,8 @@ namespace SyneRen.ViewModels
             // Setting SelectedSearchKey does not recount by itself; counting runs only when this
             // command is invoked.
             SelectedSearchKeyChanged = new DelegateCommand(CountKeywordsMatrixRelationships);
+            // A row names a related document by its ID (Name); its details open when it is one of the matrix's documents.
+            ItemTappedCommand = new DelegateCommand<object>(item => { var row = KeywordsMatrix.FirstOrDefault(x => x.Document.ID.ToString() == ((dynamic)item).Name); if (row != null) GoToFileDetail(row); });
 
 
             IsLoading = true;
@@ -321,7 +318,7 @@ namespace SyneRen.ViewModels
                 var navigationParams = new NavigationParameters();
                 navigationParams.Add("Document", s.Document);
                
-                await _navigationService.NavigateAsync($"{nameof(FileDetailPage)}", navigationParams, useModalNavigation: false);
+                await _navigationService.NavigateAsync("FileDetailPage", navigationParams, useModalNavigation: false);
                 
             }
         }
