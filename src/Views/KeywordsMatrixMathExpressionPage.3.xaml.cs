@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class KeywordsMatrixMathExpressionPage : ContentPage, IDestructible
     {
     }

@@ -1,23 +1,14 @@
 using ChatPointX.Helpers;
-using ChatPointX.Resources.Languages;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Forms;
-using ChatPointX.ViewModels.Features;
 using Prism.Navigation;
 using Prism.Services;
-using Prism.Services.Dialogs;
 using Xamarin.Essentials;
-using ChatPointX.Extensions;
 
 namespace ChatPointX.Views
 {
     public partial class KeywordsMatrixMathExpressionPage : ContentPage, IDestructible
     {
-        public KeywordsMatrixMathExpressionPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one row in three columns: key, value and a fixed 15-unit copy button. The key
         /// column is 1.5 times as wide as the value column.
@@ -87,33 +78,6 @@ namespace ChatPointX.Views
             grid.Children.Add(copyButton, 2, 0);
 
             return new ViewCell { View = grid };
-        }
-
-        /// <summary>
-        /// Builds a trigger that sets the row background only while both conditions hold: the
-        /// current theme equals the given theme string and the row's "Selected" property matches
-        /// "true". When either condition stops holding, the background goes back to its previous
-        /// value.
-        /// </summary>
-        private static MultiTrigger CreateSelectedThemeTrigger(string theme, Color background)
-        {
-            var trigger = new MultiTrigger(typeof(Grid));
-            trigger.Conditions.Add(new BindingCondition
-            {
-                Binding = new Binding(".", source: Settings.Theme),
-                Value = theme
-            });
-            trigger.Conditions.Add(new BindingCondition
-            {
-                Binding = new Binding("Selected"),
-                Value = "true"
-            });
-            trigger.Setters.Add(new Setter
-            {
-                Property = VisualElement.BackgroundColorProperty,
-                Value = background
-            });
-            return trigger;
         }
     }
 }

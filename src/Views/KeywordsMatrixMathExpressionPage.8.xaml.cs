@@ -25,6 +25,12 @@ namespace ChatPointX.Views
         public KeywordsMatrixMathExpressionPage ()
 		{
             InitializeComponent ();
+            lstView.GroupHeaderTemplate = new DataTemplate(new fp().LoadDataTemplate);
+            lstView2.ItemTemplate = new DataTemplate(CreateKeywordItemCell);
+            lstView2.GroupHeaderTemplate = new DataTemplate(new GroupHeaderTemplateLoader { root = this }.LoadDataTemplate);
+            lstView3.ItemTemplate = CreateKeywordItemTemplate();
+            lstView3.GroupHeaderTemplate = new DataTemplate(CreateGroupHeaderCell);
+            lstView_Exp.ItemTemplate = new DataTemplate(CreateExpressionItemCell);
 		}
 
         /// <summary>

@@ -7,7 +7,6 @@ namespace ChatPointX.Views
     /// <summary>
     /// 關鍵字矩陣數字運算式頁面
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class KeywordsMatrixMathExpressionPage : ContentPage, IDestructible
     {
     }

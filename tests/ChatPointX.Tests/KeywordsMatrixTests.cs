@@ -43,15 +43,9 @@ namespace ChatPointX.Tests
         public void Explore()
         {
             Log(OpenMatrix());
-            Log(Do("pick 6 3"));
-            Log(Tap("button cp_calculate_w.png"));
+            Log(Tap("toolbar Mathematical expressions"));
             Log(Do("wait 1"));
-            Log(Tap("button cp_statistics_w.png"));
-            Log(Do("back"));
-            Log(Do("tap 6"));
-            Log(Do("tap 10"));
-            Log(Do("tap 11.1"));
-            Log(Do("tap 1"));
+            Log(Tap("button Add"));
         }
     }
 }

@@ -1,7 +1,7 @@
-using SyneRen.Helpers;
-using SyneRen.i18n;
-using SyneRen.Models;
-using SyneRen.Services;
+using ChatPointX.Helpers;
+using ChatPointX.i18n;
+using ChatPointX.Models;
+using ChatPointX.Services;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Events;
@@ -16,7 +16,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using ZXing;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     /// <summary>
     /// View model for the formula builder page. It lists keyword variables, constants, operators
