@@ -61,6 +61,9 @@ namespace ChatPointX.ViewModels
                     return;
                 }
                 await PermanentRemoveFolder(new List<long> { GroupID });
+                // My groups reads its list from the cache first, so the cached list is renewed
+                // without the deleted group before going back to it.
+                await api_service.GetMyChatGroupList(false, true);
                 await _navigationService.NavigateAsync("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=MyGroups");
             }
             catch (Exception ex)

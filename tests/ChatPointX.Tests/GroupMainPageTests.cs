@@ -175,5 +175,23 @@ namespace ChatPointX.Tests
             Assert.Equal(reports.Id, server.State.Files.Single(f => f.Name == "welcome.pdf").FolderId);
             Assert.Contains("welcome.pdf", screen);
         }
+
+        [Fact]
+        public void DeleteAGroupAfterTheConfirmText()
+        {
+            OpenGeneral();
+            Tap("toolbar More");
+            var screen = Do("answer Delete group");
+            Assert.Contains("type 01001 below", screen);
+
+            Type("entry []", "01001");
+            screen = Tap("button Delete");
+            Do("wait 1");
+            screen = Screen.Current.Render();
+
+            Assert.EndsWith("/MyGroups", PathOf(screen));
+            Assert.DoesNotContain(server.State.Groups, g => g.Id == 1001);
+            Assert.DoesNotContain("General", screen);
+        }
     }
 }

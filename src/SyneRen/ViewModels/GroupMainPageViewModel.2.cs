@@ -96,7 +96,12 @@ namespace ChatPointX.ViewModels
             // that are doc-link targets can never be selected, but files and ordinary folders can.
             if (!ShowMove && !ShowCopy)
             {
-                if ((ss.Data.Type == "folder" && !ss.Data.IsTargetDocLinkFolder) || ss.Data.Type == "file")
+                // The toolbar's Select starts the mode with nothing marked yet; a long press marks its item.
+                if (ss == null)
+                {
+                    this.IsSelectionMode = true;
+                }
+                else if ((ss.Data.Type == "folder" && !ss.Data.IsTargetDocLinkFolder) || ss.Data.Type == "file")
                 {
                     ss.Selected = true;
                     this.IsSelectionMode = true;
