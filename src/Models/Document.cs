@@ -28,6 +28,9 @@ namespace ChatPointX.Models
         public ContactTarget Target { get; set; }
         public string FolderName { get; set; } = string.Empty;
         public bool IsFile => Type == "file";
+        public bool IsVideo => IsFile && Common.IsVideoFile(FileType);
+        /// <summary>False only for the blank cells that fill the media view's last row.</summary>
+        public bool IsVisible { get; set; } = true;
         /// <summary>A document that stands in this store for one in a contact's store (MasterHost).</summary>
         public bool IsTargetDocLink => Target != null && MasterID > 0;
         /// <summary>A folder that holds a contact's shared documents.</summary>

@@ -849,6 +849,7 @@ namespace ChatPointX.ViewModels
         /// </summary>
         private void HideFilterBar(object obj)
         {
+            this.ShowFilter = false;
             this.FilterTerm = string.Empty;
             ApplyFilter();
         }
@@ -879,6 +880,8 @@ namespace ChatPointX.ViewModels
             IsFileNotFound = Items.Count == 0;
             // The media view shows the listed images and videos three to a row.
             var media = Items.Where(x => x.Data.IsFile && (Common.IsImageFile(x.Data.FileType) || Common.IsVideoFile(x.Data.FileType))).ToList();
+            while (media.Count % 3 != 0)
+                media.Add(new Selectable<Document>(new Document(0, 0, "blank", "", "", "", "0") { IsVisible = false }));
             MediaItems = new ObservableCollection<List<Selectable<Document>>>(
                 Enumerable.Range(0, (media.Count + 2) / 3).Select(i => media.Skip(i * 3).Take(3).ToList()));
         }
