@@ -372,7 +372,7 @@ namespace ChatPointX.ViewModels
                 // "a.pdf", ticks 340 gives "12#a.pdf#340".
                 string tag = folder_id.ToString() + '#' + file_name + '#' + _timer_ticks.ToString();
                 _downloadService.DownloadFile(fm.FromHost, fm.FromToken, file_id, file_name, Convert.ToInt64(fm.FileSize),
-                    new { SourcePage = source_page, account_key, folder_id, file_id, file_name, fm, item}, true, tag);
+                    new { type = source_page, account_key, folder_id, file_id, file_name, fm, document = item }, true, tag);
             }
             catch (Exception ex)
             {                
@@ -432,11 +432,11 @@ namespace ChatPointX.ViewModels
                     // master host with the current token.
                     if (s.MasterID > 0)
                     {
-                        _downloadService.DownloadFile(s.MasterHost, Settings.Token, s.MasterID, s.Name, Convert.ToInt64(s.FileSize), new { SourcePage = source_page, Item = doc }, true);
+                        _downloadService.DownloadFile(s.MasterHost, Settings.Token, s.MasterID, s.Name, Convert.ToInt64(s.FileSize), new { type = source_page, document = doc }, true);
                     }
                     else
                     {
-                        _downloadService.DownloadFile(s.ID, s.Name, Convert.ToInt64(s.FileSize), new { SourcePage = source_page, Item = doc }, true);
+                        _downloadService.DownloadFile(s.ID, s.Name, Convert.ToInt64(s.FileSize), new { type = source_page, document = doc }, true);
                     }                 
                 }
             }

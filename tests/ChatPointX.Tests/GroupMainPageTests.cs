@@ -176,6 +176,91 @@ namespace ChatPointX.Tests
             Assert.Contains("welcome.pdf", screen);
         }
 
+        /// <summary>Starts selection mode, marks the row that shows the text, and opens the actions.</summary>
+        static string SelectAndAct(string rowText)
+        {
+            Tap("toolbar Select documents");
+            Tap(rowText);
+            return Tap("button Actions");
+        }
+
+        [Fact]
+        public void CopyAFileToAnotherFolder()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            Tap("| Copy");
+            Tap(" .. ");
+            Do("wait 1");
+            Tap("button Copy here");
+            var screen = Do("wait 1");
+
+            Assert.Contains("welcome.pdf", screen);
+            var copy = server.State.Files.Single(f => f.Name == "welcome.pdf" && f.FolderId == 1001);
+            Assert.Equal(server.State.FileBytes[3001], server.State.FileBytes[copy.Id]);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task PublicShareLinkOnAPaidPlan()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            ActOnWelcome("Public share link");
+            Do($"toggle {Number("switch off")}");
+            var screen = Tap("button Save");
+            Do("wait 1");
+
+            var share = server.State.Files.Single(f => f.Id == 3001).Share;
+            Assert.True(share.External);
+            var link = Settings.CompanyHost + share.Tag;
+            Assert.Contains(link, Screen.Current.Render());
+            Tap("button Copy link");
+            Assert.Equal(link, await Xamarin.Essentials.Clipboard.GetTextAsync());
+        }
+
+        [Fact]
+        public void ForwardAFileToAnotherGroup()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            var screen = Tap("| Forward");
+            Assert.EndsWith("/AllGroups", PathOf(screen));
+
+            screen = Tap("| Admins");
+            Assert.Contains("Forwarding: welcome.pdf", screen);
+            Tap("button Receive here");
+            screen = Do("wait 2");
+
+            Assert.Contains("welcome.pdf", screen);
+            Assert.Contains(server.State.Files, f => f.Name == "welcome.pdf" && f.FolderId == 1002);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ReceiveAFileForwardedFromAnotherSignedInAccount()
+        {
+            await SignInThroughApi("adam", "admin-pass");
+            await SignInThroughApi("olivia", "owner-pass");
+            Start();
+            Do("tab 2");
+            Tap("| General |");
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            Tap("| Forward to another signed-in account");
+            Tap("Adam Admin");
+            Do("tab 2");
+            Tap("| Admins");
+            Tap("button Receive here");
+            var screen = Do("wait 2");
+
+            Assert.Equal("adam", Settings.LoginName);
+            Assert.Contains("welcome.pdf", screen);
+            Assert.Contains(server.State.Files, f => f.Name == "welcome.pdf" && f.FolderId == 1002 && f.UploaderId == 102);
+        }
+
         [Fact]
         public void DeleteAGroupAfterTheConfirmText()
         {
