@@ -262,6 +262,97 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void TurnOnVersionControlForSelectedFiles()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            var path = Path.Combine(Path.GetTempPath(), "gm-budget-" + Guid.NewGuid().ToString("N")[..8] + ".xlsx");
+            File.WriteAllText(path, "budget");
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            Do("file " + path);
+            Tap("toolbar Upload");
+            Do("answer Document");
+            Do("wait 2");
+
+            Tap("toolbar Select documents");
+            Tap("welcome.pdf");
+            SelectAndAct(Path.GetFileName(path)[..10]);
+            Tap("| Turn on version control");
+            Do("wait 1");
+
+            Assert.All(server.State.Files.Where(f => f.FolderId == 2001), f => Assert.True(f.ArchOn, f.Name));
+        }
+
+        [Fact]
+        public void FreePlanOffersNoShareLinkNorVersionControl()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            var screen = TapInRow("welcome.pdf", "button …");
+
+            Assert.Contains("| Copy", screen);
+            Assert.DoesNotContain("Public share link", screen);
+            Assert.DoesNotContain("version control", screen, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void AFileOverTheUploadLimitIsRefused()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "gm-big-" + Guid.NewGuid().ToString("N")[..8] + ".bin");
+            File.WriteAllBytes(path, new byte[10 * 1048576 + 1]);
+            OpenGeneral();
+
+            Do("file " + path);
+            Tap("toolbar Upload");
+            var screen = Do("answer Document");
+            File.Delete(path);
+
+            Assert.Contains("larger than the 10 MB upload limit", screen);
+            Assert.DoesNotContain(server.State.Files, f => f.Name == Path.GetFileName(path));
+        }
+
+        [Fact]
+        public void ACopyIntoItsOwnFolderGetsAFreeNameAndARenameOntoATakenNameIsRefused()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            Tap("| Copy");
+            Tap("button Copy here");
+            var screen = Do("wait 1");
+            Assert.Contains("welcome (2).pdf", screen);
+
+            TapInRow("welcome (2).pdf", "button …");
+            Tap("| Rename");
+            Type("[Name]", "WELCOME");
+            Tap("button Rename");
+            screen = Do("wait 1");
+
+            Assert.Contains("welcome (2).pdf", screen);
+            Assert.Equal(new[] { "welcome (2).pdf", "welcome.pdf" }, server.State.Files.Where(f => f.FolderId == 2001).Select(f => f.Name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void AWrongConfirmTextDeletesNothing()
+        {
+            OpenGeneral();
+            Tap("toolbar More");
+            Do("answer Delete group");
+
+            var screen = Type("entry []", "1001");
+            Assert.DoesNotContain("button Delete", screen);
+            screen = Type("entry []", "01002");
+            Assert.DoesNotContain("button Delete", screen);
+            Tap("button Cancel");
+
+            Assert.Contains(server.State.Groups, g => g.Id == 1001);
+            Assert.EndsWith("/GroupMainPage", PathOf(Screen.Current.Render()));
+        }
+
+        [Fact]
         public void DeleteAGroupAfterTheConfirmText()
         {
             OpenGeneral();
