@@ -416,6 +416,11 @@ namespace ValnoDorServer
             return Success(true);
         }
 
+        // A file the other side of a contact keeps in one of the contact's folders stands in the user's
+        // view for the file in the other side's store (its master), which the user may copy to their own.
+        static bool IsLink(ServerState state, long me, FileItem f) =>
+            f.UploaderId != me && f.FolderId != RootOf(state, f.FolderId) && state.Contacts.Any(c => c.Id == RootOf(state, f.FolderId));
+
         static Dictionary<string, object> FolderRow(ServerState state, long me, Folder f) => new()
         {
             ["id"] = f.Id,
@@ -438,8 +443,8 @@ namespace ValnoDorServer
             ["folder_user_id"] = OwnerOf(state, RootOf(state, f.FolderId)),
             ["folder_path"] = FolderPath(state, me, f.FolderId),
             ["physical_filename"] = f.Name,
-            ["master_id"] = 0,
-            ["master_host"] = "",
+            ["master_id"] = IsLink(state, me, f) ? f.Id : 0,
+            ["master_host"] = IsLink(state, me, f) ? state.Host : "",
             ["upload_user_id"] = f.UploaderId,
             ["upload_user_name"] = state.FindUser(f.UploaderId)?.UserName ?? "",
             ["upload_datetime"] = Iso(f.UploadDatetime),

@@ -69,6 +69,7 @@ namespace ValnoDorServer
 
             await app.StartAsync();
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            state.Host = address.TrimEnd('/');
             return new RunningServer(app, address.TrimEnd('/'), state);
         }
 
