@@ -262,6 +262,43 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ReceiveAFileAndANoteFromAnAccountOnAnotherHost()
+        {
+            await using var other = await ValnoDorServer.ServerHost.StartAsync("http://[::1]:0");
+            Settings.DirectoryUrl = other.DirectoryUrl;
+            await SignInThroughApi("adam", "admin-pass");
+            // A sign-in to the company in use keeps its host; this one asks the directory.
+            Settings.CompanyCode = "";
+            Settings.DirectoryUrl = server.DirectoryUrl;
+            await SignInThroughApi("olivia", "owner-pass");
+            Start();
+            Do("tab 2");
+            Tap("| General |");
+            Tap(" Shared ");
+            Do("wait 1");
+            Tap("toolbar New note");
+            Type("[New note]", "Minutes");
+            Tap("button Create");
+            Do("wait 1");
+            server.State.Files.Single(f => f.Name == "Minutes").NoteContent = "<p>Decided: ship it.</p>";
+
+            Tap("toolbar Select documents");
+            Tap("welcome.pdf");
+            SelectAndAct("Minutes");
+            Tap("| Forward to another signed-in account");
+            Tap("Adam Admin");
+            Do("tab 2");
+            Tap("| Admins");
+            Tap("button Receive here");
+            Do("wait 3");
+
+            Assert.Equal(other.BaseAddress, Settings.CompanyHost);
+            var file = other.State.Files.Single(f => f.Name == "welcome.pdf" && f.FolderId == 1002);
+            Assert.Equal(server.State.FileBytes[3001], other.State.FileBytes[file.Id]);
+            Assert.Equal("<p>Decided: ship it.</p>", other.State.Files.Single(f => f.Name == "Minutes" && f.FolderId == 1002).NoteContent);
+        }
+
+        [Fact]
         public void TurnOnVersionControlForSelectedFiles()
         {
             server.State.SetPlan("ACMEX", "P");
