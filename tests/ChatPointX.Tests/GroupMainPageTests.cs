@@ -45,7 +45,7 @@ namespace ChatPointX.Tests
 
             Assert.EndsWith("/GroupMainPage", PathOf(screen));
             Assert.Contains("title: General", screen);
-            Assert.Matches(@"\n8\.1 Shared \|", screen);
+            Assert.Matches(@"\n9\.1 Shared \|", screen);
         }
 
         [Fact]
