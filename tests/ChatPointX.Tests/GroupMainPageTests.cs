@@ -220,6 +220,24 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void CopyAContactsFileToMyStorage()
+        {
+            OpenGeneral();
+            Do("back");
+            Do("tab 3");
+            Tap("| Dora Device");
+            Tap(" Device list ");
+            Do("wait 1");
+            Tap("devices.xlsx");
+            Tap("| Copy to my storage");
+            Tap("button Copy here");
+            var screen = Do("wait 1");
+
+            Assert.Contains("devices.xlsx", screen);
+            Assert.Contains(server.State.Files, f => f.Name == "devices.xlsx" && f.FolderId == 5002 && f.UploaderId == 101);
+        }
+
+        [Fact]
         public void ForwardAFileToAnotherGroup()
         {
             OpenGeneral();

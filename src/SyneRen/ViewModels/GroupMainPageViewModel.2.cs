@@ -96,7 +96,7 @@ namespace ChatPointX.ViewModels
             // that are doc-link targets can never be selected, but files and ordinary folders can.
             if (!ShowMove && !ShowCopy)
             {
-                // The toolbar's Select starts the mode with nothing marked yet; a long press marks its item.
+                // The toolbar's Select starts the mode with nothing marked yet; an item given is marked.
                 if (ss == null)
                 {
                     this.IsSelectionMode = true;
