@@ -217,6 +217,8 @@ namespace ChatPointX.Tests
             Assert.Contains(link, Screen.Current.Render());
             Tap("button Copy link");
             Assert.Equal(link, await Xamarin.Essentials.Clipboard.GetTextAsync());
+            Tap("button Open link");
+            Assert.DoesNotContain("Exception", Tap("button Share"));
         }
 
         [Fact]
