@@ -45,7 +45,7 @@ namespace ChatPointX.Tests
 
             Assert.EndsWith("/GroupMainPage", PathOf(screen));
             Assert.Contains("title: General", screen);
-            Assert.Matches(@"\n8\.1 Shared \|", screen);
+            Assert.Matches(@"\n9\.1 Shared \|", screen);
         }
 
         [Fact]
@@ -174,6 +174,257 @@ namespace ChatPointX.Tests
             var reports = server.State.Folders.Single(f => f.Name == "Reports");
             Assert.Equal(reports.Id, server.State.Files.Single(f => f.Name == "welcome.pdf").FolderId);
             Assert.Contains("welcome.pdf", screen);
+        }
+
+        /// <summary>Starts selection mode, marks the row that shows the text, and opens the actions.</summary>
+        static string SelectAndAct(string rowText)
+        {
+            Tap("toolbar Select documents");
+            Tap(rowText);
+            return Tap("button Actions");
+        }
+
+        [Fact]
+        public void CopyAFileToAnotherFolder()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            Tap("| Copy");
+            Tap(" .. ");
+            Do("wait 1");
+            Tap("button Copy here");
+            var screen = Do("wait 1");
+
+            Assert.Contains("welcome.pdf", screen);
+            var copy = server.State.Files.Single(f => f.Name == "welcome.pdf" && f.FolderId == 1001);
+            Assert.Equal(server.State.FileBytes[3001], server.State.FileBytes[copy.Id]);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task PublicShareLinkOnAPaidPlan()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            ActOnWelcome("Public share link");
+            Do($"toggle {Number("switch off")}");
+            var screen = Tap("button Save");
+            Do("wait 1");
+
+            var share = server.State.Files.Single(f => f.Id == 3001).Share;
+            Assert.True(share.External);
+            var link = Settings.CompanyHost + share.Tag;
+            Assert.Contains(link, Screen.Current.Render());
+            Tap("button Copy link");
+            Assert.Equal(link, await Xamarin.Essentials.Clipboard.GetTextAsync());
+            Tap("button Open link");
+            Assert.DoesNotContain("Exception", Tap("button Share"));
+        }
+
+        [Fact]
+        public void CopyAContactsFileToMyStorage()
+        {
+            OpenGeneral();
+            Do("back");
+            Do("tab 3");
+            Tap("| Dora Device");
+            Tap(" Device list ");
+            Do("wait 1");
+            Tap("devices.xlsx");
+            Tap("| Copy to my storage");
+            Tap("button Copy here");
+            var screen = Do("wait 1");
+
+            Assert.Contains("devices.xlsx", screen);
+            Assert.Contains(server.State.Files, f => f.Name == "devices.xlsx" && f.FolderId == 5002 && f.UploaderId == 101);
+        }
+
+        [Fact]
+        public void ForwardAFileToAnotherGroup()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            var screen = Tap("| Forward");
+            Assert.EndsWith("/AllGroups", PathOf(screen));
+
+            screen = Tap("| Admins");
+            Assert.Contains("Forwarding: welcome.pdf", screen);
+            Tap("button Receive here");
+            screen = Do("wait 2");
+
+            Assert.Contains("welcome.pdf", screen);
+            Assert.Contains(server.State.Files, f => f.Name == "welcome.pdf" && f.FolderId == 1002);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ReceiveAFileForwardedFromAnotherSignedInAccount()
+        {
+            await SignInThroughApi("adam", "admin-pass");
+            await SignInThroughApi("olivia", "owner-pass");
+            Start();
+            Do("tab 2");
+            Tap("| General |");
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            Tap("| Forward to another signed-in account");
+            Tap("Adam Admin");
+            Do("tab 2");
+            Tap("| Admins");
+            Tap("button Receive here");
+            var screen = Do("wait 2");
+
+            Assert.Equal("adam", Settings.LoginName);
+            Assert.Contains("welcome.pdf", screen);
+            Assert.Contains(server.State.Files, f => f.Name == "welcome.pdf" && f.FolderId == 1002 && f.UploaderId == 102);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ReceiveAFileAndANoteFromAnAccountOnAnotherHost()
+        {
+            await using var other = await ValnoDorServer.ServerHost.StartAsync("http://[::1]:0");
+            Settings.DirectoryUrl = other.DirectoryUrl;
+            await SignInThroughApi("adam", "admin-pass");
+            // A sign-in to the company in use keeps its host; this one asks the directory.
+            Settings.CompanyCode = "";
+            Settings.DirectoryUrl = server.DirectoryUrl;
+            await SignInThroughApi("olivia", "owner-pass");
+            Start();
+            Do("tab 2");
+            Tap("| General |");
+            Tap(" Shared ");
+            Do("wait 1");
+            Tap("toolbar New note");
+            Type("[New note]", "Minutes");
+            Tap("button Create");
+            Do("wait 1");
+            server.State.Files.Single(f => f.Name == "Minutes").NoteContent = "<p>Decided: ship it.</p>";
+
+            Tap("toolbar Select documents");
+            Tap("welcome.pdf");
+            SelectAndAct("Minutes");
+            Tap("| Forward to another signed-in account");
+            Tap("Adam Admin");
+            Do("tab 2");
+            Tap("| Admins");
+            Tap("button Receive here");
+            Do("wait 3");
+
+            Assert.Equal(other.BaseAddress, Settings.CompanyHost);
+            var file = other.State.Files.Single(f => f.Name == "welcome.pdf" && f.FolderId == 1002);
+            Assert.Equal(server.State.FileBytes[3001], other.State.FileBytes[file.Id]);
+            Assert.Equal("<p>Decided: ship it.</p>", other.State.Files.Single(f => f.Name == "Minutes" && f.FolderId == 1002).NoteContent);
+        }
+
+        [Fact]
+        public void TurnOnVersionControlForSelectedFiles()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            var path = Path.Combine(Path.GetTempPath(), "gm-budget-" + Guid.NewGuid().ToString("N")[..8] + ".xlsx");
+            File.WriteAllText(path, "budget");
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            Do("file " + path);
+            Tap("toolbar Upload");
+            Do("answer Document");
+            Do("wait 2");
+
+            Tap("toolbar Select documents");
+            Tap("welcome.pdf");
+            SelectAndAct(Path.GetFileName(path)[..10]);
+            Tap("| Turn on version control");
+            Do("wait 1");
+
+            Assert.All(server.State.Files.Where(f => f.FolderId == 2001), f => Assert.True(f.ArchOn, f.Name));
+        }
+
+        [Fact]
+        public void FreePlanOffersNoShareLinkNorVersionControl()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            var screen = TapInRow("welcome.pdf", "button …");
+
+            Assert.Contains("| Copy", screen);
+            Assert.DoesNotContain("Public share link", screen);
+            Assert.DoesNotContain("version control", screen, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void AFileOverTheUploadLimitIsRefused()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "gm-big-" + Guid.NewGuid().ToString("N")[..8] + ".bin");
+            File.WriteAllBytes(path, new byte[10 * 1048576 + 1]);
+            OpenGeneral();
+
+            Do("file " + path);
+            Tap("toolbar Upload");
+            var screen = Do("answer Document");
+            File.Delete(path);
+
+            Assert.Contains("larger than the 10 MB upload limit", screen);
+            Assert.DoesNotContain(server.State.Files, f => f.Name == Path.GetFileName(path));
+        }
+
+        [Fact]
+        public void ACopyIntoItsOwnFolderGetsAFreeNameAndARenameOntoATakenNameIsRefused()
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            SelectAndAct("welcome.pdf");
+            Tap("| Copy");
+            Tap("button Copy here");
+            var screen = Do("wait 1");
+            Assert.Contains("welcome (2).pdf", screen);
+
+            TapInRow("welcome (2).pdf", "button …");
+            Tap("| Rename");
+            Type("[Name]", "WELCOME");
+            Tap("button Rename");
+            screen = Do("wait 1");
+
+            Assert.Contains("welcome (2).pdf", screen);
+            Assert.Equal(new[] { "welcome (2).pdf", "welcome.pdf" }, server.State.Files.Where(f => f.FolderId == 2001).Select(f => f.Name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void AWrongConfirmTextDeletesNothing()
+        {
+            OpenGeneral();
+            Tap("toolbar More");
+            Do("answer Delete group");
+
+            var screen = Type("entry []", "1001");
+            Assert.DoesNotContain("button Delete", screen);
+            screen = Type("entry []", "01002");
+            Assert.DoesNotContain("button Delete", screen);
+            Tap("button Cancel");
+
+            Assert.Contains(server.State.Groups, g => g.Id == 1001);
+            Assert.EndsWith("/GroupMainPage", PathOf(Screen.Current.Render()));
+        }
+
+        [Fact]
+        public void DeleteAGroupAfterTheConfirmText()
+        {
+            OpenGeneral();
+            Tap("toolbar More");
+            var screen = Do("answer Delete group");
+            Assert.Contains("type 01001 below", screen);
+
+            Type("entry []", "01001");
+            screen = Tap("button Delete");
+            Do("wait 1");
+            screen = Screen.Current.Render();
+
+            Assert.EndsWith("/MyGroups", PathOf(screen));
+            Assert.DoesNotContain(server.State.Groups, g => g.Id == 1001);
+            Assert.DoesNotContain("General", screen);
         }
     }
 }
