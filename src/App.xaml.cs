@@ -363,12 +363,12 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<AddChatGroupPage, AddChatGroupPageViewModel>();
 
             containerRegistry.RegisterForNavigation<GroupMainPage, GroupMainPageViewModel>();
-            // containerRegistry.RegisterForNavigation<GroupDetailPage, GroupDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<GroupDetailPage, GroupDetailPageViewModel>();
             // containerRegistry.RegisterForNavigation<GroupRecycleBinPage, GroupRecycleBinPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<ConferenceManagementPage, ConferenceManagementPageViewModel>();
+            containerRegistry.RegisterForNavigation<ConferenceManagementPage, ConferenceManagementPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<UserDetailPage, UserDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<UserDetailPage, UserDetailPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<FileDetailPage, FileDetailPageViewModel>();
             // containerRegistry.RegisterForNavigation<FileKeyPage, FileKeyPageViewModel>();
@@ -403,10 +403,10 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
             // containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();
+            containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();
             containerRegistry.RegisterForNavigation<DocumentSelectionPage, DocumentSelectionPageViewModel>();
-            // containerRegistry.RegisterForNavigation<UserSelectionPage, UserSelectionPageViewModel>();
-            // containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
+            containerRegistry.RegisterForNavigation<UserSelectionPage, UserSelectionPageViewModel>();
+            containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
             
             // containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
             // containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();

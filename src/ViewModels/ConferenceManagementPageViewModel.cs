@@ -14,11 +14,10 @@ using ChatPointX.Events;
 using ChatPointX.Models;
 using Xamarin.Forms;
 using ChatPointX.Helpers;
-using Prism.Common;
+using Prism;
 using Stormlion.ImageCropper;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using AutoMapper;
 using Newtonsoft.Json;
 namespace ChatPointX.ViewModels
 {
@@ -294,8 +293,8 @@ namespace ChatPointX.ViewModels
 
             // One instance always calls the live API. The other reads the offline cache so the
             // page can fill in quickly.
-            api_service = new ValnoDorAPIService(is_use_offline_mode: false, cache_directory: "");
-            cache_service = new ValnoDorAPIService(is_use_offline_mode: true, cache_directory: "");
+            api_service = new ValnoDorAPIService(apply_cache_mode: false);
+            cache_service = new ValnoDorAPIService(apply_cache_mode: true);
 
             // 事件監聽 方法
             ShowFilterCommand = new DelegateCommand<object>(ShowFilterBar);
@@ -724,7 +723,7 @@ namespace ChatPointX.ViewModels
             try
             {
                 // A null response means the session is gone, so the user is logged out below.
-                var response = await api_service.UnsetConferenceIcon(Group.Target.ConferenceID);
+                var response = (string)await api_service.UnsetConferenceIcon(Group.Target.ConferenceID);
                 if (response != null)
                 {
                     dynamic d = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(response)["Result"];
@@ -926,9 +925,9 @@ namespace ChatPointX.ViewModels
                     try
                     {
                         // 從cache service先顯示 ChatGroupMemberList、DirectContactList 確保可以穚速 回應
-                        var direct_contact_src = await cache_service.GetDirectContactList();
-                        var conference_members_src = await cache_service.GetConferenceMemberList(Group.Target.ConferenceID);
-                        var conference_invitation_src = await cache_service.GetConferenceInvitationList(Group.Target.ConferenceID);
+                        var direct_contact_src = (string)await cache_service.GetDirectContactList();
+                        var conference_members_src = (string)await cache_service.GetConferenceMemberList(Group.Target.ConferenceID);
+                        var conference_invitation_src = (string)await cache_service.GetConferenceInvitationList(Group.Target.ConferenceID);
 
                         if (direct_contact_src != null && conference_members_src != null && conference_invitation_src != null)
                         {
@@ -942,9 +941,9 @@ namespace ChatPointX.ViewModels
                 }
 
                 // *** 更新真實API DataSource
-                var real_direct_contact_src = await api_service.GetDirectContactList();
-                var real_conference_members_src = await api_service.GetConferenceMemberList(Group.Target.ConferenceID);
-                var real_conference_invitation_src = await api_service.GetConferenceInvitationList(Group.Target.ConferenceID);
+                var real_direct_contact_src = (string)await api_service.GetDirectContactList();
+                var real_conference_members_src = (string)await api_service.GetConferenceMemberList(Group.Target.ConferenceID);
+                var real_conference_invitation_src = (string)await api_service.GetConferenceInvitationList(Group.Target.ConferenceID);
 
                 if (real_direct_contact_src != null && real_conference_members_src != null && real_conference_invitation_src != null)
                 {
@@ -1110,7 +1109,7 @@ namespace ChatPointX.ViewModels
                 contact_target.ContactUserID = cg.Target.ContactUserID;
                 contact_target.ConferenceID = Group.Target.ConferenceID;
 
-                var response = await api_service.CreateConferenceInvitation(contact_target.PersistentDynamicObject());
+                var response = (string)await api_service.CreateConferenceInvitation(contact_target.PersistentDynamicObject());
 
                 if (response != null)
                 {
@@ -1118,7 +1117,7 @@ namespace ChatPointX.ViewModels
                     if (Convert.ToBoolean(d["success"]))
                     {
                         // 更新conference workspace的聯絡人列表
-                        await api_service.GetConferenceInvitationList(Group.Target.ConferenceID, is_force_refresh: true);
+                        await api_service.GetConferenceInvitationList(Group.Target.ConferenceID, cache_renew: true);
 
                         // 更新當下資料
                         await GetDetail(is_back_navigation: false);
@@ -1141,7 +1140,7 @@ namespace ChatPointX.ViewModels
                 // Read before anything else, because CancelConfirmPopup below sets
                 // DismissingConferenceDomain to null.
                 var conferenceDomain = DismissingConferenceDomain;
-                var response = await api_service.DismissConference(Group.Target.ConferenceID, conferenceDomain.RepUserID);
+                var response = (string)await api_service.DismissConference(Group.Target.ConferenceID, conferenceDomain.RepUserID);
                 if (response != null)
                 {
                     dynamic d = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(response)["Result"];
@@ -1149,7 +1148,7 @@ namespace ChatPointX.ViewModels
                     {
                         // Forces a fresh member list before GetDetail re-reads the cache and the
                         // live data, so the dismissed domain drops out.
-                        await api_service.GetConferenceMemberList(Group.Target.ConferenceID, is_force_refresh: true);
+                        await api_service.GetConferenceMemberList(Group.Target.ConferenceID, cache_renew: true);
                         await GetDetail(is_back_navigation: false);
 
                         // The popup is closed only after a successful dismissal and refresh. On a
@@ -1178,7 +1177,7 @@ namespace ChatPointX.ViewModels
         {
             try
             {
-                var response = await api_service.QuitConference(Group.Target.ConferenceID);
+                var response = (string)await api_service.QuitConference(Group.Target.ConferenceID);
                 if (response != null)
                 {
                     dynamic d = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(response)["Result"];
@@ -1207,7 +1206,7 @@ namespace ChatPointX.ViewModels
         {
             try
             {
-                var response = await api_service.DisbandConference(Group.Target.ConferenceID);
+                var response = (string)await api_service.DisbandConference(Group.Target.ConferenceID);
                 if (response != null)
                 {
                     dynamic d = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(response)["Result"];
@@ -1236,7 +1235,7 @@ namespace ChatPointX.ViewModels
         {
             try
             {
-                var response = await api_service.UpdateConferenceDesc(Group.Target.ConferenceID, ConferenceDescription);
+                var response = (string)await api_service.UpdateConferenceDesc(Group.Target.ConferenceID, ConferenceDescription);
                 if (response != null)
                 {
                     dynamic d = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(response)["Result"];
@@ -1261,7 +1260,7 @@ namespace ChatPointX.ViewModels
         {
             try
             {
-                var response = await api_service.RenameConference(Group.Target.ConferenceID, ConferenceName);
+                var response = (string)await api_service.RenameConference(Group.Target.ConferenceID, ConferenceName);
                 if (response != null)
                 {
                     dynamic d = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(response)["Result"];
@@ -1303,11 +1302,11 @@ namespace ChatPointX.ViewModels
                     var parm = new List<long>();
                     parm.Add(invitation_id);
 
-                    var response = await api_service.DeleteConferenceInvitation(parm);
+                    var response = (string)await api_service.DeleteConferenceInvitation(parm);
                     dynamic d = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Object>>>(response)["Result"];
                     if (Convert.ToBoolean(d["success"]))
                     {
-                        await api_service.GetConferenceInvitationList(Group.Target.ConferenceID, is_force_refresh: true);
+                        await api_service.GetConferenceInvitationList(Group.Target.ConferenceID, cache_renew: true);
                         await GetDetail(is_back_navigation: false);
                     }
                 }

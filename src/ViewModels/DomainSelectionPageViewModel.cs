@@ -100,7 +100,7 @@ namespace ChatPointX.ViewModels
             _pageDialogService = pageDialogService;
             _eventAggregator = eventAggregator;
             api_service = new ValnoDorAPIService();
-            cache_service = new ValnoDorAPIService(use_json2post: true);
+            cache_service = new ValnoDorAPIService(apply_cache_mode: true);
             ShowFilterCommand = new DelegateCommand<object>(ShowFilterBar);
             HideFilterCommand = new DelegateCommand<object>(HideFilterBar);
             ApplyFilterCommand = new DelegateCommand(ApplyFilter);

@@ -1,4 +1,3 @@
-using ChatPointX.Constants;
 using ChatPointX.Helpers;
 using ChatPointX.Models;
 using ChatPointX.Services;

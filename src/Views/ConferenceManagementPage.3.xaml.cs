@@ -1,23 +1,18 @@
-using ChatPointX.Common;
 using ChatPointX.i18n;
 using ChatPointX.Models;
-using ChatPointX.Models.HubModels;
 using ChatPointX.Services;
 using FFImageLoading.Forms;
-using Forms9Patch;
 using Microsoft.AppCenter.Analytics;
 using MonkeyCache.SQLite;
 using Newtonsoft.Json;
 using Prism.Navigation;
 using Prism.Services;
-using TEditor.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConferenceManagementPage : ContentPage,IDestructible
     {
         private static Xamarin.Forms.DataTemplate CreateGroupHeaderTemplate()

@@ -8,6 +8,8 @@ namespace ChatPointX.Views
     {
         private sealed partial class GroupCellTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one group row; each call creates fresh views, so no view is shared between
             /// rows.

@@ -1,3 +1,6 @@
+using System;
+using ChatPointX.ViewModels;
+using FFImageLoading.Forms;
 using Prism.Navigation;
 using Xamarin.Forms;
 
@@ -5,6 +8,50 @@ namespace ChatPointX.Views
 {
 	public partial class ConferenceManagementPage : ContentPage, IDestructible
 	{
+		public ConferenceManagementPage()
+		{
+			InitializeComponent();
+			lstView.ItemTemplate = CreateUserItemTemplate();
+			lstViewContact.GroupHeaderTemplate = CreateGroupHeaderTemplate();
+			lstViewContact.ItemTemplate = new DataTemplate(() => new GroupCellTemplate { parentValues = new object[] { lstViewContact, this } }.LoadDataTemplate());
+		}
+
+		protected override bool OnBackButtonPressed()
+		{
+			// Each press closes one thing over the list; back then leaves the page.
+			var vm = (ConferenceManagementPageViewModel)BindingContext;
+			if (vm.ShowConfirmPopup)
+			{
+				vm.CancelConfirmPopup();
+				return true;
+			}
+			else if (vm.IsIconViewVisible)
+			{
+				vm.HideIconView();
+				return true;
+			}
+			else if (vm.ShowConferenceDescription)
+			{
+				vm.CancelUpdateConferenceDescription();
+				return true;
+			}
+			else if (vm.IsShowContactList)
+			{
+				vm.HideContactListCommand.Execute(null);
+				return true;
+			}
+			return base.OnBackButtonPressed();
+		}
+
+		private void ConferenceIcon_Error(object sender, CachedImageEvents.ErrorEventArgs e)
+		{
+			((ConferenceManagementPageViewModel)BindingContext).ReloadIconCommand.Execute(null);
+		}
+
+		void IDestructible.Destroy()
+		{
+		}
+
 		private DataTemplate CreateCompanyHeaderTemplate()
 		{
 			return new DataTemplate(() =>

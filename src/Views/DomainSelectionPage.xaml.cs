@@ -10,8 +10,6 @@ using Xamarin.Forms.StyleSheets;
 using System.Runtime.CompilerServices;
 using ChatPointX.Helpers;
 using Xamarin.Forms.Internals;
-using ChatPointX.CustomRenderers;
-using ChatPointX.Native;
 
 namespace ChatPointX.Views
 {

@@ -1,5 +1,4 @@
 using ChatPointX.Models;
-using ChatPointX.Models.Complete;
 using ChatPointX.Views;
 using System;
 using Xamarin.Forms;
@@ -12,9 +11,9 @@ namespace ChatPointX.Views
         {
             InitializeComponent();
 
-            // The template is built in code per row, so each cell gets its own image, label and
-            // bindings to the row's GroupIconImageSource and GroupName.
-            lstView.ItemTemplate = new DataTemplate(() =>
+            // The template is built in code per section header, so each header gets its own image,
+            // label and bindings to the section's GroupIconImageSource and GroupName.
+            lstView.GroupHeaderTemplate = new DataTemplate(() =>
             {
                 var grid = new Grid
                 {

@@ -7,6 +7,8 @@ namespace ChatPointX.Views {
 
     public partial class GroupContactSelectionPage : global::Xamarin.Forms.ContentPage {
         private sealed partial class fk {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one group row as a ViewCell 72 units tall, which matches the three row
             /// heights below (24 + 20 + 30 = 74) only to within two units.

@@ -9,6 +9,10 @@ namespace ChatPointX.Views {
 
     public partial class GroupContactSelectionPage : ContentPage {
 
+        private Entry filter_bar;
+        private ListView lstView;
+        private ListView lstViewContact;
+
         /// <summary>
         /// Both lists sit in the same grid row. Only the IsGroupListVisible and
         /// IsContactListVisible bindings decide which one shows, so the view model should keep
@@ -294,6 +298,38 @@ namespace ChatPointX.Views {
             button.SetDynamicResource(VisualElement.StyleProperty, "LinkButtonStyle");
             button.SetBinding(Button.CommandProperty, commandPath);
             return button;
+        }
+
+        /// <summary>Section headers of the group list: the owner's or the frequently used section's name.</summary>
+        private sealed class GroupHeaderTemplateLoader {
+            public object[] parentValues;
+            public GroupContactSelectionPage root;
+
+            public object LoadDataTemplate() => LoadGroupHeaderTemplate();
+        }
+
+        /// <summary>Rows of the group list (GroupContactSelectionPage.3.xaml.cs).</summary>
+        private sealed class GroupItemTemplateLoader {
+            public object[] parentValues;
+            public GroupContactSelectionPage root;
+
+            public object LoadDataTemplate() => new fk { parentValues = parentValues }.LoadDataTemplate();
+        }
+
+        /// <summary>Section headers of the contact list: the company's or the frequently used section's name.</summary>
+        private sealed class ContactHeaderTemplateLoader {
+            public object[] parentValues;
+            public GroupContactSelectionPage root;
+
+            public object LoadDataTemplate() => LoadGroupHeaderTemplate();
+        }
+
+        /// <summary>Rows of the contact list (GroupContactSelectionPage.5.xaml.cs).</summary>
+        private sealed class ContactItemTemplateLoader {
+            public object[] parentValues;
+            public GroupContactSelectionPage root;
+
+            public object LoadDataTemplate() => root.CreateGroupContactCell();
         }
     }
 }

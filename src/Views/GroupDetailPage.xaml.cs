@@ -1,4 +1,5 @@
 using System;
+using ChatPointX.ViewModels;
 using FFImageLoading.Forms;
 using Prism.Behaviors;
 using Xamarin.Forms;
@@ -7,10 +8,45 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Xaml.Internals;
 namespace ChatPointX.Views
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GroupDetailPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible
 	{
+		public GroupDetailPage()
+		{
+			InitializeComponent();
+			lstView.ItemTemplate = new DataTemplate(() => new GroupMemberCellTemplate { parentValues = new object[] { lstView, this } }.LoadDataTemplate());
+		}
+
+		protected override bool OnBackButtonPressed()
+		{
+			// The large icon and the description editor close first; back then leaves the page.
+			var vm = (GroupDetailPageViewModel)BindingContext;
+			if (vm.IsIconViewVisible)
+			{
+				vm.HideIconView();
+				return true;
+			}
+			else if (vm.ShowGroupDescription)
+			{
+				vm.CancelUpdateGroupDescription();
+				return true;
+			}
+			return base.OnBackButtonPressed();
+		}
+
+		private void GroupIcon_Error(object sender, CachedImageEvents.ErrorEventArgs e)
+		{
+			((GroupDetailPageViewModel)BindingContext).ReloadIconCommand.Execute(null);
+		}
+
+		void global::Prism.Navigation.IDestructible.Destroy()
+		{
+		}
+
 		private sealed partial class GroupMemberCellTemplate
 		{
+			internal object[] parentValues;
+
 			/// <summary>
 			/// Builds a fresh cell per call, so each row gets its own controls and triggers;
 			/// nothing here is shared between rows.

@@ -1,4 +1,5 @@
 using System;
+using ChatPointX.ViewModels;
 using FFImageLoading.Forms;
 using Prism.Navigation;
 using Xamarin.Forms;
@@ -7,6 +8,39 @@ namespace ChatPointX.Views
 {
 	public partial class UserDetailPage : ContentPage, IDestructible
 	{
+		private Label group_name_label;
+		private Entry filter_bar;
+		private ListView lstView;
+
+		public UserDetailPage()
+		{
+			InitializeComponent();
+		}
+
+		protected override bool OnBackButtonPressed()
+		{
+			var vm = (UserDetailPageViewModel)BindingContext;
+			if (vm.IsIconViewVisible)
+			{
+				vm.HideIconView();
+				return true;
+			}
+			return base.OnBackButtonPressed();
+		}
+
+		void IDestructible.Destroy()
+		{
+		}
+
+		/// <summary>Makes the rows of the shared groups from CreateGroupCell.</summary>
+		private sealed class ItemTemplateLoader
+		{
+			public object[] parentValues;
+			public UserDetailPage root;
+
+			public object LoadDataTemplate() => root.CreateGroupCell();
+		}
+
 		/// <summary>
 		/// Builds one row template. Its bindings resolve against each row's BindingContext, which
 		/// needs ImageSource and GroupName properties.
