@@ -247,7 +247,6 @@ namespace ChatPointX.ViewModels
             set { SetProperty(ref _updateMember, value); }
         }
 
-        private bool _isHidePastMessagesSwitchEnabled;
         /// <summary>
         /// Counts icon reloads; ReloadChatGroupIcon stops at 5.
         /// </summary>
@@ -338,12 +337,10 @@ namespace ChatPointX.ViewModels
 
         async private void ToggleHidePastMessage()
         {
-            // The first call after construction only arms this flag and sends nothing; every later
-            // call sends the current HidePastMessages value. The flag is never cleared again, so
-            // exactly one call is skipped for the life of this view model.
-            if (!_isHidePastMessagesSwitchEnabled)
+            // While the page loads, the switch only follows the loaded value and nothing is sent;
+            // IsLoading is cleared at the end of OnNavigatedTo, as for ChangeWritePolicy.
+            if (IsLoading)
             {
-                _isHidePastMessagesSwitchEnabled = true;
                 return;
             }
 

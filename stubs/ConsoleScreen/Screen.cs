@@ -181,6 +181,8 @@ namespace ConsoleScreen
                     {
                         case Switch s: s.IsToggled = !s.IsToggled; break;
                         case CheckBox c: c.IsChecked = !c.IsChecked; break;
+                        // A tappable area around one switch (a list row's) shows as one thing; the switch in it flips.
+                        case Layout<View> l when l.Children.OfType<Switch>().Count() == 1: var inner = l.Children.OfType<Switch>().Single(); inner.IsToggled = !inner.IsToggled; break;
                         default: throw new ScreenError($"{rest} is not a switch");
                     }
                     break;

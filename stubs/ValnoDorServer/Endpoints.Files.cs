@@ -217,7 +217,7 @@ namespace ValnoDorServer
                     {
                         ["user_id"] = r["folder_user_id"], ["is_admin"] = false, ["is_supervisor"] = false,
                         ["is_write_permitted"] = true, ["is_search_permitted"] = true,
-                    })));
+                    })).Select(r => r.With(GroupSettingFields(state, me, r))));
             },
             // {"conference_id": N}: the companies taking part (each through its group), for a user taking part.
             ["GetConferenceDomainsAllJson"] = (state, session, body) =>

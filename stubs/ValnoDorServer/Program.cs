@@ -48,6 +48,7 @@ namespace ValnoDorServer
 
             app.MapPost("/dpmobile/upload.aspx", async (HttpContext ctx) => { return await Endpoints.Upload(ctx, state); });
             app.MapGet("/dpmobile/download.aspx", (HttpContext ctx) => Endpoints.Download(ctx, state));
+            foreach (var path in Endpoints.IconUploads.Keys) app.MapPost(path, async (HttpContext ctx) => { return await Endpoints.IconUpload(ctx, state); });
 
             foreach (var prefix in new[] { "/wcf_v2/svc/post/", "/wcf_filefolder/svc/post/", "/wcf_filefolder/stat/post/" })
             {
