@@ -125,7 +125,7 @@ namespace ConsoleScreen
         /// <summary>A list view, collection or carousel view, or a layout filled by BindableLayout: a line and its rows.</summary>
         bool List(Element element)
         {
-            var rows = new List<object>();   // a header text or a Row
+            var rows = new List<object>();   // a group header's parts or a Row
             var before = made.TryGetValue(element, out var kept) ? kept : null;
             var now = new Dictionary<object, BindableObject>(ReferenceEqualityComparer.Instance);
             IEnumerable<Row> Make(DataTemplate template, IEnumerable items, int group, Func<object, BindableObject> plain) =>
@@ -137,7 +137,7 @@ namespace ConsoleScreen
                     for (int g = 0; g < groups.Count; g++)
                     {
                         var group = groups.GetGroup(g);
-                        rows.Add(string.Join(" ", Parts(group.HeaderContent).Select(p => p.Text)));
+                        rows.Add(Parts(group.HeaderContent));
                         rows.AddRange(Make(list.ItemTemplate, group.ItemsSource, g, list.CreateDefaultCell));
                     }
                     break;
@@ -156,9 +156,19 @@ namespace ConsoleScreen
             made.AddOrUpdate(element, now);
             if ((element as ListView)?.Header is View header) Walk(header, false);
             int n = Add(element, $"list ({rows.OfType<Row>().Count()})");
-            int r = 0;
+            int r = 0, h = 0;
             foreach (var row in rows)
             {
+                if (row is List<(string Text, object Target)> headerParts)
+                {
+                    // A group header is a line of its texts; the things in it that take a touch are N.hG.k.
+                    var g = ++h;
+                    var touch = headerParts.Select((p, k) => (p.Text, p.Target, Key: $"{n}.h{g}.{k + 1}")).Where(t => Interactive(t.Target)).ToList();
+                    touch.ForEach(t => targets[t.Key] = t.Target);
+                    text.AppendLine("-- " + string.Join(" ", headerParts.Select(p => p.Text))
+                        + (touch.Count > 0 ? "  [" + string.Join(", ", touch.Select(t => $"{t.Key} {t.Text}")) + "]" : ""));
+                    continue;
+                }
                 if (row is not Row it) { text.AppendLine("-- " + row); continue; }
                 it.Parts = Parts(it.Content);
                 targets[$"{n}.{++r}"] = it;
