@@ -43,7 +43,7 @@ namespace ChatPointX.Views
                 image.SetBinding(FFImageLoading.Forms.CachedImage.TransformationsProperty,
                     new Binding(
                          "GroupIconImageSource",
-                         converter: (IValueConverter)Application.Current.Resources["transformer"]));
+                         converter: (IValueConverter)Resources["transformer"]));
 
                 var label = new Label { Font = Font.SystemFontOfSize(size: 13,attributes: FontAttributes.Bold),
                                         Margin = new Thickness(5,0,0,0),

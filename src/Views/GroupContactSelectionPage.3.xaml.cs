@@ -139,7 +139,7 @@ namespace ChatPointX.Views {
             private static MultiTrigger CreateSelectionTrigger(string theme, Color background) {
                 var trigger = new MultiTrigger(typeof(Grid));
                 trigger.Conditions.Add(new BindingCondition {
-                    Binding = new Binding { Source = ChatPointX.Helpers.Settings.Theme },
+                    Binding = new Binding(".", source: ChatPointX.Helpers.Settings.Theme),
                     Value = theme
                 });
                 trigger.Conditions.Add(new BindingCondition {

@@ -50,7 +50,7 @@ namespace ChatPointX.Views {
             var triggerItem1 = new MultiTrigger(typeof(Grid));
             triggerItem1.Conditions.Add(new BindingCondition
             {
-                Binding = new Binding { Source = Settings.Theme },
+                Binding = new Binding(".", source: Settings.Theme),
                 Value = "0"
             });
             // "Selected" has no "Data." prefix, unlike the other bindings, so it is read from the
@@ -66,7 +66,7 @@ namespace ChatPointX.Views {
             var triggerItem2 = new MultiTrigger(typeof(Grid));
             triggerItem2.Conditions.Add(new BindingCondition
             {
-                Binding = new Binding { Source = Settings.Theme },
+                Binding = new Binding(".", source: Settings.Theme),
                 Value = "1"
             });
             triggerItem2.Conditions.Add(new BindingCondition
@@ -80,7 +80,7 @@ namespace ChatPointX.Views {
             var triggerItem3 = new MultiTrigger(typeof(Grid));
             triggerItem3.Conditions.Add(new BindingCondition
             {
-                Binding = new Binding { Source = Settings.Theme },
+                Binding = new Binding(".", source: Settings.Theme),
                 Value = "2"
             });
             triggerItem3.Conditions.Add(new BindingCondition

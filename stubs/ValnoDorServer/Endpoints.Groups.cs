@@ -94,10 +94,18 @@ namespace ValnoDorServer
                 }
                 return found.Select(f => new Dictionary<string, object> { ["folder_id"] = f.Id, ["parent_folder_id"] = ParentOf(f), ["folder_name"] = f.Name }).ToList();
             },
-            // The groups and contacts the user writes in most, most messages first: id and count.
+            // The groups (Table_AllGroup) and the contacts (Table_MyContact) the user writes in
+            // most, most messages first: id and count.
             ["GetFrequentlyUsedGroupStatJson"] = (state, session, body) =>
-                Table(state.Messages.Where(m => m.UserId == session.UserId && InChat(state, session.UserId, m.RoomId)).GroupBy(m => m.RoomId)
-                    .OrderByDescending(x => x.Count()).Select(x => new Dictionary<string, object> { ["id"] = x.Key, ["count"] = x.Count() })),
+            {
+                var used = state.Messages.Where(m => m.UserId == session.UserId && InChat(state, session.UserId, m.RoomId)).GroupBy(m => m.RoomId)
+                    .OrderByDescending(x => x.Count()).Select(x => new Dictionary<string, object> { ["id"] = x.Key, ["count"] = x.Count() }).ToList();
+                return new Dictionary<string, object>
+                {
+                    ["Table_AllGroup"] = used.Where(x => state.Groups.Any(g => g.Id == (long)x["id"])).ToList(),
+                    ["Table_MyContact"] = used.Where(x => state.Contacts.Any(c => c.Id == (long)x["id"])).ToList(),
+                };
+            },
 
             // {"conference_id"}: a row for each member of each company's group in the conference,
             // with the company and its representative (the group's owner); a company whose group

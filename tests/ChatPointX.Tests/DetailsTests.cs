@@ -303,5 +303,118 @@ namespace ChatPointX.Tests
             Assert.Equal(0, server.State.Groups.Single(g => g.Id == 4503).ConferenceId);
             Assert.DoesNotContain("/ConferenceManagementPage", PathOf(Screen.Current.Render()));
         }
+
+        [Fact]
+        public void RenameDescribeIconThenDisbandAConference()
+        {
+            var conference = HostSummit();
+            var picture = Path.Combine(Path.GetTempPath(), "conf-" + Guid.NewGuid().ToString("N")[..8] + ".png");
+            File.WriteAllBytes(picture, new byte[] { 1, 2, 3 });
+            SignIn("olivia", "owner-pass");
+            OpenInfo("Summit");
+
+            Type("[Group name] Summit", "Summit 2027");
+            Tap("button Rename");
+            Tap("button Description");
+            Type("editor [Description]", "Partners meet");
+            Tap("button Save");
+            Do("file " + picture);
+            Tap("button Upload");
+            Do("answer Take photo");
+            Do("wait 2");
+            Assert.Equal(("Summit 2027", "Partners meet"), (conference.Name, conference.Description));
+            Assert.NotEqual("", conference.IconFilename);
+
+            Tap("button Disband conference");
+            Confirm("ACMEX");
+            Do("tap " + Last("button Disband conference"));
+            Do("wait 1");
+            Assert.DoesNotContain(conference, server.State.Conferences);
+            Assert.Equal(0, server.State.Groups.Single(g => g.Id == 4502).ConferenceId);
+        }
+
+        [Fact]
+        public void UserDetailOpensASharedGroup()
+        {
+            SignIn("olivia", "owner-pass");
+            OpenInfo("General");
+            Tap("| Adam Admin |");
+            var screen = Do("wait 1");
+            Assert.Contains("adam@acme.example", screen);
+            Assert.Contains("| Admins", screen);
+
+            Tap("| Admins");
+            screen = Do("wait 1");
+            Assert.EndsWith("/UserDetailPage/GroupDetailPage", PathOf(screen));
+            Assert.Contains("Admins", Line(screen, "3. "));
+            Assert.Contains("button Documents", screen);
+        }
+
+        [Fact]
+        public void PickGroupsAndContactsAsAFilter()
+        {
+            SignIn("olivia", "owner-pass");
+            var filter = new GroupContactFilter();
+            var screen = Open("GroupContactSelectionPage", new NavigationParameters { { "GroupContactFilter", filter } });
+            Assert.True(screen.Contains("| General"), screen);
+            Assert.Contains("| Admins", screen);
+
+            Tap("| Admins");
+            Tap("button My contacts");
+            screen = Tap("| Dora Device");
+            Tap("button Apply");
+
+            Assert.True(filter.IsConfirmed);
+            Assert.Equal(new long[] { 1002, 5002 }, filter.GroupIDs);
+            Assert.DoesNotContain("GroupContactSelectionPage", PathOf(Screen.Current.Render()));
+        }
+
+        [Fact]
+        public void PickAUserThenResetOrCancel()
+        {
+            SignIn("olivia", "owner-pass");
+            var selector = new UserSelector();
+            var screen = Open("UserSelectionPage", new NavigationParameters { { "UserSelector", selector } });
+            Assert.Contains("Mia Member", screen);
+            Assert.DoesNotContain("Olivia Owner", screen);
+
+            Tap("| Adam Admin");
+            Tap("| Mia Member");
+            Tap("button Reset");
+            Tap("| Mia Member");
+            Tap("button Apply");
+            Assert.Equal(new long[] { 103 }, selector.UserIDs);
+
+            Open("UserSelectionPage", new NavigationParameters { { "UserSelector", selector } });
+            Tap("button Cancel");
+            Assert.False(selector.IsConfirmed);
+        }
+
+        [Fact]
+        public void PickADomainFromTheListHandedIn()
+        {
+            SignIn("olivia", "owner-pass");
+            var selector = new DomainSelector();
+            Selectable<Domain> Row(long id, string code, string name)
+            {
+                // The caller's domains come from the server's domain info; here only what the list shows.
+                var domain = (Domain)Activator.CreateInstance(typeof(Domain), true);
+                (domain.ID, domain.Code, domain.Name) = (id, code, name);
+                return new Selectable<Domain>(domain);
+            }
+            var domains = new List<Selectable<Domain>> { Row(1, "ACMEX", "Acme Trading"), Row(4, "NORTHW", "Northwind Partners") };
+            var screen = Open("DomainSelectionPage", new NavigationParameters { { "DomainSelector", selector }, { "DomainList", domains } });
+            Assert.Contains("[ACMEX]", screen);
+
+            Tap("cp_filter_w.png");
+            Type("[Filter]", "north");
+            screen = Do($"done {Number("[Filter]")}");
+            Assert.DoesNotContain("[ACMEX]", screen);
+            Tap("[NORTHW]");
+            Tap("button Apply");
+
+            Assert.True(selector.IsConfirmed);
+            Assert.Equal(new long[] { 4 }, selector.DomainIDs);
+        }
     }
 }
