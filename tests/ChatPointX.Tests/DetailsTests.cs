@@ -72,8 +72,11 @@ namespace ChatPointX.Tests
         static string Confirm(string text) => Do($"type {Last("entry []")} {text}");
 
         /// <summary>Taps the touchable thing in a list's group header (N.hG.k) that holds the text.</summary>
-        static string TapInHeader(string header) =>
-            Do("tap " + Line(Screen.Current.Render(), "-- " + header).Split('[')[1].Split(' ')[0]);
+        static string TapInHeader(string header)
+        {
+            var line = Line(Screen.Current.Render(), "-- " + header);
+            return Do("tap " + line.Substring(line.LastIndexOf("  [") + 3).Split(' ')[0]);
+        }
 
         static string Open(string page, NavigationParameters parameters) =>
             Screen.Current.Invoke(() => ((Prism.Unity.PrismApplication)Application.Current).Container.Resolve<INavigationService>().NavigateAsync("CustomNavigationPage/" + page, parameters, useModalNavigation: true));
@@ -231,6 +234,12 @@ namespace ChatPointX.Tests
             Assert.EndsWith("/ConferenceManagementPage", PathOf(screen));
             Assert.Contains("Work domains: 1", screen);
             Assert.Contains("Mia Member", screen);
+            Tap("| Mia Member");
+            Assert.Contains("mia@acme.example", Do("wait 1"));
+            Do("back");
+            TapInHeader("Acme Trading");
+            Assert.EndsWith("/ConferenceManagementPage/GroupDetailPage", PathOf(Do("wait 1")));
+            Do("back");
 
             Tap("button Add work domain representatives");
             screen = TapInRow("| Dora Device |", "cp_add_w.png");
