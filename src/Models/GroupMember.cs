@@ -46,7 +46,7 @@ namespace ChatPointX.Models
             UserIconImageSource = Common.GetCompanyUserImageSource(ID.ToString(), d.ContainsKey("icon_filename") ? Convert.ToString(d["icon_filename"]) : string.Empty);
             GroupAdmin = d.ContainsKey("is_admin") && Convert.ToBoolean(d["is_admin"]);
             GroupSupervisor = d.ContainsKey("is_supervisor") && Convert.ToBoolean(d["is_supervisor"]);
-            ExternalUser = d.ContainsKey("externaluser") && Convert.ToBoolean(d["externaluser"]);
+            ExternalUser = d.ContainsKey("external_user") && Convert.ToBoolean(d["external_user"]);
         }
 
         /// <summary>

@@ -111,21 +111,30 @@ namespace ConsoleScreen
                 var leaf = Leaf(e);
                 bool tappable = e != root && Tappable(e);
                 if (leaf != null) { if (leaf.Length > 0 || tappable) parts.Add((Mark(e, leaf), e)); }
-                else if (tappable) parts.Add(("tap: " + string.Join(" ", Parts(e, e).Select(p => p.Text)), e));
+                else if (tappable)
+                {
+                    var inner = Parts(e, e);
+                    parts.Add(("tap: " + string.Join(" ", inner.Select(p => p.Text)), e));
+                    // As on the page, the inputs and buttons inside a tappable layout can be named on their own.
+                    parts.AddRange(inner.Where(p => p.Target is InputView || p.Target is Button || p.Target is ImageButton));
+                }
                 else foreach (var child in Children(e)) collect(child);
             }
             collect(element);
             return parts;
         }
 
+        // A swipe view shows what a swipe would reveal too: its content, then its items' views.
         static IEnumerable<Element> Children(Element element) => element is Grid
             ? element.LogicalChildren.OrderBy(c => Grid.GetRow(c)).ThenBy(c => Grid.GetColumn(c))
+            : element is SwipeView swipe
+            ? new Element[] { swipe.Content }.Concat(swipe.LeftItems.Concat(swipe.RightItems).OfType<SwipeItemView>().Select(i => (Element)i.Content)).Where(e => e != null)
             : element.LogicalChildren;
 
         /// <summary>A list view, collection or carousel view, or a layout filled by BindableLayout: a line and its rows.</summary>
         bool List(Element element)
         {
-            var rows = new List<object>();   // a group header's parts or a Row
+            var rows = new List<object>();   // a header text, a group header (text, tappable things) or a Row
             var before = made.TryGetValue(element, out var kept) ? kept : null;
             var now = new Dictionary<object, BindableObject>(ReferenceEqualityComparer.Instance);
             IEnumerable<Row> Make(DataTemplate template, IEnumerable items, int group, Func<object, BindableObject> plain) =>
@@ -137,7 +146,8 @@ namespace ConsoleScreen
                     for (int g = 0; g < groups.Count; g++)
                     {
                         var group = groups.GetGroup(g);
-                        rows.Add(Parts(group.HeaderContent));
+                        var headerParts = Parts(group.HeaderContent);
+                        rows.Add((string.Join(" ", headerParts.Select(p => p.Text)), headerParts.Where(p => Tappable(p.Target)).Select(p => p.Target).ToList()));
                         rows.AddRange(Make(list.ItemTemplate, group.ItemsSource, g, list.CreateDefaultCell));
                     }
                     break;
@@ -159,14 +169,12 @@ namespace ConsoleScreen
             int r = 0, h = 0;
             foreach (var row in rows)
             {
-                if (row is List<(string Text, object Target)> headerParts)
+                // A group header that takes taps is N.hG (N.hG.k when it holds several tappable things).
+                if (row is (string title, List<object> taps))
                 {
-                    // A group header is a line of its texts; the things in it that take a touch are N.hG.k.
-                    var g = ++h;
-                    var touch = headerParts.Select((p, k) => (p.Text, p.Target, Key: $"{n}.h{g}.{k + 1}")).Where(t => Interactive(t.Target)).ToList();
-                    touch.ForEach(t => targets[t.Key] = t.Target);
-                    text.AppendLine("-- " + string.Join(" ", headerParts.Select(p => p.Text))
-                        + (touch.Count > 0 ? "  [" + string.Join(", ", touch.Select(t => $"{t.Key} {t.Text}")) + "]" : ""));
+                    h++;
+                    for (int k = 0; k < taps.Count; k++) targets[$"{n}.h{h}" + (taps.Count > 1 ? $".{k + 1}" : "")] = taps[k];
+                    text.AppendLine("-- " + title + (taps.Count > 0 ? $" ({n}.h{h})" : ""));
                     continue;
                 }
                 if (row is not Row it) { text.AppendLine("-- " + row); continue; }

@@ -1,6 +1,6 @@
 // Stand-in for the ValnoDor server: the group and conference detail pages (names, descriptions,
-// icons, settings, members and admins; a conference's companies, members and invitations), the
-// groups two users share, and the user's most used chats.
+// icons, settings, members and admins; a conference's companies and invitations), the groups two
+// users share, and the user's most used chats. The member lists are in Endpoints.Members.cs.
 using System.Text.Json.Nodes;
 
 namespace ValnoDorServer
@@ -12,17 +12,6 @@ namespace ValnoDorServer
 
         static readonly Dictionary<string, Handler> GroupHandlers = new()
         {
-            // {"folder_id"}: the members of a group the user is in, without its owner.
-            ["GetChatGroupMembersDsJson"] = (state, session, body) =>
-            {
-                var g = state.Groups.FirstOrDefault(x => x.Id == ((long?)body?["folder_id"] ?? 0) && x.MemberIds.Contains(session.UserId));
-                return Table(g == null ? [] : g.MemberIds.Where(id => id != g.OwnerId).Select(state.FindUser).OrderBy(u => u.UserName)
-                    .Select(u => UserRow(state, u).With(new()
-                    {
-                        ["user_id"] = u.Id, ["folder_id"] = g.Id, ["is_admin"] = state.SettingOf(g.Id).AdminIds.Contains(u.Id),
-                        ["is_supervisor"] = false, ["write_privs"] = state.MayWrite(g, u.Id),
-                    })));
-            },
             // {"folder_id", "user_folder_privs": [{user_id, write_privs, admin_privs}]}: the group's
             // members become its owner and the users listed, of the owner's company; admin_privs
             // makes a group admin.
@@ -81,18 +70,15 @@ namespace ValnoDorServer
                 return Table(ContactsOf(state, session.UserId).Where(c => c.OwnerId == other || c.ContactUserId == other)
                     .Select(c => ContactRow(state, session.UserId, c).With(new() { ["id"] = c.Id })));
             },
-            // p1 comma-joined folder ids: every folder below them that the user may open.
+            // The same as issue 6's (Endpoints.FileDetails.cs), for the user details' file search
+            // until both are in one build; keep one then.
+            // p1 comma-joined parent folder ids, p2 mode: every folder below them, also those in the
+            // recycle bin. Answer: a list of {folder_id}.
             ["GetAllFoldersByParentFolderIdListJson"] = (state, session, body) =>
             {
-                var found = new List<Folder>();
-                var parents = Ids(Arg(body, 1));
-                for (var next = parents; next.Count > 0;)
-                {
-                    var children = state.Folders.Where(f => next.Contains(ParentOf(f)) && !found.Contains(f) && Reachable(state, session.UserId, f.Id)).ToList();
-                    found.AddRange(children);
-                    next = children.Select(f => f.Id).ToList();
-                }
-                return found.Select(f => new Dictionary<string, object> { ["folder_id"] = f.Id, ["parent_folder_id"] = ParentOf(f), ["folder_name"] = f.Name }).ToList();
+                var parents = Ids(Arg(body, 1)).Where(id => InChat(state, session.UserId, RootOf(state, id))).ToList();
+                return state.Folders.Where(f => Chain(state, ParentOf(f)).Any(parents.Contains))
+                    .Select(f => new Dictionary<string, object> { ["folder_id"] = f.Id }).ToList();
             },
             // The groups (Table_AllGroup) and the contacts (Table_MyContact) the user writes in
             // most, most messages first: id and count.
@@ -107,34 +93,6 @@ namespace ValnoDorServer
                 };
             },
 
-            // {"conference_id"}: a row for each member of each company's group in the conference,
-            // with the company and its representative (the group's owner); a company whose group
-            // has only its representative gives one row with user_id 0. For a user taking part.
-            ["GetConferenceMembersJson"] = (state, session, body) =>
-            {
-                var conference = state.Conferences.FirstOrDefault(c => c.Id == ((long?)body?["conference_id"] ?? 0));
-                var groups = conference == null ? [] : state.Groups.Where(g => g.ConferenceId == conference.Id).ToList();
-                if (!groups.Any(g => g.MemberIds.Contains(session.UserId))) return Table([]);
-                return Table(groups.SelectMany(g =>
-                {
-                    var rep = state.FindUser(g.OwnerId);
-                    var domain = new Dictionary<string, object>
-                    {
-                        ["conference_id"] = conference.Id, ["conference_host_user_id"] = conference.HostUserId,
-                        ["company_name"] = state.FindCompany(g.CompanyCode).Name, ["system_group_code"] = g.CompanyCode,
-                        ["folder_id"] = g.Id, ["folder_icon_filename"] = g.IconFilename,
-                        ["folder_owner_user_id"] = rep.Id, ["folder_owner_username"] = rep.UserName,
-                        ["folder_owner_email"] = rep.Email, ["folder_owner_icon_filename"] = rep.IconFilename,
-                    };
-                    var members = g.MemberIds.Where(id => id != g.OwnerId).Select(state.FindUser).ToList();
-                    if (members.Count == 0) return new[] { new Dictionary<string, object>(domain).With(new() { ["user_id"] = 0, ["username"] = "", ["email"] = "", ["icon_filename"] = "" }) };
-                    return members.Select(u => new Dictionary<string, object>(domain).With(new()
-                    {
-                        ["user_id"] = u.Id, ["username"] = u.UserName, ["email"] = u.Email, ["icon_filename"] = u.IconFilename,
-                        ["company_id"] = state.FindCompany(u.CompanyCode).Id,
-                    }));
-                }));
-            },
             // contact_target: the user (user_id) of another company, a connected contact of the
             // host, whose company is invited to the conference (conference_id).
             ["CreateConferenceInvitationJson"] = (state, session, body) =>
@@ -257,6 +215,13 @@ namespace ValnoDorServer
                 answer["ret_val"] = new Dictionary<string, object> { ["physical_filename"] = name };
                 return Results.Json(Answer(answer));
             }
+        }
+
+        // What a group's member row (GetChatGroupMembersDsJson) tells of the member's rights in it.
+        static Dictionary<string, object> GroupMemberFields(ServerState state, long groupId, long userId)
+        {
+            var g = state.Groups.FirstOrDefault(x => x.Id == groupId);
+            return g == null ? new() : new() { ["is_admin"] = state.SettingOf(g.Id).AdminIds.Contains(userId), ["write_privs"] = state.MayWrite(g, userId) };
         }
 
         // What GetChatGroupSettingsJson tells about a group's own settings and the user's rights in it.

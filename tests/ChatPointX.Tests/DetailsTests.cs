@@ -71,11 +71,11 @@ namespace ChatPointX.Tests
         /// <summary>Types into the entry under the type-to-confirm message.</summary>
         static string Confirm(string text) => Do($"type {Last("entry []")} {text}");
 
-        /// <summary>Taps the touchable thing in a list's group header (N.hG.k) that holds the text.</summary>
+        /// <summary>Taps the group header (N.hG) of a list that shows the text.</summary>
         static string TapInHeader(string header)
         {
             var line = Line(Screen.Current.Render(), "-- " + header);
-            return Do("tap " + line.Substring(line.LastIndexOf("  [") + 3).Split(' ')[0]);
+            return Do("tap " + line.Substring(line.LastIndexOf(" (") + 2).TrimEnd(')'));
         }
 
         static string Open(string page, NavigationParameters parameters) =>
