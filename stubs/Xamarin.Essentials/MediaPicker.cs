@@ -33,6 +33,10 @@ namespace Xamarin.Essentials
 
         public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(NextFile());
 
+        public static Task<FileResult> PickVideoAsync(MediaPickerOptions options = null) => Task.FromResult(NextFile());
+
+        public static Task<FileResult> CaptureVideoAsync(MediaPickerOptions options = null) => Task.FromResult(NextFile());
+
         static FileResult NextFile()
         {
             var path = ConsoleScreen.Screen.TakeNextFile();
