@@ -364,16 +364,16 @@ namespace ChatPointX
 
             containerRegistry.RegisterForNavigation<GroupMainPage, GroupMainPageViewModel>();
             // containerRegistry.RegisterForNavigation<GroupDetailPage, GroupDetailPageViewModel>();
-            // containerRegistry.RegisterForNavigation<GroupRecycleBinPage, GroupRecycleBinPageViewModel>();
+            containerRegistry.RegisterForNavigation<GroupRecycleBinPage, GroupRecycleBinPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<ConferenceManagementPage, ConferenceManagementPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<UserDetailPage, UserDetailPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<FileDetailPage, FileDetailPageViewModel>();
-            // containerRegistry.RegisterForNavigation<FileKeyPage, FileKeyPageViewModel>();
-            // containerRegistry.RegisterForNavigation<FileVersionPage, FileVersionPageViewModel>();
-            // containerRegistry.RegisterForNavigation<PhotoAnalysisPage, PhotoAnalysisPageViewModel>();
+            containerRegistry.RegisterForNavigation<FileDetailPage, FileDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<FileKeyPage, FileKeyPageViewModel>();
+            containerRegistry.RegisterForNavigation<FileVersionPage, FileVersionPageViewModel>();
+            containerRegistry.RegisterForNavigation<PhotoAnalysisPage, PhotoAnalysisPageViewModel>();
 
             containerRegistry.RegisterForNavigation<NotePage, NotePageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixPage, KeywordsMatrixPageViewModel>();

@@ -33,6 +33,9 @@ namespace ChatPointX.Helpers
         /// <summary>Files picked for a forward, waiting for the folder that receives them.</summary>
         public static List<Models.ForwardMessage> ForwardMessageList = new List<Models.ForwardMessage>();
 
+        /// <summary>The search key groups each account keeps open on the search key page, by account key.</summary>
+        public static Dictionary<string, List<long>> Expanded_Search_Key_Group_IDs = new Dictionary<string, List<long>>();
+
         /// <summary>The key of the signed-in account in Settings.AccountDirectory.</summary>
         public static string GetAccountKey() => Settings.CompanyCode + "|" + Settings.LoginName;
 

@@ -12,6 +12,9 @@ namespace ChatPointX.Models
     /// </summary>
     public class ChatGroup : BindableBase
     {
+        /// <summary>The kinds of item in a group's folders.</summary>
+        public enum ItemTypeEnum { FolderType, FileType }
+
         public long GroupID { get; set; }
         public string GroupName { get; set; } = string.Empty;
         public string Description { get; set; } = string.Empty;

@@ -57,6 +57,15 @@ namespace ChatPointX.Models
         private double _progress;
         public double Progress { get => _progress; set => SetProperty(ref _progress, value); }
 
+        public bool IsImage => IsFile && Common.IsImageFile(FileType);
+
+        /// <summary>The size a photo is shown at, set from the loaded picture's proportions.</summary>
+        private double _imageSource_Width;
+        public double ImageSource_Width { get => _imageSource_Width; set => SetProperty(ref _imageSource_Width, value); }
+
+        private double _imageSource_Height;
+        public double ImageSource_Height { get => _imageSource_Height; set => SetProperty(ref _imageSource_Height, value); }
+
         /// <summary>A row that is no API row: the "back" row, an upload in progress, a placeholder.</summary>
         public Document(long id, long parent_folder_id, string type, string file_type, string name, string last_user_message, string file_size)
         {

@@ -9,6 +9,9 @@ namespace ChatPointX.Views
     {
         private sealed partial class ic
         {
+            /// <summary>The elements whose resources the template looks through, nearest first.</summary>
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one row of four columns: avatar with admin badge, name and role, download
             /// count, and last download time. Each call returns a new ViewCell, so every row gets

@@ -10,6 +10,9 @@ namespace ChatPointX.Views
 {
     public partial class FileKeyPage : ContentPage, IDestructible
     {
+        private FileKeyPage file_info_page;
+        private PlatformDependentListView lstView;
+
         /// <summary>
         /// Builds in code the page a XAML file would produce; field assignments must precede
         /// binding setup.
@@ -179,7 +182,7 @@ namespace ChatPointX.Views
             layoutHeader.Children.Add(activityIndicator);
 
             listView.Header = layoutHeader;
-            listView.GroupHeaderTemplate = new DataTemplate(CreateGroupHeaderContent);
+            listView.GroupHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate);
             listView.ItemTemplate = new DataTemplate(CreateItemContent);
 
             var itemTappedBehavior = new EventToCommandBehavior

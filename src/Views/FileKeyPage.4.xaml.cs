@@ -1,21 +1,12 @@
 using ChatPointX.Helpers;
+using Prism.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FileKeyPage : ContentPage, Prism.Navigation.IDestructible
     {
-        public FileKeyPage()
-        {
-            InitializeComponent();
-        }
-
-        public void Destroy()
-        {
-        }
-
         // Group header cell of the search key list.
         private ViewCell LoadGroupHeaderTemplate()
         {
@@ -80,6 +71,95 @@ namespace ChatPointX.Views
                 Height = 40,
                 View = grid
             };
+        }
+
+        /// <summary>
+        /// One search key: its name, the input its kind takes (text, several lines, a date as
+        /// text, a pick list, a linked document), the multiple-values and clear buttons. Each
+        /// change runs ToggleUpdateSearchKeyCommand with the key, which marks the page for saving.
+        /// </summary>
+        private ViewCell CreateItemContent()
+        {
+            Binding PageBinding(string path) => new Binding("BindingContext." + path, source: lstView);
+            T Changed<T>(T view, string eventName) where T : View
+            {
+                var behavior = new EventToCommandBehavior { EventName = eventName };
+                behavior.SetBinding(EventToCommandBehavior.CommandProperty, PageBinding("ToggleUpdateSearchKeyCommand"));
+                behavior.SetBinding(EventToCommandBehavior.CommandParameterProperty, new Binding("."));
+                view.Behaviors.Add(behavior);
+                view.SetBinding(IsEnabledProperty, PageBinding("IsEditable"));
+                return view;
+            }
+
+            var layout = new StackLayout { Padding = new Thickness(10, 2), Spacing = 2 };
+            var keyLabel = new Label();
+            keyLabel.SetBinding(Label.TextProperty, new Binding("Key"));
+            keyLabel.SetDynamicResource(VisualElement.StyleProperty, "ViewCellHeaderLabelStyle");
+            layout.Children.Add(keyLabel);
+
+            var row = new StackLayout { Orientation = StackOrientation.Horizontal };
+            var entry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand }, "TextChanged");
+            entry.SetBinding(Entry.TextProperty, new Binding("Value", BindingMode.TwoWay));
+            entry.SetBinding(Entry.PlaceholderProperty, new Binding("DataTypeKeyValueItem.Value"));
+            entry.SetBinding(IsVisibleProperty, new Binding("IsBasic"));
+            row.Children.Add(entry);
+
+            var numberEntry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand, Keyboard = Keyboard.Numeric }, "TextChanged");
+            numberEntry.SetBinding(Entry.TextProperty, new Binding("Value", BindingMode.TwoWay));
+            numberEntry.SetBinding(Entry.PlaceholderProperty, new Binding("DataTypeKeyValueItem.Value"));
+            numberEntry.SetBinding(IsVisibleProperty, new Binding("IsNumeric"));
+            row.Children.Add(numberEntry);
+
+            var editor = Changed(new Editor { HorizontalOptions = LayoutOptions.FillAndExpand, AutoSize = EditorAutoSizeOption.TextChanges }, "TextChanged");
+            editor.SetBinding(Editor.TextProperty, new Binding("Value", BindingMode.TwoWay));
+            editor.SetBinding(IsVisibleProperty, new Binding("IsMultiline"));
+            row.Children.Add(editor);
+
+            var dateEntry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand, Placeholder = "yyyy-MM-dd" }, "TextChanged");
+            dateEntry.SetBinding(Entry.TextProperty, new Binding("DateValue", BindingMode.TwoWay));
+            dateEntry.SetBinding(IsVisibleProperty, new Binding("IsDateType"));
+            row.Children.Add(dateEntry);
+
+            var picker = Changed(new Picker { HorizontalOptions = LayoutOptions.FillAndExpand, ItemDisplayBinding = new Binding("Value") }, "SelectedIndexChanged");
+            picker.SetBinding(Picker.TitleProperty, new Binding("Key"));
+            picker.SetBinding(Picker.ItemsSourceProperty, new Binding("ValueList"));
+            picker.SetBinding(Picker.SelectedItemProperty, new Binding("SelectedItem", BindingMode.TwoWay));
+            picker.SetBinding(IsVisibleProperty, new Binding("IsComboType"));
+            picker.Focused += Picker_Focused;
+            picker.Unfocused += Picker_Unfocused;
+            row.Children.Add(picker);
+
+            var relationLabel = new Label { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center };
+            relationLabel.SetBinding(Label.TextProperty, new Binding("RelationValue", stringFormat: "🔗  {0}"));
+            relationLabel.SetBinding(IsVisibleProperty, new Binding("IsRelationType"));
+            // The linked document comes back from the selector, not from typing, so its text
+            // changing is what marks the key for saving.
+            var relationChanged = new EventToCommandBehavior { EventName = "PropertyChanged" };
+            relationChanged.SetBinding(EventToCommandBehavior.CommandProperty, PageBinding("ToggleUpdateSearchKeyCommand"));
+            relationChanged.SetBinding(EventToCommandBehavior.CommandParameterProperty, new Binding("."));
+            relationLabel.Behaviors.Add(relationChanged);
+            row.Children.Add(relationLabel);
+
+            var relationButton = new Button { Text = "…" };
+            relationButton.SetBinding(Button.CommandProperty, PageBinding("ShowDocumentSelectorCommand"));
+            relationButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+            relationButton.SetBinding(IsVisibleProperty, new Binding("IsRelationType"));
+            row.Children.Add(relationButton);
+
+            var multipleButton = new Button { Text = (string)((IMarkupExtension)new TranslateExtension { Text = "MultipleValues" }).ProvideValue(null) };
+            multipleButton.SetBinding(Button.CommandProperty, PageBinding("AlterMultipleKeyValuesCommand"));
+            multipleButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+            multipleButton.SetBinding(IsVisibleProperty, new Binding("ContainMultipleKeyValues"));
+            row.Children.Add(multipleButton);
+
+            var clearButton = new Button { Text = "✕" };
+            clearButton.SetBinding(Button.CommandProperty, PageBinding("ClearSearchKeyValueCommand"));
+            clearButton.SetBinding(Button.CommandParameterProperty, new Binding("."));
+            clearButton.SetBinding(IsVisibleProperty, PageBinding("IsEditable"));
+            row.Children.Add(clearButton);
+
+            layout.Children.Add(row);
+            return new ViewCell { View = layout };
         }
 
         private static Button CreateGroupHeaderButton(string text)

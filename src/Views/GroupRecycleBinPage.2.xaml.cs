@@ -14,16 +14,18 @@ namespace ChatPointX.Views
         public GroupRecycleBinPage ()
         {
             InitializeComponent ();
+            lstView.ItemTemplate = new DataTemplate(CreateItemCell);
+            lstViewAction.ItemTemplate = new DataTemplate(() => new il { parentValues = new object[] { this } }.LoadDataTemplate());
         }
 
         /// <summary>
         /// Selection mode is stopped when Prism destroys the page, so it does not carry over. This
-        /// assumes the BindingContext is a GroupRecycleBinViewModel.
+        /// assumes the BindingContext is a GroupRecycleBinPageViewModel.
         /// </summary>
         public void Destroy()
         {
-            var bindingContext = BindingContext as ViewModels.GroupRecycleBinViewModel;
-            bindingContext.StopSelectionMode();
+            var bindingContext = BindingContext as ViewModels.GroupRecycleBinPageViewModel;
+            bindingContext.CancelSelectionMode();
         }
 
         private ViewCell CreateItemCell()

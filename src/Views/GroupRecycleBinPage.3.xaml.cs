@@ -1,9 +1,5 @@
 using ChatPointX.Helpers;
-using ChatPointX.Helpers.Attributes;
 using ChatPointX.Models;
-using ChatPointX.Resources;
-using ChatPointX.Services.GroupCore;
-using ChatPointX.Services.GroupTask;
 using ChatPointX.ViewModels;
 using Plugin.Multilingual.Abstractions;
 using Prism.Navigation;
@@ -14,8 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-
     public partial class GroupRecycleBinPage : ContentPage, IDestructible
     {
         // Parameter to ViewModel
@@ -27,11 +21,5 @@ namespace ChatPointX.Views
         public const string PARAM_GROUP_PORTAL = "GroupPortal";
         public const string PARAM_TOPIC = "Topic";
         public const string PARAM_TASK = "TaskInfo";
-
-        public GroupRecycleBinPage()
-        {
-            // Builds the compiled XAML layout; named elements are null until this runs.
-            InitializeComponent();
-        }
     }
 }

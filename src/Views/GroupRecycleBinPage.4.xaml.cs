@@ -8,6 +8,9 @@ namespace ChatPointX.Views
     {
         private sealed partial class il
         {
+            /// <summary>The elements the template's bindings look through for lstViewAction, nearest first.</summary>
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 // Zero spacing keeps the 40-unit icon column and the gap row at their exact sizes.

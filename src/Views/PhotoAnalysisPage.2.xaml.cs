@@ -7,14 +7,8 @@ using Xamarin.Forms.Xaml;
 namespace ChatPointX.Views
 {
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PhotoAnalysisPage : Helpers.KeyboardInputContentPage, Prism.Navigation.IDestructible
     {
-        public PhotoAnalysisPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Each generated cell binds to an item's image_source and class_name. A misspelt path
         /// fails silently and leaves the row blank.

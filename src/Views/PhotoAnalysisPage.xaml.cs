@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Forms9Patch;
 using Microcharts;
 using Prism.Navigation;
 using SkiaSharp;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using ChatPointX.Models;
 using ChatPointX.ViewModels;
 
-using ChatPointX.Resources;
 using ChatPointX.Helpers;
 
 namespace ChatPointX.Views
@@ -27,6 +25,7 @@ namespace ChatPointX.Views
         public PhotoAnalysisPage()
         {
             InitializeComponent();
+            classListView.ItemTemplate = CreatePhotoClassTemplate();
         }
 
         protected override void OnAppearing()
