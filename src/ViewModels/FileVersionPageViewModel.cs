@@ -118,7 +118,7 @@ namespace ChatPointX.ViewModels
                 }
                 else
                 {
-                    await _pageDialogService.DisplayAlertAsync(AppResources.Version, Convert.ToString(d["Result"]["message"]), AppResources.OK);
+                    await _pageDialogService.DisplayAlertAsync(AppResources.Version, Convert.ToString(d["Result"]["error"]), AppResources.OK);
                 }
             }
             catch (Exception e)

@@ -78,7 +78,7 @@ namespace ChatPointX.ViewModels
                 var result = JObject.Parse((string)data_src)["Result"];
                 if (result["success"] != null && !(bool)result["success"])
                 {
-                    await _pageDialogService.DisplayAlertAsync(AppResources.PhotoAnalysis, (string)result["message"], AppResources.OK);
+                    await _pageDialogService.DisplayAlertAsync(AppResources.PhotoAnalysis, (string)result["error"], AppResources.OK);
                     return;
                 }
                 var rows = ((JArray)result["Table"]).Cast<JObject>().ToList();
@@ -125,7 +125,7 @@ namespace ChatPointX.ViewModels
                 }
                 else
                 {
-                    await _pageDialogService.DisplayAlertAsync(AppResources.PhotoAnalysis, (string)result["message"], AppResources.OK);
+                    await _pageDialogService.DisplayAlertAsync(AppResources.PhotoAnalysis, (string)result["error"], AppResources.OK);
                 }
             }
             catch (Exception e)

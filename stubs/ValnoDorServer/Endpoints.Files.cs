@@ -270,6 +270,7 @@ namespace ValnoDorServer
                 if (!Reachable(state, session.UserId, folder)) return Results.Json(new { status = -3 });
                 if (bytes.Length > limit * 1048576L) return Results.Json(new { status = -405, max_file_size_mb = limit });
                 if (OverQuota(state, session.UserId, bytes.Length)) return Results.Json(new { status = -402 });
+                if (ArchiveUpload(state, session.UserId, folder, name, bytes) is { } kept) return Results.Json(new { status = 0, fileid = kept.Id });
                 var file = new FileItem { Id = state.NewId(), FolderId = folder, Name = name, Size = bytes.Length, UploaderId = session.UserId, UploadDatetime = DateTime.UtcNow };
                 state.Files.Add(file);
                 state.FileBytes[file.Id] = bytes;
@@ -287,6 +288,7 @@ namespace ValnoDorServer
             {
                 var file = LiveFile(state, session.UserId, Long(ctx.Request.Query["file_id"]));
                 if (file == null) return Results.Json(new { status = -3 }, statusCode: 404);
+                state.Downloads.Add(new DownloadRecord(file.Id, session.UserId, DateTime.UtcNow));
                 return Results.File(Bytes(state, file), "application/octet-stream", file.Name);
             }
         }
