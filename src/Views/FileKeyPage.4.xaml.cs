@@ -1,5 +1,4 @@
 using ChatPointX.Helpers;
-using Prism.Behaviors;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -81,12 +80,16 @@ namespace ChatPointX.Views
         private ViewCell CreateItemContent()
         {
             Binding PageBinding(string path) => new Binding("BindingContext." + path, source: lstView);
-            T Changed<T>(T view, string eventName) where T : View
+            // The key reaches the page's ToggleUpdateSearchKeyCommand only once the row has its key.
+            void Toggle(object sender)
             {
-                var behavior = new EventToCommandBehavior { EventName = eventName };
-                behavior.SetBinding(EventToCommandBehavior.CommandProperty, PageBinding("ToggleUpdateSearchKeyCommand"));
-                behavior.SetBinding(EventToCommandBehavior.CommandParameterProperty, new Binding("."));
-                view.Behaviors.Add(behavior);
+                if (((BindableObject)sender).BindingContext is Models.SearchKey key)
+                {
+                    (lstView.BindingContext as ViewModels.FileKeyPageViewModel)?.ToggleUpdateSearchKeyCommand.Execute(key);
+                }
+            }
+            T Changed<T>(T view) where T : View
+            {
                 view.SetBinding(IsEnabledProperty, PageBinding("IsEditable"));
                 return view;
             }
@@ -98,29 +101,34 @@ namespace ChatPointX.Views
             layout.Children.Add(keyLabel);
 
             var row = new StackLayout { Orientation = StackOrientation.Horizontal };
-            var entry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand }, "TextChanged");
+            var entry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand });
+            entry.TextChanged += (sender, e) => Toggle(sender);
             entry.SetBinding(Entry.TextProperty, new Binding("Value", BindingMode.TwoWay));
             entry.SetBinding(Entry.PlaceholderProperty, new Binding("DataTypeKeyValueItem.Value"));
             entry.SetBinding(IsVisibleProperty, new Binding("IsBasic"));
             row.Children.Add(entry);
 
-            var numberEntry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand, Keyboard = Keyboard.Numeric }, "TextChanged");
+            var numberEntry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand, Keyboard = Keyboard.Numeric });
+            numberEntry.TextChanged += (sender, e) => Toggle(sender);
             numberEntry.SetBinding(Entry.TextProperty, new Binding("Value", BindingMode.TwoWay));
             numberEntry.SetBinding(Entry.PlaceholderProperty, new Binding("DataTypeKeyValueItem.Value"));
             numberEntry.SetBinding(IsVisibleProperty, new Binding("IsNumeric"));
             row.Children.Add(numberEntry);
 
-            var editor = Changed(new Editor { HorizontalOptions = LayoutOptions.FillAndExpand, AutoSize = EditorAutoSizeOption.TextChanges }, "TextChanged");
+            var editor = Changed(new Editor { HorizontalOptions = LayoutOptions.FillAndExpand, AutoSize = EditorAutoSizeOption.TextChanges });
+            editor.TextChanged += (sender, e) => Toggle(sender);
             editor.SetBinding(Editor.TextProperty, new Binding("Value", BindingMode.TwoWay));
             editor.SetBinding(IsVisibleProperty, new Binding("IsMultiline"));
             row.Children.Add(editor);
 
-            var dateEntry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand, Placeholder = "yyyy-MM-dd" }, "TextChanged");
+            var dateEntry = Changed(new Entry { HorizontalOptions = LayoutOptions.FillAndExpand, Placeholder = "yyyy-MM-dd" });
+            dateEntry.TextChanged += (sender, e) => Toggle(sender);
             dateEntry.SetBinding(Entry.TextProperty, new Binding("DateValue", BindingMode.TwoWay));
             dateEntry.SetBinding(IsVisibleProperty, new Binding("IsDateType"));
             row.Children.Add(dateEntry);
 
-            var picker = Changed(new Picker { HorizontalOptions = LayoutOptions.FillAndExpand, ItemDisplayBinding = new Binding("Value") }, "SelectedIndexChanged");
+            var picker = Changed(new Picker { HorizontalOptions = LayoutOptions.FillAndExpand, ItemDisplayBinding = new Binding("Value") });
+            picker.SelectedIndexChanged += (sender, e) => Toggle(sender);
             picker.SetBinding(Picker.TitleProperty, new Binding("Key"));
             picker.SetBinding(Picker.ItemsSourceProperty, new Binding("ValueList"));
             picker.SetBinding(Picker.SelectedItemProperty, new Binding("SelectedItem", BindingMode.TwoWay));
@@ -134,10 +142,10 @@ namespace ChatPointX.Views
             relationLabel.SetBinding(IsVisibleProperty, new Binding("IsRelationType"));
             // The linked document comes back from the selector, not from typing, so its text
             // changing is what marks the key for saving.
-            var relationChanged = new EventToCommandBehavior { EventName = "PropertyChanged" };
-            relationChanged.SetBinding(EventToCommandBehavior.CommandProperty, PageBinding("ToggleUpdateSearchKeyCommand"));
-            relationChanged.SetBinding(EventToCommandBehavior.CommandParameterProperty, new Binding("."));
-            relationLabel.Behaviors.Add(relationChanged);
+            relationLabel.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == Label.TextProperty.PropertyName) Toggle(sender);
+            };
             row.Children.Add(relationLabel);
 
             var relationButton = new Button { Text = "…" };
