@@ -58,6 +58,7 @@ namespace ChatPointX.Models
         public double Progress { get => _progress; set => SetProperty(ref _progress, value); }
 
         public bool IsImage => IsFile && Common.IsImageFile(FileType);
+        public bool IsNote => IsFile && Common.IsNote(FileType);
 
         /// <summary>The size a photo is shown at, set from the loaded picture's proportions.</summary>
         private double _imageSource_Width;
