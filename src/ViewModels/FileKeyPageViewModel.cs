@@ -372,6 +372,7 @@ namespace ChatPointX.ViewModels
 
                 // Cleared after loading, so a fresh page starts with nothing pending to save.
                 this.UpdateSearchKey = false;
+                this.StartUpdateTimer();
             }
         }
 
