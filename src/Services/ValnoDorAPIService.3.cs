@@ -474,12 +474,12 @@ namespace ChatPointX.Services
             return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetSearchKeysDsJson", jsonData: json, cacheEnabled: cache_enabled, cacheDuration: cache_duration);
         }
 
-        public async Task<dynamic> GetFileSearchKeyIndexList(List<long> file_ids)
+        public async Task<dynamic> GetFileSearchKeyIndexList(List<long> file_ids, bool cache_renew = false)
         {
             // Reuses the file id list request shape that file removal sends; only the endpoint
             // differs.
             var json = JsonConvert.SerializeObject(new CRmFileRq<List<long>>(file_ids));
-            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetSearchKeyIndexDsJson", jsonData: json);
+            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetSearchKeyIndexDsJson", jsonData: json, cache_renew: cache_renew);
         }
 
         public async Task<dynamic> UpdateFileSearchKeyIndex(List<long> file_ids, List<dynamic> search_key_index)

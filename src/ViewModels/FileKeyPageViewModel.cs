@@ -580,7 +580,8 @@ namespace ChatPointX.ViewModels
 
                         if (update_success)
                         {
-                            await this.api_service.GetFileSearchKeyIndexList(this.IDs);
+                            // Renewed, so the cache holds the saved values for the next visit.
+                            await this.api_service.GetFileSearchKeyIndexList(this.IDs, cache_renew: true);
                         }
                     }
                     else

@@ -140,13 +140,16 @@ namespace ChatPointX.Views
             var relationLabel = new Label { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center };
             relationLabel.SetBinding(Label.TextProperty, new Binding("RelationValue", stringFormat: "🔗  {0}"));
             relationLabel.SetBinding(IsVisibleProperty, new Binding("IsRelationType"));
-            // The linked document comes back from the selector, not from typing, so its text
-            // changing is what marks the key for saving.
-            relationLabel.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == Label.TextProperty.PropertyName) Toggle(sender);
-            };
             row.Children.Add(relationLabel);
+            // The linked document comes back from the selector, not from typing, so the key's
+            // value changing is what marks it for saving.
+            var relationValue = new Label { IsVisible = false };
+            relationValue.SetBinding(Label.TextProperty, new Binding("Value"));
+            relationValue.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == Label.TextProperty.PropertyName && ((BindableObject)sender).BindingContext is Models.SearchKey { IsRelationType: true }) Toggle(sender);
+            };
+            row.Children.Add(relationValue);
 
             var relationButton = new Button { Text = "…" };
             relationButton.SetBinding(Button.CommandProperty, PageBinding("ShowDocumentSelectorCommand"));

@@ -17,10 +17,13 @@ namespace Prism.Mvvm
             return true;
         }
 
+        // As in Prism, onChanged runs before PropertyChanged is raised, so a listener sees what it changed.
         protected virtual bool SetProperty<T>(ref T storage, T value, System.Action onChanged, [CallerMemberName] string propertyName = null)
         {
-            if (!SetProperty(ref storage, value, propertyName)) return false;
+            if (EqualityComparer<T>.Default.Equals(storage, value)) return false;
+            storage = value;
             onChanged?.Invoke();
+            RaisePropertyChanged(propertyName);
             return true;
         }
 

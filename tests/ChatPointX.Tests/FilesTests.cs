@@ -168,6 +168,28 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void ARelatedDocumentIsLinkedThroughTheSelector()
+        {
+            OpenWelcomeDetails();
+            var screen = Tap("button Search key");
+            Do("tap " + System.Text.RegularExpressions.Regex.Match(screen, @"\+ Budget \((\S+)\)").Groups[1].Value);
+            TapInRow("Contract", "button …");
+            Tap(" Shared");
+            Do("wait 1");
+            Tap("welcome.pdf");
+            Tap("button Apply");
+            screen = Tap("button Save");
+            Do("wait 1");
+
+            Assert.Contains("🔗  welcome.pdf", screen);
+            Assert.Equal(Welcome.Id.ToString(), server.State.SearchValue(Welcome.Id, 8104));
+            Do("back");
+            screen = Tap("button Search key");
+            Do("tap " + System.Text.RegularExpressions.Regex.Match(screen, @"\+ Budget \((\S+)\)").Groups[1].Value);
+            Assert.Contains("🔗  welcome.pdf", Do("wait 1"));
+        }
+
+        [Fact]
         public void ARestoredVersionBecomesCurrentAndOneIsRemoved()
         {
             var file = Welcome;
