@@ -111,8 +111,18 @@ namespace ConsoleScreen
                 var leaf = Leaf(e);
                 bool tappable = e != root && Tappable(e);
                 if (leaf != null) { if (leaf.Length > 0 || tappable) parts.Add((Mark(e, leaf), e)); }
-                else if (tappable) parts.Add(("tap: " + string.Join(" ", Parts(e, e).Select(p => p.Text)), e));
+                else if (tappable) { parts.Add(("tap: " + string.Join(" ", Parts(e, e).Select(p => p.Text)), e)); inputs(e); }
                 else foreach (var child in Children(e)) collect(child);
+            }
+            // As on a page, the inputs inside a tappable layout follow it, each its own part.
+            void inputs(Element e)
+            {
+                foreach (var child in Children(e))
+                {
+                    if (child is VisualElement { IsVisible: false }) continue;
+                    if (Leaf(child) is string leaf) { if (Interactive(child)) parts.Add((Mark(child, leaf), child)); }
+                    else inputs(child);
+                }
             }
             collect(element);
             return parts;
@@ -160,11 +170,11 @@ namespace ConsoleScreen
             int r = 0, h = 0;
             foreach (var row in rows)
             {
-                // A group header that takes taps is N.hG (N.hG.k when it holds several tappable things).
+                // A group header that takes taps is N.hG, the k-th tappable thing in it N.hG.k.
                 if (row is (string title, List<object> taps))
                 {
                     h++;
-                    for (int k = 0; k < taps.Count; k++) targets[$"{n}.h{h}" + (taps.Count > 1 ? $".{k + 1}" : "")] = taps[k];
+                    for (int k = 0; k < taps.Count; k++) targets[$"{n}.h{h}" + (k > 0 ? $".{k + 1}" : "")] = taps[k];
                     text.AppendLine("-- " + title + (taps.Count > 0 ? $" ({n}.h{h})" : ""));
                     continue;
                 }

@@ -152,6 +152,10 @@ namespace ValnoDorServer
             },
         };
 
+        // A file in the recycle bin (or in a folder there) of a group or contact the user is in: it can still be read.
+        static FileItem BinFile(ServerState state, long me, long id) =>
+            state.Files.FirstOrDefault(f => f.Id == id && InChat(state, me, RootOf(state, f.FolderId)) && (f.Removed || !Reachable(state, me, f.FolderId)));
+
         // Takes a removed folder and the removed folders above it out of the recycle bin.
         static void Recover(ServerState state, long folderId)
         {

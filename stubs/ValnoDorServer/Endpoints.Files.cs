@@ -199,7 +199,7 @@ namespace ValnoDorServer
             },
             ["GetChatGroupNoteByIDJson"] = (state, session, body) =>
             {
-                var file = LiveFile(state, session.UserId, (long?)body?["note_id"] ?? 0);
+                var file = LiveFile(state, session.UserId, (long?)body?["note_id"] ?? 0) ?? BinFile(state, session.UserId, (long?)body?["note_id"] ?? 0);
                 return Table(file == null || !file.IsNote ? [] : new object[] { FileRow(state, session.UserId, file).With(new()
                 {
                     ["name"] = file.Name, ["content"] = file.NoteContent, ["type"] = file.NoteType, ["handwriting"] = file.NoteHandwriting,
@@ -286,7 +286,7 @@ namespace ValnoDorServer
             if (session == null || !session.DeviceAuthorized) return Results.Json(new { status = -403 }, statusCode: 403);
             lock (state.Lock)
             {
-                var file = LiveFile(state, session.UserId, Long(ctx.Request.Query["file_id"]));
+                var file = LiveFile(state, session.UserId, Long(ctx.Request.Query["file_id"])) ?? BinFile(state, session.UserId, Long(ctx.Request.Query["file_id"]));
                 if (file == null) return Results.Json(new { status = -3 }, statusCode: 404);
                 state.Downloads.Add(new DownloadRecord(file.Id, session.UserId, DateTime.UtcNow));
                 return Results.File(Bytes(state, file), "application/octet-stream", file.Name);

@@ -33,13 +33,14 @@ namespace ChatPointX.Tests
             return Do("wait 1");
         }
 
-        /// <summary>The number (N.i.k) of the part of the list row holding rowText that shows text.</summary>
+        /// <summary>The number (N.i.k) of the part of the list row holding rowText that shows text (that is text, if one is).</summary>
         static string Part(string rowText, string text)
         {
             var row = Number(rowText);
             var line = Screen.Current.Render().Split('\n').First(l => l.StartsWith(row + " "));
             var parts = line.Substring(row.Length + 1).Split(" | ");
-            return $"{row}.{Array.FindIndex(parts, p => p.Contains(text)) + 1}";
+            var i = Array.IndexOf(parts, text);
+            return $"{row}.{(i >= 0 ? i : Array.FindIndex(parts, p => p.Contains(text))) + 1}";
         }
 
         static string TapInRow(string rowText, string text) => Do("tap " + Part(rowText, text));
@@ -65,6 +66,15 @@ namespace ChatPointX.Tests
             Assert.EndsWith("/GroupMainPage/GroupRecycleBinPage", PathOf(screen));
             Assert.Contains("welcome.pdf", screen);
             Assert.Contains("old minutes", screen);
+
+            TapInRow("welcome.pdf", "button (button)");
+            Do("wait 2");
+            Assert.Single(server.State.Downloads, d => d.FileId == Welcome.Id);
+            screen = TapInRow("old minutes", "button (button)");
+            Assert.EndsWith("/NotePage", PathOf(Do("wait 1")));
+            Assert.Contains("title: old minutes", Screen.Current.Render());
+            Assert.Contains("web html 14 chars", Screen.Current.Render());
+            Do("back");
 
             Tap("welcome.pdf");
             Tap("| Recover");
@@ -144,13 +154,22 @@ namespace ChatPointX.Tests
             Assert.Single(server.State.Downloads, d => d.FileId == Welcome.Id && d.UserId == 101);
         }
 
+        /// <summary>Opens the key group Budget once the keys have loaded (the app keeps groups open
+        /// per account, so it may be open already).</summary>
+        static void ExpandBudget()
+        {
+            var screen = Do("wait 1");
+            var header = System.Text.RegularExpressions.Regex.Match(screen, @"-- tap: button \+ Budget .*\((\S+)\)");
+            if (header.Success) Do("tap " + header.Groups[1].Value);
+        }
+
         [Fact]
         public void SearchKeysAreEditedAndSavedAndAWrongTypeIsRefused()
         {
             OpenWelcomeDetails();
             var screen = Tap("button Search key");
             Assert.EndsWith("/FileDetailPage/FileKeyPage", PathOf(screen));
-            Do("tap " + System.Text.RegularExpressions.Regex.Match(screen, @"\+ Budget \((\S+)\)").Groups[1].Value);
+            ExpandBudget();
 
             Do($"type {Part("Amount", "entry")} 1500");
             Do($"pick {Part("Status", "picker")} 2");
@@ -172,7 +191,7 @@ namespace ChatPointX.Tests
         {
             OpenWelcomeDetails();
             var screen = Tap("button Search key");
-            Do("tap " + System.Text.RegularExpressions.Regex.Match(screen, @"\+ Budget \((\S+)\)").Groups[1].Value);
+            ExpandBudget();
             TapInRow("Contract", "button …");
             Tap(" Shared");
             Do("wait 1");
@@ -185,7 +204,7 @@ namespace ChatPointX.Tests
             Assert.Equal(Welcome.Id.ToString(), server.State.SearchValue(Welcome.Id, 8104));
             Do("back");
             screen = Tap("button Search key");
-            Do("tap " + System.Text.RegularExpressions.Regex.Match(screen, @"\+ Budget \((\S+)\)").Groups[1].Value);
+            ExpandBudget();
             Assert.Contains("🔗  welcome.pdf", Do("wait 1"));
         }
 
