@@ -92,6 +92,27 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void SeveralSelectedItemsAreRecoveredTogether()
+        {
+            var folder = new Folder { Id = 2901, GroupId = 1001, Name = "Old", Removed = true };
+            server.State.Folders.Add(folder);
+            Welcome.Removed = true;
+            OpenRecycleBin();
+            // A long press on a row starts selection mode with it (the phone's gesture; the screen has none).
+            var vm = (ChatPointX.ViewModels.GroupRecycleBinPageViewModel)((Xamarin.Forms.NavigationPage)((Xamarin.Forms.FlyoutPage)Xamarin.Forms.Application.Current.MainPage).Detail).CurrentPage.BindingContext;
+            Screen.Current.Invoke(() => vm.ActivateSelectionModeCommand.Execute(vm.Items.First(i => i.Data.Name == "Old")));
+            Tap("welcome.pdf");
+            Tap("button Actions");
+            Tap("| Recover");
+            Do("answer 1");
+            var screen = Do("wait 1");
+
+            Assert.False(folder.Removed);
+            Assert.False(Welcome.Removed);
+            Assert.Contains("No files found.", screen);
+        }
+
+        [Fact]
         public void RecoverIntoARemovedFolderRecoversTheFolderToo()
         {
             Shared.Removed = true;
