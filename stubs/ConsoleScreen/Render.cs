@@ -111,25 +111,24 @@ namespace ConsoleScreen
                 var leaf = Leaf(e);
                 bool tappable = e != root && Tappable(e);
                 if (leaf != null) { if (leaf.Length > 0 || tappable) parts.Add((Mark(e, leaf), e)); }
-                else if (tappable) { parts.Add(("tap: " + string.Join(" ", Parts(e, e).Select(p => p.Text)), e)); inputs(e); }
-                else foreach (var child in Children(e)) collect(child);
-            }
-            // As on a page, the inputs inside a tappable layout follow it, each its own part.
-            void inputs(Element e)
-            {
-                foreach (var child in Children(e))
+                else if (tappable)
                 {
-                    if (child is VisualElement { IsVisible: false }) continue;
-                    if (Leaf(child) is string leaf) { if (Interactive(child)) parts.Add((Mark(child, leaf), child)); }
-                    else inputs(child);
+                    var inner = Parts(e, e);
+                    parts.Add(("tap: " + string.Join(" ", inner.Select(p => p.Text)), e));
+                    // As on the page, the inputs and buttons inside a tappable layout can be named on their own.
+                    parts.AddRange(inner.Where(p => p.Target is InputView || p.Target is Button || p.Target is ImageButton));
                 }
+                else foreach (var child in Children(e)) collect(child);
             }
             collect(element);
             return parts;
         }
 
+        // A swipe view shows what a swipe would reveal too: its content, then its items' views.
         static IEnumerable<Element> Children(Element element) => element is Grid
             ? element.LogicalChildren.OrderBy(c => Grid.GetRow(c)).ThenBy(c => Grid.GetColumn(c))
+            : element is SwipeView swipe
+            ? new Element[] { swipe.Content }.Concat(swipe.LeftItems.Concat(swipe.RightItems).OfType<SwipeItemView>().Select(i => (Element)i.Content)).Where(e => e != null)
             : element.LogicalChildren;
 
         /// <summary>A list view, collection or carousel view, or a layout filled by BindableLayout: a line and its rows.</summary>
@@ -170,11 +169,12 @@ namespace ConsoleScreen
             int r = 0, h = 0;
             foreach (var row in rows)
             {
-                // A group header that takes taps is N.hG, the k-th tappable thing in it N.hG.k.
+                // A group header that takes taps is N.hG (N.hG.k when it holds several tappable things; N.hG is the first).
                 if (row is (string title, List<object> taps))
                 {
                     h++;
-                    for (int k = 0; k < taps.Count; k++) targets[$"{n}.h{h}" + (k > 0 ? $".{k + 1}" : "")] = taps[k];
+                    for (int k = 0; k < taps.Count; k++) targets[$"{n}.h{h}" + (taps.Count > 1 ? $".{k + 1}" : "")] = taps[k];
+                    if (taps.Count > 1) targets[$"{n}.h{h}"] = taps[0];
                     text.AppendLine("-- " + title + (taps.Count > 0 ? $" ({n}.h{h})" : ""));
                     continue;
                 }
@@ -202,6 +202,8 @@ namespace ConsoleScreen
                     content = chosen != null ? (BindableObject)chosen.CreateContent() : plain(item);
                     content.BindingContext = item;
                     if (content is Element e) e.Parent = owner;
+                    // A list shows a new cell: its Appearing, as the phone's list sends it.
+                    (content as Cell)?.SendAppearing();
                 }
                 if (item != null) now[item] = content;
                 rows.Add(new Row { Owner = owner, Item = item, Content = content, Group = group, Index = rows.Count });
