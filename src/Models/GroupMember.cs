@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using ChatPointX.Helpers;
+using Prism.Mvvm;
 
 namespace ChatPointX.Models
 {
     /// <summary>
     /// A member of a chat group.
     /// </summary>
-    public class GroupMember
+    public class GroupMember : BindableBase
     {
         public long ID { get; set; }
         public long CompanyID { get; set; }
@@ -16,7 +17,15 @@ namespace ChatPointX.Models
         public string UserIconImageSource { get; set; } = string.Empty;
         /// <summary>What the member is shown as under the name: the role, or the member's company.</summary>
         public string UserType { get; set; } = string.Empty;
-        public bool GroupAdmin { get; set; }
+        private bool _groupAdmin;
+        public bool GroupAdmin
+        {
+            get { return _groupAdmin; }
+            set { SetProperty(ref _groupAdmin, value); }
+        }
+        public bool GroupSupervisor { get; set; }
+        public bool ExternalUser { get; set; }
+        public bool IsCurrentUser => ID.ToString() == Settings.UserID;
 
         /// <summary>When the member joined, local time as "yyyy-MM-dd HH:mm:ss".</summary>
         public string CreatedDate { get; set; }
@@ -36,6 +45,22 @@ namespace ChatPointX.Models
             Email = d.ContainsKey("email") ? Convert.ToString(d["email"]) : string.Empty;
             UserIconImageSource = Common.GetCompanyUserImageSource(ID.ToString(), d.ContainsKey("icon_filename") ? Convert.ToString(d["icon_filename"]) : string.Empty);
             GroupAdmin = d.ContainsKey("is_admin") && Convert.ToBoolean(d["is_admin"]);
+            GroupSupervisor = d.ContainsKey("is_supervisor") && Convert.ToBoolean(d["is_supervisor"]);
+            ExternalUser = d.ContainsKey("external_user") && Convert.ToBoolean(d["external_user"]);
+        }
+
+        /// <summary>
+        /// A user of the company.
+        /// </summary>
+        public GroupMember(User u)
+        {
+            ID = u.ID;
+            CompanyID = u.CompanyID;
+            UserName = u.UserName;
+            Email = u.Email;
+            UserIconImageSource = u.UserIconImageSource;
+            UserType = u.UserType;
+            ExternalUser = u.ExternalUser;
         }
 
         /// <summary>
