@@ -372,6 +372,7 @@ namespace ChatPointX.ViewModels
 
                 // Cleared after loading, so a fresh page starts with nothing pending to save.
                 this.UpdateSearchKey = false;
+                this.StartUpdateTimer();
             }
         }
 
@@ -579,7 +580,8 @@ namespace ChatPointX.ViewModels
 
                         if (update_success)
                         {
-                            await this.api_service.GetFileSearchKeyIndexList(this.IDs);
+                            // Renewed, so the cache holds the saved values for the next visit.
+                            await this.api_service.GetFileSearchKeyIndexList(this.IDs, cache_renew: true);
                         }
                     }
                     else

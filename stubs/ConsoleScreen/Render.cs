@@ -169,11 +169,12 @@ namespace ConsoleScreen
             int r = 0, h = 0;
             foreach (var row in rows)
             {
-                // A group header that takes taps is N.hG (N.hG.k when it holds several tappable things).
+                // A group header that takes taps is N.hG (N.hG.k when it holds several tappable things; N.hG is the first).
                 if (row is (string title, List<object> taps))
                 {
                     h++;
                     for (int k = 0; k < taps.Count; k++) targets[$"{n}.h{h}" + (taps.Count > 1 ? $".{k + 1}" : "")] = taps[k];
+                    if (taps.Count > 1) targets[$"{n}.h{h}"] = taps[0];
                     text.AppendLine("-- " + title + (taps.Count > 0 ? $" ({n}.h{h})" : ""));
                     continue;
                 }
@@ -201,6 +202,8 @@ namespace ConsoleScreen
                     content = chosen != null ? (BindableObject)chosen.CreateContent() : plain(item);
                     content.BindingContext = item;
                     if (content is Element e) e.Parent = owner;
+                    // A list shows a new cell: its Appearing, as the phone's list sends it.
+                    (content as Cell)?.SendAppearing();
                 }
                 if (item != null) now[item] = content;
                 rows.Add(new Row { Owner = owner, Item = item, Content = content, Group = group, Index = rows.Count });

@@ -70,16 +70,6 @@ namespace ValnoDorServer
                 return Table(ContactsOf(state, session.UserId).Where(c => c.OwnerId == other || c.ContactUserId == other)
                     .Select(c => ContactRow(state, session.UserId, c).With(new() { ["id"] = c.Id })));
             },
-            // The same as issue 6's (Endpoints.FileDetails.cs), for the user details' file search
-            // until both are in one build; keep one then.
-            // p1 comma-joined parent folder ids, p2 mode: every folder below them, also those in the
-            // recycle bin. Answer: a list of {folder_id}.
-            ["GetAllFoldersByParentFolderIdListJson"] = (state, session, body) =>
-            {
-                var parents = Ids(Arg(body, 1)).Where(id => InChat(state, session.UserId, RootOf(state, id))).ToList();
-                return state.Folders.Where(f => Chain(state, ParentOf(f)).Any(parents.Contains))
-                    .Select(f => new Dictionary<string, object> { ["folder_id"] = f.Id }).ToList();
-            },
             // The groups (Table_AllGroup) and the contacts (Table_MyContact) the user writes in
             // most, most messages first: id and count.
             ["GetFrequentlyUsedGroupStatJson"] = (state, session, body) =>
