@@ -392,15 +392,15 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
             // containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchMessagePage, SearchMessagePageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchLinkPage, SearchLinkPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchPhotoPage, SearchPhotoPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchMessagePage, SearchMessagePageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchLinkPage, SearchLinkPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchPhotoPage, SearchPhotoPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<SearchDocumentResultPage, SearchDocumentResultPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchMessageResultPage, SearchMessageResultPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchDocumentResultPage, SearchDocumentResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchMessageResultPage, SearchMessageResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
             // containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();

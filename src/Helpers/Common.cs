@@ -107,6 +107,13 @@ namespace ChatPointX.Helpers
         }
 
         public static string GetWebSiteRegistrationURL() => "https://www.chatpointx.example/register";
+        public static string GetWebSiteHelpCenterURL() => "https://www.chatpointx.example/help";
+        public static string GetWebSiteProductURL() => "https://www.chatpointx.example/product";
+        public static string GetWebSiteProductProURL() => "https://www.chatpointx.example/product/pro";
+        public static string GetWebSiteContactUsURL() => "https://www.chatpointx.example/contact";
+
+        /// <summary>Whether a company's plan can be bought up from the app (any company with a code).</summary>
+        public static bool IsUpgradableDomain(string domain_code) => !string.IsNullOrEmpty(domain_code);
 
         public static DateTime ConvertToLocalDateTime(DateTime date) =>
             DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();
@@ -135,6 +142,16 @@ namespace ChatPointX.Helpers
 
         /// <summary>The shown name of a photo analysis class.</summary>
         public static string GetLocalizedPhotoClass(string class_name, string lang_code) => class_name;
+
+        /// <summary>The photo classes the server knows, by id: each a row of its names by language code ("en", ...).</summary>
+        public static Dictionary<string, Dictionary<string, string>> Photo_Class_Dictionary { get; } = new Dictionary<string, Dictionary<string, string>>();
+
+        /// <summary>The code of the app's language among GetLanguageList() ("en", "zh-Hant", "ja", ...); "en" when none.</summary>
+        public static string GetCurrentLanguageCode()
+        {
+            var name = (i18n.AppResources.Culture ?? System.Globalization.CultureInfo.CurrentUICulture).Name;
+            return GetLanguageList().FirstOrDefault(l => name.StartsWith(l, StringComparison.OrdinalIgnoreCase)) ?? "en";
+        }
 
         /// <summary>A link preview's image address with the page's scheme when it has none.</summary>
         public static string AddUriSchemeToMessageLinkImage(string address, string image)

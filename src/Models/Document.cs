@@ -47,6 +47,10 @@ namespace ChatPointX.Models
         public string Link { get; set; } = string.Empty;
         /// <summary>Where an upload row came from ("CrossForward" for a forward from another account).</summary>
         public string Comments { get; set; } = string.Empty;
+        /// <summary>The group (or contact) the document is kept in, and whether the user may change it.</summary>
+        public long GroupID { get; set; }
+        public string GroupName { get; set; } = string.Empty;
+        public bool IsWritePermitted { get; set; } = true;
 
         private string _lastUserMessage = string.Empty;
         public string LastUserMessage { get => _lastUserMessage; set => SetProperty(ref _lastUserMessage, value); }
@@ -89,6 +93,9 @@ namespace ChatPointX.Models
             MasterID = Number("master_id");
             MasterHost = Text("master_host");
             UploadedBy = Text("upload_user_name");
+            GroupID = Number("group_id");
+            GroupName = Text("group_name");
+            if (d.TryGetValue("is_write_permitted", out var write_permitted) && write_permitted != null) IsWritePermitted = Convert.ToBoolean(write_permitted);
             if (d.TryGetValue("upload_datetime", out var uploaded) && uploaded != null)
             {
                 UploadedTime = Common.ConvertToLocalDateTime(Convert.ToDateTime(uploaded));

@@ -5,6 +5,22 @@ using ChatPointX.Helpers;
 
 namespace ChatPointX.Models
 {
+    /// <summary>
+    /// What a document search (SearchFilesJson) is limited to: groups or folders, the uploader,
+    /// file types (the translated names the search page lists), upload time and the text of the
+    /// file's name.
+    /// </summary>
+    public class SearchCriteria
+    {
+        public List<long> group_ids { get; set; } = new List<long>();
+        public List<long> folder_ids { get; set; } = new List<long>();
+        public long uploadby_id { get; set; }
+        public List<string> file_types { get; set; } = new List<string>();
+        public string date_from { get; set; } = Common.ConvertToWCFDate(Convert.ToDateTime("1970-01-01 00:00:00"));
+        public string date_to { get; set; } = Common.ConvertToWCFDate(Convert.ToDateTime("2099-12-31 23:59:59"));
+        public string search_text { get; set; } = string.Empty;
+    }
+
     public class SearchLinkCriteria
     {
         /// <summary>

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ChatPointX.Resx;
-using ChatPointX.Utilities.Extension;
 using Prism;
 using Prism.Mvvm;
 using Xamarin.Forms;

@@ -22,50 +22,6 @@ namespace ChatPointX.ViewModels
 {
     public partial class SearchDocumentResultPageViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {
-        /// <summary>
-        /// Once the loaded result count reaches this value, a re-sort searches again on the server
-        /// instead of sorting the list held in memory, because a result set this large may be
-        /// incomplete.
-        /// </summary>
-        private const int SEARCH_RESULT_LIMIT = 500;
-
-        INavigationService _navigationService;
-        IPageDialogService _pageDialogService;
-        IDownloadService _downloadService;
-
-        /// <summary>
-        /// Holds the items currently selected; ClearSelectedItems relies on setting Selected to
-        /// false removing an item from this collection.
-        /// </summary>
-        ObservableCollection<Selectable<Document>> _selected_items;
-
-        protected List<Dictionary<string, object>> file_list = new List<Dictionary<string,object>>();
-        
-        /// <summary>
-        /// IDs of the selected files; a count of exactly one picks the single-item action sheet in
-        /// ListSelectionModeAction.
-        /// </summary>
-        List<long> selected_file_ids = new List<long>();
-
-
-        public bool IsNavigatedTo { get; set; }
-        public bool IsLoading { get; set; }
-        public string FilterTerm { get; set; }
-        public GroupContactFilter GroupContactFilter { get; set; }
-        public int SortBy { get; set; }
-        public bool SortAsc { get; set; }
-        public bool IsSelectionMode { get; set; }
-        public string ActionSheetName { get; set; }
-
-        public ObservableCollection<object> ActionList { get; set; }
-        public bool ShowActionList { get; set; }
-
-        #region Properties
-
-        public ObservableCollection<Selectable<Document>> Items { get; set; }
-        public ObservableCollection<Selectable<Document>> SelectedItems { get; set; }
-
-        #endregion Properties
 
 
         /// <summary>

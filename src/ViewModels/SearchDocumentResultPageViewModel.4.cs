@@ -3,13 +3,10 @@ using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
-using ChatPointX.Extensions;
 using System.Linq;
 using System.Windows.Input;
 using ChatPointX.i18n;
 using ChatPointX.Models;
-using ChatPointX.Services.Abstractions;
-using Plugin.LocalNotifications;
 
 namespace ChatPointX.ViewModels
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
+using Prism;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -10,9 +11,7 @@ using Prism.Services;
 using ChatPointX.Models;
 using ChatPointX.Helpers;
 using ChatPointX.Services;
-using ChatPointX.Resx;
 using ChatPointX.Events;
-using ChatPointX.Plugin;
 using Plugin.Settings.Abstractions;
 
 namespace ChatPointX.ViewModels

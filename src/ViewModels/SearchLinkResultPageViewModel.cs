@@ -1,4 +1,3 @@
-using AutoMapper;
 using ChatPointX.Helpers;
 using ChatPointX.i18n;
 using ChatPointX.Models;
@@ -365,7 +364,7 @@ namespace ChatPointX.ViewModels
 				{
 					IsLoading = false;
 
-					var search_link_result_dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(search_link_result);
+					var search_link_result_dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>((string)search_link_result);
 					// Only Result.Table is kept; the round trip through JSON turns it into plain
 					// row dictionaries.
 					link_list = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(JsonConvert.SerializeObject(search_link_result_dict["Result"]["Table"]));

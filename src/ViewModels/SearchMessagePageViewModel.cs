@@ -1,6 +1,7 @@
 using ChatPointX.Helpers;
 using ChatPointX.Models;
 using ChatPointX.Services;
+using Prism;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;

@@ -1,4 +1,5 @@
 using System;
+using Prism;
 using Prism.Mvvm;
 using Prism.Events;
 using Prism.Services;
@@ -420,7 +421,7 @@ namespace ChatPointX.ViewModels
 
                     // Expects a body shaped like {"Result": {"Table": [ {...}, ... ]}}. The table
                     // is serialized again so it can be read back as a list of dictionaries.
-                    var result_return_code = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>(result);
+                    var result_return_code = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>((string)result);
                     this.message_list = JsonConvert.DeserializeObject<List<Dictionary<string, dynamic>>>(JsonConvert.SerializeObject(result_return_code["Result"]["Table"]));
                     this.ApplyFilter();
                 }

@@ -18,7 +18,6 @@ using ChatPointX.Events;
 using ChatPointX.i18n;
 using Xamarin.Essentials;
 using FFImageLoading;
-using Plugin.Media.Abstractions;
 using Plugin.ImageEdit;
 using Plugin.ImageEdit.Abstractions;
 using ChatPointX.Views;

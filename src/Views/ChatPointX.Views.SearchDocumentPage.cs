@@ -8,6 +8,8 @@ namespace ChatPointX.Views
     {
         private sealed partial class jd
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 object fileTypeList = null;

@@ -1,4 +1,3 @@
-using Android.Runtime;
 using ChatPointX.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,6 +8,8 @@ namespace ChatPointX.Views
     {
         private sealed partial class SearchHistoryItemTemplate
         {
+            internal object[] parentValues;
+
             private const string HistoryListName = "lstViewSearchHistory";
             private const string ItemTappedCommandPath = "BindingContext.SearchHistoryItemTappedCommand";
             private const string UpdateCommandPath = "BindingContext.UpdateSearchHistoryCommand";

@@ -14,6 +14,8 @@ namespace ChatPointX.Views
 		public SearchDocumentPage()
 		{
 			InitializeComponent();
+			lstViewFileType.ItemTemplate = new DataTemplate(() => new jd { parentValues = new object[] { lstViewFileType, this } }.LoadDataTemplate());
+			lstViewSearchHistory.ItemTemplate = new DataTemplate(() => new SearchHistoryItemTemplate { parentValues = new object[] { lstViewSearchHistory, this } }.LoadDataTemplate());
 		}
 
 		void Picker_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)

@@ -4,12 +4,32 @@ using System.Net.Http.Headers;
 using Prism.Navigation;
 using Prism.Services;
 using Plugin.Multilingual;
-using ChatPointX.Classes;
 
 namespace ChatPointX.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchDocumentResultPage : ContentPage, IDestructible
     {
+        public SearchDocumentResultPage()
+        {
+            InitializeComponent();
+            lstView.ItemTemplate = (DataTemplate)LoadDataTemplate();
+            lstViewAction.ItemTemplate = new DataTemplate(LoadActionDataTemplate);
+        }
+
+        /// <summary>
+        /// Prism calls this when the page is removed from navigation; setting the title view to
+        /// null clears the custom title bar.
+        /// </summary>
+        void IDestructible.Destroy()
+        {
+            try
+            {
+                NavigationPage.SetTitleView(this, null);
+            }
+            catch (System.Exception)
+            {
+            }
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using ChatPointX.Helpers;
 using ChatPointX.Models;
-using ChatPointX.Resources;
 using Prism.Navigation;
 using Xamarin.Forms;
 
@@ -14,7 +13,7 @@ namespace ChatPointX.Views
         /// Builds one list row with a divider, an icon and a label, each coloured or styled through
         /// dynamic theme resources so a theme change restyles rows already shown.
         /// </summary>
-        object LoadDataTemplate()
+        object LoadActionDataTemplate()
         {
             Grid grid = new Grid() { ColumnSpacing = 0, RowSpacing = 0 };
             grid.SetValue(XamEffects.TouchEffect.ColorProperty, Color.Orange);

@@ -311,7 +311,7 @@ namespace ChatPointX.Views
 				moreButton.SetBinding(ImageButton.CommandParameterProperty, new Binding("."));
 				// Hidden while selection mode is on, so per-item actions cannot be started during
 				// multi-selection.
-				moreButton.SetBinding(ImageButton.IsVisibleProperty, new Binding("BindingContext.IsSelectionMode", converter: new Helpers.NegatorConverter(), source: lstView));
+				moreButton.SetBinding(ImageButton.IsVisibleProperty, new Binding("BindingContext.IsSelectionMode", converter: new Helpers.NegateBooleanConverter(), source: lstView));
 				contentGrid.Children.Add(moreButton);
 
 				// Sits under the thumbnail in the Auto row; ScaleY doubles the bar's drawn

@@ -3,7 +3,6 @@ namespace ChatPointX.Views
     using global::ChatPointX.Helpers;
     using global::ChatPointX.Models;
     using global::ChatPointX.Services;
-    using global::ChatPointX.Services.RestAPI;
     using global::ChatPointX.ViewModels;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
@@ -23,6 +22,7 @@ namespace ChatPointX.Views
         public SearchLinkPage()
         {
             InitializeComponent();
+            lstView.ItemTemplate = new DataTemplate(new gf().LoadDataTemplate);
         }
 
         protected override void OnAppearing()

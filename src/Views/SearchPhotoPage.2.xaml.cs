@@ -6,6 +6,31 @@ namespace ChatPointX.Views
 {
     public partial class SearchPhotoPage : ContentPage
     {
+        public SearchPhotoPage()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// One search hint: the class name, in black on the hint list's white.
+        /// </summary>
+        private ViewCell CreateSearchHintCell()
+        {
+            var label = new Label
+            {
+                TextColor = Color.Black,
+                FontSize = 15,
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.End,
+                Margin = new Thickness(15, 0, 0, 0),
+                LineBreakMode = LineBreakMode.NoWrap
+            };
+            label.SetBinding(Label.TextProperty, ".");
+            var grid = new Grid { ColumnSpacing = 5, RowSpacing = 1, Margin = new Thickness(5) };
+            grid.Children.Add(label);
+            return new ViewCell { View = grid };
+        }
+
         /// <summary>
         /// Builds one result row: the picture fills the left column across both rows, with the name
         /// above the count on the right.

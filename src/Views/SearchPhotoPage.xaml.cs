@@ -8,6 +8,12 @@ namespace ChatPointX.Views
 {
     public partial class SearchPhotoPage : global::Xamarin.Forms.ContentPage
     {
+        private ToolbarItem Reset;
+        private ToolbarItem Search;
+        private Entry SearchTextEntry;
+        private ListView lstView;
+        private ListView lstViewSearchHint;
+
         /// <summary>
         /// Builds the page in code; hint list shares row 2 with results, added later so it overlays
         /// them.
@@ -235,14 +241,7 @@ namespace ChatPointX.Views
             listHeader.Children.Add(notFoundLabel);
             lstView.Header = listHeader;
 
-            var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new gh
-            {
-                parentValues = new object[] { itemTemplate, lstView, mainGrid, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = itemTemplateLoader.LoadDataTemplate;
-            lstView.ItemTemplate = itemTemplate;
+            lstView.ItemTemplate = new DataTemplate(CreatePhotoItemCell);
 
             var itemTappedBehavior = new EventToCommandBehavior
             {
@@ -270,14 +269,7 @@ namespace ChatPointX.Views
             lstViewSearchHint.SetBinding(VisualElement.HeightRequestProperty, "SearchHintListHeight");
             lstViewSearchHint.SetBinding(VisualElement.IsVisibleProperty, "ShowSearchHint");
 
-            var hintTemplate = new DataTemplate();
-            var hintTemplateLoader = new gi
-            {
-                parentValues = new object[] { hintTemplate, lstViewSearchHint, mainGrid, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)hintTemplate).LoadTemplate = hintTemplateLoader.LoadDataTemplate;
-            lstViewSearchHint.ItemTemplate = hintTemplate;
+            lstViewSearchHint.ItemTemplate = new DataTemplate(CreateSearchHintCell);
 
             var hintTappedBehavior = new EventToCommandBehavior
             {

@@ -15,13 +15,13 @@ using Xamarin.Essentials;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
-using SyneRen.Helpers;
-using SyneRen.Services;
-using SyneRen.Models;
+using ChatPointX.Helpers;
+using ChatPointX.Services;
+using ChatPointX.Models;
 using FFImageLoading.Helpers;
-using SyneRen.Views;
+using ChatPointX.Views;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     /// <summary>
     /// Start page of photo search. It loads picture classes and the photo/hint lists, first from
