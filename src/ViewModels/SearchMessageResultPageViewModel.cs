@@ -289,6 +289,7 @@ namespace ChatPointX.ViewModels
                 if (!s.ShowProgressBar)
                 {
                     s.ShowProgressBar = true;
+                    _downloadService.DownloadFile(s.FileID, s.FileName, s.FileSize, s);
                 }
             }
             catch (Exception ex)
@@ -302,7 +303,7 @@ namespace ChatPointX.ViewModels
             // Any exception from a progress update is discarded.
             try
             {
-                Document current_document = e.ModelObject;
+                Message current_document = e.ModelObject;
                 if (current_document != null)
                 {
                     current_document.Progress = e.Progress;

@@ -63,7 +63,7 @@ namespace ChatPointX.Views
 				contentGrid.Triggers.Add(new MultiTrigger(typeof(Grid))
 				{
 					Conditions = {
-						new BindingCondition { Binding = new Binding { Source = currentTheme }, Value = "0" },
+						new BindingCondition { Binding = new Binding(".", source: currentTheme), Value = "0" },
 						new BindingCondition { Binding = new Binding("Selected"), Value = "true" }
 					},
 					Setters = { new Setter { Property = BackgroundColorProperty, Value = Color.FromHex("#ccccff") } }
@@ -72,7 +72,7 @@ namespace ChatPointX.Views
 				contentGrid.Triggers.Add(new MultiTrigger(typeof(Grid))
 				{
 					Conditions = {
-						new BindingCondition { Binding = new Binding { Source = currentTheme }, Value = "1" },
+						new BindingCondition { Binding = new Binding(".", source: currentTheme), Value = "1" },
 						new BindingCondition { Binding = new Binding("Selected"), Value = "true" }
 					},
 					Setters = { new Setter { Property = BackgroundColorProperty, Value = Color.FromHex("#ccccff") } }
@@ -81,7 +81,7 @@ namespace ChatPointX.Views
 				contentGrid.Triggers.Add(new MultiTrigger(typeof(Grid))
 				{
 					Conditions = {
-						new BindingCondition { Binding = new Binding { Source = currentTheme }, Value = "2" },
+						new BindingCondition { Binding = new Binding(".", source: currentTheme), Value = "2" },
 						new BindingCondition { Binding = new Binding("Selected"), Value = "true" }
 					},
 					Setters = { new Setter { Property = BackgroundColorProperty, Value = Color.FromHex("#888822") } }
