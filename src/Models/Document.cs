@@ -38,6 +38,7 @@ namespace ChatPointX.Models
         public bool HasOwnerRight { get; set; } = true;
         /// <summary>Notes and mail files are shown, not downloaded.</summary>
         public bool IsDownloadableFile => IsFile && !Common.IsNote(FileType) && FileType?.ToLower() != "msg";
+        public bool IsNote => IsFile && Common.IsNote(FileType);
         public bool IsLocalFileExist { get; set; }
         public int ImageSourceRetry { get; set; }
         public bool IsDownloading { get; set; }
