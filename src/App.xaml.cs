@@ -401,7 +401,7 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<SearchDocumentResultPage, SearchDocumentResultPageViewModel>();
             containerRegistry.RegisterForNavigation<SearchMessageResultPage, SearchMessageResultPageViewModel>();
             containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();
             containerRegistry.RegisterForNavigation<DocumentSelectionPage, DocumentSelectionPageViewModel>();

@@ -28,6 +28,9 @@ namespace ChatPointX.Models
         public ContactTarget Target { get; set; }
         public string FolderName { get; set; } = string.Empty;
         public bool IsFile => Type == "file";
+        public bool IsVideo => IsFile && Common.IsVideoFile(FileType);
+        /// <summary>False only for the blank cells that fill the media view's last row.</summary>
+        public bool IsVisible { get; set; } = true;
         /// <summary>A document that stands in this store for one in a contact's store (MasterHost).</summary>
         public bool IsTargetDocLink => Target != null && MasterID > 0;
         /// <summary>A folder that holds a contact's shared documents.</summary>
@@ -38,9 +41,10 @@ namespace ChatPointX.Models
         public bool HasOwnerRight { get; set; } = true;
         /// <summary>Notes and mail files are shown, not downloaded.</summary>
         public bool IsDownloadableFile => IsFile && !Common.IsNote(FileType) && FileType?.ToLower() != "msg";
-        public bool IsNote => IsFile && Common.IsNote(FileType);
         public bool IsLocalFileExist { get; set; }
         public int ImageSourceRetry { get; set; }
+        /// <summary>A found photo's classes (localized), offered as related searches.</summary>
+        public List<string> ImageClasses { get; } = new List<string>();
         public bool IsDownloading { get; set; }
         public bool IsHighlighted { get; set; }
         public string ImageName { get; set; } = string.Empty;
@@ -61,6 +65,16 @@ namespace ChatPointX.Models
 
         private double _progress;
         public double Progress { get => _progress; set => SetProperty(ref _progress, value); }
+
+        public bool IsImage => IsFile && Common.IsImageFile(FileType);
+        public bool IsNote => IsFile && Common.IsNote(FileType);
+
+        /// <summary>The size a photo is shown at, set from the loaded picture's proportions.</summary>
+        private double _imageSource_Width;
+        public double ImageSource_Width { get => _imageSource_Width; set => SetProperty(ref _imageSource_Width, value); }
+
+        private double _imageSource_Height;
+        public double ImageSource_Height { get => _imageSource_Height; set => SetProperty(ref _imageSource_Height, value); }
 
         /// <summary>A row that is no API row: the "back" row, an upload in progress, a placeholder.</summary>
         public Document(long id, long parent_folder_id, string type, string file_type, string name, string last_user_message, string file_size)

@@ -23,6 +23,9 @@ namespace ChatPointX.Views
         public SearchPhotoResultPage()
         {
             InitializeComponent();
+            cView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            lstViewSearchHint.ItemTemplate = new DataTemplate(CreateTextItem);
+            carouselView.ItemTemplate = new DataTemplate(CreatePhotoItem);
         }
 
         private async void Document0ImageSource_Error(object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs e)

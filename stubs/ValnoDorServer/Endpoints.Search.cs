@@ -101,8 +101,8 @@ namespace ValnoDorServer
                     }));
             },
 
-            // Photo search: Pro and Enterprise plans only.
-            ["GetPhotoClassListJson"] = (state, session, body) => PhotoPlan(state, session) ?? Table(state.PhotoClasses.Select(x => new Dictionary<string, object>
+            // Photo search: Pro and Enterprise plans only; on another plan there is nothing to find.
+            ["GetPhotoClassListJson"] = (state, session, body) => Table(state.PhotoClasses.Where(x => PhotoPlan(state, session)).Select(x => new Dictionary<string, object>
             {
                 ["id"] = x.Name,
                 ["en"] = x.Name,
@@ -110,12 +110,12 @@ namespace ValnoDorServer
                 ["class_type"] = x.Type,
             })),
             // p1 group ids (none: all the user's): the class names found in the photos there.
-            ["ListPhotoSearchHintJson"] = (state, session, body) => PhotoPlan(state, session) ?? Table(
-                Photos(state, session.UserId, ArgIds(body, 1)).SelectMany(p => p.Classes.Select(x => x.Name)).Distinct().Order()
+            ["ListPhotoSearchHintJson"] = (state, session, body) => Table(
+                Photos(state, session, ArgIds(body, 1)).SelectMany(p => p.Classes.Select(x => x.Name)).Distinct().Order()
                     .Select(x => new Dictionary<string, object> { ["class_name"] = x })),
             // p1 group ids: each class with the best photo of it, how many objects and photos.
-            ["ListPhotoJson"] = (state, session, body) => PhotoPlan(state, session) ?? Table(
-                Photos(state, session.UserId, ArgIds(body, 1)).SelectMany(p => p.Classes.Select(x => (Photo: p, Class: x))).GroupBy(x => x.Class.Name).OrderBy(g => g.Key)
+            ["ListPhotoJson"] = (state, session, body) => Table(
+                Photos(state, session, ArgIds(body, 1)).SelectMany(p => p.Classes.Select(x => (Photo: p, Class: x))).GroupBy(x => x.Class.Name).OrderBy(g => g.Key)
                     .Select(g =>
                     {
                         var best = g.MaxBy(x => x.Class.Probability);
@@ -128,29 +128,34 @@ namespace ValnoDorServer
                             ["file_count"] = g.Select(x => x.Photo.FileId).Distinct().Count(),
                         });
                     })),
-            // p1 criteria: group_ids, file_ids, class_name, class_name_list (any of them),
+            // p1 criteria: group_ids, file_ids, class_name, class_name_list (any of them; and one of
+            // class_name_list_2 and one of class_name_list_3 when given),
             // search_text (a class name, exact or part of one), face_id (photos with a face like
-            // it: same gender and age level), gender/age; f_sort 0 probability, 1 name, 2 date,
+            // it: same gender and age level), gender, age (level); f_sort 0 probability, 1 name, 2 date,
             // f_sort_desc; p2 page, p3 rows a page. Table: the photos; Table_RS: the classes of
             // each; Table_FR: the faces of each.
             ["SearchPhotoJson"] = (state, session, body) =>
             {
-                var gate = PhotoPlan(state, session);
-                if (gate != null) return gate;
                 var c = Criteria(body?["p1"]);
-                var names = ((c?["class_name_list"] as JsonArray)?.Select(x => (string)x) ?? []).Append(Str(c?["class_name"])).Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+                List<string> Names(string key) => ((c?[key] as JsonArray)?.Select(x => (string)x) ?? []).Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+                var names = Names("class_name_list").Append(Str(c?["class_name"])).Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+                var names2 = Names("class_name_list_2");
+                var names3 = Names("class_name_list_3");
                 var text = Str(c?["search_text"]) ?? "";
                 var exact = (bool?)c?["search_text_exact_match"] == true;
                 var fileIds = IdList(c?["file_ids"]);
                 var face = state.Photos.SelectMany(p => p.Faces).FirstOrDefault(f => f.Id == ((long?)c?["face_id"] ?? 0));
                 var gender = Str(c?["gender"]) ?? "";
+                var age = (int?)c?["age"] ?? 0;
+                bool AnyOf(PhotoInfo p, List<string> list) => list.Count == 0 || p.Classes.Any(x => list.Contains(x.Name, StringComparer.OrdinalIgnoreCase));
                 bool ClassMatch(PhotoClassFound x) =>
                     (names.Count == 0 || names.Contains(x.Name, StringComparer.OrdinalIgnoreCase))
                     && (text.Length == 0 || (exact ? string.Equals(x.Name, text, StringComparison.OrdinalIgnoreCase) : x.Name.Contains(text, StringComparison.OrdinalIgnoreCase)));
-                var photos = Photos(state, session.UserId, IdList(c?["group_ids"]))
+                var photos = Photos(state, session, IdList(c?["group_ids"]))
                     .Where(p => fileIds.Count == 0 || fileIds.Contains(p.FileId))
                     .Where(p => face != null ? p.Faces.Any(f => f.Id != face.Id && f.Gender == face.Gender && f.AgeLevel == face.AgeLevel) || p.Faces.Contains(face) : p.Classes.Any(ClassMatch))
-                    .Where(p => gender.Length == 0 || p.Faces.Any(f => f.Gender == gender))
+                    .Where(p => AnyOf(p, names2) && AnyOf(p, names3))
+                    .Where(p => p.Faces.Any(f => f.Gender == gender || gender.Length == 0) && p.Faces.Any(f => f.AgeLevel == age || age == 0) || gender.Length == 0 && age == 0)
                     .ToList();
                 var file = (PhotoInfo p) => state.Files.First(f => f.Id == p.FileId);
                 var score = (PhotoInfo p) => p.Classes.Where(ClassMatch).Select(x => x.Probability).DefaultIfEmpty(0).Max();
@@ -172,6 +177,40 @@ namespace ValnoDorServer
                 };
             },
         };
+
+        // A picture of an image file as the app's image views load it (/dpmobile/preview/{folder
+        // owner}/{file name}), the same for a thumbnail; an analysed photo is a picture of its size.
+        public static IResult Preview(ServerState state, long owner, string name)
+        {
+            lock (state.Lock)
+            {
+                var file = state.Files.FirstOrDefault(f => !f.Removed && f.Name == name && OwnerOf(state, RootOf(state, f.FolderId)) == owner);
+                if (file == null || !IsPicture(file.Name)) return Results.NotFound();
+                if (state.Photos.FirstOrDefault(p => p.FileId == file.Id) is { } photo && !state.FileBytes.ContainsKey(file.Id))
+                    state.FileBytes[file.Id] = Bitmap(photo.Width, photo.Height, file.Id);
+                return Results.File(Bytes(state, file), "image/" + Path.GetExtension(file.Name).TrimStart('.').ToLowerInvariant());
+            }
+        }
+
+        static bool IsPicture(string name) => Path.GetExtension(name).ToLowerInvariant() is ".png" or ".jpg" or ".jpeg" or ".gif" or ".bmp";
+
+        // An uncompressed 24-bit BMP of the size, shaded from the file id.
+        static byte[] Bitmap(int width, int height, long seed)
+        {
+            var row = (width * 3 + 3) / 4 * 4;
+            var bytes = new byte[54 + row * height];
+            void Int(int at, int value) => BitConverter.GetBytes(value).CopyTo(bytes, at);
+            bytes[0] = (byte)'B'; bytes[1] = (byte)'M';
+            Int(2, bytes.Length); Int(10, 54); Int(14, 40); Int(18, width); Int(22, height);
+            bytes[26] = 1; bytes[28] = 24; Int(34, row * height);
+            for (var y = 0; y < height; y++)
+                for (var x = 0; x < width; x++)
+                {
+                    var at = 54 + y * row + x * 3;
+                    bytes[at] = (byte)(x * 255 / width); bytes[at + 1] = (byte)(y * 255 / height); bytes[at + 2] = (byte)(seed % 256);
+                }
+            return bytes;
+        }
 
         // The criteria object, sent as an object or as a JSON string.
         static JsonNode Criteria(JsonNode node) => node is JsonValue v && v.TryGetValue<string>(out var s) ? JsonNode.Parse(s) : node;
@@ -246,13 +285,12 @@ namespace ValnoDorServer
                 ["add_time"] = Iso(m.Time),
             });
 
-        // Not for the Free plan: the answer the app gets instead.
-        static object PhotoPlan(ServerState state, Session session) =>
-            state.FindCompany(session.CompanyCode)?.Plan is "P" or "E" ? null : Success(false, "Upgrade Required");
+        // Whether the user's company has a plan with photo search (Pro or Enterprise).
+        static bool PhotoPlan(ServerState state, Session session) => state.FindCompany(session.CompanyCode)?.Plan is "P" or "E";
 
-        // The analysed photos among the files the user may read, in the given groups (none: all).
-        static IEnumerable<PhotoInfo> Photos(ServerState state, long me, List<long> groups) =>
-            state.Photos.Where(p => LiveFile(state, me, p.FileId) is { } f && (groups.Count == 0 || groups.Contains(RootOf(state, f.FolderId))));
+        // The analysed photos among the files the user may read, in the given groups (none: all); none without the plan.
+        static IEnumerable<PhotoInfo> Photos(ServerState state, Session session, List<long> groups) =>
+            state.Photos.Where(p => PhotoPlan(state, session) && LiveFile(state, session.UserId, p.FileId) is { } f && (groups.Count == 0 || groups.Contains(RootOf(state, f.FolderId))));
 
         static Dictionary<string, object> PhotoFileRow(ServerState state, long me, PhotoInfo p)
         {

@@ -183,5 +183,42 @@ namespace ChatPointX.Tests
             Assert.Contains("Holiday calendar: https://calendar.acme.example/2026", screen);
             Assert.Contains("[browser] https://calendar.acme.example/2026", Printed($"tap {Number("Holiday calendar")}"));
         }
+
+        [Fact]
+        public void PhotoSearchIsForTheProPlan()
+        {
+            var screen = OpenSearch(3);
+            Do("wait 1");
+
+            Assert.Contains("Upgrade to the Pro plan", screen);
+            Assert.DoesNotContain("[Enter search text]", screen);
+            Assert.DoesNotContain("-- alert", screen);
+        }
+
+        [Fact]
+        public void SearchPhotosByClassThenOpenOneAndSearchByAFace()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            OpenSearch(3);
+            var screen = Do("wait 1");
+            Assert.Contains("person", screen);
+
+            screen = Tap("person");
+            Do("wait 1");
+            screen = Screen.Current.Render();
+            Assert.Contains("title: Search results(person)", screen);
+            Assert.Contains("team-offsite.jpg", screen);
+            Do($"tap {Number("team-offsite.jpg")}.1");
+            screen = Do("wait 1");
+            Assert.Contains("button person", screen);
+            Assert.Contains("button cup", screen);
+            screen = Tap("button Faces");
+            Assert.Contains("| Female", screen);
+            Tap("| Female");
+            screen = Do("wait 1");
+            Assert.EndsWith("/SearchPhotoResultPage/SearchPhotoResultPage", PathOf(screen));
+            Assert.Contains("team-offsite.jpg", screen);
+            Assert.Contains("\"face_id\":8102", server.State.LoggedRequests("SearchPhotoJson").Last().Body);
+        }
     }
 }
