@@ -324,19 +324,19 @@ namespace ChatPointX.ViewModels
 
             ObservableCollection<object> actions = new ObservableCollection<object>();
 
-            var versionControl = new { Name = AppResources.VersionControl, Text = AppResources.VersionControl, Icon = "cp_version_w.png", ItemType = "Item", HasDivider = false };
-            var versionControlOn = new { Name = AppResources.VersionControlOn, Text = AppResources.VersionControlOn, Icon = "cp_version_w.png", ItemType = "Item", HasDivider = false };
-            var versionControlOff = new { Name = AppResources.VersionControlOff, Text = AppResources.VersionControlOff, Icon = "cp_version_w.png", ItemType = "Item", HasDivider = false };
-            var keywordsMatrix = new { Name = AppResources.KeywordsMatrix, Text = AppResources.KeywordsMatrix, Icon = "cp_keywords_matrix_w.png", ItemType = "Item", HasDivider = true };
-            var search = new { Name = AppResources.SearchKey, Text = AppResources.SearchKey, Icon = "cp_key_w.png", ItemType = "Item", HasDivider = false };
-            var photoAnalysis = new { Name = AppResources.PhotoAnalysis, Text = AppResources.PhotoAnalysis, Icon = "cp_photo_analysis_w.png", ItemType = "Item", HasDivider = false };
-            var info = new { Name = AppResources.Info, Text = AppResources.Info, Icon = "cp_info_w.png", ItemType = "Item", HasDivider = true };
-            var view_in_folder = new { Name = AppResources.ViewInFolder, Text = AppResources.ViewInFolder, Icon = "cp_folder_w.png", ItemType = "Item", HasDivider = false };
-            var share = new { Name = AppResources.Share, Text = AppResources.Share, Icon = "cp_share_w.png", ItemType = "Item", HasDivider = true };
-            var forward = new { Name = AppResources.Forward, Text = AppResources.Forward, Icon = "cp_forward_w.png", ItemType = "Item", HasDivider = false };
-            var forward_accounts = new { Name = AppResources.ForwardSignedInAccounts, Text = AppResources.ForwardSignedInAccounts, Icon = "cp_forwardacc_w.png", ItemType = "Item", HasDivider = false };
-            var cancel_actionsheet = new { Name = AppResources.Cancel, Text = AppResources.Cancel, Icon = "cp_cancel_w.png", ItemType = "Cancel", HasDivider = true };
-            var separator = new { Name = string.Empty, Text = string.Empty, Icon = string.Empty, ItemType = "Separator", HasDivider = false };
+            var versionControl = new { Key = AppResources.VersionControl, Value = AppResources.VersionControl, Icon = "cp_version_w.png", ItemType = "Item", IsHead = false };
+            var versionControlOn = new { Key = AppResources.VersionControlOn, Value = AppResources.VersionControlOn, Icon = "cp_version_w.png", ItemType = "Item", IsHead = false };
+            var versionControlOff = new { Key = AppResources.VersionControlOff, Value = AppResources.VersionControlOff, Icon = "cp_version_w.png", ItemType = "Item", IsHead = false };
+            var keywordsMatrix = new { Key = AppResources.KeywordsMatrix, Value = AppResources.KeywordsMatrix, Icon = "cp_keywords_matrix_w.png", ItemType = "Item", IsHead = true };
+            var search = new { Key = AppResources.SearchKey, Value = AppResources.SearchKey, Icon = "cp_key_w.png", ItemType = "Item", IsHead = false };
+            var photoAnalysis = new { Key = AppResources.PhotoAnalysis, Value = AppResources.PhotoAnalysis, Icon = "cp_photo_analysis_w.png", ItemType = "Item", IsHead = false };
+            var info = new { Key = AppResources.Info, Value = AppResources.Info, Icon = "cp_info_w.png", ItemType = "Item", IsHead = true };
+            var view_in_folder = new { Key = AppResources.ViewInFolder, Value = AppResources.ViewInFolder, Icon = "cp_folder_w.png", ItemType = "Item", IsHead = false };
+            var share = new { Key = AppResources.Share, Value = AppResources.Share, Icon = "cp_share_w.png", ItemType = "Item", IsHead = true };
+            var forward = new { Key = AppResources.Forward, Value = AppResources.Forward, Icon = "cp_forward_w.png", ItemType = "Item", IsHead = false };
+            var forward_accounts = new { Key = AppResources.ForwardSignedInAccounts, Value = AppResources.ForwardSignedInAccounts, Icon = "cp_forwardacc_w.png", ItemType = "Item", IsHead = false };
+            var cancel_actionsheet = new { Key = AppResources.Cancel, Value = AppResources.Cancel, Icon = "cp_cancel_w.png", ItemType = "Cancel", IsHead = true };
+            var separator = new { Key = string.Empty, Value = string.Empty, Icon = string.Empty, ItemType = "Separator", IsHead = false };
 
             // Show "VersionControl" if
             // - not target doc link

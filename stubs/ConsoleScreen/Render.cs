@@ -115,8 +115,8 @@ namespace ConsoleScreen
                 {
                     var inner = Parts(e, e);
                     parts.Add(("tap: " + string.Join(" ", inner.Select(p => p.Text)), e));
-                    // As on the page, the inputs inside a tappable layout can be named on their own.
-                    parts.AddRange(inner.Where(p => p.Target is InputView));
+                    // As on the page, the inputs and buttons inside a tappable layout can be named on their own.
+                    parts.AddRange(inner.Where(p => p.Target is InputView || p.Target is Button || p.Target is ImageButton));
                 }
                 else foreach (var child in Children(e)) collect(child);
             }
