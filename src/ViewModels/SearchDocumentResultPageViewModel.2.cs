@@ -105,7 +105,7 @@ namespace ChatPointX.ViewModels
 
                 foreach (var item in current_file_list)
                 {
-                    var data = new Document("file", item, null);
+                    var data = new Document("file", item, new ContactTarget(item));
                     // Each row is rebuilt on every filter, so its selection state comes only from
                     // the stored IDs.
                     var isSelected = selected_file_ids.Contains(data.ID);
