@@ -192,6 +192,8 @@ namespace ConsoleScreen
                     content = chosen != null ? (BindableObject)chosen.CreateContent() : plain(item);
                     content.BindingContext = item;
                     if (content is Element e) e.Parent = owner;
+                    // A list shows a new cell: its Appearing, as the phone's list sends it.
+                    (content as Cell)?.SendAppearing();
                 }
                 if (item != null) now[item] = content;
                 rows.Add(new Row { Owner = owner, Item = item, Content = content, Group = group, Index = rows.Count });

@@ -213,7 +213,7 @@ namespace ChatPointX.Tests
             Assert.Contains("button person", screen);
             Assert.Contains("button cup", screen);
             screen = Tap("button Faces");
-            Assert.Contains("| Female", screen);
+            Assert.Contains("| Female | RadarChart: Age Teenager, Beauty", screen);
             Tap("| Female");
             screen = Do("wait 1");
             Assert.EndsWith("/SearchPhotoResultPage/SearchPhotoResultPage", PathOf(screen));
