@@ -108,11 +108,11 @@ namespace ChatPointX.ViewModels
                     {
                         // The anonymous object carries "Share" and the item so the download
                         // handler can tell this request apart from others.
-                        _downloadService.DownloadFile(s.MasterHost, Settings.Token, s.MasterID, s.Name, Convert.ToInt64(s.FileSize), new { Param = param, Item = s }, true);
+                        _downloadService.DownloadFile(s.MasterHost, Settings.Token, s.MasterID, s.Name, Convert.ToInt64(s.FileSize), new { type = param, document = s }, true);
                     }
                     else
                     {
-                        _downloadService.DownloadFile(s.ID, s.Name, Convert.ToInt64(s.FileSize), new { Param = param, Item = s }, true);
+                        _downloadService.DownloadFile(s.ID, s.Name, Convert.ToInt64(s.FileSize), new { type = param, document = s }, true);
                     }
                 }
             }
