@@ -136,6 +136,32 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void DocumentResultsSortShareAndViewInFolder()
+        {
+            OpenSearch(0);
+            Tap("| PDF");
+            Tap("| Image");
+            Tap("toolbar Search");
+            Do("wait 1");
+
+            Tap("toolbar Sort");
+            var screen = Do("answer Name (Z-A)");
+            var rows = screen.Split('\n').Where(l => l.StartsWith("6.") && char.IsDigit(l[2])).ToList();
+            Assert.Equal(3, rows.Count);
+            Assert.Contains("welcome.pdf", rows[0]);
+            Assert.Contains("team-offsite.jpg", rows[1]);
+            Assert.Contains("office-cat.jpg", rows[2]);
+
+            Do($"tap {Number("welcome.pdf")}.3");   // the row's "more" button
+            Assert.Contains("[share] Share from ChatPoint:", Printed($"tap {Number("| Share")}") + Printed("wait 2"));
+            Do($"tap {Number("welcome.pdf")}.3");   // the row's "more" button
+            Tap("| View in folder");
+            screen = Do("wait 1");
+            Assert.EndsWith("/SearchDocumentResultPage/GroupMainPage", PathOf(screen));
+            Assert.Contains("[Current folder: Shared]", screen);
+        }
+
+        [Fact]
         public async Task DocumentSearchSortsAndPagesOnTheServer()
         {
             await SignInThroughApi("olivia", "owner-pass");
