@@ -41,13 +41,13 @@ namespace ChatPointX.Tests
         }
 
         /// <summary>Types a search text and the date range, then runs the search.</summary>
-        static string SearchMessages(string text, string from = "2026-01-01", string to = "2099-12-31")
+        static string SearchMessages(string text, string from = "2026-01-01", string to = "2099-12-31", string search = "toolbar Search")
         {
             Type("[Enter search text]", text);
             Do($"type {Number("date ")} {from}");
             var dates = Screen.Current.Render().Split('\n').Where(l => l.Contains(". date ")).ToList();
             Do($"type {dates[1].Substring(0, dates[1].IndexOf('.'))} {to}");
-            Tap("toolbar Search");
+            Tap(search);
             return Do("wait 1");
         }
 
@@ -191,6 +191,8 @@ namespace ChatPointX.Tests
 
             Assert.Contains("Upgrade to the Pro plan", screen);
             Assert.DoesNotContain("[Enter search text]", screen);
+            Assert.DoesNotContain("button Search", screen);
+            Assert.DoesNotContain("toolbar Search", screen);
             Assert.Contains("calendar.acme.example", screen);
             Assert.Contains("[browser] https://intranet.acme.example/home", Printed($"tap {Number("intranet.acme.example")}"));
             Assert.Contains("[browser] https://www.chatpointx.example/product", Printed($"tap {Number("button Upgrade")}"));
@@ -202,7 +204,7 @@ namespace ChatPointX.Tests
             server.State.SetPlan("ACMEX", "P");
             OpenSearch(2);
 
-            var screen = SearchMessages("calendar");
+            var screen = SearchMessages("calendar", search: "button Search");
 
             Assert.Contains("title: Search results", screen);
             Assert.Contains("list (1)", screen);
