@@ -231,7 +231,18 @@ namespace ChatPointX.Tests
             var screen = Do("wait 1");
             Assert.Contains("person", screen);
 
-            screen = Tap("person");
+            // By text, from a hint.
+            screen = Type("[", "ca");
+            Assert.Contains("9.1 cat", screen);
+            Do("tap 9.1");
+            Tap("toolbar Search");
+            screen = Do("wait 1");
+            Assert.Contains("title: Search results(cat)", screen);
+            Assert.Contains("office-cat.jpg", screen);
+            Assert.DoesNotContain("team-offsite.jpg", screen);
+            Do("back");
+
+            screen = Tap("| person");
             Do("wait 1");
             screen = Screen.Current.Render();
             Assert.Contains("title: Search results(person)", screen);
