@@ -132,8 +132,8 @@ namespace ValnoDorServer
             // class_name_list_2 and one of class_name_list_3 when given),
             // search_text (a class name, exact or part of one), face_id (photos with a face like
             // it: same gender and age level), gender, age (level); f_sort 0 probability, 1 name, 2 date,
-            // f_sort_desc; p2 page, p3 rows a page. Table: the photos; Table_RS: the classes of
-            // each; Table_FR: the faces of each.
+            // f_sort_desc; p2 page, p3 rows a page. Table: the photos; Table_HRD: those held back;
+            // Table_RS: the classes of each; Table_FR: the faces of each.
             ["SearchPhotoJson"] = (state, session, body) =>
             {
                 var c = Criteria(body?["p1"]);
@@ -166,14 +166,16 @@ namespace ValnoDorServer
                     _ => photos.OrderBy(score),
                 };
                 if ((long?)c?["f_sort"] != 0 ? (bool?)c?["f_sort_desc"] == true : (bool?)c?["f_sort_desc"] != true) sorted = sorted.Reverse();
-                var page = Page(sorted, Arg(body, 2), Arg(body, 3)).ToList();
+                // A class found with less than even odds is held back, unless a face is searched.
+                var held = sorted.Where(p => face == null && score(p) < 0.5m).ToList();
+                var page = Page(sorted.Except(held), Arg(body, 2), Arg(body, 3)).ToList();
                 return new Dictionary<string, object>
                 {
                     ["Table"] = page.Select(p => PhotoFileRow(state, session.UserId, p)).ToList(),
-                    ["Table_HRD"] = new List<object>(),
-                    ["Table_RS"] = page.SelectMany(p => p.Classes.Select(x => new Dictionary<string, object> { ["file_id"] = p.FileId, ["class_name"] = x.Name })).ToList(),
-                    ["Table_FR"] = page.SelectMany(p => p.Faces.Select(f => FaceRow(p, f))).ToList(),
-                    ["TotRec"] = photos.Count,
+                    ["Table_HRD"] = held.Select(p => PhotoFileRow(state, session.UserId, p)).ToList(),
+                    ["Table_RS"] = page.Concat(held).SelectMany(p => p.Classes.Select(x => new Dictionary<string, object> { ["file_id"] = p.FileId, ["class_name"] = x.Name })).ToList(),
+                    ["Table_FR"] = page.Concat(held).SelectMany(p => p.Faces.Select(f => FaceRow(p, f))).ToList(),
+                    ["TotRec"] = photos.Count - held.Count,
                 };
             },
         };

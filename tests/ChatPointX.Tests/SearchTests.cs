@@ -242,6 +242,14 @@ namespace ChatPointX.Tests
             Assert.DoesNotContain("team-offsite.jpg", screen);
             Do("back");
 
+            // A class found with low odds: the photo is held back until asked for.
+            Tap("| cup");
+            screen = Do("wait 1");
+            Assert.DoesNotContain("team-offsite.jpg", screen);
+            screen = Tap("button Hidden");
+            Assert.Contains("team-offsite.jpg", screen);
+            Do("back");
+
             screen = Tap("| person");
             Do("wait 1");
             screen = Screen.Current.Render();
