@@ -266,6 +266,13 @@ namespace ChatPointX.Tests
             Assert.EndsWith("/SearchPhotoResultPage/SearchPhotoResultPage", PathOf(screen));
             Assert.Contains("team-offsite.jpg", screen);
             Assert.Contains("\"face_id\":8102", server.State.LoggedRequests("SearchPhotoJson").Last().Body);
+
+            // The carousel of the found photos, from an opened one.
+            Do($"tap {Number("team-offsite.jpg")}.1");
+            Do("wait 1");
+            screen = Tap("button View");
+            Assert.Contains("6.1 image http", screen);
+            Assert.DoesNotContain("button Faces", screen);
         }
     }
 }
