@@ -392,16 +392,16 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
             // containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchMessagePage, SearchMessagePageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchLinkPage, SearchLinkPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchPhotoPage, SearchPhotoPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchMessagePage, SearchMessagePageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchLinkPage, SearchLinkPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchPhotoPage, SearchPhotoPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<SearchDocumentResultPage, SearchDocumentResultPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchMessageResultPage, SearchMessageResultPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
-            // containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchDocumentResultPage, SearchDocumentResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchMessageResultPage, SearchMessageResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchLinkResultPage, SearchLinkResultPageViewModel>();
+            containerRegistry.RegisterForNavigation<SearchPhotoResultPage, SearchPhotoResultPageViewModel>();
 
             containerRegistry.RegisterForNavigation<GroupContactSelectionPage, GroupContactSelectionPageViewModel>();
             containerRegistry.RegisterForNavigation<DocumentSelectionPage, DocumentSelectionPageViewModel>();

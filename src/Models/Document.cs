@@ -43,6 +43,8 @@ namespace ChatPointX.Models
         public bool IsDownloadableFile => IsFile && !Common.IsNote(FileType) && FileType?.ToLower() != "msg";
         public bool IsLocalFileExist { get; set; }
         public int ImageSourceRetry { get; set; }
+        /// <summary>A found photo's classes (localized), offered as related searches.</summary>
+        public List<string> ImageClasses { get; } = new List<string>();
         public bool IsDownloading { get; set; }
         public bool IsHighlighted { get; set; }
         public string ImageName { get; set; } = string.Empty;

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ChatPointX.Resx;
-using ChatPointX.Utilities.Extension;
 using Prism;
 using Prism.Mvvm;
 using Xamarin.Forms;
@@ -107,7 +105,7 @@ namespace ChatPointX.ViewModels
 
                 foreach (var item in current_file_list)
                 {
-                    var data = new Document("file", item, null);
+                    var data = new Document("file", item, new ContactTarget(item));
                     // Each row is rebuilt on every filter, so its selection state comes only from
                     // the stored IDs.
                     var isSelected = selected_file_ids.Contains(data.ID);

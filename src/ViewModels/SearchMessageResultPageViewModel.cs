@@ -1,4 +1,5 @@
 using System;
+using Prism;
 using Prism.Mvvm;
 using Prism.Events;
 using Prism.Services;
@@ -288,6 +289,7 @@ namespace ChatPointX.ViewModels
                 if (!s.ShowProgressBar)
                 {
                     s.ShowProgressBar = true;
+                    _downloadService.DownloadFile(s.FileID, s.FileName, s.FileSize, s);
                 }
             }
             catch (Exception ex)
@@ -301,7 +303,7 @@ namespace ChatPointX.ViewModels
             // Any exception from a progress update is discarded.
             try
             {
-                Document current_document = e.ModelObject;
+                Message current_document = e.ModelObject;
                 if (current_document != null)
                 {
                     current_document.Progress = e.Progress;
@@ -420,7 +422,7 @@ namespace ChatPointX.ViewModels
 
                     // Expects a body shaped like {"Result": {"Table": [ {...}, ... ]}}. The table
                     // is serialized again so it can be read back as a list of dictionaries.
-                    var result_return_code = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>(result);
+                    var result_return_code = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>((string)result);
                     this.message_list = JsonConvert.DeserializeObject<List<Dictionary<string, dynamic>>>(JsonConvert.SerializeObject(result_return_code["Result"]["Table"]));
                     this.ApplyFilter();
                 }

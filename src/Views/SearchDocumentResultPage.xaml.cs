@@ -63,7 +63,7 @@ namespace ChatPointX.Views
 				contentGrid.Triggers.Add(new MultiTrigger(typeof(Grid))
 				{
 					Conditions = {
-						new BindingCondition { Binding = new Binding { Source = currentTheme }, Value = "0" },
+						new BindingCondition { Binding = new Binding(".", source: currentTheme), Value = "0" },
 						new BindingCondition { Binding = new Binding("Selected"), Value = "true" }
 					},
 					Setters = { new Setter { Property = BackgroundColorProperty, Value = Color.FromHex("#ccccff") } }
@@ -72,7 +72,7 @@ namespace ChatPointX.Views
 				contentGrid.Triggers.Add(new MultiTrigger(typeof(Grid))
 				{
 					Conditions = {
-						new BindingCondition { Binding = new Binding { Source = currentTheme }, Value = "1" },
+						new BindingCondition { Binding = new Binding(".", source: currentTheme), Value = "1" },
 						new BindingCondition { Binding = new Binding("Selected"), Value = "true" }
 					},
 					Setters = { new Setter { Property = BackgroundColorProperty, Value = Color.FromHex("#ccccff") } }
@@ -81,7 +81,7 @@ namespace ChatPointX.Views
 				contentGrid.Triggers.Add(new MultiTrigger(typeof(Grid))
 				{
 					Conditions = {
-						new BindingCondition { Binding = new Binding { Source = currentTheme }, Value = "2" },
+						new BindingCondition { Binding = new Binding(".", source: currentTheme), Value = "2" },
 						new BindingCondition { Binding = new Binding("Selected"), Value = "true" }
 					},
 					Setters = { new Setter { Property = BackgroundColorProperty, Value = Color.FromHex("#888822") } }
@@ -311,7 +311,7 @@ namespace ChatPointX.Views
 				moreButton.SetBinding(ImageButton.CommandParameterProperty, new Binding("."));
 				// Hidden while selection mode is on, so per-item actions cannot be started during
 				// multi-selection.
-				moreButton.SetBinding(ImageButton.IsVisibleProperty, new Binding("BindingContext.IsSelectionMode", converter: new Helpers.NegatorConverter(), source: lstView));
+				moreButton.SetBinding(ImageButton.IsVisibleProperty, new Binding("BindingContext.IsSelectionMode", converter: new Helpers.NegateBooleanConverter(), source: lstView));
 				contentGrid.Children.Add(moreButton);
 
 				// Sits under the thumbnail in the Auto row; ScaleY doubles the bar's drawn
