@@ -386,11 +386,11 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<ChatRoomProChatTextTemplateList, ChatRoomProChatTextTemplateListViewModel>();
             // containerRegistry.RegisterForNavigation<ChatRoomProMessageDetailPage, ChatRoomProMessageDetailPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();
-            // containerRegistry.RegisterForNavigation<VersionPage, VersionPageViewModel>();
-            // containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
-            // containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
+            containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();
+            containerRegistry.RegisterForNavigation<VersionPage, VersionPageViewModel>();
+            containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
+            containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
             // containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();

@@ -107,6 +107,13 @@ namespace ChatPointX.Helpers
         }
 
         public static string GetWebSiteRegistrationURL() => "https://www.chatpointx.example/register";
+        public static string GetWebSiteHelpCenterURL() => "https://www.chatpointx.example/help";
+        public static string GetWebSiteProductURL() => "https://www.chatpointx.example/product";
+        public static string GetWebSiteProductProURL() => "https://www.chatpointx.example/product/pro";
+        public static string GetWebSiteContactUsURL() => "https://www.chatpointx.example/contact";
+
+        /// <summary>Whether a company's plan can be bought up from the app (any company with a code).</summary>
+        public static bool IsUpgradableDomain(string domain_code) => !string.IsNullOrEmpty(domain_code);
 
         public static DateTime ConvertToLocalDateTime(DateTime date) =>
             DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();

@@ -8,6 +8,7 @@ using Android.App;
 using FFImageLoading;
 using MonkeyCache.SQLite;
 using Plugin.Multilingual;
+using Prism;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

@@ -2,7 +2,6 @@
 
 namespace ChatPointX.Views {
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\AccountPage.xaml")]
     public partial class AccountPage : global::Xamarin.Forms.ContentPage {
         private global::Xamarin.Forms.Entry chatpoint_id_hidden_entry;
         private global::ZXing.Net.Mobile.Forms.ZXingBarcodeImageView chatpoint_id_barcode_img_view;

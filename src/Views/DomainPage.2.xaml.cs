@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DomainPage : ContentPage, Prism.Navigation.IDestructible {
 	}
 }

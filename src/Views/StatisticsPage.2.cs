@@ -7,8 +7,6 @@ namespace ChatPointX.Views {
     /// <summary>
     ///  Statistics Page 
     /// </summary>
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\StatisticsPage.xaml")]
     public partial class StatisticsPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible {
         
         private sealed class ActionRowTemplate {

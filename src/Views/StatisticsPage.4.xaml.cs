@@ -8,7 +8,6 @@ namespace ChatPointX.Views
     using Microcharts.Forms;
     using Prism.Navigation;
     using SkiaSharp;
-    using ChatPointX.Utils;
 
     public partial class StatisticsPage : IDestructible
     {

@@ -1,4 +1,3 @@
-using Forms9Patch;
 using ChatPointX.ViewModels;
 using Microcharts;
 using Microcharts.Forms;

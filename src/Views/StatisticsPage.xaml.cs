@@ -20,6 +20,7 @@ namespace ChatPointX.Views
     {
         ChatPointX.ViewModels.StatisticsPageViewModel vm;
         private const string ResourceId = "ChatPointX.i18n.AppResources";
+        static readonly Lazy<System.Resources.ResourceManager> resmgr = new Lazy<System.Resources.ResourceManager>(() => new System.Resources.ResourceManager(ResourceId, typeof(StatisticsPage).Assembly));
         Color prev_picker_background_color;
         Color prev_picker_text_color;
         Color prev_datepicker_background_color;

@@ -1,4 +1,4 @@
-// Stand-in for ZXing.Net.Mobile.Forms: the scanner view (its camera reads the console screen's `scan TEXT`), the barcode image view, and ZXing.Mobile (only imported).
+// Stand-in for ZXing.Net.Mobile.Forms: the scanner view (its camera reads the console screen's `scan TEXT`), the barcode image view (the code drawn to a PNG with SkiaSharp), and ZXing.Mobile (only imported).
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -43,8 +43,36 @@ namespace ZXing.Net.Mobile.Forms
         }
     }
 
-    /// <summary>Shows a barcode; the app only declares a field of this type.</summary>
-    public class ZXingBarcodeImageView : View { }
+    /// <summary>Shows a barcode: BarValue encoded in BarcodeFormat by ZXing.Net and drawn to a PNG, which is its Source.</summary>
+    public class ZXingBarcodeImageView : Image
+    {
+        public static readonly BindableProperty BarValueProperty = BindableProperty.Create(nameof(BarValue), typeof(string), typeof(ZXingBarcodeImageView), null, propertyChanged: Draw);
+        public static readonly BindableProperty BarcodeFormatProperty = BindableProperty.Create(nameof(BarcodeFormat), typeof(BarcodeFormat), typeof(ZXingBarcodeImageView), BarcodeFormat.QR_CODE, propertyChanged: Draw);
+        public static readonly BindableProperty BarcodeOptionsProperty = BindableProperty.Create(nameof(BarcodeOptions), typeof(ZXing.Common.EncodingOptions), typeof(ZXingBarcodeImageView), null, propertyChanged: Draw);
+
+        public string BarValue { get => (string)GetValue(BarValueProperty); set => SetValue(BarValueProperty, value); }
+        public BarcodeFormat BarcodeFormat { get => (BarcodeFormat)GetValue(BarcodeFormatProperty); set => SetValue(BarcodeFormatProperty, value); }
+        public ZXing.Common.EncodingOptions BarcodeOptions { get => (ZXing.Common.EncodingOptions)GetValue(BarcodeOptionsProperty); set => SetValue(BarcodeOptionsProperty, value); }
+
+        static void Draw(BindableObject bindable, object oldValue, object newValue)
+        {
+            var view = (ZXingBarcodeImageView)bindable;
+            if (string.IsNullOrEmpty(view.BarValue)) { view.Source = null; return; }
+            var options = view.BarcodeOptions ?? new ZXing.Common.EncodingOptions { Width = 250, Height = 250, Margin = 1 };
+            var pixels = new BarcodeWriterPixelData { Format = view.BarcodeFormat, Options = options }.Write(view.BarValue);
+            var info = new SkiaSharp.SKImageInfo(pixels.Width, pixels.Height, SkiaSharp.SKColorType.Bgra8888);
+            using var bitmap = new SkiaSharp.SKBitmap();
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(pixels.Pixels, System.Runtime.InteropServices.GCHandleType.Pinned);
+            try
+            {
+                bitmap.InstallPixels(info, handle.AddrOfPinnedObject(), info.RowBytes);
+                var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"barcode-{(uint)view.BarValue.GetHashCode():x8}.png");
+                using (var file = System.IO.File.Create(path)) bitmap.Encode(file, SkiaSharp.SKEncodedImageFormat.Png, 100);
+                view.Source = ImageSource.FromFile(path);
+            }
+            finally { handle.Free(); }
+        }
+    }
 }
 
 namespace ZXing.Mobile
