@@ -82,11 +82,22 @@ namespace Microcharts.Forms
 {
     using Xamarin.Forms;
 
-    /// <summary>Shows its chart; here as one line of text (the chart's kind and entries).</summary>
+    /// <summary>Shows its chart; here as one line of text (the chart's kind and entries). With no chart it
+    /// draws nothing, and is not shown.</summary>
     public class ChartView : ContentView
     {
         public static readonly BindableProperty ChartProperty = BindableProperty.Create(nameof(Chart), typeof(Chart), typeof(ChartView), null,
-            propertyChanged: (b, o, n) => ((ChartView)b).Content = n == null ? null : new Label { Text = n.ToString() });
+            propertyChanged: (b, o, n) =>
+            {
+                var view = (ChartView)b;
+                view.Content = n == null ? null : new Label { Text = n.ToString() };
+                view.IsVisible = n != null;
+            });
+
+        public ChartView()
+        {
+            IsVisible = false;
+        }
 
         public Chart Chart { get => (Chart)GetValue(ChartProperty); set => SetValue(ChartProperty, value); }
     }
