@@ -409,9 +409,9 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
             
             // containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
             // containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
             // containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
             // containerRegistry.RegisterForNavigation<AdminSearchKeyPage, AdminSearchKeyPageViewModel>();
             // containerRegistry.RegisterForNavigation<AdminSearchKeyDetailPage, AdminSearchKeyDetailPageViewModel>();

@@ -26,9 +26,17 @@ namespace ChatPointX.Helpers
         public static int GetDomainLevel() => Settings.PlanCode == PlanCode_Enterprise ? 2 : Settings.PlanCode == PlanCode_Pro ? 1 : 0;
         public const int RequiredDomainLevel_KeywordsMatrix = 1;
         public const int RequiredDomainLevel_Statistics = 1;
+        public const int RequiredDomainLevel_AdminUserPublicRegistration = 1;
+        public const int RequiredDomainLevel_DeviceAdministration = 1;
         public const int RequiredDomainLevel_SharePublicLinks_File = 1;
         public const int RequiredDomainLevel_SharePublicLinks_Folder = 1;
         public const int RequiredDomainLevel_PhotoAnalysis = 2;
+
+        /// <summary>Who may write in a group (its write_policy_level), from the narrowest to everyone.</summary>
+        public const int GroupWritePolicyLevel_BusinessOwner = 1;
+        public const int GroupWritePolicyLevel_BusinessOwnerAndAdministrator = 2;
+        public const int GroupWritePolicyLevel_InternalUsers = 3;
+        public const int GroupWritePolicyLevel_AllUsers = 4;
 
         /// <summary>Files picked for a forward, waiting for the folder that receives them.</summary>
         public static List<Models.ForwardMessage> ForwardMessageList = new List<Models.ForwardMessage>();
@@ -204,6 +212,22 @@ namespace ChatPointX.Helpers
             if (key != GetAccountKey()) return;
             Settings.Token = string.Empty;
             await navigationService.NavigateAsync(new Uri(directory.Count > 0 ? "/CustomNavigationPage/AccountDirectoryPage" : "/LoginPage", UriKind.Absolute), null, null, animated);
+        }
+
+        /// <summary>
+        /// Copies a picked photo into the app's cache folder and gives that copy's path, or an empty
+        /// string when nothing was picked.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<string> GetTempFilePathFromEssentialFileResult(FileResult file_result)
+        {
+            if (file_result == null) return string.Empty;
+            var path = Path.Combine(FileSystem.CacheDirectory, file_result.FileName);
+            using (var source = await file_result.OpenReadAsync())
+            using (var target = File.Create(path))
+            {
+                await source.CopyToAsync(target);
+            }
+            return path;
         }
 
         /// <summary>Tells the user that the phone has no room for a file.</summary>

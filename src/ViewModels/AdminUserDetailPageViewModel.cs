@@ -9,6 +9,7 @@ using ChatPointX.Services;
 using ChatPointX.Views;
 using Newtonsoft.Json;
 using Plugin.Media.Abstractions;
+using Prism;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;

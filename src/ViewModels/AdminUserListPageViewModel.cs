@@ -11,6 +11,7 @@ using ChatPointX.i18n;
 using ChatPointX.Models;
 using System.Linq;
 using System.Collections.ObjectModel;
+using Prism;
 using Prism.Commands;
 using Xamarin.Essentials;
 using ChatPointX.Services;
@@ -412,7 +413,8 @@ namespace ChatPointX.ViewModels
 
         private async Task GetUserList()
         {
-            dynamic data_src = await api_service.GetCompanyUserList();
+            // Read past the cache: the list is read again right after a user is added, changed or deleted.
+            dynamic data_src = await api_service.GetCompanyUserList(cache_enabled: false);
 
             if (data_src != null)
             {

@@ -2,8 +2,6 @@ using System;
 using Xamarin.Forms;
 using ChatPointX.Models;
 using ChatPointX.ViewModels;
-using ChatPointX.Managers;
-using ChatPointX.Interfaces;
 using Xamarin.Essentials;
 using Microsoft.AppCenter.Analytics;
 using ChatPointX.Helpers;

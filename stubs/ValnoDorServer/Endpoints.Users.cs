@@ -1,0 +1,127 @@
+// Stand-in for the ValnoDor server: the administration of the company's users (the owner, or an
+// admin whose role allows it): create, update, delete, set a password, two-factor sign-in, icon.
+using System.Text.Json.Nodes;
+
+namespace ValnoDorServer
+{
+    public static partial class Endpoints
+    {
+        // The app's error codes: -900 no admin privileges, -100/-101/-102 over the plan's
+        // internal/external/mobile users, -120 login name in use.
+        static Dictionary<string, object> Refuse(string code, string error) => Success(false, error).With(new() { ["error_code"] = code });
+
+        static bool AdministersUsers(User me) => me.TeamOwner || me.AllowAdminCpUser;
+
+        // A user of the caller's company that the caller may change (an owner only by an owner).
+        static User AdministeredUser(ServerState state, User me, long id) =>
+            state.Users.FirstOrDefault(u => u.Id == id && u.CompanyCode == me.CompanyCode && (me.TeamOwner || !u.TeamOwner));
+
+        static void SetUserFields(User user, JsonNode rec)
+        {
+            bool Flag(string key) => (bool?)rec?[key] ?? false;
+            user.UserName = Str(rec?["username"])?.Trim() ?? "";
+            user.Email = Str(rec?["email"])?.Trim() ?? "";
+            user.UserStatus = Str(rec?["user_status"]) ?? "A";
+            user.TeamOwner = Flag("team_owner");
+            user.TeamAdmin = Flag("team_admin");
+            user.ExternalUser = Flag("externaluser");
+            user.AllowCreateCpGroup = Flag("allow_create_cp_group");
+            user.AllowInviteCpContact = Flag("allow_invite_cp_contact");
+            user.AllowAdminCpUser = Flag("allow_admin_cp_user");
+            user.AllowAdminCpSearchKey = Flag("allow_admin_cp_search_key");
+            user.AllowAdminCpDevice = Flag("allow_admin_cp_device");
+        }
+
+        // The plan's user counts, with the user as changed counted in.
+        static Dictionary<string, object> OverLimit(ServerState state, User user, Company company)
+        {
+            var limits = ServerState.UserLimits(company.Plan);
+            var users = state.Users.Where(u => u.CompanyCode == company.Code && u.UserStatus == "A" && u.Id != user.Id).Append(user).Where(u => u.UserStatus == "A").ToList();
+            if (users.Count(u => !u.ExternalUser) > limits.Internal) return Refuse("-100", "Exceed Max Internal Users");
+            if (users.Count(u => u.ExternalUser) > limits.External) return Refuse("-101", "Exceed Max External Users");
+            return null;
+        }
+
+        static readonly Dictionary<string, Handler> UserHandlers = new()
+        {
+            // p1 the user (PersistentDynamicObject).
+            ["CreateUserJson"] = (state, session, body) =>
+            {
+                var me = state.FindUser(session.UserId);
+                if (!AdministersUsers(me)) return Refuse("-900", "No Admin Privileges");
+                var rec = body?["p1"];
+                var login = Str(rec?["login_name"])?.Trim() ?? "";
+                if (state.Users.Any(u => u.CompanyCode == me.CompanyCode && string.Equals(u.LoginName, login, StringComparison.OrdinalIgnoreCase)))
+                    return Refuse("-120", "Login Name In Use");
+                var password = Str(rec?["login_password"]) ?? "";
+                if (login.Length < 3 || password.Length < 8) return Refuse("-1", "Invalid User");
+                var user = new User { Id = state.Users.Max(u => u.Id) + 1, CompanyCode = me.CompanyCode, LoginName = login, Password = password };
+                SetUserFields(user, rec);
+                if (!me.TeamOwner) user.TeamOwner = false;
+                if (OverLimit(state, user, state.FindCompany(me.CompanyCode)) is { } refused) return refused;
+                state.Users.Add(user);
+                return Success(true).With(new() { ["ret_val"] = user.Id });
+            },
+            ["UpdateUserJson"] = (state, session, body) =>
+            {
+                var me = state.FindUser(session.UserId);
+                if (!AdministersUsers(me)) return Refuse("-900", "No Admin Privileges");
+                var rec = body?["p1"];
+                var user = AdministeredUser(state, me, (long?)rec?["id"] ?? 0);
+                if (user == null) return Refuse("-900", "No Admin Privileges");
+                var changed = new User { Id = user.Id, CompanyCode = user.CompanyCode };
+                SetUserFields(changed, rec);
+                if (!me.TeamOwner) changed.TeamOwner = user.TeamOwner;
+                if (OverLimit(state, changed, state.FindCompany(me.CompanyCode)) is { } refused) return refused;
+                SetUserFields(user, rec);
+                user.TeamOwner = changed.TeamOwner;
+                return Success(true).With(new() { ["ret_val"] = user.Id });
+            },
+            ["DeleteUserJson"] = (state, session, body) =>
+            {
+                var me = state.FindUser(session.UserId);
+                if (!AdministersUsers(me)) return Refuse("-900", "No Admin Privileges");
+                var user = AdministeredUser(state, me, (long?)body?["p1"]?["id"] ?? 0);
+                if (user == null || user == me) return Refuse("-900", "No Admin Privileges");
+                state.Users.Remove(user);
+                foreach (var g in state.Groups) g.MemberIds.Remove(user.Id);
+                return Success(true);
+            },
+            // p1 user id, p2 the new password.
+            ["SetUserPasswordJson"] = (state, session, body) =>
+            {
+                var me = state.FindUser(session.UserId);
+                var user = AdministersUsers(me) ? AdministeredUser(state, me, Long(Arg(body, 1))) : null;
+                if (user == null) return Refuse("-900", "No Admin Privileges");
+                if ((Arg(body, 2) ?? "").Length < 6) return Refuse("-1", "Password Too Short");
+                user.Password = Arg(body, 2);
+                return Success(true);
+            },
+            // p1 user id, p2 on or off. Turning it on answers the secret: a QR code's address and the key typed by hand.
+            ["EnableUser2FAJson"] = (state, session, body) =>
+            {
+                var me = state.FindUser(session.UserId);
+                var user = AdministersUsers(me) ? AdministeredUser(state, me, Long(Arg(body, 1))) : null;
+                if (user == null) return Refuse("-900", "No Admin Privileges");
+                user.Tfa = Arg(body, 2) == "true";
+                if (!user.Tfa) return Success(true);
+                const string base32 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
+                var key = new string(Enumerable.Range(0, 16).Select(_ => base32[Random.Shared.Next(32)]).ToArray());
+                // The stand-in checks a fixed PIN in place of a time-based one: the key's first six letters as digits.
+                user.TfaPin = string.Concat(key.Take(6).Select(c => (char)('0' + base32.IndexOf(c) % 10)));
+                var otpauth = Uri.EscapeDataString($"otpauth://totp/{user.CompanyCode}:{user.LoginName}?secret={key}&issuer=ChatPoint");
+                return Success(true).With(new() { ["QrCode"] = $"https://chart.example/qr?data={otpauth}", ["ManualKey"] = key });
+            },
+            // p1 user id.
+            ["UnsetUserIconJson"] = (state, session, body) =>
+            {
+                var me = state.FindUser(session.UserId);
+                var id = Long(Arg(body, 1));
+                var user = id == 0 || id == me.Id ? me : AdministersUsers(me) ? AdministeredUser(state, me, id) : null;
+                if (user == null) return Refuse("-900", "No Admin Privileges");
+                user.IconFilename = "";
+                return Success(true);
+            },
+        };
+    }
+}

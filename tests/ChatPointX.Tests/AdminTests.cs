@@ -1,0 +1,146 @@
+using System.Linq;
+using ChatPointX.Helpers;
+using ConsoleScreen;
+using Xunit;
+
+namespace ChatPointX.Tests
+{
+    /// <summary>
+    /// The company's administration, reached from my account (Settings, Account): its users.
+    /// </summary>
+    public class AdminTests : ScreenTest
+    {
+        static string OpenAdmin(string button, string login = "olivia", string password = "owner-pass")
+        {
+            Start();
+            Type("[Domain]", "ACMEX");
+            Type("[Login name]", login);
+            Type("[Password]", password);
+            Tap("button Sign in");
+            Tap("toolbar Settings");
+            var line = Screen.Current.Render().Split('\n').First(l => l.EndsWith(" Account") && l.Contains('.'));
+            Do("tap " + line.Substring(0, line.IndexOf(' ')));
+            Tap(button);
+            return Do("wait 1");
+        }
+
+        static void FillNewUser(string name, string login, string email, string password)
+        {
+            Type("[User name]", name);
+            Type("[Login name]", login);
+            Type("[Email address]", email);
+            Tap("button Password");
+            Type("[New password]", password);
+            Type("[Retype new password]", password);
+            Tap("button OK");
+            Do($"toggle {(int.Parse(Number("Active")) + 1)}");
+        }
+
+        [Fact]
+        public void AddAUserThenSeeItListed()
+        {
+            var screen = OpenAdmin("button Users");
+            Assert.Contains("3/5", screen);
+            Tap("toolbar Add user");
+            FillNewUser("Nora New", "nora", "nora@acme.example", "nora-pass-1");
+            Tap("toolbar Save");
+
+            var nora = server.State.Users.Single(u => u.LoginName == "nora");
+            Assert.Equal("nora-pass-1", nora.Password);
+            Assert.Equal("Nora New", nora.UserName);
+            screen = Do("back");
+            Do("wait 1");
+            Assert.Contains("Nora New", Screen.Current.Render());
+            Assert.Contains("4/5", Screen.Current.Render());
+        }
+
+        [Fact]
+        public void LoginNameInUseAndShortPasswordAreRefused()
+        {
+            OpenAdmin("button Users");
+            Tap("toolbar Add user");
+            FillNewUser("Another Adam", "ADAM", "adam2@acme.example", "adam-pass-2");
+            var screen = Tap("toolbar Save");
+            Assert.Contains("in use", screen);
+            Do("answer OK");
+
+            Type("[Login name]", "adam2");
+            Tap("button Password");
+            Type("[New password]", "short");
+            Type("[Retype new password]", "short");
+            Assert.Contains("button OK (disabled)", Screen.Current.Render());
+            Assert.Equal(4, server.State.Users.Count(u => u.CompanyCode == "ACMEX"));
+        }
+
+        [Fact]
+        public void EditAUserAndSetItsPassword()
+        {
+            OpenAdmin("button Users");
+            Tap("| Mia Member |");
+            Type("[User name]", "Mia Manager");
+            Tap("button Password");
+            Type("[New password]", "mia-pass-22");
+            Type("[Retype new password]", "mia-pass-22");
+            Tap("button OK");
+            Do("wait 1");
+            Assert.Equal("mia-pass-22", server.State.Users.Single(u => u.LoginName == "mia").Password);
+
+            var screen = Tap("toolbar Save");
+            Do("wait 1");
+            Assert.Equal("Mia Manager", server.State.Users.Single(u => u.LoginName == "mia").UserName);
+            Assert.EndsWith("/AdminUserListPage", PathOf(Screen.Current.Render()));
+        }
+
+        [Fact]
+        public void DeleteAUserAfterTypingItsLoginName()
+        {
+            OpenAdmin("button Users");
+            var row = Number("| Eric External |");
+            var line = Screen.Current.Render().Split('\n').First(l => l.StartsWith(row + " "));
+            var parts = line.Substring(row.Length + 1).Split(" | ");
+            Do($"tap {row}.{System.Array.FindIndex(parts, p => p.Contains("cp_remove_w")) + 1}");
+            var screen = Screen.Current.Render();
+            Assert.DoesNotContain("button Delete", screen);
+
+            Type("[]", "eric");
+            Tap("button Delete");
+            Do("wait 1");
+
+            Assert.DoesNotContain(server.State.Users, u => u.LoginName == "eric");
+            Assert.DoesNotContain("Eric External", Screen.Current.Render());
+        }
+
+        [Fact]
+        public void TwoFactorSignInIsTurnedOnWithItsKey()
+        {
+            OpenAdmin("button Users");
+            Tap("| Adam Admin |");
+            Tap("button Two-factor sign-in");
+            Do($"toggle {int.Parse(Number("Two-factor sign-in")) + 1}");
+            var screen = Tap("button OK");
+            Do("wait 1");
+
+            var adam = server.State.Users.Single(u => u.LoginName == "adam");
+            Assert.True(adam.Tfa);
+            Tap("button Copy");
+            Assert.Contains(Clipboard(), Screen.Current.Render());
+        }
+
+        static string Clipboard() => Xamarin.Essentials.Clipboard.GetTextAsync().Result;
+
+        [Fact]
+        public void AMemberWithoutTheRoleIsRefused()
+        {
+            var answer = new Services.ValnoDorAPIService();
+            Start();
+            Type("[Domain]", "ACMEX");
+            Type("[Login name]", "adam");
+            Type("[Password]", "admin-pass");
+            Tap("button Sign in");
+
+            string result = answer.DeleteCompanyUser(new { id = 104L }).Result;
+            Assert.Contains("-900", result);
+            Assert.Contains(server.State.Users, u => u.LoginName == "eric");
+        }
+    }
+}
