@@ -408,7 +408,7 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<UserSelectionPage, UserSelectionPageViewModel>();
             // containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
             
-            // containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
             containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
             // containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
             containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();

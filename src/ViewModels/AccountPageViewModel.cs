@@ -44,7 +44,8 @@ namespace ChatPointX.ViewModels
         // The owner holds every administration right; an admin or member only those its flags give.
         public bool IsDomainVisible => Settings.IsOwner || Settings.IsAdmin;
         public bool IsAdminUserVisible => Settings.IsOwner || Settings.AllowAdminCpUser;
-        public bool IsAdminDeviceVisible => Settings.IsOwner || Settings.AllowAdminCpDevice;
+        // Device administration comes with the plan.
+        public bool IsAdminDeviceVisible => (Settings.IsOwner || Settings.AllowAdminCpDevice) && Common.GetDomainLevel() >= Common.RequiredDomainLevel_DeviceAdministration;
         public bool IsAdminSearchKeyVisible => Settings.IsOwner || Settings.AllowAdminCpSearchKey;
         public bool IsAdministrationVisible => IsDomainVisible || IsAdminUserVisible || IsAdminDeviceVisible || IsAdminSearchKeyVisible;
 

@@ -141,6 +141,12 @@ namespace ChatPointX.ViewModels
                                 break;
                             }
                         }
+                        // Only a restriction that is on moves the switch as it loads; when it is
+                        // off no load toggle comes, and the user's first toggle must be sent.
+                        if (!IsRestrictionEnabled)
+                        {
+                            _isRestrictionEnabledSwitchLoaded = true;
+                        }
                     }
                     else
                     {

@@ -126,6 +126,35 @@ namespace ChatPointX.Tests
             Assert.Contains(Clipboard(), Screen.Current.Render());
         }
 
+        [Fact]
+        public void DeviceRestrictionAndThisDeviceApproved()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            var screen = OpenAdmin("button Device administration");
+            Assert.Contains("switch off", screen);
+            Tap("button Add this device");
+            Do("wait 1");
+            screen = Screen.Current.Render();
+            Assert.Contains("Olivia Owner", screen);
+
+            Do($"toggle {Number("switch off")}");       // the restriction
+            Do($"toggle {Number("Olivia Owner").Split('.')[0]}.{Number("Olivia Owner").Split('.')[1]}.{RowPart("Olivia Owner", "switch off")}");
+            Do("back");
+            Do("wait 1");
+
+            Assert.True(server.State.FindCompany("ACMEX").DeviceRestriction);
+            Assert.Contains(Common.GetDeviceId(), server.State.Users.Single(u => u.LoginName == "olivia").Devices);
+        }
+
+        /// <summary>The place (from 1) of the part of a list row that shows the text.</summary>
+        static int RowPart(string rowText, string text)
+        {
+            var row = Number(rowText);
+            row = row.Substring(0, row.IndexOf('.', row.IndexOf('.') + 1) < 0 ? row.Length : row.IndexOf('.', row.IndexOf('.') + 1));
+            var line = Screen.Current.Render().Split('\n').First(l => l.StartsWith(row + " "));
+            return System.Array.FindIndex(line.Substring(row.Length + 1).Split(" | "), p => p.Contains(text)) + 1;
+        }
+
         static string Clipboard() => Xamarin.Essentials.Clipboard.GetTextAsync().Result;
 
         [Fact]

@@ -152,10 +152,10 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
-        public void AdministrationFollowsTheRoleFlags()
+        public void AdministrationFollowsTheRoleFlagsAndThePlan()
         {
+            server.State.SetPlan("ACMEX", "P");
             var screen = OpenAccount("adam", "admin-pass");
-
             Assert.Contains("button Domain", screen);
             Assert.Contains("button Device administration", screen);
             Assert.DoesNotContain("button Users", screen);
@@ -165,7 +165,8 @@ namespace ChatPointX.Tests
         [Fact]
         public void DomainProfileIsSaved()
         {
-            OpenAccount();
+            // Device administration comes with the plan, which a Free company lacks.
+            Assert.DoesNotContain("button Device administration", OpenAccount());
             var screen = Tap("button Domain");
             Assert.Contains("Free", screen);
             Assert.Contains("3/5", screen);   // internal users of the Free plan's five
