@@ -82,7 +82,9 @@ namespace Prism.Behaviors
                 foreach (var name in EventArgsParameterPath.Split('.'))
                     parameter = parameter?.GetType().GetRuntimeProperty(name)?.GetValue(parameter);
             }
-            parameter ??= args;
+            // A behaviour given a CommandParameter (one whose binding has no value yet, as while a list
+            // cell is being bound) hands over that parameter, null included, never the event args.
+            if (!IsSet(CommandParameterProperty)) parameter ??= args;
             if (command.CanExecute(parameter)) command.Execute(parameter);
         }
     }

@@ -35,8 +35,6 @@ namespace Prism.Commands
         {
             if (parameter == null) return default;
             if (parameter is T value) return value;
-            // Event args that T can't hold: a behavior raised before its CommandParameter was bound.
-            if (parameter is EventArgs) return default;
             var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             if (type.IsEnum) return (T)Enum.Parse(type, parameter.ToString());
             if (type == typeof(string)) return (T)(object)parameter.ToString();
