@@ -3,6 +3,7 @@ using ChatPointX.Services;
 using ChatPointX.Helpers;
 using ChatPointX.i18n;
 using Newtonsoft.Json;
+using Prism;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;

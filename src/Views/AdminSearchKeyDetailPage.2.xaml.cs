@@ -22,6 +22,9 @@ namespace ChatPointX.Views
 			// from the bound item, not from fields set once.
 			lstView = new ListView (ListViewCachingStrategy.RecycleElement);
 			if (lstView.StyleId == null) lstView.StyleId = "lstView";
+			// The cells find the list by its name, as x:Name would register it.
+			Xamarin.Forms.Internals.NameScope.SetNameScope (this, new Xamarin.Forms.Internals.NameScope ());
+			((Xamarin.Forms.Internals.INameScope)Xamarin.Forms.Internals.NameScope.GetNameScope (this)).RegisterName ("lstView", lstView);
 
 			Resources = new ResourceDictionary ();
 			Resources.Add ("negator", new NegateBooleanConverter ());
@@ -262,7 +265,7 @@ namespace ChatPointX.Views
 
 			// The template loader gets the page and, below, the template, list and grids it may
 			// need when building each cell.
-			var itemTemplateLoader = new ValueItemTemplate { root = this };
+			var itemTemplateLoader = new es { root = this };
 			var itemTemplate = new DataTemplate (itemTemplateLoader.LoadDataTemplate);
 			// The array is filled after the DataTemplate exists, since the template itself is one
 			// of the entries.

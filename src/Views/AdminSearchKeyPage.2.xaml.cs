@@ -1,5 +1,4 @@
 using ChatPointX.Helpers;
-using ChatPointX.Resources;
 using ChatPointX.Models;
 using ChatPointX.ViewModels;
 using Plugin.CurrentActivity;
@@ -13,21 +12,11 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdminSearchKeyPage : ContentPage, IDestructible
     {
         private AdminSearchKeyPage search_key_group_page;
         private Entry filter_bar;
         private ListView lstView;
-
-        /// <summary>
-        /// Builds the whole page in code; the view model is attached by Prism autowiring during
-        /// setup, so bindings resolve once it is set.
-        /// </summary>
-        public AdminSearchKeyPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Resolves a localized string at construction time, so text does not update if the
@@ -138,6 +127,9 @@ namespace ChatPointX.Views
                 HasUnevenRows = true,
                 IsGroupingEnabled = true
             };
+            // The cells find the list by its name, as x:Name would register it.
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+            ((Xamarin.Forms.Internals.INameScope)Xamarin.Forms.Internals.NameScope.GetNameScope(this)).RegisterName("lstView", lstView);
             lstView.SetBinding(ListView.ItemsSourceProperty, "GroupItems");
             lstView.SetDynamicResource(StyleProperty, "ListViewStyle");
             Grid.SetColumn(lstView, 0);

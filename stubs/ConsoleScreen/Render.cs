@@ -125,7 +125,7 @@ namespace ConsoleScreen
         /// <summary>A list view, collection or carousel view, or a layout filled by BindableLayout: a line and its rows.</summary>
         bool List(Element element)
         {
-            var rows = new List<object>();   // a header text or a Row
+            var rows = new List<object>();   // a header text, a group header (text, tappable things) or a Row
             var before = made.TryGetValue(element, out var kept) ? kept : null;
             var now = new Dictionary<object, BindableObject>(ReferenceEqualityComparer.Instance);
             IEnumerable<Row> Make(DataTemplate template, IEnumerable items, int group, Func<object, BindableObject> plain) =>
@@ -137,7 +137,8 @@ namespace ConsoleScreen
                     for (int g = 0; g < groups.Count; g++)
                     {
                         var group = groups.GetGroup(g);
-                        rows.Add(string.Join(" ", Parts(group.HeaderContent).Select(p => p.Text)));
+                        var headerParts = Parts(group.HeaderContent);
+                        rows.Add((string.Join(" ", headerParts.Select(p => p.Text)), headerParts.Where(p => Tappable(p.Target)).Select(p => p.Target).ToList()));
                         rows.AddRange(Make(list.ItemTemplate, group.ItemsSource, g, list.CreateDefaultCell));
                     }
                     break;
@@ -156,9 +157,17 @@ namespace ConsoleScreen
             made.AddOrUpdate(element, now);
             if ((element as ListView)?.Header is View header) Walk(header, false);
             int n = Add(element, $"list ({rows.OfType<Row>().Count()})");
-            int r = 0;
+            int r = 0, h = 0;
             foreach (var row in rows)
             {
+                // A group header that takes taps is N.hG (N.hG.k when it holds several tappable things).
+                if (row is (string title, List<object> taps))
+                {
+                    h++;
+                    for (int k = 0; k < taps.Count; k++) targets[$"{n}.h{h}" + (taps.Count > 1 ? $".{k + 1}" : "")] = taps[k];
+                    text.AppendLine("-- " + title + (taps.Count > 0 ? $" ({n}.h{h})" : ""));
+                    continue;
+                }
                 if (row is not Row it) { text.AppendLine("-- " + row); continue; }
                 it.Parts = Parts(it.Content);
                 targets[$"{n}.{++r}"] = it;

@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+
+namespace ChatPointX.Views
+{
+    public partial class AdminSearchKeyDetailPage
+    {
+        // The elements InitializeComponent (.2) makes and names.
+        private AdminSearchKeyDetailPage seach_key_detail_page;
+        private ListView lstView;
+
+        // The list's row template (.2 builds it with the page and the elements it looks into).
+        private sealed partial class es
+        {
+            internal AdminSearchKeyDetailPage root;
+            internal object[] parentValues;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace ChatPointX.Views
+{
+    public partial class AdminSearchKeyPage
+    {
+        // The list's templates (LoadDataTemplate of the two cell classes below), given the elements
+        // whose name scopes and resources they look into.
+        private object LoadGroupHeaderTemplate() => new eq { parentValues = new object[] { lstView, this } }.LoadDataTemplate();
+
+        private object LoadItemTemplate() => new SearchKeyCellTemplate { parentValues = new object[] { lstView, this } }.LoadDataTemplate();
+
+
+        private sealed partial class eq
+        {
+            internal object[] parentValues;
+        }
+
+        private sealed partial class SearchKeyCellTemplate
+        {
+            internal object[] parentValues;
+        }
+    }
+}
