@@ -111,15 +111,24 @@ namespace ConsoleScreen
                 var leaf = Leaf(e);
                 bool tappable = e != root && Tappable(e);
                 if (leaf != null) { if (leaf.Length > 0 || tappable) parts.Add((Mark(e, leaf), e)); }
-                else if (tappable) parts.Add(("tap: " + string.Join(" ", Parts(e, e).Select(p => p.Text)), e));
+                else if (tappable)
+                {
+                    var inner = Parts(e, e);
+                    parts.Add(("tap: " + string.Join(" ", inner.Select(p => p.Text)), e));
+                    // As on the page, the inputs and buttons inside a tappable layout can be named on their own.
+                    parts.AddRange(inner.Where(p => p.Target is InputView || p.Target is Button || p.Target is ImageButton));
+                }
                 else foreach (var child in Children(e)) collect(child);
             }
             collect(element);
             return parts;
         }
 
+        // A swipe view shows what a swipe would reveal too: its content, then its items' views.
         static IEnumerable<Element> Children(Element element) => element is Grid
             ? element.LogicalChildren.OrderBy(c => Grid.GetRow(c)).ThenBy(c => Grid.GetColumn(c))
+            : element is SwipeView swipe
+            ? new Element[] { swipe.Content }.Concat(swipe.LeftItems.Concat(swipe.RightItems).OfType<SwipeItemView>().Select(i => (Element)i.Content)).Where(e => e != null)
             : element.LogicalChildren;
 
         /// <summary>A list view, collection or carousel view, or a layout filled by BindableLayout: a line and its rows.</summary>

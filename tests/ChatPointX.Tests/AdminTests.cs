@@ -155,6 +155,44 @@ namespace ChatPointX.Tests
             return System.Array.FindIndex(line.Substring(row.Length + 1).Split(" | "), p => p.Contains(text)) + 1;
         }
 
+        [Fact]
+        public void SearchKeyDefinedWithItsListOfValues()
+        {
+            OpenAdmin("button Search key administration");
+            Do($"tap {Number("list (")}.h1.5");     // the first group's (Budget's) more actions
+            Do("answer Add search key");
+            Type("entry []", "Region");
+            Do($"toggle {int.Parse(Number("List of values")) + 1}");
+            Tap("button +");
+            Do($"type {Number("list (1)").Split('.')[0]}.1.1 North");
+            Tap("button +");
+            Do($"type {Number("list (2)").Split('.')[0]}.2.1 South");
+            Tap("button Save");
+            var screen = Do("wait 1");
+
+            Assert.EndsWith("/AdminSearchKeyPage", PathOf(screen));
+            Assert.Contains(" Region |", screen);
+            var region = server.State.SearchKeys.Single(k => k.Key == "Region");
+            Assert.Equal(new[] { "North", "South" }, region.Lov.OrderBy(l => l.Seq).Select(l => l.KeyValue));
+        }
+
+        [Fact]
+        public void AKeyInUseIsNotDeletedAndTheFreePlanKeepsTwoGroups()
+        {
+            var screen = OpenAdmin("button Search key administration");
+            var row = Number(" Amount |");
+            Do($"tap {row}.6");
+            Assert.DoesNotContain("button Delete", Screen.Current.Render());
+            Type("entry []", "08101");
+            screen = Tap("button Delete");
+            Assert.Contains("-- alert: Error", screen);
+            Assert.Contains(server.State.SearchKeys, k => k.Key == "Amount");
+            Do("answer OK");
+
+            screen = Tap("button cp_add_key_group_w.png");
+            Assert.Contains("up to 2 search key groups", screen);
+        }
+
         static string Clipboard() => Xamarin.Essentials.Clipboard.GetTextAsync().Result;
 
         [Fact]
