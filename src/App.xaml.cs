@@ -410,7 +410,7 @@ namespace ChatPointX
             
             containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
             containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
             containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
             // containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
             containerRegistry.RegisterForNavigation<AdminSearchKeyPage, AdminSearchKeyPageViewModel>();

@@ -33,8 +33,11 @@ namespace ValnoDorServer
                         ["used_space"] = Math.Round(usedBytes / 1048576.0, 2),
                         ["extra_disk_storage"] = profile.ExtraDiskStorageMb,
                         ["public_user_registration_opened"] = !string.IsNullOrEmpty(company.PublicRegistrationKey),
-                        ["public_user_registration_key"] = company.PublicRegistrationKey ?? "",
+                        ["public_user_registration_key"] = company.PublicRegistrationKey ?? profile.ClosedRegistrationKey ?? "",
                         ["public_user_registration_form_description"] = company.PublicRegistrationDescription ?? "",
+                        ["public_user_registration_form_description_is_html"] = profile.RegistrationDescriptionIsHtml,
+                        ["public_user_registration_pic_user_id"] = profile.RegistrationPicUserId,
+                        ["public_user_registration_default_message"] = profile.RegistrationDefaultMessage,
                     },
                     ["license"] = new Dictionary<string, object>
                     {
@@ -59,6 +62,28 @@ namespace ValnoDorServer
                 profile.ContactPhone = Str(info?["phone"])?.Trim() ?? "";
                 profile.Email = Str(info?["email"])?.Trim() ?? "";
                 return Success(true);
+            },
+            // p1: public registration opened, its person in charge, default message, form description
+            // (is_html) and key. The owner or a user administrator, on the Pro plan and above. Opening it
+            // without a key makes one; closing it keeps the key (the link stops working).
+            ["UpdateDomainSettingJson"] = (state, session, body) =>
+            {
+                var me = state.FindUser(session.UserId);
+                if (!me.TeamOwner && !me.AllowAdminCpUser) return Refuse("-900", "No Admin Privileges");
+                var company = state.FindCompany(session.CompanyCode);
+                if (ServerState.PlanLevel(company.Plan) < 1) return Success(false, "Upgrade Required");
+                var profile = state.ProfileOf(company);
+                var setting = body?["p1"];
+                var key = Str(setting?["public_user_registration_key"])?.Trim();
+                if (string.IsNullOrEmpty(key)) key = company.PublicRegistrationKey ?? profile.ClosedRegistrationKey ?? Guid.NewGuid().ToString("N")[..12];
+                var opened = (bool?)setting?["public_user_registration_opened"] ?? false;
+                company.PublicRegistrationKey = opened ? key : null;
+                profile.ClosedRegistrationKey = opened ? null : key;
+                company.PublicRegistrationDescription = Str(setting?["public_user_registration_form_description"]) ?? "";
+                profile.RegistrationDescriptionIsHtml = (bool?)setting?["public_user_registration_form_description_is_html"] ?? false;
+                profile.RegistrationDefaultMessage = Str(setting?["public_user_registration_default_message"]) ?? "";
+                profile.RegistrationPicUserId = (long?)setting?["public_user_registration_pic_user_id"] ?? 0;
+                return Success(true).With(new() { ["ret_val"] = new Dictionary<string, object> { ["public_user_registration_key"] = key } });
             },
             // p1 the old password, p2 the new one.
             ["ChangeUserPasswordJson"] = (state, session, body) =>

@@ -10,6 +10,11 @@ namespace ValnoDorServer
         public string ContactPerson { get; set; } = "";
         public string ContactPhone { get; set; } = "";
         public long ExtraDiskStorageMb { get; set; }
+        // Public registration: the key kept while it is closed, the person in charge, the default message.
+        public string ClosedRegistrationKey { get; set; }
+        public long RegistrationPicUserId { get; set; }
+        public string RegistrationDefaultMessage { get; set; } = "";
+        public bool RegistrationDescriptionIsHtml { get; set; }
     }
 
     public partial class ServerState

@@ -41,6 +41,7 @@ namespace ChatPointX.Tests
         {
             var screen = OpenAdmin("button Users");
             Assert.Contains("3/5", screen);
+            Assert.DoesNotContain("button Public registration", screen);   // it comes with the plan
             Tap("toolbar Add user");
             FillNewUser("Nora New", "nora", "nora@acme.example", "nora-pass-1");
             Tap("toolbar Save");
@@ -191,6 +192,24 @@ namespace ChatPointX.Tests
 
             screen = Tap("button cp_add_key_group_w.png");
             Assert.Contains("up to 2 search key groups", screen);
+        }
+
+        [Fact]
+        public void PublicRegistrationClosedThenItsLinkCopiedAndOpened()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            OpenAdmin("button Users");
+            var screen = Tap("button Public registration");
+            Assert.Contains("https://portal.example/ext/pub-user-reg/ACMEX/acme-join", screen);
+            Do($"toggle {Number("switch on")}");
+            Tap("toolbar Save");
+            Do("wait 1");
+            Assert.Null(server.State.FindCompany("ACMEX").PublicRegistrationKey);
+
+            Tap("button Copy");
+            Assert.Equal("https://portal.example/ext/pub-user-reg/ACMEX/acme-join", Clipboard());
+            screen = Tap("button Open link");
+            Assert.EndsWith("/CustomNavigationPage/PublicUserRegistrationPage", PathOf(screen));
         }
 
         static string Clipboard() => Xamarin.Essentials.Clipboard.GetTextAsync().Result;
