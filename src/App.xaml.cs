@@ -412,7 +412,7 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
             containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
             containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
             containerRegistry.RegisterForNavigation<AdminSearchKeyPage, AdminSearchKeyPageViewModel>();
             containerRegistry.RegisterForNavigation<AdminSearchKeyDetailPage, AdminSearchKeyDetailPageViewModel>();
 

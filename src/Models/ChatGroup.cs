@@ -17,6 +17,9 @@ namespace ChatPointX.Models
         public string Description { get; set; } = string.Empty;
         public long OwnerUserID { get; set; }
         public string OwnerName { get; set; } = string.Empty;
+        public string OwnerImageSource { get; set; } = string.Empty;
+        /// <summary>False for a company user offered as a contact before a contact (and its chat) exists.</summary>
+        public bool IsGroupCreated { get; set; } = true;
         public string IconFileName { get; set; } = string.Empty;
         public string ImageSource { get; set; } = string.Empty;
         public ContactTarget Target { get; set; } = new ContactTarget();
@@ -48,6 +51,8 @@ namespace ChatPointX.Models
         /// <summary>Whether this user may add, change or remove the group's files; search, whether they may read them.</summary>
         public bool IsWritePermitted { get; set; } = true;
         public bool IsSearchPermitted { get; set; } = true;
+        public bool HidePastMessages { get; set; }
+        public int WritePolicyLevel { get; set; } = Common.GroupWritePolicyLevel_AllUsers;
         public string UnreadNum { get; set; } = string.Empty;
         /// <summary>A conference's quick chat: the conference's own group.</summary>
         public string QuickChatGroupName { get; set; } = string.Empty;
@@ -72,9 +77,33 @@ namespace ChatPointX.Models
             OwnerName = Text("folder_username");
             IconFileName = Text("folder_icon_filename");
             NotificationAllowed = !d.TryGetValue("notification_allowed", out var n) || n == null || Convert.ToBoolean(n);
+            // An administrator's list of a user's groups marks those the administrator supervises.
+            IsSupervisor = d.TryGetValue("is_supervisor", out var supervisor) && supervisor != null && Convert.ToBoolean(supervisor);
             ImageSource = Target.IsContact ? Common.GetCompanyUserImageSource(Target.ContactUserID.ToString(), Target.ContactIconFilename)
                 : Target.IsConnectedConference ? Common.GetChatGroupImageSource(Target.ConferenceUserID.ToString(), Target.ConferenceIconFilename)
                 : Common.GetChatGroupImageSource(OwnerUserID.ToString(), IconFileName);
+        }
+
+        /// <summary>A user of the company, as the contact that a chat with the user would be.</summary>
+        public ChatGroup(User u)
+        {
+            Target = new ContactTarget
+            {
+                TargetType = ContactTarget.TARGETTYPE_CONTACT_LOCAL,
+                ContactUserID = u.ID,
+                ContactCompanyID = u.CompanyID,
+                ContactLoginName = u.LoginName,
+                ContactUserName = u.UserName,
+                ContactEmail = u.Email,
+                ContactDomain = Settings.CompanyCode,
+                ContactCompanyName = Settings.CompanyName,
+                ContactIconFilename = u.IconFileName,
+                ContactIsExternalUser = u.ExternalUser,
+            };
+            GroupName = u.UserName;
+            Description = u.UserType;
+            ImageSource = u.UserIconImageSource;
+            IsGroupCreated = false;
         }
 
         /// <summary>A GetChatGroupSettings row: the group, its contact or conference, and this user's rights in it.</summary>
@@ -93,6 +122,8 @@ namespace ChatPointX.Models
             IsSupervisor = Flag("is_supervisor", false);
             IsWritePermitted = Flag("is_write_permitted", true);
             IsSearchPermitted = Flag("is_search_permitted", true);
+            HidePastMessages = Flag("hide_past_messages", false);
+            WritePolicyLevel = d.TryGetValue("write_policy_level", out var level) && level != null ? Convert.ToInt32(level) : Common.GroupWritePolicyLevel_AllUsers;
             ImageSource = Common.GetChatGroupImageSource(OwnerUserID.ToString(), IconFileName);
         }
     }

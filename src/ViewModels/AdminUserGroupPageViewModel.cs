@@ -314,7 +314,7 @@ namespace ChatPointX.ViewModels
                     bool reload = false;
                     if (param.Count> 0)
                     {
-                        var response = await api_service.SetChatGroupSupervisorForAdmin(param, true);
+                        dynamic response = await api_service.SetChatGroupSupervisorForAdmin(param, true);
                         if (response != null)
                         {
                             // Expected shape: {"Result": {"success": ..., "error_code": ...}}.
@@ -339,7 +339,7 @@ namespace ChatPointX.ViewModels
                     // "off" fails, the page still reloads and the error is still shown.
                     if (string.IsNullOrWhiteSpace(error_code) && new_supervise_off_group_ids.Count>0)
                     {
-                        var response = await api_service.SetChatGroupSupervisorForAdmin(new_supervise_off_group_ids, false);
+                        dynamic response = await api_service.SetChatGroupSupervisorForAdmin(new_supervise_off_group_ids, false);
                         if (response != null)
                         {
                             var jsonResult = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(response);

@@ -18,6 +18,23 @@ namespace ChatPointX.Views
         public AdminUserGroupPage()
         {
             InitializeComponent();
+            // The lists' cells, built in code: the user's groups (with their owners as headers)
+            // and the user's direct contacts.
+            lstView.ItemTemplate = new DataTemplate(CreateGroupItemCell);
+            lstView.GroupHeaderTemplate = new DataTemplate(new GroupHeaderTemplate { root = this, parentValues = new object[] { lstView, this } }.LoadDataTemplate);
+            lstViewContact.ItemTemplate = new DataTemplate(new GroupCellTemplate { root = this, parentValues = new object[] { lstViewContact, this } }.LoadDataTemplate);
+            lstViewContact.GroupHeaderTemplate = new DataTemplate(new GroupHeaderTemplate { root = this, parentValues = new object[] { lstViewContact, this } }.LoadDataTemplate);
+        }
+
+        void IDestructible.Destroy()
+        {
+            try
+            {
+                NavigationPage.SetTitleView(this, null);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>

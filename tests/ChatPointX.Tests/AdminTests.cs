@@ -212,6 +212,28 @@ namespace ChatPointX.Tests
             Assert.EndsWith("/CustomNavigationPage/PublicUserRegistrationPage", PathOf(screen));
         }
 
+        [Fact]
+        public void SuperviseAUsersGroupThenOpenIt()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            OpenAdmin("button Users");
+            Tap("| Mia Member |");
+            var screen = Tap("button Groups");
+            Do("wait 1");
+            screen = Screen.Current.Render();
+            Assert.Contains("| Project X | switch off", screen);
+
+            Do($"toggle {Number("| Project X |")}.3");
+            Tap("button OK");
+            Do("wait 1");
+            var projectX = server.State.Groups.Single(g => g.Name == "Project X").Id;
+            Assert.Contains((101L, projectX), server.State.Supervision);
+            Assert.Contains("| Project X | switch on", Screen.Current.Render());
+
+            screen = Tap("| Project X |");
+            Assert.EndsWith("/GroupMainPage", PathOf(screen));
+        }
+
         static string Clipboard() => Xamarin.Essentials.Clipboard.GetTextAsync().Result;
 
         [Fact]
