@@ -234,6 +234,24 @@ namespace ChatPointX.Tests
             Assert.EndsWith("/GroupMainPage", PathOf(screen));
         }
 
+        [Fact]
+        public void AUsersStatisticsFromTheirDetails()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            OpenAdmin("button Users");
+            Tap("| Mia Member |");
+            var screen = Tap("button Statistics");
+            Do("wait 1");
+            screen = Do($"type {Number("date ")} 2026-03-05");
+            Do("wait 1");
+            screen = Screen.Current.Render();
+
+            Assert.EndsWith("/StatisticsPage", PathOf(screen));
+            Assert.Contains("title: Mia Member", screen);
+            // Mia's messages, a minute of use each.
+            Assert.Contains("LineChart: 02-27 0m, 02-28 0m, 03-01 0m, 03-02 1m, 03-03 1m, 03-04 0m, 03-05 0m", screen);
+        }
+
         static string Clipboard() => Xamarin.Essentials.Clipboard.GetTextAsync().Result;
 
         [Fact]
