@@ -42,6 +42,31 @@ namespace ValnoDorServer
             return null;
         }
 
+        // SetUserIconJson: {"Result": {"success", "error", "ret_val": {"physical_filename"}}}, the icon's
+        // new file name, which the user then carries (user_id 0 or one's own: one's own icon).
+        public static async Task<IResult> UserIconUpload(HttpContext ctx, ServerState state)
+        {
+            var session = state.LiveSession(ctx.Request.Headers["DP-Token"].ToString());
+            var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
+            var upload = form?.Files.FirstOrDefault();
+            state.Log("SetUserIconJson", $"user_id={form?["user_id"]} bytes={upload?.Length}");
+            IResult Answer(object result) => Results.Json(new Dictionary<string, object> { ["Result"] = result });
+            if (session == null || !session.DeviceAuthorized) return Answer(SessionExpired());
+            if (upload == null) return Answer(Success(false, "File Required"));
+            lock (state.Lock)
+            {
+                var me = state.FindUser(session.UserId);
+                var id = Long(form["user_id"]);
+                var user = id == 0 || id == me.Id ? me : AdministersUsers(me) ? AdministeredUser(state, me, id) : null;
+                if (user == null) return Answer(Refuse("-900", "No Admin Privileges"));
+                using var buffer = new MemoryStream();
+                upload.CopyTo(buffer);
+                user.IconFilename = $"{Guid.NewGuid():N}{Path.GetExtension(upload.FileName)}";
+                state.UserIcons[user.Id] = (user.IconFilename, buffer.ToArray());
+                return Answer(Success(true).With(new() { ["ret_val"] = new Dictionary<string, object> { ["physical_filename"] = user.IconFilename } }));
+            }
+        }
+
         static readonly Dictionary<string, Handler> UserHandlers = new()
         {
             // p1 the user (PersistentDynamicObject).
@@ -120,6 +145,7 @@ namespace ValnoDorServer
                 var user = id == 0 || id == me.Id ? me : AdministersUsers(me) ? AdministeredUser(state, me, id) : null;
                 if (user == null) return Refuse("-900", "No Admin Privileges");
                 user.IconFilename = "";
+                state.UserIcons.Remove(user.Id);
                 return Success(true);
             },
         };

@@ -45,6 +45,8 @@ namespace ValnoDorServer
                 var body = await Read(ctx, state, "ValidLoginJson");
                 return Answer(Endpoints.ValidLogin(state, body, ctx.Request.Headers["DP-Token"].ToString()));
             });
+            // A user's icon comes as a multipart upload (fields user_id and the picture).
+            app.MapPost("/wcf_v2/svc/post/SetUserIconJson", async (HttpContext ctx) => await (await Endpoints.UserIconUpload(ctx, state)).ExecuteAsync(ctx));
 
             app.MapPost("/dpmobile/upload.aspx", async (HttpContext ctx) => { return await Endpoints.Upload(ctx, state); });
             app.MapGet("/dpmobile/download.aspx", (HttpContext ctx) => Endpoints.Download(ctx, state));

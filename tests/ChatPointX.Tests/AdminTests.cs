@@ -252,6 +252,28 @@ namespace ChatPointX.Tests
             Assert.Contains("LineChart: 02-27 0m, 02-28 0m, 03-01 0m, 03-02 1m, 03-03 1m, 03-04 0m, 03-05 0m", screen);
         }
 
+        [Fact]
+        public void AUsersIconSetFromAPickedPhotoThenRemoved()
+        {
+            OpenAdmin("button Users");
+            Tap("| Mia Member |");
+            var picture = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "i11-mia.png");
+            using (var bitmap = new SkiaSharp.SKBitmap(8, 8))
+            using (var file = System.IO.File.Create(picture)) bitmap.Encode(file, SkiaSharp.SKEncodedImageFormat.Png, 100);
+            Do("file " + picture);
+            Tap("button Set icon");
+            Do("answer Photo");
+            Do("wait 2");
+
+            var mia = server.State.Users.Single(u => u.LoginName == "mia");
+            Assert.Equal(8 * 8, SkiaSharp.SKBitmap.Decode(server.State.UserIcons[mia.Id].Bytes).Width * 8);
+            Assert.Matches(@"\n2\. image http://\S+/dpmobile/icon/user/103/", Screen.Current.Render());
+
+            Tap("button Remove icon");
+            Do("wait 1");
+            Assert.Equal("", mia.IconFilename);
+        }
+
         static string Clipboard() => Xamarin.Essentials.Clipboard.GetTextAsync().Result;
 
         [Fact]
