@@ -67,6 +67,23 @@ namespace ValnoDorServer
             }
         }
 
+        // The otpauth link of the user's secret as a QR code (PNG, drawn with ZXing.Net and SkiaSharp).
+        public static IResult TfaQrCode(ServerState state, long id)
+        {
+            string link;
+            lock (state.Lock)
+            {
+                var user = state.FindUser(id);
+                if (user == null || !state.TfaSecrets.TryGetValue(id, out var key)) return Results.NotFound();
+                link = $"otpauth://totp/{user.CompanyCode}:{user.LoginName}?secret={key}&issuer=ChatPoint";
+            }
+            var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 250, Height = 250, Margin = 1 } }.Write(link);
+            using var bitmap = new SkiaSharp.SKBitmap(new SkiaSharp.SKImageInfo(pixels.Width, pixels.Height, SkiaSharp.SKColorType.Bgra8888));
+            System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+            using var png = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100);
+            return Results.File(png.ToArray(), "image/png");
+        }
+
         static readonly Dictionary<string, Handler> UserHandlers = new()
         {
             // p1 the user (PersistentDynamicObject).
@@ -129,13 +146,13 @@ namespace ValnoDorServer
                 var user = AdministersUsers(me) ? AdministeredUser(state, me, Long(Arg(body, 1))) : null;
                 if (user == null) return Refuse("-900", "No Admin Privileges");
                 user.Tfa = Arg(body, 2) == "true";
-                if (!user.Tfa) return Success(true);
+                if (!user.Tfa) { state.TfaSecrets.Remove(user.Id); return Success(true); }
                 const string base32 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
                 var key = new string(Enumerable.Range(0, 16).Select(_ => base32[Random.Shared.Next(32)]).ToArray());
                 // The stand-in checks a fixed PIN in place of a time-based one: the key's first six letters as digits.
                 user.TfaPin = string.Concat(key.Take(6).Select(c => (char)('0' + base32.IndexOf(c) % 10)));
-                var otpauth = Uri.EscapeDataString($"otpauth://totp/{user.CompanyCode}:{user.LoginName}?secret={key}&issuer=ChatPoint");
-                return Success(true).With(new() { ["QrCode"] = $"https://chart.example/qr?data={otpauth}", ["ManualKey"] = key });
+                state.TfaSecrets[user.Id] = key;
+                return Success(true).With(new() { ["QrCode"] = $"{state.OwnAddress}/dpmobile/tfa/{user.Id}.png", ["ManualKey"] = key });
             },
             // p1 user id.
             ["UnsetUserIconJson"] = (state, session, body) =>

@@ -47,6 +47,8 @@ namespace ValnoDorServer
             });
             // A user's icon comes as a multipart upload (fields user_id and the picture).
             app.MapPost("/wcf_v2/svc/post/SetUserIconJson", async (HttpContext ctx) => await (await Endpoints.UserIconUpload(ctx, state)).ExecuteAsync(ctx));
+            // The QR code of a user's two-factor secret, for an authenticator app (EnableUser2FAJson links it).
+            app.MapGet("/dpmobile/tfa/{id}.png", (long id) => Endpoints.TfaQrCode(state, id));
 
             app.MapPost("/dpmobile/upload.aspx", async (HttpContext ctx) => { return await Endpoints.Upload(ctx, state); });
             app.MapGet("/dpmobile/download.aspx", (HttpContext ctx) => Endpoints.Download(ctx, state));
@@ -71,6 +73,7 @@ namespace ValnoDorServer
 
             await app.StartAsync();
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            state.OwnAddress = address.TrimEnd('/');
             return new RunningServer(app, address.TrimEnd('/'), state);
         }
 

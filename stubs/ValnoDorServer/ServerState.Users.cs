@@ -1,9 +1,13 @@
-// Stand-in for the ValnoDor server: the pictures of the users' icons, as uploaded.
+// Stand-in for the ValnoDor server: the pictures of the users' icons, as uploaded; the users'
+// two-factor secrets; the server's own address (for the links it hands out).
 namespace ValnoDorServer
 {
     public partial class ServerState
     {
         // By user id: the icon's file name and bytes.
         public Dictionary<long, (string Name, byte[] Bytes)> UserIcons { get; } = new();
+        // By user id: the two-factor secret (the key an authenticator app is given).
+        public Dictionary<long, string> TfaSecrets { get; } = new();
+        public string OwnAddress { get; set; } = "";
     }
 }

@@ -125,6 +125,13 @@ namespace ChatPointX.Tests
             Assert.True(adam.Tfa);
             Tap("button Copy");
             Assert.Contains(Clipboard(), Screen.Current.Render());
+
+            // The QR code, mailed as an attachment, is the authenticator link of the same key.
+            Tap("button Send QR code by e-mail");
+            var qr = System.IO.Path.Combine(Android.App.Application.Context.GetExternalFilesDir("").AbsolutePath, "ChatPoint/temp/qr.png");
+            using var bitmap = SkiaSharp.SKBitmap.Decode(qr);
+            var read = new ZXing.BarcodeReaderGeneric().Decode(new ZXing.RGBLuminanceSource(bitmap.Pixels.Select(p => p.Red).ToArray(), bitmap.Width, bitmap.Height, ZXing.RGBLuminanceSource.BitmapFormat.Gray8));
+            Assert.Equal($"otpauth://totp/ACMEX:adam?secret={Clipboard()}&issuer=ChatPoint", read.Text);
         }
 
         [Fact]
