@@ -74,6 +74,21 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void ThePlansUserCountIsKept()
+        {
+            OpenAdmin("button Users");
+            // The Free plan's five internal users, with two more than the seed's three.
+            foreach (var login in new[] { "pia", "per" })
+                server.State.Users.Add(new ValnoDorServer.User { Id = server.State.Users.Max(u => u.Id) + 1, CompanyCode = "ACMEX", LoginName = login, UserName = login });
+            Tap("toolbar Add user");
+            FillNewUser("Nora New", "nora", "nora@acme.example", "nora-pass-1");
+            var screen = Tap("toolbar Save");
+
+            Assert.Contains("maximum number of internal users", screen);
+            Assert.DoesNotContain(server.State.Users, u => u.LoginName == "nora");
+        }
+
+        [Fact]
         public void EditAUserAndSetItsPassword()
         {
             OpenAdmin("button Users");
