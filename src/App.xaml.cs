@@ -386,11 +386,11 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<ChatRoomProChatTextTemplateList, ChatRoomProChatTextTemplateListViewModel>();
             // containerRegistry.RegisterForNavigation<ChatRoomProMessageDetailPage, ChatRoomProMessageDetailPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();
-            // containerRegistry.RegisterForNavigation<VersionPage, VersionPageViewModel>();
-            // containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
-            // containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
+            containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();
+            containerRegistry.RegisterForNavigation<VersionPage, VersionPageViewModel>();
+            containerRegistry.RegisterForNavigation<DomainPage, DomainPageViewModel>();
+            containerRegistry.RegisterForNavigation<StatisticsPage, StatisticsPageViewModel>();
 
             containerRegistry.RegisterForNavigation<SearchTabbedPage, SearchTabbedPageViewModel>();
             containerRegistry.RegisterForNavigation<SearchDocumentPage, SearchDocumentPageViewModel>();
@@ -408,13 +408,13 @@ namespace ChatPointX
             containerRegistry.RegisterForNavigation<UserSelectionPage, UserSelectionPageViewModel>();
             containerRegistry.RegisterForNavigation<DomainSelectionPage, DomainSelectionPageViewModel>();
             
-            // containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminSearchKeyPage, AdminSearchKeyPageViewModel>();
-            // containerRegistry.RegisterForNavigation<AdminSearchKeyDetailPage, AdminSearchKeyDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserDevicePage, AdminUserDevicePageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserListPage, AdminUserListPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserPublicRegistrationPage, AdminUserPublicRegistrationPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserDetailPage, AdminUserDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminUserGroupPage, AdminUserGroupPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminSearchKeyPage, AdminSearchKeyPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdminSearchKeyDetailPage, AdminSearchKeyDetailPageViewModel>();
 
         }
         /// <summary>

@@ -26,6 +26,8 @@ namespace ChatPointX.Helpers
         public static int GetDomainLevel() => Settings.PlanCode == PlanCode_Enterprise ? 2 : Settings.PlanCode == PlanCode_Pro ? 1 : 0;
         public const int RequiredDomainLevel_KeywordsMatrix = 1;
         public const int RequiredDomainLevel_Statistics = 1;
+        public const int RequiredDomainLevel_AdminUserPublicRegistration = 1;
+        public const int RequiredDomainLevel_DeviceAdministration = 1;
         public const int RequiredDomainLevel_SharePublicLinks_File = 1;
         public const int RequiredDomainLevel_SharePublicLinks_Folder = 1;
         public const int RequiredDomainLevel_PhotoAnalysis = 2;

@@ -80,6 +80,8 @@ namespace ChatPointX.Models
             OwnerName = Text("folder_username");
             IconFileName = Text("folder_icon_filename");
             NotificationAllowed = !d.TryGetValue("notification_allowed", out var n) || n == null || Convert.ToBoolean(n);
+            // An administrator's list of a user's groups marks those the administrator supervises.
+            IsSupervisor = d.TryGetValue("is_supervisor", out var supervisor) && supervisor != null && Convert.ToBoolean(supervisor);
             ImageSource = Target.IsContact ? Common.GetCompanyUserImageSource(Target.ContactUserID.ToString(), Target.ContactIconFilename)
                 : Target.IsConnectedConference ? Common.GetChatGroupImageSource(Target.ConferenceUserID.ToString(), Target.ConferenceIconFilename)
                 : Common.GetChatGroupImageSource(OwnerUserID.ToString(), IconFileName);

@@ -3,8 +3,8 @@ namespace ValnoDorServer
 {
     public partial class ServerState
     {
-        // The address the server answers on (as the directory hands it out), the host of the files
-        // that stand in a contact's folders for the other side's own (master_host).
+        // The address the server answers on (as the directory hands it out): the host of the files
+        // that stand in a contact's folders for the other side's own (master_host), and of the links it hands out.
         public string Host { get; set; } = "";
     }
 }
