@@ -3,6 +3,7 @@ using ChatPointX.Helpers;
 using ChatPointX.i18n;
 using ChatPointX.Models;
 using ChatPointX.Services;
+using ChatPointX.Views;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
@@ -318,7 +319,7 @@ namespace ChatPointX.ViewModels
                 var navigationParams = new NavigationParameters();
                 navigationParams.Add("Document", s.Document);
                
-                await _navigationService.NavigateAsync("FileDetailPage", navigationParams, useModalNavigation: false);
+                await _navigationService.NavigateAsync($"{nameof(FileDetailPage)}", navigationParams, useModalNavigation: false);
                 
             }
         }
