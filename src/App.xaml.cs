@@ -381,10 +381,10 @@ namespace ChatPointX
             // containerRegistry.RegisterForNavigation<KeywordsMatrixMathExpressionPage, KeywordsMatrixMathExpressionPageViewModel>();
             // containerRegistry.RegisterForNavigation<KeywordsMatrixRelationPage, KeywordsMatrixRelationPageViewModel>();
 
-            // containerRegistry.RegisterForNavigation<ChatRoomPro, ChatRoomProViewModel>();
-            // containerRegistry.RegisterForNavigation<ChatRoomProOutgoingMessageList, ChatRoomProOutgoingMessageListViewModel>();
-            // containerRegistry.RegisterForNavigation<ChatRoomProChatTextTemplateList, ChatRoomProChatTextTemplateListViewModel>();
-            // containerRegistry.RegisterForNavigation<ChatRoomProMessageDetailPage, ChatRoomProMessageDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<ChatRoomPro, ChatRoomProViewModel>();
+            containerRegistry.RegisterForNavigation<ChatRoomProOutgoingMessageList, ChatRoomProOutgoingMessageListViewModel>();
+            containerRegistry.RegisterForNavigation<ChatRoomProChatTextTemplateList, ChatRoomProChatTextTemplateListViewModel>();
+            containerRegistry.RegisterForNavigation<ChatRoomProMessageDetailPage, ChatRoomProMessageDetailPageViewModel>();
 
             // containerRegistry.RegisterForNavigation<SettingsPage, SettingsPageViewModel>();
             // containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();

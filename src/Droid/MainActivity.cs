@@ -35,6 +35,7 @@ namespace ChatPointX.Droid
             containerRegistry.Register<IBatteryService, BatteryService>();
             containerRegistry.Register<IAppVersionAndBuildService, AppVersionAndBuildService>();
             DependencyService.Register<IBarcodeService, BarcodeService>();
+            DependencyService.Register<IImageCropperWrapper, ImageCropperWrapper>();
         }
     }
 }

@@ -199,6 +199,22 @@ namespace ChatPointX.Helpers
             await navigationService.NavigateAsync(new Uri(directory.Count > 0 ? "/CustomNavigationPage/AccountDirectoryPage" : "/LoginPage", UriKind.Absolute), null, null, animated);
         }
 
+        /// <summary>
+        /// Copies a picked photo into the app's cache folder and gives that copy's path, or an empty
+        /// string when nothing was picked.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<string> GetTempFilePathFromEssentialFileResult(FileResult file_result)
+        {
+            if (file_result == null) return string.Empty;
+            var path = Path.Combine(FileSystem.CacheDirectory, file_result.FileName);
+            using (var source = await file_result.OpenReadAsync())
+            using (var target = File.Create(path))
+            {
+                await source.CopyToAsync(target);
+            }
+            return path;
+        }
+
         /// <summary>Tells the user that the phone has no room for a file.</summary>
         public static void HandleNotEnoughSpaceError(string file_name) =>
             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
@@ -208,5 +224,34 @@ namespace ChatPointX.Helpers
         public static void HandleMaxUploadLimitError(string file_name, int max_file_size_mb) =>
             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
                 AppResources.Error, $"{file_name}: the file is larger than the {max_file_size_mb} MB upload limit.", AppResources.OK));
+
+        /// <summary>The chat text templates of the user, as the chat last read them.</summary>
+        public static System.Collections.ObjectModel.ObservableCollection<Models.ChatTextTemplate> Chat_Text_Template_List = new System.Collections.ObjectModel.ObservableCollection<Models.ChatTextTemplate>();
+        /// <summary>The drafts of each chat (by account key, then the chat's document id), kept while the chat is closed.</summary>
+        public static Dictionary<string, Dictionary<long, System.Collections.ObjectModel.ObservableCollection<Models.OutgoingMessage>>> ChatRoom_Outgoing_Messages = new Dictionary<string, Dictionary<long, System.Collections.ObjectModel.ObservableCollection<Models.OutgoingMessage>>>();
+        /// <summary>The messages being sent of each chat (by account key, then the chat's document id), shown as its "Sending" group.</summary>
+        public static Dictionary<string, Dictionary<long, Models.ChatRoomMessageGroup>> ChatRoom_Uploading_Groups = new Dictionary<string, Dictionary<long, Models.ChatRoomMessageGroup>>();
+        /// <summary>The folder of the copies of files picked for sending, until they are sent.</summary>
+        public static string upload_tmp_folder = Path.Combine(Path.GetTempPath(), "upload_tmp");
+        public const int RequiredDomainLevel_VideoConference = 1;
+
+        public static string GetUploadTempFolderForAndroid() => Directory.CreateDirectory(Path.Combine(upload_tmp_folder, DateTime.Now.Ticks.ToString())).FullName;
+        public static string GetUploadTempFolderForIOS() => GetUploadTempFolderForAndroid();
+
+        /// <summary>The web addresses in a text, in order.</summary>
+        public static List<string> ParseHyperlinks(string text) =>
+            System.Text.RegularExpressions.Regex.Matches(text ?? string.Empty, @"(https?://|www\.)[^\s]+").Select(m => m.Value).ToList();
+
+        /// <summary>A message with only a file, as a reply or a preview shows it: the file's type and name after the text.</summary>
+        public static string GetDecoratedReplytoMessageWithCommentFile(string file_type, string file_name, string message) =>
+            ((message ?? string.Empty) + " [" + (IsImageFile(file_type) ? AppResources.Photo : IsVideoFile(file_type) ? AppResources.Video : AppResources.Document) + ": " + file_name + "]").Trim();
+
+        /// <summary>
+        /// The user's level in a group, to compare with its write policy (0 all users, 1 internal
+        /// users, 2 the owner and administrators, 3 the owner): the owner 3, an administrator 2,
+        /// an internal user with write rights 1, an external one 0, no write rights -1.
+        /// </summary>
+        public static int GetMyAccountLevel(bool is_owner, bool is_admin, bool is_read_write_allowed) =>
+            is_owner ? 3 : is_admin ? 2 : !is_read_write_allowed ? -1 : Settings.IsExternal ? 0 : 1;
     }
 }

@@ -706,7 +706,7 @@ namespace ChatPointX.Services
         private async Task<long> CrossForwardNote(string account_key, long folder_id, OutgoingMessage outgoing_message)
         {
             long new_file_id = 0;
-            var results = await api_service.GetChatGroupNote(outgoing_message.OutgoingUploadFileID, outgoing_message.ForwardFromAccount);
+            dynamic results = await api_service.GetChatGroupNote(outgoing_message.OutgoingUploadFileID, outgoing_message.ForwardFromAccount);
             if (results != null)
             {
                 dynamic dyn = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(results);

@@ -99,8 +99,8 @@ namespace ChatPointX.ViewModels
             _pageDialogService = pageDialogService;
 
             // set dataservices for cache and non-cache
-            api_service = new ValnoDorAPIService(cache_on: false);
-            cache_service = new ValnoDorAPIService(cache_on: true);
+            api_service = new ValnoDorAPIService(apply_cache_mode: false);
+            cache_service = new ValnoDorAPIService(apply_cache_mode: true);
 
             // set default
             Items = new ObservableCollection<ChatRoomMessageReadStatus>();

@@ -60,8 +60,8 @@ namespace ChatPointX.ViewModels
             _eventAggregator = eventAggregator;
 
             // set dataservices for cache and non-cache
-            api_service = new ValnoDorAPIService(cache_on: false);
-            cache_service = new ValnoDorAPIService(cache_on: true);
+            api_service = new ValnoDorAPIService(apply_cache_mode: false);
+            cache_service = new ValnoDorAPIService(apply_cache_mode: true);
 
             SelectCommand = new DelegateCommand<OutgoingMessage>(Select);
             RemoveCommand = new DelegateCommand<OutgoingMessage>(Remove);

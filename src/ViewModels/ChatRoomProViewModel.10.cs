@@ -7,7 +7,6 @@ using Prism.Navigation;
 using Prism.Services;
 using Xamarin.Forms;
 
-using Prism.Common;
 
 using ChatPointX.Services;
 using ChatPointX.Helpers;
@@ -43,7 +42,7 @@ namespace ChatPointX.ViewModels
                 }
                 GroupID = group_id;
 
-                var chatgroup_settings_data_src = await cache_service.GetChatGroupSettings(new List<long>() { group_id }, true, false);
+                dynamic chatgroup_settings_data_src = await cache_service.GetChatGroupSettings(new List<long>() { group_id }, true, false);
                 if (chatgroup_settings_data_src != null)
                 {
                     _owner_user_id = GetGroupOwner(chatgroup_settings_data_src);
@@ -91,7 +90,7 @@ namespace ChatPointX.ViewModels
                 }
                 GroupID = group_id;
 
-                var chatgroup_settings_data_src = await api_service.GetChatGroupSettings(new List<long>() { group_id }, true, false);
+                dynamic chatgroup_settings_data_src = await api_service.GetChatGroupSettings(new List<long>() { group_id }, true, false);
                 if (chatgroup_settings_data_src != null)
                 {
                     _owner_user_id = GetGroupOwner(chatgroup_settings_data_src);

@@ -9,7 +9,6 @@ using ChatPointX.i18n;
 using ChatPointX.Models;
 using ChatPointX.Services;
 using ChatPointX.Views;
-using Plugin.Media.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -260,7 +260,7 @@ namespace ChatPointX.ViewModels
         {
             try
             {
-                await GetChatMessageList(15, 0, async_update: true);
+                await GetChatMessageList(15, 0, cache_renew: true);
             }
             catch (Exception) { }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Prism.Commands;
+using Prism;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -9,8 +10,6 @@ using ChatPointX.Services;
 using ChatPointX.Models;
 using System.Threading.Tasks;
 using ChatPointX.Helpers;
-using Plugin.Media.Abstractions;
-using Plugin.Media;
 using Stormlion.ImageCropper;
 using FFImageLoading;
 using FFImageLoading.Transformations;

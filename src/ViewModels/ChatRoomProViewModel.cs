@@ -1,7 +1,6 @@
 using Plugin.AudioRecorder;
 using Plugin.Multilingual;
 using Plugin.PushNotification;
-using ChatPointX.Effects;
 using ChatPointX.Events;
 using ChatPointX.Helpers;
 using ChatPointX.Models;
@@ -12,6 +11,7 @@ using FFImageLoading.Forms;
 using MonkeyCache.SQLite;
 using Prism.Commands;
 using Prism.Events;
+using Prism;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -27,7 +27,6 @@ using ZXing.Net.Mobile.Forms;
 using FFImageLoading.Extensions;
 using FFImageLoading;
 using FFImageLoading.Transformations;
-using TEditor;
 using System.Windows.Input;
 
 namespace ChatPointX.ViewModels
@@ -150,6 +149,16 @@ namespace ChatPointX.ViewModels
             SelectionModeActionCommand = new DelegateCommand(ListSelectionModeAction);
             CancelSelectionModeActionCommand = new DelegateCommand(CancelSelectionModeAction);
             ListActionItemTappedCommand = new DelegateCommand<object>(GoSelectionModeAction);
+            ItemTappedCommand = new DelegateCommand<ChatRoomMessage>(s => { if (IsSelectionMode) Select(s); else ActivateSelectionMode(s); });
+            ReplyCommand = new DelegateCommand<ChatRoomMessage>(ReplyMessage);
+            RemoveMessageCommand = new DelegateCommand<ChatRoomMessage>(s => RemoveMessage(new List<ChatRoomMessage> { s }));
+            RecoverMessageCommand = new DelegateCommand<ChatRoomMessage>(s => RecoverMessage(new List<ChatRoomMessage> { s }));
+            CopyMessageCommand = new DelegateCommand<ChatRoomMessage>(s => CopyMessage(new List<ChatRoomMessage> { s }));
+            ShareMessageCommand = new DelegateCommand<ChatRoomMessage>(ShareMessage);
+            SpeakMessageCommand = new DelegateCommand<ChatRoomMessage>(s => SpeakMessage(new List<ChatRoomMessage> { s }));
+            ForwardMessageCommand = new DelegateCommand<ChatRoomMessage>(s => ForwardMessage(new List<ChatRoomMessage> { s }));
+            DocumentChatCommand = new DelegateCommand<ChatRoomMessage>(GoToDocumentChat);
+            DownloadCommand = new DelegateCommand(() => DownloadMessageFile(new ChatRoomMessage { CommentFileID = DocumentID, CommentFileName = ChatRoomName, CommentFileType = _file_type }));
 
             eventAggregator.GetEvent<RenameChatGroupEvent>().Subscribe(RenameChatGroup);
             eventAggregator.GetEvent<ChangeChatGroupIconEvent>().Subscribe(ChangeChatGroupIcon);
@@ -420,8 +429,9 @@ namespace ChatPointX.ViewModels
                 }
             }
 
-            // The list is filled before it is shown.
-            ActionList = tmp;
+            // The list is filled before it is shown, each entry as the row the action sheet binds
+            // (Key, Value, Icon, IsHead).
+            ActionList = new ObservableCollection<object>(tmp.Cast<(string, string, string, string, bool)>().Select(t => new ActionSheetItem(t.Item1, t.Item2, t.Item3, t.Item4) { IsHead = t.Item5 }));
             ShowActionList = true;
         }
     }

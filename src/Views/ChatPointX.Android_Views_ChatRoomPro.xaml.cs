@@ -8,6 +8,9 @@ namespace ChatPointX.Views
     {
         private sealed partial class EmojiRowTemplate
         {
+            /// <summary>The page whose Emoji_Button_Clicked the buttons call.</summary>
+            internal ChatRoomPro root;
+
             /// <summary>
             /// Builds one list cell: a single-row grid of eight equal-width buttons, each showing
             /// one indexed entry of the cell's binding context and all sharing one click handler on

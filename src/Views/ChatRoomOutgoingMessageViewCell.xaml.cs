@@ -1,9 +1,7 @@
 using ChatPointX.Models;
 using System.Collections.Generic;
-using Forms9Patch;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ChatPointX.Resx;
 using Xamarin.Essentials;
 using System.Security.Cryptography;
 
@@ -12,12 +10,6 @@ namespace ChatPointX.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatRoomOutgoingMessageViewCell : Xamarin.Forms.ViewCell
     {
-        /// <summary>
-        /// Bindable backing for ParentContext, typed object so any page's binding context can be
-        /// passed in. Changes are routed through OnParentContextPropertyChanged.
-        /// </summary>
-        public static readonly BindableProperty ParentContextProperty = BindableProperty.Create("ParentContext", typeof(object), typeof(ChatRoomOutgoingMessageViewCell), propertyChanged: OnParentContextPropertyChanged);
-        
         /// <summary>
         /// Menu items for this message, starting empty; nothing in this file adds to it.
         /// </summary>

@@ -2,8 +2,6 @@ using Prism.Events;
 using Prism.Navigation;
 using ChatPointX.Services;
 using ChatPointX.Helpers;
-using Forms9Patch;
-using TEditorColor;
 using ChatPointX.Events;
 using ChatPointX.Views;
 using Xamarin.Forms;
@@ -11,9 +9,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
 using HtmlAgilityPack;
 using ChatPointX.Models;
-using ChatPointX.Dependencies;
 using FFImageLoading;
-using ChatPointX.Elements;
 using AutoMapper;
 using ChatPointX.ViewModels;
 

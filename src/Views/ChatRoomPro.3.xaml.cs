@@ -1,11 +1,12 @@
 namespace ChatPointX.Views
 {
-    [global::Xamarin.Forms.Xaml.XamlCompilation(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("ref/Views\\ChatRoomPro.xaml")]
     public partial class ChatRoomPro : global::ChatPointX.Helpers.KeyboardInputContentPage, global::Prism.Navigation.IDestructible
     {
         private sealed partial class hx
         {
+            /// <summary>The elements the row's bindings look through for lstViewChatTextTemplateSelector, nearest first.</summary>
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 global::Xamarin.Forms.Grid grid = new global::Xamarin.Forms.Grid { ColumnSpacing = 5, RowSpacing = 5 };

@@ -1,14 +1,8 @@
 using ChatPointX.Helpers;
-using ChatPointX.Interfaces;
 using ChatPointX.Models;
-using ChatPointX.Pages;
-using ChatPointX.Res;
 using ChatPointX.Services;
 using ChatPointX.ViewModels;
 using FFImageLoading.Forms;
-using Plugin.CurrentActivity;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using Prism.Navigation;
@@ -29,6 +23,10 @@ namespace ChatPointX.Views
         public ChatRoomPro()
         {
             InitializeComponent();
+            MessagesListView.GroupHeaderTemplate = CreateGroupHeaderTemplate();
+            lstViewAction.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            lstViewChatTextTemplateSelector.ItemTemplate = new DataTemplate(() => new hx { parentValues = new object[] { this } }.LoadDataTemplate());
+            lstViewEmoji.ItemTemplate = new DataTemplate(() => new EmojiRowTemplate { root = this }.LoadDataTemplate());
         }
 
         protected override void OnAppearing()

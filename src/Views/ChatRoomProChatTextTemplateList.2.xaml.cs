@@ -10,6 +10,10 @@ namespace ChatPointX.Views
 {
     public partial class ChatRoomProChatTextTemplateList : ContentPage, IDestructible
     {
+        private Entry filter_bar;
+        private ListView lstView;
+        private XEditor MessageEditor;
+
         /// <summary>
         /// Builds the page in code; filter_bar, lstView and MessageEditor are assigned here, so use
         /// them only after this runs.
@@ -146,7 +150,7 @@ namespace ChatPointX.Views
             templateListView.Header = listHeader;
 
             var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new ItemTemplateLoader
+            var itemTemplateLoader = new fb
             {
                 parentValues = new object[] { itemTemplate, templateListView, contentGrid, this },
                 root = this

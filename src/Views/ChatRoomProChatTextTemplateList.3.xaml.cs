@@ -1,11 +1,7 @@
 using System.Net.Http.Headers;
-using ChatPointX.CustomRender;
 using ChatPointX.Helpers;
 using ChatPointX.i18n;
-using ChatPointX.Logics;
 using ChatPointX.Models;
-using ChatPointX.Reuse;
-using ChatPointX.Reuse.Messages;
 using ChatPointX.Services;
 using Prism.Navigation;
 using Xamarin.Forms;
@@ -22,11 +18,7 @@ namespace ChatPointX.Views
         /// </summary>
         public ChatRoomProChatTextTemplateList()
         {
-            // Must run before the next line, since MessageEditor exists only after
-            // InitializeComponent builds the XAML tree.
             InitializeComponent();
-
-            MessageEditor.MyEditor.MyCall = "1";
         }
     }
 }

@@ -9,6 +9,11 @@ namespace ChatPointX.Views
 
 		private sealed partial class fb
 		{
+			/// <summary>The elements the row's bindings look through for lstView, nearest first.</summary>
+			internal object[] parentValues;
+
+			internal ChatRoomProChatTextTemplateList root;
+
 			/// <summary>
 			/// Builds one list row. Element bindings go through the list view's BindingContext
 			/// because each cell's own BindingContext is the item, so "." passes the item itself as

@@ -1,24 +1,15 @@
 using System;
-using Forms9Patch;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Prism.AppModel;
-using Prism.Forms;
 using Prism.Navigation;
 using Plugin.Settings;
 using ChatPointX.i18n;
 
 namespace ChatPointX.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ChatRoomProChatTextTemplateList : ContentPage, IDestructible
 	{
-		public ChatRoomProChatTextTemplateList()
-		{
-			InitializeComponent();
-		}
-
         protected override void OnAppearing()
         {
             base.OnAppearing();

@@ -1,6 +1,5 @@
 namespace ChatPointX.Views
 {
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class ChatRoomProOutgoingMessageList : Xamarin.Forms.ContentPage, Prism.Navigation.IDestructible
     {
         /// <summary>
@@ -10,7 +9,7 @@ namespace ChatPointX.Views
         private void __InitComponentRuntime() {
             Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ChatRoomProOutgoingMessageList));
             // If the markup declares no ListView named "lstView", the field is left null.
-            this.lstView = this.FindByName<Xamarin.Forms.ListView>("lstView");
+            this.lstView = (Xamarin.Forms.ListView)this.FindByName("lstView");
         }
         
         private sealed partial class hm

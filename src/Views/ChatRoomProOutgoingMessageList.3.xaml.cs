@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatPointX.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatRoomProOutgoingMessageList : ContentPage, IDestructible
     {
         public ChatRoomProOutgoingMessageList()
@@ -31,41 +30,6 @@ namespace ChatPointX.Views
             // This recreates the XAML content and assigns a new lstView. No ItemTemplate is set on
             // that new list here.
             InitializeComponent();
-        }
-
-        protected override void OnAppearing()
-        {
-            // Only the assignment runs on a pool thread. The action itself can be invoked from any
-            // thread and hands its work to the main thread.
-            Task.Run(() =>
-            {
-                // This is a single shared slot, so each appearance of this page replaces whatever
-                // action was stored there before. The action captures this page instance.
-                HttpClientWrapper.ScrollToAction = (SwipedItem) =>
-                {
-                    try
-                    {
-                        // Touching the view model and lstView from a background thread is not
-                        // allowed on the UI toolkits, so both run inside this main-thread
-                        // callback.
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            ((ChatRoomProOutgoingMessageListViewModel)BindingContext).OnScrolled();
-                            
-                            // Scrolling with no ItemsSource has no items to locate SwipedItem in,
-                            // so it is skipped.
-                            if (lstView.ItemsSource != null)
-                            {
-                                // The scroll is not animated and places the item at the top of the
-                                // visible area. The call is issued twice with the same arguments.
-                                lstView.ScrollTo(SwipedItem, ScrollToPosition.Start, false);
-                                lstView.ScrollTo(SwipedItem, ScrollToPosition.Start, false);
-                            }
-                        });
-                    }
-                    catch { }
-                };
-            });
         }
 
         /// <summary>

@@ -15,11 +15,6 @@ namespace ChatPointX.Views
         #endregion
 
         #region Ctor
-        public ChatRoomProOutgoingMessageList()
-        {
-            InitializeComponent();
-        }
-
         ~ChatRoomProOutgoingMessageList()
         {
         }

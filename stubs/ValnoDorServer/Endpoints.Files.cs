@@ -217,6 +217,7 @@ namespace ValnoDorServer
                     {
                         ["user_id"] = r["folder_user_id"], ["is_admin"] = false, ["is_supervisor"] = false,
                         ["is_write_permitted"] = true, ["is_search_permitted"] = true,
+                        ["hide_past_messages"] = false, ["admin_privs"] = false, ["write_privs"] = true, ["write_policy_level"] = 0,
                     })));
             },
             // {"conference_id": N}: the companies taking part (each through its group), for a user taking part.

@@ -66,7 +66,7 @@ namespace ValnoDorServer
     // A chat message. RoomId names the chat it is in, the answers' file_id: a group's or a
     // contact's id for its chat, a conference's id for the chat of all its companies, a file's id
     // for the discussion of that file.
-    public class ChatMessage
+    public partial class ChatMessage
     {
         public long Id { get; set; }
         public long RoomId { get; set; }

@@ -3,22 +3,20 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Prism.Navigation;
+using Prism;
 using Prism.Mvvm;
 using Prism.Commands;
-using Prism.AppModel;
 using Prism.Services;
 using Xamarin.Essentials;
-using ChatBelriVik.Helpers;
-using ChatBelriVik.Models;
-using ChatBelriVik.i18n;
-using ChatBelriVik.Views;
-using ChatBelriVik.ViewModels.Main;
-using ChatBelriVik.Services;
-using Forms9Patch.Internals;
+using ChatPointX.Helpers;
+using ChatPointX.Models;
+using ChatPointX.i18n;
+using ChatPointX.Views;
+using ChatPointX.Services;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
-namespace ChatBelriVik.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class ChatRoomProViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {
@@ -38,10 +36,10 @@ namespace ChatBelriVik.ViewModels
             return message_list;
         }
 
-        private async Task<Dictionary<string, Dictionary<string, object>>> GetChatMessageList(int maxRecord, long lower_bound_id, long upper_bound_id, DateTime max_date = new DateTime(), bool cache_enabled = true, bool cache_renew = false)
+        private async Task<Dictionary<string, Dictionary<string, object>>> GetChatMessageList(int limit, long lower_bound_id = 0, long upper_bound_id = 0, DateTime max_date = new DateTime(), bool cache_enabled = true, bool cache_renew = false)
         {
             dynamic json_result = await this.api_service.GetChatMessageList(
-                Type, ChatID, maxRecord, lower_bound_id, upper_bound_id, max_date, cache_enabled, cache_renew);
+                Type, ChatID, limit, lower_bound_id, upper_bound_id, max_date, cache_enabled, cache_renew);
             // Unlike the cache variant, a null response is not checked here.
             return (Dictionary<string, Dictionary<string, object>>)JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(json_result);
         }

@@ -1,23 +1,19 @@
-using SyneRen.Helpers;
-using SyneRen.i18n;
-using SyneRen.Models;
-using SyneRen.Services;
-using SyneRen.Views;
-using Microcharts;
+using ChatPointX.Helpers;
+using ChatPointX.i18n;
+using ChatPointX.Models;
+using ChatPointX.Services;
+using ChatPointX.Views;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NeoSmart.Unicode;
 using Plugin.AudioRecorder;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
 using Plugin.Multilingual;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using Prism;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -30,14 +26,13 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using TEditor;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XamEffects;
 using ZXing.Net.Mobile.Forms;
 
-namespace SyneRen.ViewModels {
+namespace ChatPointX.ViewModels {
     public partial class ChatRoomProViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible {
 
         async void PickFile() {

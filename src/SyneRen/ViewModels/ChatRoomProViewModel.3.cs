@@ -1,19 +1,16 @@
-	using SyneRen.Events;
-using SyneRen.Helpers;
-using SyneRen.Models;
-using SyneRen.Services;
-using SyneRen.Services.Models;
+using ChatPointX.Events;
+using ChatPointX.Helpers;
+using ChatPointX.Models;
+using ChatPointX.Services;
 using FFImageLoading.Forms;
-using Forms9Patch;
 using HtmlAgilityPack;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.AudioRecorder;
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
 using Prism.Events;
+using Prism;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -22,14 +19,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Timers;
-using TEditor.Abstractions;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Xaml;
 using ZXing.Common;
-using ZXing.Mobile;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class ChatRoomProViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {

@@ -4,15 +4,16 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Prism.Navigation;
+using Prism;
 using Prism.Mvvm;
 using Prism.Commands;
 using Prism.Services;
 using Prism.Events;
-using SyneRen.Models;
-using SyneRen.Events;
-using SyneRen.Services;
-using SyneRen.Helpers;
-using SyneRen.Views;
+using ChatPointX.Models;
+using ChatPointX.Events;
+using ChatPointX.Services;
+using ChatPointX.Helpers;
+using ChatPointX.Views;
 using System.Linq;
 using SkiaSharp;
 using FFImageLoading;
@@ -22,14 +23,10 @@ using Plugin.Settings;
 using System.IO;
 using AutoMapper;
 using Newtonsoft.Json;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
-using SyneRen.ColorPickers;
 using System.Reflection;
 using FFImageLoading.Cache;
-using i18n;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class ChatRoomProViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {
@@ -243,7 +240,7 @@ namespace SyneRen.ViewModels
                     // timer keeps running.
                     if (MessageID == 0 && !IsHistoryMode && uploading_group.Count == 0)
                     {
-                        GetLatestChatMessageList(is_refresh: false);
+                        GetLatestChatMessageList(force_update_ui: false);
                     }
                     return true;
                 });

@@ -8,12 +8,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Plugin.AudioRecorder;
-using SyneRen.Models;
-using SyneRen.Helpers;
-using SyneRen.Services;
+using ChatPointX.Models;
+using ChatPointX.Helpers;
+using ChatPointX.Services;
 using Xamarin.Essentials;
 
-namespace SyneRen.ViewModels
+namespace ChatPointX.ViewModels
 {
     public partial class ChatRoomProViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {
@@ -124,34 +124,6 @@ namespace SyneRen.ViewModels
 
         private long _chatroomIconImageSource_retry;
 
-        private DeviceIdiom _idiom;
-
-        private long _message_margin;
-
-        private bool _canNavigate;
-
-        private bool _isSearchPermitted;
-        private bool _isWritePermitted;
-
-        private ContactTarget _contact_target;
-
-        private ObservableCollection<OutgoingMessage> _outgoingMessageList;
-        private OutgoingMessage _currentOutgoingMessage;
-        private int _currentOutgoingMessageIndex;
-        private string _currentOutgoingMessageCount;
-
-        private string _renamingUploadFileName;
-
-        private List<string[]> _emoji_list;
-        
-        private List<GroupMember> _contact_list;
-
-        private string _chat_text_template_selector_highlight_text;
-        private ObservableCollection<ChatTextTemplate> _chat_text_template_list;
-        private string _scroll_to_date;
-
-        private string _actionSheetName;
-        private ObservableRangeCollection<ChatRoomMessageGroup> _group_items;
 
         public DelegateCommand<ChatRoomMessage> ItemTappedCommand { get; set; }
         public DelegateCommand<ChatRoomMessage> ReplyCommand { get; set; }
