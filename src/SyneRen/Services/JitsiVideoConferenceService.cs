@@ -88,7 +88,9 @@ namespace ChatPointX.Services
             string conf_room_name = string.Empty;
 
             Uri uri = new Uri(Settings.CompanyHost.ToLower());
-            string company_host = uri.Host.Substring(0, uri.Host.IndexOf("."));
+            // The first label of the host name; a host given as an IP address (which the directory
+            // allows) has no dot and is taken whole.
+            string company_host = uri.Host.Split('.')[0];
 
             string company_code = Settings.CompanyCode.ToUpper();
 
