@@ -1,0 +1,84 @@
+using System.Linq;
+using System.Reflection;
+using ChatPointX.Helpers;
+using ChatPointX.Services;
+using ConsoleScreen;
+using Plugin.Connectivity;
+using Xunit;
+
+namespace ChatPointX.Tests
+{
+    /// <summary>
+    /// The chat (ChatRoomPro), opened from the recent list after Olivia signs in, and the pages it
+    /// opens: drafts, text templates, message details.
+    /// </summary>
+    public class ChatTests : ScreenTest
+    {
+        /// <summary>The send queue and the chat's drafts live as long as the process (one app on a
+        /// phone); each test's app gets them new, as a new process would.</summary>
+        public ChatTests()
+        {
+            typeof(MessageQueueService).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Common.ChatRoom_Uploading_Groups.Clear();
+            Common.ChatRoom_Outgoing_Messages.Clear();
+            Common.ForwardMessageList.Clear();
+        }
+
+        static string OpenGeneral()
+        {
+            Start();
+            Type("[Domain]", "ACMEX");
+            Type("[Login name]", "olivia");
+            Type("[Password]", "owner-pass");
+            Tap("button Sign in");
+            return Tap("General");
+        }
+
+        static string Send(string text)
+        {
+            Type("editor [Type a message]", text);
+            Tap("button Send");
+            return Do("wait 2");
+        }
+
+        static string[] RoomTexts(ValnoDorServer.RunningServer server, long room = 1001) =>
+            server.State.Messages.Where(m => m.RoomId == room).OrderBy(m => m.Id).Select(m => m.Text).ToArray();
+
+        [Fact]
+        public void ASeededChatOpensWithItsMessagesByDayAndIsMarkedRead()
+        {
+            var screen = OpenGeneral();
+            Assert.EndsWith("/ChatRoomPro", PathOf(screen));
+            Assert.Contains("title: General", screen);
+            Assert.Contains("-- 2026-03-02", screen);
+            Assert.Contains("Adam Admin | Thanks Olivia, the admin console is set up.", screen);
+            Assert.Contains("Eric External | Looking forward to it.", screen);
+            Assert.Equal(server.State.Messages.Where(m => m.RoomId == 1001).Max(m => m.Id),
+                server.State.ReadPointers.Single(p => p.UserId == 101 && p.RoomId == 1001).MessageId);
+        }
+
+        [Fact]
+        public void ATextIsSentThroughTheQueueAndListed()
+        {
+            OpenGeneral();
+            var screen = Send("Hello from the chat");
+            Assert.Equal("Hello from the chat", RoomTexts(server).Last());
+            Assert.Contains("Hello from the chat", screen.Split("-- ").Last());
+            Assert.Contains("editor [Type a message]\n", screen);
+        }
+
+        [Fact]
+        public void OfflineAMessageWaitsInTheQueueAndGoesWhenBack()
+        {
+            OpenGeneral();
+            CrossConnectivity.Current.IsConnected = false;
+            var screen = Send("Sent later");
+            Assert.DoesNotContain("Sent later", RoomTexts(server));
+            Assert.Contains("-- Sending", screen);
+
+            CrossConnectivity.Current.IsConnected = true;
+            Send("Sent now");
+            Assert.Equal(new[] { "Sent later", "Sent now" }, RoomTexts(server).TakeLast(2));
+        }
+    }
+}
