@@ -176,6 +176,7 @@ namespace ConsoleScreen
                 case "type": { var (n, text) = Split(rest); Type(Enabled(n), text); break; }
                 case "done": Done(Enabled(rest)); break;
                 case "tap": Tap(Enabled(rest)); break;
+                case "hold": Hold(Enabled(rest)); break;
                 case "toggle":
                     switch (Enabled(rest))
                     {
@@ -286,6 +287,21 @@ namespace ConsoleScreen
             var tappable = row.Parts.Where(p => Tappable(p.Target)).ToList();
             if (tappable.Count != 1) throw new ScreenError("the row has no single tappable thing: tap N.i.k");
             Tap(tappable[0].Target);
+        }
+
+        /// <summary>A long press on a view or list row: the command a long-press effect attaches to it
+        /// (the Command beside its NormalPressCommand, with its CommandParameter).</summary>
+        static void Hold(object target)
+        {
+            var view = target is Row row ? row.Content as View ?? (row.Content as ViewCell)?.View : target as View;
+            var set = view == null ? new List<BindableProperty>() : ((System.Collections.IDictionary)properties.GetValue(view)).Keys.Cast<BindableProperty>().ToList();
+            var hold = set.FirstOrDefault(p => p.PropertyName == "Command" && view.GetValue(p) is System.Windows.Input.ICommand
+                && set.Any(q => q.DeclaringType == p.DeclaringType && q.PropertyName == "NormalPressCommand"));
+            if (hold == null) throw new ScreenError("nothing to hold");
+            var parameter = set.FirstOrDefault(p => p.DeclaringType == hold.DeclaringType && p.PropertyName == "CommandParameter");
+            var command = (System.Windows.Input.ICommand)view.GetValue(hold);
+            var value = parameter == null ? null : view.GetValue(parameter);
+            if (command.CanExecute(value)) command.Execute(value);
         }
 
         /// <summary>Android's back button: the dialog, else the modal page, else the main page; unhandled closes the app.</summary>

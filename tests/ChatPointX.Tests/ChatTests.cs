@@ -80,5 +80,42 @@ namespace ChatPointX.Tests
             Send("Sent now");
             Assert.Equal(new[] { "Sent later", "Sent now" }, RoomTexts(server).TakeLast(2));
         }
+
+        [Fact]
+        public void AFilePickedForTheMessageIsUploadedFirstThenSentWithIt()
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chat-report.txt");
+            System.IO.File.WriteAllText(path, "quarterly figures");
+            OpenGeneral();
+            Do("file " + path);
+            Tap("button Upload");
+            var screen = Do("answer Document");
+            Assert.Contains("📎 chat-report.txt", screen);
+
+            screen = Send("See the report");
+            var sent = server.State.Messages.Last();
+            var file = server.State.Files.Single(f => f.Id == sent.CommentFileId);
+            Assert.Equal(("See the report", "chat-report.txt", 1001L), (sent.Text, file.Name, file.FolderId));
+            Assert.Contains("chat-report.txt", screen.Split("-- ").Last());
+        }
+
+        /// <summary>Holds (long-presses) the message that shows text, then opens the actions on it.</summary>
+        static string ActOn(string text)
+        {
+            Do("hold " + Number(text));
+            return Tap("button Actions");
+        }
+
+        [Fact]
+        public void AReplyIsSentWithTheMessageItAnswers()
+        {
+            OpenGeneral();
+            var screen = ActOn("Looking forward to it.");
+            screen = Tap("Reply");
+            Assert.Contains("↩ Eric External:", screen);
+            Send("Me too");
+            var reply = server.State.Messages.Last();
+            Assert.Equal(("Me too", server.State.Messages.Single(m => m.Text == "Looking forward to it.").Id), (reply.Text, reply.ReplyToId));
+        }
     }
 }

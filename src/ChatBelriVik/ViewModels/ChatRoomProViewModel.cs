@@ -36,7 +36,9 @@ namespace ChatPointX.ViewModels
             return message_list;
         }
 
-        private async Task<Dictionary<string, Dictionary<string, object>>> GetChatMessageList(int limit, long lower_bound_id = 0, long upper_bound_id = 0, DateTime max_date = new DateTime(), bool cache_enabled = true, bool cache_renew = false)
+        // The chat reads its messages from the server each time (a fresh read also renews the
+        // cache, which stays the answer offline); a cached answer would hide newer messages for hours.
+        private async Task<Dictionary<string, Dictionary<string, object>>> GetChatMessageList(int limit, long lower_bound_id = 0, long upper_bound_id = 0, DateTime max_date = new DateTime(), bool cache_enabled = true, bool cache_renew = true)
         {
             dynamic json_result = await this.api_service.GetChatMessageList(
                 Type, ChatID, limit, lower_bound_id, upper_bound_id, max_date, cache_enabled, cache_renew);
