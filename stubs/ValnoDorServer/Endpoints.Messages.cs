@@ -106,7 +106,7 @@ namespace ValnoDorServer
 
             // {}: the user's own templates and the company's public ones.
             ["GetChatTextTemplateJson"] = (state, session, body) => Table(Templates(state, session).Select(t => TemplateRow(state, t))),
-            // {template_list: [{id, type, text_key, text_value}]}: id 0 adds, else changes one of the user's.
+            // {template_list: [{id, type, text_key, text_value}]}: id 0 adds, else changes one of the user's; answers the added ones.
             ["SetChatTextTemplateJson"] = (state, session, body) =>
             {
                 var user = state.FindUser(session.UserId);
@@ -118,13 +118,14 @@ namespace ValnoDorServer
                     var key = Str(item?["text_key"])?.Trim() ?? "";
                     if (key.Length == 0 || key.Any(char.IsWhiteSpace)) return Success(false, "Text Key Not Allowed");
                 }
-                var saved = new List<object>();
+                var added = new List<object>();
                 foreach (var item in items)
                 {
                     var id = (long?)item?["id"] ?? 0;
                     var template = id == 0 ? null : mine.FirstOrDefault(t => t.Id == id);
                     if (id != 0 && template == null) continue;
-                    if (template == null)
+                    var isNew = template == null;
+                    if (isNew)
                     {
                         template = new ChatTextTemplate { Id = state.ChatTextTemplates.Select(t => t.Id).DefaultIfEmpty(9000).Max() + 1, CompanyCode = user.CompanyCode, UserId = user.Id, Created = DateTime.UtcNow };
                         state.ChatTextTemplates.Add(template);
@@ -133,9 +134,9 @@ namespace ValnoDorServer
                     template.TextKey = Str(item?["text_key"]).Trim();
                     template.TextValue = Str(item?["text_value"]) ?? "";
                     template.Modified = DateTime.UtcNow;
-                    saved.Add(TemplateRow(state, template));
+                    if (isNew) added.Add(TemplateRow(state, template));
                 }
-                return Success(true).With(new() { ["Table"] = saved });
+                return Success(true).With(new() { ["added_templates"] = added });
             },
             // {deleted_template_ids: [...]}: the user's own.
             ["DeleteChatTextTemplateJson"] = (state, session, body) =>
@@ -145,6 +146,29 @@ namespace ValnoDorServer
                 return Success(true);
             },
         };
+
+        // POST /token {context: {user: {name, email, moderator: "CODE:login"}, aud: CODE}, room}: the
+        // meeting token of a video call, a JWT (HS256) for the room, or {"error"} for no user of the company.
+        static readonly byte[] TokenSecret = System.Security.Cryptography.RandomNumberGenerator.GetBytes(32);
+
+        public static IResult ConferenceToken(JsonNode body, ServerState state)
+        {
+            var moderator = Str(body?["context"]?["user"]?["moderator"]) ?? "";
+            var parts = moderator.Split(':');
+            var user = parts.Length == 2 ? state.Users.FirstOrDefault(u => string.Equals(u.CompanyCode, parts[0], StringComparison.OrdinalIgnoreCase)
+                && string.Equals(u.LoginName, parts[1], StringComparison.OrdinalIgnoreCase)) : null;
+            var room = Str(body?["room"]) ?? "";
+            if (user == null || room.Length == 0) return Results.Json(new Dictionary<string, string> { ["error"] = "Unknown User" });
+            static string B64(byte[] b) => Convert.ToBase64String(b).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var header = B64(System.Text.Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}"));
+            var payload = B64(System.Text.Encoding.UTF8.GetBytes(System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, object>
+            {
+                ["aud"] = user.CompanyCode, ["room"] = room, ["sub"] = user.LoginName, ["context"] = body?["context"],
+                ["exp"] = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds(),
+            })));
+            var signature = B64(System.Security.Cryptography.HMACSHA256.HashData(TokenSecret, System.Text.Encoding.UTF8.GetBytes(header + "." + payload)));
+            return Results.Json(new Dictionary<string, string> { ["token"] = header + "." + payload + "." + signature });
+        }
 
         // The users of a chat: a group's or contact's, a conference's (of all its companies' groups),
         // or those of the group a file is in.

@@ -117,5 +117,58 @@ namespace ChatPointX.Tests
             var reply = server.State.Messages.Last();
             Assert.Equal(("Me too", server.State.Messages.Single(m => m.Text == "Looking forward to it.").Id), (reply.Text, reply.ReplyToId));
         }
+
+        [Fact]
+        public void RemovedMessagesShowAsRemovedAndComeBackOrGoForGood()
+        {
+            OpenGeneral();
+            ActOn("Looking forward to it.");
+            var screen = Tap("Remove");
+            Assert.DoesNotContain("Looking forward to it.", screen);
+            var message = server.State.Messages.Single(m => m.Text == "Looking forward to it.");
+            Assert.True(message.MarkDeleted);
+
+            ActOn("Eric External | (Remove)");
+            screen = Tap("Recover");
+            Assert.Contains("Eric External | Looking forward to it.", screen);
+            Assert.False(message.MarkDeleted);
+
+            ActOn("Looking forward to it.");
+            Tap("Remove");
+            ActOn("Eric External | (Remove)");
+            Tap("Delete permanently");
+            screen = Do("answer OK");
+            Assert.DoesNotContain("Eric External", screen);
+            Assert.DoesNotContain(message, server.State.Messages);
+        }
+
+        [Fact]
+        public void ATextTemplateIsPickedAfterTheKeyAndSent()
+        {
+            OpenGeneral();
+            Tap("button $");
+            var screen = Do("wait 2");
+            Assert.Contains("hi | Hello, how can I help?", screen);
+            Assert.Contains("addr | Acme Ltd, 1 Main Street", screen);
+            screen = Tap("addr | Acme Ltd");
+            Assert.Contains("editor [Type a message] Acme Ltd, 1 Main Street", screen);
+            Tap("button Send");
+            Do("wait 2");
+            Assert.Equal("Acme Ltd, 1 Main Street", RoomTexts(server).Last());
+        }
+
+        [Fact]
+        public void ATemplateAddedInTheListIsSavedAndListed()
+        {
+            OpenGeneral();
+            Tap("toolbar Chat templates");
+            Tap("image cp_add_w.png");
+            Type("entry []", "bye");
+            Type("editor []", "See you soon");
+            var screen = Tap("button Save");
+            var template = server.State.ChatTextTemplates.Single(t => t.TextKey == "bye");
+            Assert.Equal(("See you soon", "Private", 101L), (template.TextValue, template.Type, template.UserId));
+            Assert.Contains("bye Private See you soon", screen);
+        }
     }
 }
