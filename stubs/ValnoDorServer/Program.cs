@@ -48,7 +48,7 @@ namespace ValnoDorServer
 
             app.MapPost("/dpmobile/upload.aspx", async (HttpContext ctx) => { return await Endpoints.Upload(ctx, state); });
             app.MapGet("/dpmobile/download.aspx", (HttpContext ctx) => Endpoints.Download(ctx, state));
-            app.MapPost("/token", async (HttpContext ctx) => Endpoints.ConferenceToken(await Read(ctx, state, "token"), state));
+            app.MapPost("/token", async (HttpContext ctx) => { return Endpoints.ConferenceToken(await Read(ctx, state, "token"), state); });
 
             foreach (var prefix in new[] { "/wcf_v2/svc/post/", "/wcf_filefolder/svc/post/", "/wcf_filefolder/stat/post/" })
             {

@@ -170,5 +170,66 @@ namespace ChatPointX.Tests
             Assert.Equal(("See you soon", "Private", 101L), (template.TextValue, template.Type, template.UserId));
             Assert.Contains("bye Private See you soon", screen);
         }
+
+        /// <summary>What the app prints (what the phone would open, say or hold) while the command runs.</summary>
+        static string Printed(System.Func<string> command)
+        {
+            var printed = new System.IO.StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(printed);
+            try { command(); Do("wait 1"); }
+            finally { System.Console.SetOut(console); }
+            return printed.ToString();
+        }
+
+        [Fact]
+        public void AVideoCallOfTheProPlanOpensTheGroupsMeetingWithItsToken()
+        {
+            server.State.SetPlan("ACMEX", "P");
+            OpenGeneral();
+            var printed = Printed(() => Tap("button Video"));
+            var meeting = System.Text.RegularExpressions.Regex.Match(printed, @"\[browser\] https://meet\.conference-server\.example/(\S+)\?jwt=(\S+)#config\.subject=""General""");
+            Assert.True(meeting.Success, printed);
+            Assert.Equal("CollaborationA[::1]B1001CACMEX", meeting.Groups[1].Value);
+            Assert.Equal(3, meeting.Groups[2].Value.Split('.').Length);
+        }
+
+        [Fact]
+        public void OnTheFreePlanNoVideoCallIsOffered()
+        {
+            Assert.DoesNotContain("button Video", OpenGeneral());
+        }
+
+        [Fact]
+        public void MessageDetailsShowWhoHasReadIt()
+        {
+            OpenGeneral();
+            ActOn("Looking forward to it.");
+            var screen = Tap("cp_info_w.png | Info");
+            Assert.EndsWith("/ChatRoomProMessageDetailPage", PathOf(screen));
+            Assert.Contains("Eric External | Looking forward to it.", screen);
+            Assert.Contains("Adam Admin | Read", screen);
+            Assert.Contains("Mia Member | Unread", screen);
+        }
+
+        [Fact]
+        public void ForwardedMessagesBecomeDraftsOfTheChatPickedAndAreSent()
+        {
+            OpenGeneral();
+            Do("hold " + Number("Looking forward to it."));
+            Tap("Project X kick-off is on Monday.");
+            Tap("button Actions");
+            var screen = Tap("cp_forward_w.png | Forward");
+            Assert.EndsWith("/CustomTabbedPage/AllGroups", PathOf(screen));
+            Do("tab 0");
+            screen = Tap("Admins");
+            Assert.Contains("1/2", screen);
+            Assert.Contains("editor [Type a message] Project X kick-off is on Monday.", screen);
+            screen = Tap("button >");
+            Assert.Contains("editor [Type a message] Looking forward to it.", screen);
+            screen = Tap("button Send all");
+            Do("wait 3");
+            Assert.Equal(new[] { "Project X kick-off is on Monday.", "Looking forward to it." }, RoomTexts(server, 1002).TakeLast(2));
+        }
     }
 }
