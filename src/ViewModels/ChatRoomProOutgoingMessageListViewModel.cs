@@ -30,6 +30,7 @@ namespace ChatPointX.ViewModels
 
         public DelegateCommand<OutgoingMessage> SelectCommand { get; set; }
         public DelegateCommand<OutgoingMessage> RemoveCommand { get; set; }
+        public DelegateCommand<OutgoingMessage> ItemTappedCommand { get; set; }
 
         public bool CanNavigate
         {
@@ -65,6 +66,7 @@ namespace ChatPointX.ViewModels
 
             SelectCommand = new DelegateCommand<OutgoingMessage>(Select);
             RemoveCommand = new DelegateCommand<OutgoingMessage>(Remove);
+            ItemTappedCommand = new DelegateCommand<OutgoingMessage>(Select);
 
             IsLoading = true;
         }

@@ -231,5 +231,27 @@ namespace ChatPointX.Tests
             Do("wait 3");
             Assert.Equal(new[] { "Project X kick-off is on Monday.", "Looking forward to it." }, RoomTexts(server, 1002).TakeLast(2));
         }
+
+        [Fact]
+        public void TheDraftListPicksOneAndDeletesOne()
+        {
+            OpenGeneral();
+            Do("hold " + Number("Looking forward to it."));
+            Tap("Project X kick-off is on Monday.");
+            Tap("button Actions");
+            Tap("cp_forward_w.png | Forward");
+            Do("tab 0");
+            Tap("Admins");
+            var screen = Tap("button More");
+            Assert.EndsWith("/ChatRoomProOutgoingMessageList", PathOf(screen));
+            Assert.Contains("2.2 Messages 2 | button X | tap: Looking forward to it.", screen);
+
+            screen = Do("tap 2.1.2");
+            Assert.Contains("list (1)", screen);
+            screen = Tap("Looking forward to it.");
+            Assert.EndsWith("/ChatRoomPro", PathOf(screen));
+            Assert.Contains("editor [Type a message] Looking forward to it.", screen);
+            Assert.DoesNotContain("1/2", screen);
+        }
     }
 }
