@@ -253,5 +253,36 @@ namespace ChatPointX.Tests
             Assert.Contains("editor [Type a message] Looking forward to it.", screen);
             Assert.DoesNotContain("1/2", screen);
         }
+
+        [Fact]
+        public void AnEmptyMessageIsNotSentAndAFileOverTheLimitIsRefused()
+        {
+            OpenGeneral();
+            var count = server.State.Messages.Count;
+            Tap("button Send");
+            Do("wait 1");
+            Assert.Empty(server.State.LoggedRequests("AddDocumentCommentsJson"));
+
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chat-big.bin");
+            System.IO.File.WriteAllBytes(path, new byte[11 * 1048576]);
+            Do("file " + path);
+            Tap("button Upload");
+            Do("answer Document");
+            var screen = Send("Too big");
+            Assert.Contains("chat-big.bin: the file is larger than the 10 MB upload limit.", screen);
+            Assert.Equal(count, server.State.Messages.Count);
+            Assert.DoesNotContain(server.State.Files, f => f.Name == "chat-big.bin");
+        }
+
+        [Fact]
+        public void AMessageTheServerRefusesIsTriedThreeTimesMoreThenDropped()
+        {
+            OpenGeneral();
+            server.State.Groups.Single(g => g.Id == 1001).MemberIds.Remove(101);
+            Send("Nobody hears this");
+            Do("wait 4");
+            Assert.Equal(4, server.State.LoggedRequests("AddDocumentCommentsJson").Count);
+            Assert.DoesNotContain("Nobody hears this", RoomTexts(server));
+        }
     }
 }
