@@ -284,5 +284,50 @@ namespace ChatPointX.Tests
             Assert.Equal(4, server.State.LoggedRequests("AddDocumentCommentsJson").Count);
             Assert.DoesNotContain("Nobody hears this", RoomTexts(server));
         }
+
+        [Fact]
+        public void AMemberMentionedAndAnEmojiAreSentWithTheText()
+        {
+            OpenGeneral();
+            Tap("button @");
+            Tap("@Mia Member");
+            Tap("button ☺");
+            Do("tap " + Number("button 👍") + ".1");
+            var screen = Tap("button Send");
+            Do("wait 2");
+            var sent = server.State.Messages.Last();
+            Assert.Equal(("@Mia Member 👍", 103L, "@Mia Member"), (sent.Text, sent.MentionUserId, sent.MentionUserTag));
+        }
+
+        [Fact]
+        public void APhotoFromTheCameraIsCroppedRenamedAndSent()
+        {
+            var photo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chat-photo.png");
+            System.IO.File.WriteAllBytes(photo, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            OpenGeneral();
+            Do("file " + photo);
+            Tap("button Take photo");
+            Do("answer Photo");
+            Tap("button Crop");
+            Tap("button Rename");
+            Type("entry [Name]", "harbour");
+            var screen = Tap("button OK");
+            Assert.Contains("📎 harbour.png", screen);
+            Send("");
+            var file = server.State.Files.Single(f => f.Id == server.State.Messages.Last().CommentFileId);
+            Assert.Equal("harbour.png", file.Name);
+        }
+
+        [Fact]
+        public void AMessageIsCopiedSpokenAndShared()
+        {
+            OpenGeneral();
+            ActOn("Looking forward to it.");
+            Assert.Contains("[clipboard] Looking forward to it.", Printed(() => Tap("cp_copy_w.png | Copy")));
+            ActOn("Looking forward to it.");
+            Assert.Contains("[speech en-US] Looking forward to it.", Printed(() => Tap("cp_speaker_w.png | Speak")));
+            ActOn("Looking forward to it.");
+            Assert.Contains("Looking forward to it.", Printed(() => Tap("cp_share_w.png | Share message")));
+        }
     }
 }
