@@ -86,7 +86,6 @@ namespace ChatPointX.ViewModels
             ScrollToMessageAction(ScrollToMessage, ScrollToPosition);
 
             var queue = MessageQueueService.Instance();
-            queue.Init(_eventAggregator, _uploadService, _downloadService);
             queue.AddMessage(Common.GetAccountKey(), DocumentID, message);
             queue.Run();
         }

@@ -160,6 +160,11 @@ namespace ChatPointX.ViewModels
             DocumentChatCommand = new DelegateCommand<ChatRoomMessage>(GoToDocumentChat);
             DownloadCommand = new DelegateCommand(() => DownloadMessageFile(new ChatRoomMessage { CommentFileID = DocumentID, CommentFileName = ChatRoomName, CommentFileType = _file_type }));
 
+            // The send queue starts with the chat: it restores what was still waiting to be sent
+            // (and clears the copies of files it no longer needs) before a file is picked here.
+            MessageQueueService.Instance().Init(eventAggregator, uploadService, downloadService);
+            MessageQueueService.Instance().Run();
+
             eventAggregator.GetEvent<RenameChatGroupEvent>().Subscribe(RenameChatGroup);
             eventAggregator.GetEvent<ChangeChatGroupIconEvent>().Subscribe(ChangeChatGroupIcon);
             eventAggregator.GetEvent<ChatRoomUploadCompleteEvent>().Subscribe(UploadComplete);

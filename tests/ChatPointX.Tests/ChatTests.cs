@@ -329,5 +329,59 @@ namespace ChatPointX.Tests
             ActOn("Looking forward to it.");
             Assert.Contains("Looking forward to it.", Printed(() => Tap("cp_share_w.png | Share message")));
         }
+
+        [Fact]
+        public void AMessagesFileIsDownloadedSharedAndHasItsOwnChat()
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chat-report.txt");
+            System.IO.File.WriteAllText(path, "quarterly figures");
+            OpenGeneral();
+            Do("file " + path);
+            Tap("button Upload");
+            Do("answer Document");
+            Send("See the report");
+
+            ActOn("See the report");
+            var printed = Printed(() => Tap("cp_download_w.png | Download"));
+            var opened = System.Text.RegularExpressions.Regex.Match(printed, @"\[open\] (\S+chat-report\.txt)");
+            Assert.True(opened.Success, printed);
+            Assert.Equal("quarterly figures", System.IO.File.ReadAllText(opened.Groups[1].Value));
+            ActOn("See the report");
+            Assert.Contains("[share] Share from ChatPoint: " + opened.Groups[1].Value, Printed(() => Tap("cp_share_w.png | Share file")));
+
+            ActOn("See the report");
+            var screen = Tap("cp_recent_w.png | Document chat");
+            Assert.EndsWith("/ChatRoomPro/ChatRoomPro", PathOf(screen));
+            Assert.Contains("title: chat-report.txt", screen);
+            Send("Figures checked");
+            Assert.Equal("Figures checked", RoomTexts(server, server.State.Files.Single(f => f.Name == "chat-report.txt").Id).Single());
+        }
+
+        [Fact]
+        public void AVoiceMessageIsRecordedPlayedAndSent()
+        {
+            var sound = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "chat-voice.wav");
+            System.IO.File.WriteAllBytes(sound, new byte[64]);
+            OpenGeneral();
+            Do("file " + sound);
+            var screen = Tap("button 🎤");
+            Assert.Matches(@"📎 Voice_\d{8}_\d{6}\.wav", screen);
+            Assert.Contains("[speaker] playing ARS_recording_", Printed(() => Tap("button ▶")));
+            Send("");
+            Assert.Matches(@"^Voice_\d{8}_\d{6}\.wav$", server.State.Files.Single(f => f.Id == server.State.Messages.Last().CommentFileId).Name);
+        }
+
+        [Fact]
+        public void AJumpToADateShowsItsMessagesUntilBackToTheLatest()
+        {
+            for (var i = 0; i < 40; i++) server.State.Messages.Add(new ValnoDorServer.ChatMessage { Id = 20000 + i, RoomId = 1001, UserId = 102, Text = "Note " + i, Time = new System.DateTime(2026, 4, 1, 9, i, 0, System.DateTimeKind.Utc) });
+            var screen = OpenGeneral();
+            Assert.DoesNotContain("Welcome to the Acme chat!", screen);
+            screen = Do("type " + Number("date ") + " 2026-03-02");
+            Assert.Contains("Welcome to the Acme chat!", screen);
+            screen = Tap("button ⇩");
+            Assert.DoesNotContain("Welcome to the Acme chat!", screen);
+            Assert.Contains("Note 39", screen);
+        }
     }
 }
