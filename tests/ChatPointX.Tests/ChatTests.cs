@@ -383,5 +383,14 @@ namespace ChatPointX.Tests
             Assert.DoesNotContain("Welcome to the Acme chat!", screen);
             Assert.Contains("Note 39", screen);
         }
+
+        [Fact]
+        public void TextSharedIntoTheAppFillsTheComposer()
+        {
+            Settings.AndroidIntentFilterText = "Shared from the browser";
+            var screen = OpenGeneral();
+            Assert.Contains("editor [Type a message] Shared from the browser", screen);
+            Assert.Equal("", Settings.AndroidIntentFilterText);
+        }
     }
 }
