@@ -381,7 +381,7 @@ namespace ChatPointX.Views {
             messageFrame.Content = messageStack;
             outerFrame.Content = messageFrame;
             rootGrid.Children.Add(outerFrame);
-            rootLayout.Children.Add(rootGrid);
+            rootLayout.Children.Add(rootGrid, (Constraint)null);
             View = rootLayout;
         }
     }

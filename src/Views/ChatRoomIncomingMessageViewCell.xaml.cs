@@ -16,5 +16,20 @@ namespace ChatPointX.Views
                 defaultValue: null,
                 defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: OnParentContextPropertyChanged);
+
+        /// <summary>The cell itself, as the bindings of its parts name it.</summary>
+        private ChatRoomIncomingMessageViewCell incoming_message;
+
+        public object ParentContext
+        {
+            get { return GetValue(ParentContextProperty); }
+            set { SetValue(ParentContextProperty, value); }
+        }
+
+        static void OnParentContextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            if (newValue != oldValue && newValue != null)
+                (bindable as ChatRoomIncomingMessageViewCell).ParentContext = newValue;
+        }
     }
 }

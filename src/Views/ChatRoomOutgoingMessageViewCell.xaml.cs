@@ -15,6 +15,9 @@ namespace ChatPointX.Views
         /// </summary>
         protected List<Xamarin.Forms.MenuItem> menu_items = new List<Xamarin.Forms.MenuItem>();
 
+        /// <summary>The cell itself, as the bindings of its parts name it.</summary>
+        private ChatRoomOutgoingMessageViewCell outgoing_message;
+
         public ChatRoomOutgoingMessageViewCell()
         {
             InitializeComponent();
