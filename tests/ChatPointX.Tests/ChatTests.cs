@@ -392,5 +392,17 @@ namespace ChatPointX.Tests
             Assert.Contains("editor [Type a message] Shared from the browser", screen);
             Assert.Equal("", Settings.AndroidIntentFilterText);
         }
+
+        [Fact]
+        public void ATemplateIsEditedInTheList()
+        {
+            OpenGeneral();
+            Tap("toolbar Chat templates");
+            var screen = Tap("hi Private");
+            Assert.Contains("editor [] Hello, how can I help?", screen);
+            Type("editor [] Hello", "Hello, what can I do for you?");
+            Tap("button Save");
+            Assert.Equal("Hello, what can I do for you?", server.State.ChatTextTemplates.Single(t => t.Id == 9001).TextValue);
+        }
     }
 }
