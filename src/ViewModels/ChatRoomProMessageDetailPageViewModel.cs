@@ -47,6 +47,7 @@ namespace ChatPointX.ViewModels
         private ContactTarget _contact_target;
 
         public DelegateCommand RenameCommand { get; set; }
+        public DelegateCommand<ChatRoomMessageReadStatus> ItemTappedCommand { get; set; }
 
         public bool CanNavigate
         {
@@ -104,6 +105,8 @@ namespace ChatPointX.ViewModels
 
             // set default
             Items = new ObservableCollection<ChatRoomMessageReadStatus>();
+            // A member's row of the read list opens the member.
+            ItemTappedCommand = new DelegateCommand<ChatRoomMessageReadStatus>(s => GoToUserDetail(s.GroupMember));
         }
 
         private async void GoToUserDetail(GroupMember s)

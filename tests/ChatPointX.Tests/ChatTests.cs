@@ -404,5 +404,34 @@ namespace ChatPointX.Tests
             Tap("button Save");
             Assert.Equal("Hello, what can I do for you?", server.State.ChatTextTemplates.Single(t => t.Id == 9001).TextValue);
         }
+
+        [Fact]
+        public void ALinkInTheTextIsPreviewedAndSentWithItsPreview()
+        {
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            var address = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            using var web = new System.Net.HttpListener();
+            web.Prefixes.Add(address);
+            web.Start();
+            web.BeginGetContext(result =>
+            {
+                var context = web.EndGetContext(result);
+                var page = System.Text.Encoding.UTF8.GetBytes("<html><head><title>Plan</title><meta property=\"og:title\" content=\"Harbour plan\"><meta property=\"og:description\" content=\"The new quay\"></head></html>");
+                context.Response.OutputStream.Write(page);
+                context.Response.Close();
+            }, null);
+
+            OpenGeneral();
+            Type("editor [Type a message]", "See " + address + "plan");
+            var screen = Do("wait 3");
+            Assert.Contains("🔗 Harbour plan", screen);
+            Tap("button Send");
+            screen = Do("wait 2");
+            var sent = server.State.Messages.Last();
+            Assert.Equal((address + "plan", "Harbour plan", "The new quay"), (sent.Link, sent.LinkTitle, sent.LinkDesc));
+            Assert.Contains("Harbour plan | The new quay | See " + address + "plan", screen);
+        }
     }
 }
