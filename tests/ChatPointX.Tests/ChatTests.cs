@@ -433,5 +433,23 @@ namespace ChatPointX.Tests
             Assert.Equal((address + "plan", "Harbour plan", "The new quay"), (sent.Link, sent.LinkTitle, sent.LinkDesc));
             Assert.Contains("Harbour plan | The new quay | See " + address + "plan", screen);
         }
+
+        [Fact]
+        public void AContactsChatAndADocumentsChatOpenFromTheRecentList()
+        {
+            OpenGeneral();
+            Do("back");
+            var screen = Tap("Dora Device");
+            Assert.Contains("title: Dora Device", screen);
+            Assert.Contains("Hi Olivia, do you have the new device list?", screen);
+            Send("Yes, sending it today");
+            Assert.Equal("Yes, sending it today", RoomTexts(server, 5002).Last());
+
+            Do("back");
+            screen = Tap("welcome.pdf");
+            Assert.Contains("title: welcome.pdf", screen);
+            Assert.Contains("toolbar Download", screen);
+            Assert.Contains("Page 2 has an old phone number.", screen);
+        }
     }
 }
