@@ -33,11 +33,16 @@ namespace Firebase.Messaging
                 Preferences.Set("firebase.token", token);
             }
             ((FirebaseMessagingService)Activator.CreateInstance(service)).OnNewToken(token);
+            // A data message for this install (the console screen's `push`) goes to a new instance
+            // of the service, as Firebase starts it for each message.
+            ConsoleScreen.Screen.PushReceived = data => ((FirebaseMessagingService)Activator.CreateInstance(service)).OnMessageReceived(new RemoteMessage(data));
         }
     }
 
     public class RemoteMessage : Java.Lang.Object
     {
         public IDictionary<string, string> Data { get; }
+
+        public RemoteMessage(IDictionary<string, string> data) { Data = data; }
     }
 }

@@ -211,6 +211,10 @@ namespace ConsoleScreen
                     CrossPushNotification.RaiseNotificationOpened(rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                         .Select(pair => pair.Split('=', 2)).ToDictionary(kv => kv[0], kv => (object)(kv.Length > 1 ? kv[1] : "")));
                     break;
+                case "push":
+                    PushReceived?.Invoke(System.Text.RegularExpressions.Regex.Split(rest, @" (?=\w+=)")
+                        .Select(pair => pair.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : ""));
+                    break;
                 case "file": nextFile = rest; break;
                 case "scan": nextScan = rest; break;
                 case "quit": break;
@@ -288,6 +292,10 @@ namespace ConsoleScreen
             if (tappable.Count != 1) throw new ScreenError("the row has no single tappable thing: tap N.i.k");
             Tap(tappable[0].Target);
         }
+
+        /// <summary>What the phone's push service does with a data message for this app (`push KEY=VALUE …`,
+        /// values may hold spaces); the push service's stand-in sets it.</summary>
+        public static Action<IDictionary<string, string>> PushReceived;
 
         /// <summary>A long press on a view or list row: the command a long-press effect attaches to it
         /// (the Command beside its NormalPressCommand, with its CommandParameter).</summary>

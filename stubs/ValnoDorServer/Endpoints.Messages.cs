@@ -51,6 +51,7 @@ namespace ValnoDorServer
                     LinkImage = Str(link?["link_image"]) ?? "", LinkImageIsLogo = (bool?)link?["link_image_is_logo"] ?? false,
                 };
                 state.Messages.Add(message);
+                PushNewMessage(state, message);
                 return Success(true).With(new() { ["id"] = message.Id });
             },
             // {file_id}: a row a member of the chat, with how far the member has read.
@@ -168,6 +169,21 @@ namespace ValnoDorServer
             })));
             var signature = B64(System.Security.Cryptography.HMACSHA256.HashData(TokenSecret, System.Text.Encoding.UTF8.GetBytes(header + "." + payload)));
             return Results.Json(new Dictionary<string, string> { ["token"] = header + "." + payload + "." + signature });
+        }
+
+        // A new message goes to the devices of the chat's other users who have not muted it: the
+        // chat's name, who wrote what, and the user's unread count.
+        static void PushNewMessage(ServerState state, ChatMessage m)
+        {
+            var sender = state.FindUser(m.UserId);
+            foreach (var id in Members(state, m.RoomId).Where(id => id != m.UserId && state.PushTokens.ContainsKey(id) && state.NotificationAllowed(id, m.RoomId)))
+            {
+                var title = state.Groups.FirstOrDefault(g => g.Id == m.RoomId)?.Name ?? state.Conferences.FirstOrDefault(c => c.Id == m.RoomId)?.Name
+                    ?? state.Files.FirstOrDefault(f => f.Id == m.RoomId)?.Name ?? sender.UserName;
+                var data = new Dictionary<string, string> { ["title"] = title, ["body"] = $"{sender.UserName}: {m.Text}", ["badge"] = state.Unread(id, m.RoomId).ToString() };
+                state.Pushes.Add(new Push(id, state.PushTokens[id], data));
+                Console.WriteLine($"[push to {state.FindUser(id).LoginName}] {string.Join(" ", data.Select(kv => kv.Key + "=" + kv.Value))}");
+            }
         }
 
         // The users of a chat: a group's or contact's, a conference's (of all its companies' groups),

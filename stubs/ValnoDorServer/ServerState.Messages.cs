@@ -31,9 +31,14 @@ namespace ValnoDorServer
         public DateTime Modified { get; set; }
     }
 
+    public record Push(long UserId, string Token, Dictionary<string, string> Data);
+
     public partial class ServerState
     {
         public List<ChatTextTemplate> ChatTextTemplates { get; set; } = new();
+
+        // The data messages sent to the users' devices (their PushTokens) through the push service.
+        public List<Push> Pushes { get; } = new();
 
         // The most templates a user may have.
         public const int MaxChatTextTemplates = 50;

@@ -451,5 +451,24 @@ namespace ChatPointX.Tests
             Assert.Contains("toolbar Download", screen);
             Assert.Contains("Page 2 has an old phone number.", screen);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AMessageFromAnotherMemberIsPushedAndShownAsANotification()
+        {
+            OpenGeneral();
+            Do("back");
+            using var http = new System.Net.Http.HttpClient { BaseAddress = new System.Uri(server.BaseAddress) };
+            var login = await http.PostAsync("/wcf_v2/svc/post/ValidLoginJson", new System.Net.Http.StringContent(
+                "{\"login_name\":\"adam\",\"password\":\"admin-pass\",\"company_code\":\"ACMEX\",\"requestinfo\":{\"deviceid\":\"adam-phone\"}}"));
+            var token = System.Text.Json.JsonDocument.Parse(await login.Content.ReadAsStringAsync()).RootElement.GetProperty("Result").GetProperty("login_info").GetProperty("session_token").GetString();
+            http.DefaultRequestHeaders.Add("user_key", token);
+            await http.PostAsync("/wcf_filefolder/svc/post/AddDocumentCommentsJson", new System.Net.Http.StringContent("{\"file_id\":1001,\"comments\":\"Hi all\"}"));
+
+            var push = server.State.Pushes.Single();
+            Assert.Equal(101, push.UserId);
+            var printed = Printed(() => Do("push " + string.Join(" ", push.Data.Select(kv => kv.Key + "=" + kv.Value))));
+            Assert.Contains("[notification] General: Adam Admin: Hi all", printed);
+            Assert.Contains("[badge] 1", printed);
+        }
     }
 }
