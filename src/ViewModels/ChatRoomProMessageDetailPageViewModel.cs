@@ -47,6 +47,7 @@ namespace ChatPointX.ViewModels
         private ContactTarget _contact_target;
 
         public DelegateCommand RenameCommand { get; set; }
+        public DelegateCommand<ChatRoomMessageReadStatus> ItemTappedCommand { get; set; }
 
         public bool CanNavigate
         {
@@ -99,11 +100,13 @@ namespace ChatPointX.ViewModels
             _pageDialogService = pageDialogService;
 
             // set dataservices for cache and non-cache
-            api_service = new ValnoDorAPIService(cache_on: false);
-            cache_service = new ValnoDorAPIService(cache_on: true);
+            api_service = new ValnoDorAPIService(apply_cache_mode: false);
+            cache_service = new ValnoDorAPIService(apply_cache_mode: true);
 
             // set default
             Items = new ObservableCollection<ChatRoomMessageReadStatus>();
+            // A member's row of the read list opens the member.
+            ItemTappedCommand = new DelegateCommand<ChatRoomMessageReadStatus>(s => GoToUserDetail(s.GroupMember));
         }
 
         private async void GoToUserDetail(GroupMember s)

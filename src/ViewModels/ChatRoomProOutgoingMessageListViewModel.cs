@@ -30,6 +30,7 @@ namespace ChatPointX.ViewModels
 
         public DelegateCommand<OutgoingMessage> SelectCommand { get; set; }
         public DelegateCommand<OutgoingMessage> RemoveCommand { get; set; }
+        public DelegateCommand<OutgoingMessage> ItemTappedCommand { get; set; }
 
         public bool CanNavigate
         {
@@ -60,11 +61,12 @@ namespace ChatPointX.ViewModels
             _eventAggregator = eventAggregator;
 
             // set dataservices for cache and non-cache
-            api_service = new ValnoDorAPIService(cache_on: false);
-            cache_service = new ValnoDorAPIService(cache_on: true);
+            api_service = new ValnoDorAPIService(apply_cache_mode: false);
+            cache_service = new ValnoDorAPIService(apply_cache_mode: true);
 
             SelectCommand = new DelegateCommand<OutgoingMessage>(Select);
             RemoveCommand = new DelegateCommand<OutgoingMessage>(Remove);
+            ItemTappedCommand = new DelegateCommand<OutgoingMessage>(Select);
 
             IsLoading = true;
         }

@@ -1,9 +1,7 @@
 using ChatPointX.Models;
 using System.Collections.Generic;
-using Forms9Patch;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ChatPointX.Resx;
 using Xamarin.Essentials;
 using System.Security.Cryptography;
 
@@ -13,15 +11,12 @@ namespace ChatPointX.Views
     public partial class ChatRoomOutgoingMessageViewCell : Xamarin.Forms.ViewCell
     {
         /// <summary>
-        /// Bindable backing for ParentContext, typed object so any page's binding context can be
-        /// passed in. Changes are routed through OnParentContextPropertyChanged.
-        /// </summary>
-        public static readonly BindableProperty ParentContextProperty = BindableProperty.Create("ParentContext", typeof(object), typeof(ChatRoomOutgoingMessageViewCell), propertyChanged: OnParentContextPropertyChanged);
-        
-        /// <summary>
         /// Menu items for this message, starting empty; nothing in this file adds to it.
         /// </summary>
         protected List<Xamarin.Forms.MenuItem> menu_items = new List<Xamarin.Forms.MenuItem>();
+
+        /// <summary>The cell itself, as the bindings of its parts name it.</summary>
+        private ChatRoomOutgoingMessageViewCell outgoing_message;
 
         public ChatRoomOutgoingMessageViewCell()
         {

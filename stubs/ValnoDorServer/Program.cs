@@ -54,6 +54,7 @@ namespace ValnoDorServer
             app.MapGet("/dpmobile/download.aspx", (HttpContext ctx) => Endpoints.Download(ctx, state));
             foreach (var path in Endpoints.IconUploads.Keys) app.MapPost(path, async (HttpContext ctx) => { return await Endpoints.IconUpload(ctx, state); });
             app.MapGet("/dpmobile/preview/{owner}/{name}", (long owner, string name) => Endpoints.Preview(state, owner, name));
+            app.MapPost("/token", async (HttpContext ctx) => { return Endpoints.ConferenceToken(await Read(ctx, state, "token"), state); });
 
             foreach (var prefix in new[] { "/wcf_v2/svc/post/", "/wcf_filefolder/svc/post/", "/wcf_filefolder/stat/post/" })
             {
