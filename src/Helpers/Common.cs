@@ -32,11 +32,12 @@ namespace ChatPointX.Helpers
         public const int RequiredDomainLevel_SharePublicLinks_Folder = 1;
         public const int RequiredDomainLevel_PhotoAnalysis = 2;
 
-        /// <summary>Who may write in a group (its write_policy_level), from the narrowest to everyone.</summary>
-        public const int GroupWritePolicyLevel_BusinessOwner = 1;
+        /// <summary>Who may write in a group (its write_policy_level): the lowest account level
+        /// (GetMyAccountLevel) that may.</summary>
+        public const int GroupWritePolicyLevel_BusinessOwner = 3;
         public const int GroupWritePolicyLevel_BusinessOwnerAndAdministrator = 2;
-        public const int GroupWritePolicyLevel_InternalUsers = 3;
-        public const int GroupWritePolicyLevel_AllUsers = 4;
+        public const int GroupWritePolicyLevel_InternalUsers = 1;
+        public const int GroupWritePolicyLevel_AllUsers = 0;
 
         /// <summary>Files picked for a forward, waiting for the folder that receives them.</summary>
         public static List<Models.ForwardMessage> ForwardMessageList = new List<Models.ForwardMessage>();

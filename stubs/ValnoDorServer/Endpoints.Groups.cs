@@ -35,7 +35,7 @@ namespace ValnoDorServer
                 if (settings.Count == 0 || groups.Any(g => g == null || !state.ManagesGroup(g, session.UserId))) return Success(false, "No Privileges");
                 if (settings.Any(x => x["write_policy_level"] != null) && state.FindCompany(session.CompanyCode).Plan is not ("P" or "E"))
                     return Success(false, "Plan Required");
-                if (settings.Any(x => x["write_policy_level"] != null && (int)x["write_policy_level"] is < 1 or > 4)) return Success(false, "Invalid Level");
+                if (settings.Any(x => x["write_policy_level"] != null && (int)x["write_policy_level"] is < 0 or > 3)) return Success(false, "Invalid Level");
                 for (var i = 0; i < settings.Count; i++)
                 {
                     var setting = state.SettingOf(groups[i].Id);
@@ -223,6 +223,7 @@ namespace ValnoDorServer
             return new()
             {
                 ["is_admin"] = setting.AdminIds.Contains(me),
+                ["admin_privs"] = setting.AdminIds.Contains(me),
                 ["is_write_permitted"] = state.MayWrite(g, me),
                 ["hide_past_messages"] = setting.HidePastMessages,
                 ["write_policy_level"] = setting.WritePolicyLevel,

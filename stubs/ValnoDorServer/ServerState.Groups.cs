@@ -2,14 +2,14 @@
 // messages) and the icons of groups and conferences, as their pages set them.
 namespace ValnoDorServer
 {
-    // A group's own settings. WritePolicyLevel: 1 the group's owner, 2 the owner and the group's
-    // admins, 3 the company's internal users, 4 every member.
+    // A group's own settings. WritePolicyLevel, the lowest account level that may write: 3 the
+    // group's owner, 2 the owner and the group's admins, 1 the company's internal users, 0 every member.
     public class GroupSetting
     {
         public long GroupId { get; set; }
         public List<long> AdminIds { get; set; } = new();
         public bool HidePastMessages { get; set; }
-        public int WritePolicyLevel { get; set; } = 4;
+        public int WritePolicyLevel { get; set; } = 0;
     }
 
     public partial class ServerState
@@ -34,9 +34,9 @@ namespace ValnoDorServer
             var user = FindUser(userId);
             return SettingOf(g.Id).WritePolicyLevel switch
             {
-                1 => g.OwnerId == userId,
+                3 => g.OwnerId == userId,
                 2 => ManagesGroup(g, userId),
-                3 => !user.ExternalUser,
+                1 => !user.ExternalUser,
                 _ => true,
             };
         }

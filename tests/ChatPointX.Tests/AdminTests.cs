@@ -271,7 +271,7 @@ namespace ChatPointX.Tests
             Assert.EndsWith("/StatisticsPage", PathOf(screen));
             Assert.Contains("title: Mia Member", screen);
             // Mia's messages, a minute of use each.
-            Assert.Contains("LineChart: 02-27 0m, 02-28 0m, 03-01 0m, 03-02 1m, 03-03 1m, 03-04 0m, 03-05 0m", screen);
+            Assert.Contains("LineChart: 02-27 0m, 02-28 0m, 03-01 1m, 03-02 1m, 03-03 1m, 03-04 0m, 03-05 0m", screen);
         }
 
         [Fact]

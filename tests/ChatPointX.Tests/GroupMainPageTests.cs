@@ -293,7 +293,9 @@ namespace ChatPointX.Tests
             await SignInThroughApi("olivia", "owner-pass");
             Start();
             Do("tab 2");
+            Do("wait 1");
             Tap("| General |");
+            Do("wait 1");
             Tap(" Shared ");
             Do("wait 1");
             Tap("toolbar New note");

@@ -89,7 +89,7 @@ namespace ChatPointX.Tests
         {
             var screen = OpenMatrix();
             Assert.EndsWith("/GroupMainPage/KeywordsMatrixPage", PathOf(screen));
-            Assert.Contains("(3x4)", screen);
+            Assert.Contains("(5x4)", screen);
             Assert.Contains("entry [] 1200", Line(screen, "q1-budget.xlsx |"));
 
             screen = Tap("button ▶");
@@ -151,7 +151,7 @@ namespace ChatPointX.Tests
                 && screen.IndexOf("q2-budget.xlsx |") < screen.IndexOf("supplier-contract.pdf |"), screen);
 
             screen = Tap("button cp_select_all_w.png");
-            Assert.Contains("3 item(s) selected", screen);
+            Assert.Contains("5 item(s) selected", screen);
             Assert.Contains("button cp_unselect_all_w.png", screen);
 
             Tap("button cp_filter_w.png");

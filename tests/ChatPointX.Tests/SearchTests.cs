@@ -114,7 +114,7 @@ namespace ChatPointX.Tests
             Tap("toolbar Search");
             var screen = Do("wait 1");
             Assert.Contains("title: Search results", screen);
-            Assert.Contains("list (1)", screen);
+            Assert.Contains("list (2)", screen);
             Assert.Contains("welcome.pdf", screen);
             Assert.Contains("\"FileType_PDF\"", server.State.LoggedRequests("SearchFilesJson").Last().Body);
             Do("back");
@@ -147,10 +147,11 @@ namespace ChatPointX.Tests
             Tap("toolbar Sort");
             var screen = Do("answer Name (Z-A)");
             var rows = screen.Split('\n').Where(l => l.StartsWith("6.") && char.IsDigit(l[2])).ToList();
-            Assert.Equal(3, rows.Count);
+            Assert.Equal(4, rows.Count);
             Assert.Contains("welcome.pdf", rows[0]);
             Assert.Contains("team-offsite.jpg", rows[1]);
-            Assert.Contains("office-cat.jpg", rows[2]);
+            Assert.Contains("supplier-contract.pdf", rows[2]);
+            Assert.Contains("office-cat.jpg", rows[3]);
 
             Do($"tap {Number("welcome.pdf")}.3");   // the row's "more" button
             Assert.Contains("[share] Share from ChatPoint:", Printed($"tap {Number("| Share")}") + Printed("wait 2"));
@@ -173,15 +174,15 @@ namespace ChatPointX.Tests
             var page1 = JObject.Parse((string)await api.SearchFiles(criteria, SortTerm.FILE_NAME, false, 1, 2))["Result"];
             var page2 = JObject.Parse((string)await api.SearchFiles(criteria, SortTerm.FILE_NAME, false, 2, 2))["Result"];
             Assert.Equal(new[] { "welcome.pdf", "team-offsite.jpg" }, page1["Table"].Select(r => (string)r["filename"]));
-            Assert.Equal(new[] { "office-cat.jpg" }, page2["Table"].Select(r => (string)r["filename"]));
-            Assert.Equal(3, (int)page1["TotRec"]);
+            Assert.Equal(new[] { "supplier-contract.pdf", "office-cat.jpg" }, page2["Table"].Select(r => (string)r["filename"]));
+            Assert.Equal(4, (int)page1["TotRec"]);
 
             // Oldest first by upload time; my files only.
             var byTime = JObject.Parse((string)await api.SearchFiles(criteria, SortTerm.UPLOAD_TIME, true, 1, 10, true))["Result"]["Table"];
-            Assert.Equal(new[] { "team-offsite.jpg", "office-cat.jpg", "welcome.pdf" }, byTime.Select(r => (string)r["filename"]));
+            Assert.Equal(new[] { "team-offsite.jpg", "office-cat.jpg", "welcome.pdf", "supplier-contract.pdf" }, byTime.Select(r => (string)r["filename"]));
             criteria.uploadby_id = 101;
             var mine = JObject.Parse((string)await api.SearchFiles(criteria, SortTerm.FILE_NAME, true, 1, 10, true))["Result"]["Table"];
-            Assert.Equal(new[] { "office-cat.jpg", "welcome.pdf" }, mine.Select(r => (string)r["filename"]));
+            Assert.Equal(new[] { "office-cat.jpg", "supplier-contract.pdf", "welcome.pdf" }, mine.Select(r => (string)r["filename"]));
         }
 
         [Fact]

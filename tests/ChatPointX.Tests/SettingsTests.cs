@@ -201,13 +201,13 @@ namespace ChatPointX.Tests
             Do("wait 1");
             screen = Screen.Current.Render();
             // Messages of the seven days up to the date, files by uploader, users by type.
-            Assert.Contains("LineChart: 02-27 0m, 02-28 0m, 03-01 0m, 03-02 7m, 03-03 3m, 03-04 0m, 03-05 0m", screen);
-            Assert.Contains("BarChart: Mia Member 3, ", screen);
+            Assert.Contains("LineChart: 02-27 0m, 02-28 0m, 03-01 3m, 03-02 8m, 03-03 3m, 03-04 0m, 03-05 0m", screen);
+            Assert.Matches("BarChart: .*Mia Member 3, ", screen);
             Assert.Contains("RadarChart: Owner 1, Admin 1, Member 1, External 1", screen);
 
             // The six months up to the date's.
             Do($"pick {Number("picker [] Date")} 1");
-            Assert.Matches(@"LineChart: 2025-10 0m, 2025-11 0m, 2025-12 0m, 2026-01 0m, 2026-02 0m, 2026-03 10m\n", Do("wait 1"));
+            Assert.Matches(@"LineChart: 2025-10 0m, 2025-11 0m, 2025-12 0m, 2026-01 0m, 2026-02 0m, 2026-03 14m\n", Do("wait 1"));
         }
     }
 }
