@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using ChatPointX.Helpers;
 using ChatPointX.Services;
 using ConsoleScreen;
@@ -14,16 +13,6 @@ namespace ChatPointX.Tests
     /// </summary>
     public class ChatTests : ScreenTest
     {
-        /// <summary>The send queue and the chat's drafts live as long as the process (one app on a
-        /// phone); each test's app gets them new, as a new process would.</summary>
-        public ChatTests()
-        {
-            typeof(MessageQueueService).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Common.ChatRoom_Uploading_Groups.Clear();
-            Common.ChatRoom_Outgoing_Messages.Clear();
-            Common.ForwardMessageList.Clear();
-        }
-
         static string OpenGeneral()
         {
             Start();
@@ -165,7 +154,8 @@ namespace ChatPointX.Tests
             Tap("image cp_add_w.png");
             Type("entry []", "bye");
             Type("editor []", "See you soon");
-            var screen = Tap("button Save");
+            Tap("button Save");
+            var screen = Do("wait 1");
             var template = server.State.ChatTextTemplates.Single(t => t.TextKey == "bye");
             Assert.Equal(("See you soon", "Private", 101L), (template.TextValue, template.Type, template.UserId));
             Assert.Contains("bye Private See you soon", screen);

@@ -34,8 +34,13 @@ namespace ChatPointX.Tests
             Barrel.Current.EmptyAll();
             CrossConnectivity.Current.IsConnected = true;
             Settings.DirectoryUrl = server.DirectoryUrl;
-            // A new process each time: the app attaches its notification handler once per process.
+            // A new process each time: the app attaches its notification handler once per process, and
+            // the send queue, the chat's drafts and the files being forwarded live as long as the process.
             Common.IsOpenPushNotificationEventHandlerInit = false;
+            typeof(ChatPointX.Services.MessageQueueService).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            Common.ChatRoom_Uploading_Groups.Clear();
+            Common.ChatRoom_Outgoing_Messages.Clear();
+            Common.ForwardMessageList.Clear();
             typeof(CrossPushNotification).GetField("OnNotificationOpened", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .SetValue(CrossPushNotification.Current, null);
         }
