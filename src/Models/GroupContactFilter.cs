@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Prism.Mvvm;
 
 namespace ChatPointX.Models
 {
@@ -8,12 +9,13 @@ namespace ChatPointX.Models
     /// Apply turns the picked ones into the group ids and the text a search page shows; IsConfirmed
     /// tells the page coming back that the picker was confirmed.
     /// </summary>
-    public class GroupContactFilter
+    public class GroupContactFilter : BindableBase
     {
         public List<ChatGroup> Groups { get; set; } = new List<ChatGroup>();
         public List<ChatGroup> Contacts { get; set; } = new List<ChatGroup>();
         public List<long> GroupIDs { get; set; } = new List<long>();
-        public string Description { get; set; } = i18n.AppResources.AllGroups;
+        private string _description = i18n.AppResources.AllGroups;
+        public string Description { get { return _description; } set { SetProperty(ref _description, value); } }
         public bool IsConfirmed { get; set; }
 
         public void Reset()

@@ -49,7 +49,7 @@ namespace ChatPointX.Views
                         }
                     });
                 };
-                if (!vm.IsDownloadable && ToolbarItems.Count >= 2)
+                if (!vm.IsDownloadable && ToolbarItems.Count >= 2 && ToolbarItems[1].Command == vm.DownloadCommand)
                 {
                     ToolbarItems.RemoveAt(1);
                 }

@@ -15,6 +15,11 @@ namespace ChatPointX.Views
             InitializeComponent();
             lstView.ItemTemplate = (DataTemplate)LoadDataTemplate();
             lstViewAction.ItemTemplate = new DataTemplate(LoadActionDataTemplate);
+            // The keywords matrix item (the third) is offered only on plans that include it.
+            if (!((ViewModels.SearchDocumentResultPageViewModel)BindingContext).IsKeywordsMatrixEntryVisible)
+            {
+                ToolbarItems.RemoveAt(2);
+            }
         }
 
         /// <summary>

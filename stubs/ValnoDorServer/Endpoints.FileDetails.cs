@@ -136,7 +136,8 @@ namespace ValnoDorServer
                 if (state.FindCompany(session.CompanyCode).Plan != "E") return Success(false, "Upgrade Required");
                 var file = (body?["file_ids"] as JsonArray ?? new JsonArray()).Select(x => LiveFile(state, session.UserId, (long)x)).FirstOrDefault();
                 if (file == null) return Success(false, "File Not Found");
-                using var bitmap = SKBitmap.Decode(Bytes(state, file));
+                using var codec = SKCodec.Create(new SKMemoryStream(Bytes(state, file)));
+                using var bitmap = codec == null ? null : SKBitmap.Decode(codec);
                 if (bitmap == null) return Success(false, "Not A Photo");
                 var answer = Table(AnalyzeColours(file.Id, bitmap));
                 ((Dictionary<string, object>)answer)["text"] = state.PhotoTexts.GetValueOrDefault(file.Id, "");

@@ -146,7 +146,7 @@ namespace ChatPointX.Tests
 
             Tap("toolbar Sort");
             var screen = Do("answer Name (Z-A)");
-            var rows = screen.Split('\n').Where(l => l.StartsWith("6.") && char.IsDigit(l[2])).ToList();
+            var rows = screen.Split('\n').Where(l => l.StartsWith("5.") && char.IsDigit(l[2])).ToList();
             Assert.Equal(4, rows.Count);
             Assert.Contains("welcome.pdf", rows[0]);
             Assert.Contains("team-offsite.jpg", rows[1]);
