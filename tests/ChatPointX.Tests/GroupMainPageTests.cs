@@ -154,6 +154,18 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void AFilesNameAtopItsActionsOpensItsDetails()
+        {
+            ActOnWelcome("Related messages");
+            Assert.EndsWith("/GroupMainPage/SearchMessageResultPage", PathOf(Do("wait 1")));
+            Do("back");
+            TapInRow("welcome.pdf", "button …");
+            Tap("welcome.pdf (tap)");
+
+            Assert.EndsWith("/GroupMainPage/FileDetailPage", PathOf(Do("wait 1")));
+        }
+
+        [Fact]
         public void MoveAFileIntoASubFolder()
         {
             OpenGeneral();
