@@ -167,7 +167,7 @@ namespace ChatPointX.Tests
             var printed = new System.IO.StringWriter();
             var console = System.Console.Out;
             System.Console.SetOut(printed);
-            try { command(); Do("wait 1"); }
+            try { command(); Do("wait 2"); }
             finally { System.Console.SetOut(console); }
             return printed.ToString();
         }
