@@ -277,14 +277,19 @@ namespace ChatPointX.Tests
             await SignInThroughApi("olivia", "owner-pass");
             Start();
             Do("tab 2");
+            Do("wait 1");
             Tap("| General |");
+            Do("wait 1");
             Tap(" Shared ");
             Do("wait 1");
             SelectAndAct("welcome.pdf");
             Tap("| Forward to another signed-in account");
             Tap("Adam Admin");
+            Do("wait 2");
             Do("tab 2");
+            Do("wait 1");
             Tap("| Admins");
+            Do("wait 1");
             Tap("button Receive here");
             var screen = Do("wait 2");
 
@@ -321,8 +326,11 @@ namespace ChatPointX.Tests
             SelectAndAct("Minutes");
             Tap("| Forward to another signed-in account");
             Tap("Adam Admin");
+            Do("wait 2");
             Do("tab 2");
+            Do("wait 1");
             Tap("| Admins");
+            Do("wait 1");
             Tap("button Receive here");
             Do("wait 3");
 
