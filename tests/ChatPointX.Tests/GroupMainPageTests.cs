@@ -289,7 +289,7 @@ namespace ChatPointX.Tests
             Do("tab 2");
             Do("wait 1");
             Tap("| Admins");
-            Do("wait 1");
+            Do("wait 3");
             Tap("button Receive here");
             var screen = Do("wait 2");
 
@@ -330,7 +330,7 @@ namespace ChatPointX.Tests
             Do("tab 2");
             Do("wait 1");
             Tap("| Admins");
-            Do("wait 1");
+            Do("wait 3");
             Tap("button Receive here");
             Do("wait 3");
 
