@@ -29,8 +29,13 @@ namespace ConsoleScreen
         bool running;
         DateTime lastActivity = DateTime.UtcNow;
 
+        /// <summary>What the running app's awaits post back to; a new one when the app's process ends.</summary>
+        ProcessContext process;
+        public ProcessContext Process => process;
+
         public MainThread(Action afterEach, Action<Exception> onError)
         {
+            process = new ProcessContext(this);
             this.afterEach = afterEach;
             this.onError = onError;
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
@@ -53,6 +58,14 @@ namespace ConsoleScreen
         public void Forget()
         {
             lock (gate) { operations = 0; timers.Clear(); }
+        }
+
+        /// <summary>The app's process ends: what it queued, scheduled or awaits is dropped, now and later.</summary>
+        public void End()
+        {
+            lock (gate) { queue.Clear(); process = new ProcessContext(this); }
+            Forget();
+            if (IsCurrent) SetSynchronizationContext(process);
         }
 
         public void Enqueue(Action action)
@@ -88,9 +101,9 @@ namespace ConsoleScreen
 
         void Loop()
         {
-            SetSynchronizationContext(this);
             while (true)
             {
+                SetSynchronizationContext(process);
                 Action next = null;
                 bool byTimer = false;
                 lock (gate)
@@ -124,6 +137,19 @@ namespace ConsoleScreen
                 }
             }
         }
+    }
+
+    /// <summary>One app process's view of the main thread: once the process has ended, its posts are dropped.</summary>
+    sealed class ProcessContext : SynchronizationContext
+    {
+        readonly MainThread main;
+        public ProcessContext(MainThread main) { this.main = main; }
+        bool Ended => main.Process != this;
+        public override void Post(SendOrPostCallback d, object state) { if (!Ended) main.Post(d, state); }
+        public override void Send(SendOrPostCallback d, object state) { if (!Ended) main.Send(d, state); }
+        public override SynchronizationContext CreateCopy() => this;
+        public override void OperationStarted() { if (!Ended) main.OperationStarted(); }
+        public override void OperationCompleted() { if (!Ended) main.OperationCompleted(); }
     }
 
     sealed class PlatformServices : IPlatformServices

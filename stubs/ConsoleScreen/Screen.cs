@@ -67,6 +67,10 @@ namespace ConsoleScreen
             else if (OnMain(load)) WaitIdle();
         }
 
+        /// <summary>Ends the running app as the phone ends its process (what it left waiting is dropped);
+        /// an empty app takes its place.</summary>
+        public void Close() { if (OnMain(main.End)) Load(() => new Application()); }
+
         /// <summary>Runs the action on the main thread (e.g. the activity's OnCreate), waits until idle,
         /// returns what the screen then shows.</summary>
         public string Invoke(Action action)

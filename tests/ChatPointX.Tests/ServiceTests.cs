@@ -31,7 +31,7 @@ namespace ChatPointX.Tests
         public async Task InitializeAsync()
         {
             // An app a screen test left running is closed, so none of its timers or calls reach this server.
-            ConsoleScreen.Screen.Current?.Load(() => new Xamarin.Forms.Application());
+            ConsoleScreen.Screen.Current?.Close();
             server = await ServerHost.StartAsync("http://[::1]:0");
             CrossSettings.Current.Clear();
             Barrel.Current.EmptyAll();

@@ -28,7 +28,7 @@ namespace ChatPointX.Tests
         public async Task InitializeAsync()
         {
             // The previous test's app is closed first, so none of its timers or calls outlive it.
-            Screen.Current?.Load(() => new Xamarin.Forms.Application());
+            Screen.Current?.Close();
             server = await ServerHost.StartAsync("http://[::1]:0");
             CrossSettings.Current.Clear();
             Barrel.Current.EmptyAll();
