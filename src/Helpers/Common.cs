@@ -118,6 +118,21 @@ namespace ChatPointX.Helpers
             Settings.AccountDirectory = directory;
         }
 
+        /// <summary>
+        /// Opens a saved account: one signed in becomes the signed-in one and its first page opens;
+        /// any other opens the sign-in page given, filled in for it.
+        /// </summary>
+        public static async System.Threading.Tasks.Task OpenAccount(INavigationService navigation_service, Models.Account account, string login_page)
+        {
+            if (!account.IsSignedIn || !Settings.AccountDirectory.ContainsKey(account.Key))
+            {
+                await navigation_service.NavigateAsync(login_page, new NavigationParameters { { "Account", account } });
+                return;
+            }
+            SwitchToAccount(account.Key);
+            ((App)Xamarin.Forms.Application.Current).NavigateToFirstPage();
+        }
+
         public static string GetWebSiteRegistrationURL() => "https://www.chatpointx.example/register";
         public static string GetWebSiteHelpCenterURL() => "https://www.chatpointx.example/help";
         public static string GetWebSiteProductURL() => "https://www.chatpointx.example/product";

@@ -128,18 +128,7 @@ namespace ChatPointX.ViewModels
             CanNavigate = false;
             try
             {
-                var directory = Settings.AccountDirectory;
-                if (!account.IsSignedIn || !directory.ContainsKey(account.Key))
-                {
-                    NavigationParameters np = new NavigationParameters();
-                    np.Add("Account", account);
-                    await _navigationService.NavigateAsync("CustomNavigationPage/LoginPage", np);
-                    return;
-                }
-
-                Common.SwitchToAccount(account.Key);
-
-                ((App)Application.Current).NavigateToFirstPage();
+                await Common.OpenAccount(_navigationService, account, "CustomNavigationPage/LoginPage");
             }
             catch (Exception ex)
             {

@@ -28,6 +28,44 @@ namespace ChatPointX.Tests
             return Do("wait 1");
         }
 
+        /// <summary>Uploads the file as a document into General's Shared folder.</summary>
+        static string UploadIntoShared(string path)
+        {
+            OpenGeneral();
+            Tap(" Shared ");
+            Do("wait 1");
+            Do("file " + path);
+            Tap("toolbar Upload");
+            Do("answer Document");
+            return Do("wait 2");
+        }
+
+        /// <summary>Starts the app on the account signed in last and opens General's Shared folder.</summary>
+        static void StartInShared()
+        {
+            Start();
+            Do("tab 2");
+            Do("wait 1");
+            Tap("| General |");
+            Do("wait 1");
+            Tap(" Shared ");
+            Do("wait 1");
+        }
+
+        /// <summary>Forwards what is selected to Adam's signed-in account and receives it in his Admins group.</summary>
+        static string ForwardToAdamAndReceiveInAdmins()
+        {
+            Tap("| Forward to another signed-in account");
+            Tap("Adam Admin");
+            Do("wait 2");
+            Do("tab 2");
+            Do("wait 1");
+            Tap("| Admins");
+            Do("wait 3");
+            Tap("button Receive here");
+            return Do("wait 3");
+        }
+
         static string Line(string screen, string text) => screen.Split('\n').First(l => l.Contains(text));
 
         /// <summary>Taps the thing (N.i.k) that shows the text, in the list row that holds rowText.</summary>
@@ -72,14 +110,7 @@ namespace ChatPointX.Tests
         {
             var path = Path.Combine(Path.GetTempPath(), "gm-upload-" + Guid.NewGuid().ToString("N")[..8] + ".txt");
             File.WriteAllText(path, "minutes of the meeting");
-            OpenGeneral();
-            Tap(" Shared ");
-            Do("wait 1");
-
-            Do("file " + path);
-            Tap("toolbar Upload");
-            Do("answer Document");
-            var screen = Do("wait 2");
+            var screen = UploadIntoShared(path);
 
             var name = Path.GetFileName(path);
             Assert.Contains(name, screen);
@@ -275,23 +306,9 @@ namespace ChatPointX.Tests
         {
             await SignInThroughApi("adam", "admin-pass");
             await SignInThroughApi("olivia", "owner-pass");
-            Start();
-            Do("tab 2");
-            Do("wait 1");
-            Tap("| General |");
-            Do("wait 1");
-            Tap(" Shared ");
-            Do("wait 1");
+            StartInShared();
             SelectAndAct("welcome.pdf");
-            Tap("| Forward to another signed-in account");
-            Tap("Adam Admin");
-            Do("wait 2");
-            Do("tab 2");
-            Do("wait 1");
-            Tap("| Admins");
-            Do("wait 3");
-            Tap("button Receive here");
-            var screen = Do("wait 2");
+            var screen = ForwardToAdamAndReceiveInAdmins();
 
             Assert.Equal("adam", Settings.LoginName);
             Assert.Contains("welcome.pdf", screen);
@@ -308,13 +325,7 @@ namespace ChatPointX.Tests
             Settings.CompanyCode = "";
             Settings.DirectoryUrl = server.DirectoryUrl;
             await SignInThroughApi("olivia", "owner-pass");
-            Start();
-            Do("tab 2");
-            Do("wait 1");
-            Tap("| General |");
-            Do("wait 1");
-            Tap(" Shared ");
-            Do("wait 1");
+            StartInShared();
             Tap("toolbar New note");
             Type("[New note]", "Minutes");
             Tap("button Create");
@@ -324,15 +335,7 @@ namespace ChatPointX.Tests
             Tap("toolbar Select documents");
             Tap("welcome.pdf");
             SelectAndAct("Minutes");
-            Tap("| Forward to another signed-in account");
-            Tap("Adam Admin");
-            Do("wait 2");
-            Do("tab 2");
-            Do("wait 1");
-            Tap("| Admins");
-            Do("wait 3");
-            Tap("button Receive here");
-            Do("wait 3");
+            ForwardToAdamAndReceiveInAdmins();
 
             Assert.Equal(other.BaseAddress, Settings.CompanyHost);
             var file = other.State.Files.Single(f => f.Name == "welcome.pdf" && f.FolderId == 1002);
@@ -346,13 +349,7 @@ namespace ChatPointX.Tests
             server.State.SetPlan("ACMEX", "P");
             var path = Path.Combine(Path.GetTempPath(), "gm-budget-" + Guid.NewGuid().ToString("N")[..8] + ".xlsx");
             File.WriteAllText(path, "budget");
-            OpenGeneral();
-            Tap(" Shared ");
-            Do("wait 1");
-            Do("file " + path);
-            Tap("toolbar Upload");
-            Do("answer Document");
-            Do("wait 2");
+            UploadIntoShared(path);
 
             Tap("toolbar Select documents");
             Tap("welcome.pdf");
