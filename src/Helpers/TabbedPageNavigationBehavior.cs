@@ -35,12 +35,15 @@ namespace ChatPointX.Helpers
 
             var previousPage = _currentPage;
             _currentPage = _tabbedPage.CurrentPage;
-
-            if (previousPage != null)
+            // The first child becoming current while the page is built is no switch: that tab is told
+            // by the navigation itself, with its parameters.
+            if (previousPage == null)
             {
-                (previousPage as INavigatedAware)?.OnNavigatedFrom(parameters);
-                (previousPage.BindingContext as INavigatedAware)?.OnNavigatedFrom(parameters);
+                return;
             }
+
+            (previousPage as INavigatedAware)?.OnNavigatedFrom(parameters);
+            (previousPage.BindingContext as INavigatedAware)?.OnNavigatedFrom(parameters);
             if (_currentPage != null)
             {
                 (_currentPage as INavigatedAware)?.OnNavigatedTo(parameters);

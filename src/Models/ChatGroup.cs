@@ -73,8 +73,11 @@ namespace ChatPointX.Models
 
             Target = new ContactTarget(d);
             GroupID = Number("folder_id");
-            // A contact's row is named after the contact.
-            GroupName = Target.IsContact ? Target.ContactUserName : Text("folder_name");
+            // A contact's row is named after the contact, a conference's group after the conference;
+            // the group's own name and icon are its quick chat's.
+            GroupName = Target.IsContact ? Target.ContactUserName : Target.IsConnectedConference ? Target.ConferenceName : Text("folder_name");
+            QuickChatGroupName = Target.IsConnectedConference ? Text("folder_name") : string.Empty;
+            QuickChatIconFileName = Target.IsConnectedConference ? Text("folder_icon_filename") : string.Empty;
             Description = Text("folder_desc");
             OwnerUserID = Number("folder_user_id");
             OwnerName = Text("folder_username");

@@ -10,13 +10,15 @@ namespace ValnoDorServer
     {
         static readonly Dictionary<string, Handler> MessageHandlers = new()
         {
-            // {type, id, maxRecord, lower_bound_id, upper_bound_id, max_date}: at most maxRecord
+            // {type, id, maxRecord, lower_bound_id, upper_bound_id, max_date}: the room's file_id and at most maxRecord
             // messages, oldest first: those after lower_bound_id, else the latest before
             // upper_bound_id, else the latest up to max_date, else the latest.
             ["GetDocumentCommentsJson"] = (state, session, body) =>
             {
                 var me = session.UserId;
                 var room = (long?)body?["id"] ?? 0;
+                // A conference's chat is asked for through one of its companies' groups.
+                if (Str(body?["type"]) == "conf.chat" && state.Groups.FirstOrDefault(g => g.Id == room) is { ConferenceId: > 0 } group) room = group.ConferenceId;
                 if (!CanChat(state, me, room)) return new Dictionary<string, object> { ["file_id"] = room, ["Table"] = new List<object>() };
                 var max = Math.Max(1, (int?)body?["maxRecord"] ?? 15);
                 var lower = (long?)body?["lower_bound_id"] ?? 0;

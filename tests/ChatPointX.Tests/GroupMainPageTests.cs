@@ -106,6 +106,35 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void AConferencesGroupOpensItsOwnChatAndTheConferenceChat()
+        {
+            server.State.Groups.Add(new ValnoDorServer.Group { Id = 4503, CompanyCode = "ACMEX", Name = "Rollout team", OwnerId = 101, MemberIds = { 101 }, ConferenceId = 4001 });
+            OpenGeneral();
+            Do("back");
+            Tap("| Device Rollout |");
+            Do("wait 1");
+
+            var screen = Tap("button Quick chat now");
+            Assert.Contains("title: Rollout team", screen);
+            Do("back");
+            Tap("button Conference");
+            screen = Do("wait 1");
+
+            Assert.Contains("title: Device Rollout", screen);
+            Assert.Contains("Welcome to the rollout conference.", screen);
+        }
+
+        [Fact]
+        public void SearchInThisGroupStartsFilteredToIt()
+        {
+            OpenGeneral();
+            var screen = Tap("toolbar Search");
+
+            Assert.EndsWith("/GroupMainPage/SearchTabbedPage/SearchDocumentPage", PathOf(screen));
+            Assert.Contains("button General", screen);
+        }
+
+        [Fact]
         public void UploadAFileGivenOnTheScreen()
         {
             var path = Path.Combine(Path.GetTempPath(), "gm-upload-" + Guid.NewGuid().ToString("N")[..8] + ".txt");
