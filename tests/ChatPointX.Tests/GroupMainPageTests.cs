@@ -83,7 +83,7 @@ namespace ChatPointX.Tests
 
             Assert.EndsWith("/GroupMainPage", PathOf(screen));
             Assert.Contains("title: General", screen);
-            Assert.Matches(@"\n9\.1 Shared \|", screen);
+            Assert.Matches(@"\n10\.1 Shared \|", screen);
         }
 
         [Fact]

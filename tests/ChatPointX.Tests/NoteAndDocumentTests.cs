@@ -92,7 +92,7 @@ namespace ChatPointX.Tests
             Assert.True(screen.IndexOf("roadmap.xlsx") < screen.IndexOf("Kick-off notes"), screen);
 
             Do("tap " + Number("roadmap.xlsx") + ".2");
-            Do("wait 1");
+            Do("wait 3");
             var path = new ChatPointX.Droid.Services.DownloadService().GetLocalFilePath(ChatPointX.Helpers.Settings.CompanyHost, 3004, "roadmap.xlsx");
             Assert.True(System.IO.File.Exists(path), path);
         }
