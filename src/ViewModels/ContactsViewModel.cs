@@ -4,14 +4,12 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Prism;
 using Prism.Navigation;
 using Prism.Services;
 using Prism.Commands;
 using Prism.Events;
 using ChatPointX.Helpers;
 using ChatPointX.Models;
-using ChatPointX.Events;
 using ChatPointX.Services;
 
 namespace ChatPointX.ViewModels
