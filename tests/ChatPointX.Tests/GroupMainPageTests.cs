@@ -59,11 +59,18 @@ namespace ChatPointX.Tests
             Tap("Adam Admin");
             Do("wait 2");
             Do("tab 2");
-            Do("wait 1");
+            WaitFor("| Admins");
             Tap("| Admins");
-            Do("wait 3");
+            WaitFor("button Receive here");
             Tap("button Receive here");
             return Do("wait 3");
+        }
+
+        /// <summary>Waits up to ten seconds for the text to show (the lists an account switch loads).</summary>
+        static void WaitFor(string text)
+        {
+            for (int i = 0; i < 20 && !Screen.Current.Render().Contains(text); i++)
+                Do("wait 0.5");
         }
 
         static string Line(string screen, string text) => screen.Split('\n').First(l => l.Contains(text));
