@@ -66,13 +66,6 @@ namespace ChatPointX.Tests
             return Do("wait 3");
         }
 
-        /// <summary>Waits up to ten seconds for the text to show (the lists an account switch loads).</summary>
-        static void WaitFor(string text)
-        {
-            for (int i = 0; i < 20 && !Screen.Current.Render().Contains(text); i++)
-                Do("wait 0.5");
-        }
-
         static string Line(string screen, string text) => screen.Split('\n').First(l => l.Contains(text));
 
         /// <summary>Taps the thing (N.i.k) that shows the text, in the list row that holds rowText.</summary>

@@ -246,7 +246,8 @@ namespace ChatPointX.Tests
             Tap("toolbar Cancel");
             Do("wait 1");
 
-            var screen = Do($"pick {Number("picker [Search key]")} 4");
+            Do($"pick {Number("picker [Search key]")} 4");
+            var screen = WaitFor("= 1296");
             Assert.Contains("picker [Search key] Gross", screen);
             Assert.Contains("= 1296", Line(screen, "q1-budget.xlsx |"));
             Assert.Contains("= 864", Line(screen, "q2-budget.xlsx |"));

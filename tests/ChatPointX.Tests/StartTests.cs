@@ -68,6 +68,14 @@ namespace ChatPointX.Tests
 
         protected static string Tap(string text) => Do($"tap {Number(text)}");
 
+        /// <summary>What the screen shows once the text is on it, or after ten seconds (loads that outlast the settle time).</summary>
+        protected static string WaitFor(string text)
+        {
+            for (int i = 0; i < 20 && !Screen.Current.Render().Contains(text); i++)
+                Do("wait 0.5");
+            return Screen.Current.Render();
+        }
+
         /// <summary>The navigation path, the first line of what the screen shows (after any notes).</summary>
         protected static string PathOf(string screen) => screen.Split('\n').First(l => l.StartsWith("/"));
 
