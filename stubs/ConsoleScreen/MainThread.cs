@@ -3,6 +3,7 @@
 // device info, system resources), here headless.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
@@ -36,6 +37,7 @@ namespace ConsoleScreen
         public MainThread(Action afterEach, Action<Exception> onError)
         {
             process = new ProcessContext(this);
+            Requests.Watch();
             this.afterEach = afterEach;
             this.onError = onError;
             thread = new Thread(Loop) { IsBackground = true, Name = "main" };
@@ -91,12 +93,13 @@ namespace ConsoleScreen
             return true;
         }
 
-        /// <summary>Nothing queued or running, no async void outstanding (unless the app waits for the user),
-        /// nothing posted for the settle time. Timers due later don't count.</summary>
+        /// <summary>Nothing queued or running, no async void outstanding nor request in flight (unless the app
+        /// waits for the user), nothing posted nor answered for the settle time. Timers due later don't count.</summary>
         public bool IsIdle(TimeSpan settle, bool userAwaited)
         {
             lock (gate)
-                return queue.Count == 0 && !running && (operations <= 0 || userAwaited) && DateTime.UtcNow - lastActivity >= settle;
+                return queue.Count == 0 && !running && ((operations <= 0 && Requests.InFlight <= 0) || userAwaited)
+                    && DateTime.UtcNow - lastActivity >= settle && DateTime.UtcNow - Requests.LastAnswer >= settle;
         }
 
         void Loop()
@@ -136,6 +139,36 @@ namespace ConsoleScreen
                     if (!byTimer) lastActivity = DateTime.UtcNow;
                 }
             }
+        }
+    }
+
+    /// <summary>The HTTP requests in flight in this process, as HttpClient reports them to its diagnostic listener.</summary>
+    static class Requests
+    {
+        static int inFlight;
+        static long lastAnswer;
+
+        public static int InFlight => Volatile.Read(ref inFlight);
+        public static DateTime LastAnswer => new DateTime(Interlocked.Read(ref lastAnswer), DateTimeKind.Utc);
+
+        static Requests() => DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Exchange(ref lastAnswer, DateTime.UtcNow.Ticks); Interlocked.Decrement(ref inFlight); }
+            }));
+        }));
+
+        public static void Watch() { }
+
+        sealed class Observer<T> : IObserver<T>
+        {
+            readonly Action<T> next;
+            public Observer(Action<T> next) { this.next = next; }
+            public void OnNext(T value) => next(value);
+            public void OnError(Exception error) { }
+            public void OnCompleted() { }
         }
     }
 
