@@ -147,11 +147,13 @@ namespace ConsoleScreen
     {
         static int inFlight;
         static long lastAnswer;
+        static IDisposable watching;
 
         public static int InFlight => Volatile.Read(ref inFlight);
         public static DateTime LastAnswer => new DateTime(Interlocked.Read(ref lastAnswer), DateTimeKind.Utc);
 
-        static Requests() => DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
+        /// <summary>Starts counting (once; the main thread calls it as it is made).</summary>
+        public static void Watch() => watching ??= DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
         {
             if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
             {
@@ -159,8 +161,6 @@ namespace ConsoleScreen
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Exchange(ref lastAnswer, DateTime.UtcNow.Ticks); Interlocked.Decrement(ref inFlight); }
             }));
         }));
-
-        public static void Watch() { }
 
         sealed class Observer<T> : IObserver<T>
         {
