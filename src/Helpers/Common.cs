@@ -204,9 +204,9 @@ namespace ChatPointX.Helpers
         public static bool ValidateLoginNameFormat(string login_name) =>
             !string.IsNullOrEmpty(login_name) && Regex.IsMatch(login_name, @"^[A-Za-z0-9._@-]{3,50}$");
 
-        /// <summary>At least 8 characters with a letter and a digit.</summary>
+        /// <summary>At least 8 characters: the one rule its message (ErrorMsg_PasswordMinLength) names.</summary>
         public static bool ValidateLoginPasswordStrength(string password) =>
-            !string.IsNullOrEmpty(password) && password.Length >= 8 && password.Any(char.IsLetter) && password.Any(char.IsDigit);
+            !string.IsNullOrEmpty(password) && password.Length >= 8;
 
         public static bool ValidateEmailFormat(string email) =>
             !string.IsNullOrEmpty(email) && Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");

@@ -143,7 +143,7 @@ namespace ValnoDorServer
                     ["folder_user_id"] = folderUserId,
                     ["physical_filename"] = physicalFilename,
                     ["unread_num"] = state.Unread(me, room),
-                    ["comment"] = last.Text,
+                    ["comment"] = last.MarkDeleted ? "(Remove)" : last.Text, // as the chat shows a removed message
                     ["comment_user_id"] = last.UserId,
                     ["comment_username"] = state.FindUser(last.UserId).UserName,
                     ["comment_add_time"] = Iso(last.Time),

@@ -207,6 +207,18 @@ namespace ValnoDorServer
             }
         }
 
+        // A user's icon by the user's id; a group's or conference's by its file name alone, for the app puts
+        // an owner's id in the address and each uploaded icon has a name of its own. No bytes: 404.
+        public static IResult Icon(ServerState state, string kind, long id, string name)
+        {
+            lock (state.Lock)
+            {
+                var bytes = kind == "user" ? (state.UserIcons.TryGetValue(id, out var icon) && icon.Name == name ? icon.Bytes : null)
+                    : kind == "group" ? state.IconBytes.FirstOrDefault(i => i.Key.EndsWith("/" + name)).Value : null;
+                return bytes == null ? Results.NotFound() : Results.File(bytes, "image/" + Path.GetExtension(name).TrimStart('.').ToLowerInvariant());
+            }
+        }
+
         // What a group's member row (GetChatGroupMembersDsJson) tells of the member's rights in it.
         static Dictionary<string, object> GroupMemberFields(ServerState state, long groupId, long userId)
         {

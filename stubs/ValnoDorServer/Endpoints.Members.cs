@@ -7,11 +7,11 @@ namespace ValnoDorServer
     {
         static readonly Dictionary<string, Handler> MemberHandlers = new()
         {
-            // {"folder_id": N}: a group's members but its owner (the app shows the owner on its own),
+            // {"folder_id": N} (or p1): a group's members but its owner (the app shows the owner on its own),
             // or a contact's other user; only for a user in its chat.
             ["GetChatGroupMembersDsJson"] = (state, session, body) =>
             {
-                var id = (long?)body?["folder_id"] ?? 0;
+                var id = long.TryParse(Arg(body, 1), out var v) ? v : (long?)body?["folder_id"] ?? 0;
                 if (!InChat(state, session.UserId, id)) return Table([]);
                 var ids = state.Groups.FirstOrDefault(g => g.Id == id) is { } group ? group.MemberIds.Where(m => m != group.OwnerId)
                     : state.Contacts.Where(c => c.Id == id).Select(c => c.OwnerId == session.UserId ? c.ContactUserId : c.OwnerId);

@@ -94,19 +94,6 @@ namespace ValnoDorServer
             ["RecoverDocumentCommentsJson"] = (state, session, body) => OnMessages(state, session.UserId, body, m => m.MarkDeleted, m => m.MarkDeleted = false),
             ["PermanentDeleteDocumentCommentsJson"] = (state, session, body) => OnMessages(state, session.UserId, body, m => m.MarkDeleted, m => state.Messages.Remove(m)),
 
-            // p1 group (or contact) id: its members but the owner, whom the client reads with GetUserJson.
-            ["GetChatGroupMembersDsJson"] = (state, session, body) =>
-            {
-                var id = long.TryParse(Arg(body, 1), out var v) ? v : (long?)body?["folder_id"] ?? 0;
-                if (!InChat(state, session.UserId, id)) return Table([]);
-                var owner = OwnerOf(state, id);
-                return Table(Members(state, id).Where(u => u != owner).Select(u => state.FindUser(u)).Select(u => new Dictionary<string, object>
-                {
-                    ["user_id"] = u.Id, ["username"] = u.UserName, ["email"] = u.Email, ["icon_filename"] = u.IconFilename,
-                    ["company_id"] = state.FindCompany(u.CompanyCode)?.Id ?? 0, ["is_admin"] = false,
-                }));
-            },
-
             // {}: the user's own templates and the company's public ones.
             ["GetChatTextTemplateJson"] = (state, session, body) => Table(Templates(state, session).Select(t => TemplateRow(state, t))),
             // {template_list: [{id, type, text_key, text_value}]}: id 0 adds, else changes one of the user's; answers the added ones.

@@ -46,6 +46,16 @@ namespace ValnoDorServer
             }
         }
 
+        // A moved group or key goes before the first sibling at the place the app sends (its seq - 1 to
+        // move up, + 2 to move down), or last; then the siblings are numbered 1, 2, … again.
+        static void Place<T>(IEnumerable<T> siblings, T item, int seq, Func<T, int> seqOf, Action<T, int> setSeq)
+        {
+            var order = siblings.Where(x => !Equals(x, item)).OrderBy(seqOf).ToList();
+            var at = order.FindIndex(x => seqOf(x) >= seq);
+            order.Insert(at < 0 ? order.Count : at, item);
+            for (int i = 0; i < order.Count; i++) setSeq(order[i], i + 1);
+        }
+
         static readonly Dictionary<string, Handler> SearchKeyAdminHandlers = new()
         {
             // p1 the group's name, p2 its place (0: last).
@@ -70,7 +80,8 @@ namespace ValnoDorServer
                 if (name == "" || state.SearchKeyGroups.Any(g => g != group && g.CompanyCode == session.CompanyCode && string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
                     return Refuse("-200", "Search Key Group Exists");
                 group.Name = name;
-                if (int.TryParse(Arg(body, 3), out var seq)) group.Seq = seq;
+                if (int.TryParse(Arg(body, 3), out var seq))
+                    Place(state.SearchKeyGroups.Where(g => g.CompanyCode == session.CompanyCode), group, seq, g => g.Seq, (g, s) => g.Seq = s);
                 return Success(true);
             },
             // p1 id: the group goes with its keys and their values.
@@ -113,7 +124,7 @@ namespace ValnoDorServer
                 if (KeyInUse(state, key) && (changed.ValueType != key.ValueType || changed.DataType != key.DataType)) return Refuse("-210", "Search Key In Use");
                 var seq = Int(body?["p2"]?["seq"]) ?? key.Seq;
                 SetKeyFields(key, body?["p2"]);
-                key.Seq = seq;
+                Place(KeysOf(state, key.GroupId).ToList(), key, seq, k => k.Seq, (k, s) => k.Seq = s);
                 if (body?["p3"] != null) SetLov(state, key, body["p3"], body?["p4"]);
                 return Success(true);
             },

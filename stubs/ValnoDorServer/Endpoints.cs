@@ -274,7 +274,7 @@ namespace ValnoDorServer
                 ["id"] = u.Id,
                 ["company_id"] = company?.Id ?? 0,
                 ["login_name"] = u.LoginName,
-                ["login_password"] = "",
+                ["login_password"] = u.Password,
                 ["username"] = u.UserName,
                 ["user_name"] = u.UserName,
                 ["email"] = u.Email,
@@ -342,11 +342,12 @@ namespace ValnoDorServer
                 }
                 if (company.DeviceRestriction && !user.Devices.Any(x => string.Equals(x.Trim(), deviceId?.Trim(), StringComparison.OrdinalIgnoreCase)))
                     return LoginAnswer(state, null, null, state.NewSession(user, deviceId, false), "Device Not Authorized");
-                return LoginAnswer(state, user, company, state.NewSession(user, deviceId, true), "");
+                return LoginAnswer(state, user, company, state.NewSession(user, deviceId, true), "", Str(body?["requestinfo"]?["appversion"]));
             }
         }
 
-        static object LoginAnswer(ServerState state, User u, Company c, Session session, string error)
+        // upgrade_available: the app's version (requestinfo.appversion) is below the company's minimum.
+        static object LoginAnswer(ServerState state, User u, Company c, Session session, string error, string appVersion = null)
         {
             var info = new Dictionary<string, object>
             {
@@ -365,7 +366,7 @@ namespace ValnoDorServer
                 ["allow_admin_cp_search_key"] = u?.AllowAdminCpSearchKey ?? false,
                 ["allow_admin_cp_device"] = u?.AllowAdminCpDevice ?? false,
                 ["upload_filesize_limit"] = c?.UploadFilesizeLimit ?? 0,
-                ["upgrade_available"] = state.UpgradeAvailable,
+                ["upgrade_available"] = Version.TryParse(c?.MinAppVersion, out var min) && Version.TryParse(appVersion, out var app) && app < min,
             };
             return new Dictionary<string, object> { ["valid"] = u != null, ["error"] = error, ["login_info"] = info };
         }

@@ -54,6 +54,8 @@ namespace ValnoDorServer
             app.MapGet("/dpmobile/download.aspx", (HttpContext ctx) => Endpoints.Download(ctx, state));
             foreach (var path in Endpoints.IconUploads.Keys) app.MapPost(path, async (HttpContext ctx) => { return await Endpoints.IconUpload(ctx, state); });
             app.MapGet("/dpmobile/preview/{owner}/{name}", (long owner, string name) => Endpoints.Preview(state, owner, name));
+            // The icons at the addresses Common builds (/dpmobile/icon/user/{id}/{name}, /dpmobile/icon/group/{id}/{name}).
+            app.MapGet("/dpmobile/icon/{kind}/{id}/{name}", (string kind, long id, string name) => Endpoints.Icon(state, kind, id, name));
             app.MapPost("/token", async (HttpContext ctx) => { return Endpoints.ConferenceToken(await Read(ctx, state, "token"), state); });
 
             foreach (var prefix in new[] { "/wcf_v2/svc/post/", "/wcf_filefolder/svc/post/", "/wcf_filefolder/stat/post/" })

@@ -15,6 +15,7 @@ namespace ValnoDorServer
         public double DiskQuotaMb { get; set; }
         public string PublicRegistrationKey { get; set; }
         public string PublicRegistrationDescription { get; set; }
+        public string MinAppVersion { get; set; }
     }
 
     public class User
@@ -201,7 +202,6 @@ namespace ValnoDorServer
         public Dictionary<long, byte[]> FileBytes { get; } = new();
         // Push-notification tokens registered by each user's devices.
         public Dictionary<long, string> PushTokens { get; } = new();
-        public bool UpgradeAvailable { get; set; }
         public object Lock { get; } = new();
 
         public static ServerState Load(string seedPath)

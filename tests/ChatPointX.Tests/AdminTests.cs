@@ -200,6 +200,32 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void SearchKeysAndTheirGroupsMoveUpAndDown()
+        {
+            OpenAdmin("button Search key administration");
+            Do($"tap {Number(" Status |")}.3");     // ▲
+            var screen = Do($"tap {Number(" Amount |")}.4");     // ▼
+            var keys = new[] { "Status", "Amount", "Tax", "Contract" };
+            Assert.Equal(keys, keys.OrderBy(k => screen.IndexOf($" {k} |")));
+            Assert.Equal(keys, server.State.SearchKeys.Where(k => k.GroupId == 8001).OrderBy(k => k.Seq).Select(k => k.Key));
+
+            Do($"tap {Number("list (")}.h1.4");     // Budget ▼
+            Assert.Equal(new[] { "Review", "Budget" }, server.State.SearchKeyGroups.OrderBy(g => g.Seq).Select(g => g.Name));
+        }
+
+        [Fact]
+        public void AUsersNameIsChangedAndSaved()
+        {
+            OpenAdmin("button Users");
+            Tap("| Mia Member |");
+            Type("[User name]", "Mia Marsh");
+            var screen = Tap("toolbar Save");
+
+            Assert.Equal("Mia Marsh", server.State.Users.Single(u => u.LoginName == "mia").UserName);
+            Assert.Contains("| Mia Marsh |", screen);
+        }
+
+        [Fact]
         public void AKeyInUseIsNotDeletedAndTheFreePlanKeepsTwoGroups()
         {
             var screen = OpenAdmin("button Search key administration");
@@ -290,6 +316,8 @@ namespace ChatPointX.Tests
             var mia = server.State.Users.Single(u => u.LoginName == "mia");
             Assert.Equal(8 * 8, SkiaSharp.SKBitmap.Decode(server.State.UserIcons[mia.Id].Bytes).Width * 8);
             Assert.Matches(@"\n2\. image http://\S+/dpmobile/icon/user/103/", Screen.Current.Render());
+            using (var http = new System.Net.Http.HttpClient())
+                Assert.Equal(server.State.UserIcons[mia.Id].Bytes, http.GetByteArrayAsync($"{server.BaseAddress}/dpmobile/icon/user/103/{mia.IconFilename}").Result);
 
             Tap("button Remove icon");
             Do("wait 1");

@@ -132,6 +132,19 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
+        public void ARemovedLastMessageShowsAsRemovedInRecent()
+        {
+            OpenGeneral();
+            ActOn("Looking forward to it.");
+            Tap("Remove");
+            Do("back");
+            var screen = WaitFor("(Remove)");
+            Assert.Contains("| General | ", screen);
+            Assert.Contains("Eric External: (Remove)", screen);
+            Assert.DoesNotContain("Looking forward to it.", screen);
+        }
+
+        [Fact]
         public void ATextTemplateIsPickedAfterTheKeyAndSent()
         {
             OpenGeneral();

@@ -145,6 +145,15 @@ namespace ChatPointX.Tests
 
             Assert.Equal(new long[] { 101, 102, 104 }, General.MemberIds.OrderBy(x => x));
             Assert.Equal(new long[] { 102 }, server.State.SettingOf(1001).AdminIds);
+
+            // Re-opened, the admin keeps the badge; an external member is offered no admin role; the next member change keeps the admin.
+            screen = OpenInfo("General");
+            Assert.Contains("group_admin.png", Line(screen, "Adam Admin"));
+            Assert.DoesNotContain("cp_more_w.png", Line(screen, "Eric External"));
+            Do($"toggle {Number("| Mia Member |")}.3");
+            Do("back");
+            Assert.Equal(new long[] { 101, 102, 103, 104 }, General.MemberIds.OrderBy(x => x));
+            Assert.Equal(new long[] { 102 }, server.State.SettingOf(1001).AdminIds);
         }
 
         [Fact]
@@ -162,6 +171,8 @@ namespace ChatPointX.Tests
             Assert.NotEqual("", General.IconFilename);
             Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, server.State.IconBytes[$"group/1001/{General.IconFilename}"]);
             Assert.Contains("/dpmobile/icon/group/101/", Line(screen, "2. image"));
+            using (var http = new System.Net.Http.HttpClient())
+                Assert.Equal(new byte[] { 137, 80, 78, 71, 1, 2, 3 }, http.GetByteArrayAsync($"{server.BaseAddress}/dpmobile/icon/group/101/{General.IconFilename}").Result);
 
             Tap("button View");
             screen = Tap("button Close");

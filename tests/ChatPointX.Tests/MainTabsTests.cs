@@ -109,7 +109,7 @@ namespace ChatPointX.Tests
         public void ForcedUpgradeOpensTheUpgradeNotice()
         {
             SignIn("olivia", "owner-pass");
-            server.State.UpgradeAvailable = true;
+            server.State.FindCompany("ACMEX").MinAppVersion = "99.0";
             server.State.ExpireSession(Settings.Token);
 
             Do("tab 1");

@@ -249,11 +249,10 @@ namespace ChatPointX.Tests
         [Fact]
         public void UpgradeNoticeWhenTheServerAsksForIt()
         {
-            server.State.UpgradeAvailable = true;
             Start();
-            Type("[Domain]", "ACMEX");
-            Type("[Login name]", "olivia");
-            Type("[Password]", "owner-pass");
+            Type("[Domain]", "NEWAPP");
+            Type("[Login name]", "ulla");
+            Type("[Password]", "update-pass");
             var screen = Tap("button Sign in");
 
             Assert.StartsWith("/CustomNavigationPage/UpgradeNotificationPage", PathOf(screen));
