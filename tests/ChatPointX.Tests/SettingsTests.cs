@@ -39,17 +39,21 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
-        public void LanguageIsKeptAsItsIndexAndReadBackOnStart()
+        public void LanguageSwitchTranslatesTheAppAndIsReadBackOnStart()
         {
             SignIn();
-            Do($"pick {Number("picker [] English")} 3");
+            var screen = Do($"pick {Number("picker [] English")} 3");
 
             Assert.Equal("3", Settings.Language);
-            Assert.Equal("ja", i18n.AppResources.Culture.Name);
+            Assert.Contains("title: 設定", screen);
+            Assert.Contains("\n1. 言語\n", screen);
+            screen = TapRow("アカウント");
+            Assert.Contains("button パスワードを変更", screen);
+            Assert.Contains("tabs: 0 最近*", Do("back") + Do("back"));
 
-            Start();
-            Tap("toolbar Settings");
-            Assert.Contains("picker [] 日本語", Screen.Current.Render());
+            screen = Start();
+            Assert.Contains("tabs: 0 最近*", screen);
+            Assert.Contains("picker [] 日本語", Tap("toolbar 設定"));
         }
 
         [Fact]
