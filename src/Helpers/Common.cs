@@ -262,12 +262,12 @@ namespace ChatPointX.Helpers
         /// <summary>Tells the user that the phone has no room for a file.</summary>
         public static void HandleNotEnoughSpaceError(string file_name) =>
             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
-                AppResources.Error, $"{file_name}: not enough space on the phone.", AppResources.OK));
+                AppResources.Error, string.Format(AppResources.ErrorMsg_NotEnoughSpace, file_name), AppResources.OK));
 
         /// <summary>Tells the user that a file is over the company's upload size limit, given in MB.</summary>
         public static void HandleMaxUploadLimitError(string file_name, int max_file_size_mb) =>
             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
-                AppResources.Error, $"{file_name}: the file is larger than the {max_file_size_mb} MB upload limit.", AppResources.OK));
+                AppResources.Error, string.Format(AppResources.ErrorMsg_MaxUploadLimit, file_name, max_file_size_mb), AppResources.OK));
 
         /// <summary>The chat text templates of the user, as the chat last read them.</summary>
         public static System.Collections.ObjectModel.ObservableCollection<Models.ChatTextTemplate> Chat_Text_Template_List = new System.Collections.ObjectModel.ObservableCollection<Models.ChatTextTemplate>();
