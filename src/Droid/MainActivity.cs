@@ -1,6 +1,9 @@
 using Android.App;
+using Android.Content;
+using Android.Content.PM;
 using Android.OS;
 using ChatPointX.Droid.Services;
+using ChatPointX.Helpers;
 using ChatPointX.Services;
 using Prism;
 using Prism.Ioc;
@@ -9,14 +12,47 @@ using Xamarin.Forms.Platform.Android;
 
 namespace ChatPointX.Droid
 {
-    [Activity(Label = "ChatPointX", MainLauncher = true)]
+    [Activity(Label = "ChatPointX", MainLauncher = true, LaunchMode = LaunchMode.SingleTask)]
+    [IntentFilter(new[] { Intent.ActionSend }, Categories = new[] { Intent.CategoryDefault }, DataMimeType = "*/*")]
     public class MainActivity : FormsAppCompatActivity
     {
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            TakeShare(Intent);
             LoadApplication(new App(new AndroidInitializer()));
+        }
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            TakeShare(intent);
+        }
+
+        /// <summary>
+        /// A text (EXTRA_TEXT) or a file (EXTRA_STREAM, copied into the cache folder) that another app
+        /// shares: the next chat opened puts it in its composer.
+        /// </summary>
+        void TakeShare(Intent intent)
+        {
+            if (intent?.Action != Intent.ActionSend) return;
+            if (intent.GetParcelableExtra(Intent.ExtraStream) is Android.Net.Uri uri)
+            {
+                var name = System.IO.Path.GetFileName(uri.Path);
+                var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, name);
+                using (var source = ContentResolver.OpenInputStream(uri))
+                using (var target = System.IO.File.Create(path))
+                {
+                    source.CopyTo(target);
+                }
+                Settings.AndroidIntentFilterFileName = name;
+                Settings.AndroidIntentFilterFileURI = path;
+            }
+            else
+            {
+                Settings.AndroidIntentFilterText = intent.GetStringExtra(Intent.ExtraText) ?? string.Empty;
+            }
         }
     }
 

@@ -11,11 +11,11 @@ namespace ChatPointX.Services
     public partial class ValnoDorAPIService
     {
         #region Domain
-        public async Task<dynamic> GetDomainInfoAndLicense()
+        public async Task<dynamic> GetDomainInfoAndLicense(bool cache_renew = false)
         {
             var rq = new CEmptyRq();
             string json = JsonConvert.SerializeObject(rq);
-            return await GetDataFromValnoDorAPI(wcf_v2_uri + "GetDomainInfoAndLicenseJson", jsonData: json);
+            return await GetDataFromValnoDorAPI(wcf_v2_uri + "GetDomainInfoAndLicenseJson", jsonData: json, cache_renew: cache_renew);
         }
 
         public async Task<dynamic> UpdateDomainInfo(dynamic request)

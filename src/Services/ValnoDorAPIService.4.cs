@@ -103,16 +103,15 @@ namespace ChatPointX.Services
             return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "AddDocumentCommentsJson", allParameter, cache_enabled: false, cache_hours: 5, cache_renew: false, account_key: account_key);
         }
 
-        public async Task<object> GetChatMessageReadStatus(long file_id, string options = null)
+        public async Task<object> GetChatMessageReadStatus(long file_id, string options = null, bool cache_renew = false)
         {
             string allParameter = JsonConvert.SerializeObject(new
             {
                 file_id = file_id,
                 options = options
             });
-            // The read status is cached with the default duration and has no renew flag, so a
-            // status fetched soon after UpdateChatMessageReadStatus may come from the cache.
-            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetDocumentCommentReadStatusJson", allParameter, cache_enabled: true);
+            // Cached with the default duration; pass cache_renew for a status newer than the cached one.
+            return await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetDocumentCommentReadStatusJson", allParameter, cache_enabled: true, cache_renew: cache_renew);
         }
 
         public async Task<object> UpdateChatMessageReadStatus(long file_id)

@@ -207,7 +207,7 @@ namespace ChatPointX.ViewModels
                 }
 
                 // use api
-                read_data_src = await api_service.GetChatMessageReadStatus(Message.FileID, options);
+                read_data_src = await api_service.GetChatMessageReadStatus(Message.FileID, options, cache_renew: true);
 
                 // A null API result logs the user out, while a null cache result is only skipped.
                 if (read_data_src != null)

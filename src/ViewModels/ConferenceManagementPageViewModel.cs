@@ -942,8 +942,8 @@ namespace ChatPointX.ViewModels
 
                 // *** 更新真實API DataSource
                 var real_direct_contact_src = (string)await api_service.GetDirectContactList();
-                var real_conference_members_src = (string)await api_service.GetConferenceMemberList(Group.Target.ConferenceID);
-                var real_conference_invitation_src = (string)await api_service.GetConferenceInvitationList(Group.Target.ConferenceID);
+                var real_conference_members_src = (string)await api_service.GetConferenceMemberList(Group.Target.ConferenceID, cache_renew: true);
+                var real_conference_invitation_src = (string)await api_service.GetConferenceInvitationList(Group.Target.ConferenceID, cache_renew: true);
 
                 if (real_direct_contact_src != null && real_conference_members_src != null && real_conference_invitation_src != null)
                 {
@@ -1184,12 +1184,14 @@ namespace ChatPointX.ViewModels
                     if (Convert.ToBoolean(d["success"]))
                     {
                         CancelConfirmPopup();
-                        // The target is marked disconnected before going back. ApplyFilter treats
+                        // The target is marked disconnected before leaving. ApplyFilter treats
                         // disconnected targets as not invitable.
                         Group.Target.IsDisconnected = true;
 
-                        // 返回
-                        await _navigationService.GoBackAsync();
+                        // My groups reads its list from the cache first, so the cached list is renewed
+                        // without the conference before going back to it.
+                        await api_service.GetMyChatGroupList(false, true);
+                        await _navigationService.NavigateAsync("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=MyGroups");
                     }
                 }
                 else
@@ -1213,12 +1215,14 @@ namespace ChatPointX.ViewModels
                     if (Convert.ToBoolean(d["success"]))
                     {
                         CancelConfirmPopup();
-                        // The target is marked disconnected before going back, as in
+                        // The target is marked disconnected before leaving, as in
                         // QuitConference.
                         Group.Target.IsDisconnected = true;
 
-                        // 返回
-                        await _navigationService.GoBackAsync();
+                        // My groups reads its list from the cache first, so the cached list is renewed
+                        // without the conference before going back to it.
+                        await api_service.GetMyChatGroupList(false, true);
+                        await _navigationService.NavigateAsync("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=MyGroups");
                     }
                 }
                 else

@@ -278,6 +278,7 @@ namespace ChatPointX.ViewModels
                     Dictionary<string, Dictionary<string, object>> jsonObj = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(data_src);
                     if (Convert.ToBoolean(jsonObj["Result"]["success"]))
                     {
+                        await api_service.GetDomainInfoAndLicense(true);
                         // Update Company Name in Settings
                         Settings.CompanyName = Domain.Name;
 

@@ -683,7 +683,7 @@ namespace ChatPointX.ViewModels
 
                 group_owner_data_src = await api_service.GetCompanyUser(OwnerUserID);
                 file_data_src = await api_service.GetFileList(_folderID, (int)(ChatGroup.ItemTypeEnum.FileType), true, 1, 1, new List<long>() { _documentID });
-                statistics_data_src = await api_service.GetDocumentStatistics(_documentID, new DateTime(now.Year, now.Month, 1), false);
+                statistics_data_src = await api_service.GetDocumentStatistics(_documentID, new DateTime(now.Year, now.Month, 1), true);
 
                 if (Group.Target.IsConnectedConference)
                 {

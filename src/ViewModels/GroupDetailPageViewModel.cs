@@ -617,6 +617,7 @@ namespace ChatPointX.ViewModels
                 // icon.
                 _groupIconImageSource_retry = 0;
                 Group.IconFileName = await this._uploadService.UploadChatGroupIcon(GroupID, file_name, file_path);
+                await RenewGroupReads();
                 GroupIconImageSource = Common.GetChatGroupImageSource(Group.OwnerUserID.ToString(), Group.IconFileName);
 
                 dynamic e = new ExpandoObject();
@@ -640,6 +641,7 @@ namespace ChatPointX.ViewModels
                     if (Convert.ToBoolean(jsonResDict["Result"]["success"]))
                     {
                         this.Group.IconFileName = string.Empty;
+                        await RenewGroupReads();
                         GroupIconImageSource = Common.GetChatGroupImageSource(Group.OwnerUserID.ToString(), Group.IconFileName);
 
                         // 更新聊天室列表
@@ -890,7 +892,7 @@ namespace ChatPointX.ViewModels
                 if (!is_back_navigation)
                 {
                     // init 高速 UI
-                    chatgroup_settings_data_src = await cache_service.GetChatGroupSettings(new List<long> { this.GroupID });
+                    chatgroup_settings_data_src = await cache_service.GetChatGroupSettings(new List<long> { this.GroupID }, true);
                     group_member_data_src = await cache_service.GetChatGroupMemberList(this.GroupID, false);
                     company_user_data_src = await cache_service.GetCompanyUserList();
 
@@ -901,7 +903,7 @@ namespace ChatPointX.ViewModels
                 }
 
                 // reload detail
-                chatgroup_settings_data_src = await api_service.GetChatGroupSettings(new List<long> { this.GroupID });
+                chatgroup_settings_data_src = await api_service.GetChatGroupSettings(new List<long> { this.GroupID }, true);
                 group_member_data_src = await api_service.GetChatGroupMemberList(this.GroupID, false);
                 company_user_data_src = await api_service.GetCompanyUserList();
 
@@ -1045,6 +1047,16 @@ namespace ChatPointX.ViewModels
             });
         }
 
+        /// <summary>
+        /// Renews the cached reads that show the group's name, description and icon after a change:
+        /// this page's settings and My groups' list.
+        /// </summary>
+        private async Task RenewGroupReads()
+        {
+            await this.api_service.GetChatGroupSettings(new List<long>() { GroupID }, true, true);
+            await this.api_service.GetMyChatGroupList(false, true);
+        }
+
         async private void UpdateChatGroupDesc()
         {
             try
@@ -1056,6 +1068,7 @@ namespace ChatPointX.ViewModels
                     if (Convert.ToBoolean(jsonResDict["Result"]["success"]))
                     {
                         this.Group.Description = this.GroupDescription;                        
+                        await RenewGroupReads();
                     }
                 }
                 else
@@ -1082,6 +1095,7 @@ namespace ChatPointX.ViewModels
                     dynamic jsonResDict = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(res);
                     if (Convert.ToBoolean(jsonResDict["Result"]["success"]))
                     {
+                        await RenewGroupReads();
                         // 更新聊天室列表
                         dynamic e = new ExpandoObject();
                         e.GroupID = GroupID;

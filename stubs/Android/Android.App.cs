@@ -16,7 +16,15 @@ namespace Android.App
         /// </summary>
         protected virtual void OnCreate(Bundle savedInstanceState) => CrossCurrentActivity.Current.Activity = this;
 
+        /// <summary>A running single-task activity is handed a new intent here instead of being started again.</summary>
+        protected virtual void OnNewIntent(Intent intent) { }
+
+        /// <summary>The intent that started the activity.</summary>
+        public Intent Intent { get; set; }
+
         internal void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
+        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
     }
 
     public class Application : Context
@@ -35,7 +43,9 @@ namespace Android.App
         /// <summary>
         /// Runs the activity's OnCreate on the main thread (the console screen's, made here if it is not
         /// yet) and waits until the app is idle; an exception in OnCreate is thrown here, as it would
-        /// crash the app. Then, as Firebase does once the app runs, hands its messaging service the token.
+        /// crash the app. Then, as Firebase does once the app runs, hands its messaging service the token;
+        /// what another app shares (the console screen's `share` and `share-file`) reaches the activity's
+        /// OnNewIntent, as for a running single-task activity.
         /// </summary>
         public virtual void CallActivityOnCreate(Activity activity, Bundle icicle)
         {
@@ -48,7 +58,10 @@ namespace Android.App
             });
             if (error != null) ExceptionDispatchInfo.Throw(error);
             Firebase.Messaging.FirebaseMessagingService.Start(activity.GetType().Assembly);
+            Screen.ShareReceived = (text, file) => CallActivityOnNewIntent(activity, Intent.Send(text, file));
         }
+
+        public virtual void CallActivityOnNewIntent(Activity activity, Intent intent) => activity.PerformNewIntent(intent);
     }
 
     public class Notification : Java.Lang.Object
@@ -122,6 +135,7 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
+        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -136,5 +150,7 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) => Actions = actions;
 
         public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataMimeType { get; set; }
     }
 }

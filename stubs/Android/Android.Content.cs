@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.Content: the app's Context (package, files folder, system services), Intent and the content resolver.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Android.App;
 using Android.Content.PM;
@@ -40,17 +41,38 @@ namespace Android.Content
         NewTask = 0x10000000,
     }
 
-    /// <summary>A request to start a component. The stand-in phone never fires one, so it keeps nothing.</summary>
+    /// <summary>
+    /// A request to start a component: its action and extras. The stand-in phone fires only the one that
+    /// another app's share sends (ACTION_SEND, with EXTRA_TEXT or EXTRA_STREAM).
+    /// </summary>
     public class Intent : Java.Lang.Object
     {
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraStream = "android.intent.extra.STREAM";
+
+        private readonly Dictionary<string, object> extras = new Dictionary<string, object>();
+
         public Intent(Context packageContext, Type type) { }
 
         internal Intent() { }
 
+        public string Action { get; private set; }
+
         public Intent SetFlags(ActivityFlags flags) => this;
-        public Intent SetAction(string action) => this;
-        public Intent PutExtra(string name, string value) => this;
-        public Intent PutExtra(string name, int value) => this;
+        public Intent SetAction(string action) { Action = action; return this; }
+        public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
+        public Intent PutExtra(string name, int value) { extras[name] = value; return this; }
+        internal Intent PutExtra(string name, Java.Lang.Object value) { extras[name] = value; return this; }
+
+        public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value as string : null;
+        public Java.Lang.Object GetParcelableExtra(string name) => extras.TryGetValue(name, out var value) ? value as Java.Lang.Object : null;
+
+        /// <summary>What another app sends when it shares a text, or a file (as a file:// address), with this one.</summary>
+        internal static Intent Send(string text, string file) => file == null
+            ? new Intent().SetAction(ActionSend).PutExtra(ExtraText, text)
+            : new Intent().SetAction(ActionSend).PutExtra(ExtraStream, Android.Net.Uri.Parse(new System.Uri(Path.GetFullPath(file)).AbsoluteUri));
     }
 
     /// <summary>Opens what a content:// address names: here the file at its path.</summary>
@@ -62,6 +84,11 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
+    public enum LaunchMode
+    {
+        SingleTask = 2,
+    }
+
     public class PackageManager : Java.Lang.Object
     {
         /// <summary>The intent that starts the app's launcher activity.</summary>

@@ -221,6 +221,8 @@ namespace ConsoleScreen
                     PushReceived?.Invoke(System.Text.RegularExpressions.Regex.Split(rest, @" (?=\w+=)")
                         .Select(pair => pair.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : ""));
                     break;
+                case "share": ShareReceived?.Invoke(rest, null); break;
+                case "share-file": ShareReceived?.Invoke(null, rest); break;
                 case "file": nextFile = rest; break;
                 case "scan": nextScan = rest; break;
                 case "quit": break;
@@ -302,6 +304,10 @@ namespace ConsoleScreen
         /// <summary>What the phone's push service does with a data message for this app (`push KEY=VALUE …`,
         /// values may hold spaces); the push service's stand-in sets it.</summary>
         public static Action<IDictionary<string, string>> PushReceived;
+
+        /// <summary>What Android does when another app shares a text (`share TEXT`) or a file (`share-file PATH`)
+        /// with this one; the Android stand-in sets it.</summary>
+        public static Action<string, string> ShareReceived;
 
         /// <summary>A long press on a view or list row: the command a long-press effect attaches to it
         /// (the Command beside its NormalPressCommand, with its CommandParameter).</summary>

@@ -204,7 +204,7 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
-        public void MessageDetailsShowWhoHasReadIt()
+        public async System.Threading.Tasks.Task MessageDetailsShowWhoHasReadIt()
         {
             OpenGeneral();
             ActOn("Looking forward to it.");
@@ -213,6 +213,13 @@ namespace ChatPointX.Tests
             Assert.Contains("Eric External | Looking forward to it.", screen);
             Assert.Contains("Adam Admin | Read", screen);
             Assert.Contains("Mia Member | Unread", screen);
+
+            // Adam reads a message sent after the chat opened.
+            Do("back");
+            Send("Agenda is out");
+            await PostAs("adam", "admin-pass", "ACMEX", "/wcf_filefolder/svc/post/UpdateDocumentCommentReadStatusJson", "{\"file_id\":1001}");
+            ActOn("Agenda is out");
+            Assert.Contains("Adam Admin | Read", Tap("cp_info_w.png | Info"));
         }
 
         [Fact]
@@ -292,6 +299,7 @@ namespace ChatPointX.Tests
         public void AMemberMentionedAndAnEmojiAreSentWithTheText()
         {
             OpenGeneral();
+            Type("editor [Type a message]", "Please check");
             Tap("button @");
             Tap("@Mia Member");
             Tap("button ☺");
@@ -299,7 +307,7 @@ namespace ChatPointX.Tests
             var screen = Tap("button Send");
             Do("wait 2");
             var sent = server.State.Messages.Last();
-            Assert.Equal(("@Mia Member 👍", 103L, "@Mia Member"), (sent.Text, sent.MentionUserId, sent.MentionUserTag));
+            Assert.Equal(("@Mia Member Please check👍", 103L, "@Mia Member"), (sent.Text, sent.MentionUserId, sent.MentionUserTag));
         }
 
         [Fact]
@@ -388,12 +396,18 @@ namespace ChatPointX.Tests
         }
 
         [Fact]
-        public void TextSharedIntoTheAppFillsTheComposer()
+        public void TextAndFilesSharedIntoTheAppFillTheNextChatsComposer()
         {
-            Settings.AndroidIntentFilterText = "Shared from the browser";
-            var screen = OpenGeneral();
-            Assert.Contains("editor [Type a message] Shared from the browser", screen);
-            Assert.Equal("", Settings.AndroidIntentFilterText);
+            OpenGeneral();
+            Do("back");
+            Do("share Shared from the browser");
+            Assert.Contains("editor [Type a message] Shared from the browser", Tap("General"));
+
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shared-" + System.Guid.NewGuid().ToString("N")[..8] + ".txt");
+            System.IO.File.WriteAllText(file, "minutes");
+            Do("back");
+            Do("share-file " + file);
+            Assert.Contains("📎 " + System.IO.Path.GetFileName(file), Tap("Admins"));
         }
 
         [Fact]
@@ -460,12 +474,7 @@ namespace ChatPointX.Tests
         {
             OpenGeneral();
             Do("back");
-            using var http = new System.Net.Http.HttpClient { BaseAddress = new System.Uri(server.BaseAddress) };
-            var login = await http.PostAsync("/wcf_v2/svc/post/ValidLoginJson", new System.Net.Http.StringContent(
-                "{\"login_name\":\"adam\",\"password\":\"admin-pass\",\"company_code\":\"ACMEX\",\"requestinfo\":{\"deviceid\":\"adam-phone\"}}"));
-            var token = System.Text.Json.JsonDocument.Parse(await login.Content.ReadAsStringAsync()).RootElement.GetProperty("Result").GetProperty("login_info").GetProperty("session_token").GetString();
-            http.DefaultRequestHeaders.Add("user_key", token);
-            await http.PostAsync("/wcf_filefolder/svc/post/AddDocumentCommentsJson", new System.Net.Http.StringContent("{\"file_id\":1001,\"comments\":\"Hi all\"}"));
+            await PostAs("adam", "admin-pass", "ACMEX", "/wcf_filefolder/svc/post/AddDocumentCommentsJson", "{\"file_id\":1001,\"comments\":\"Hi all\"}");
 
             var push = server.State.Pushes.Single();
             Assert.Equal(101, push.UserId);

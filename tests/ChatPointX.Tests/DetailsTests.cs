@@ -110,6 +110,11 @@ namespace ChatPointX.Tests
             Assert.Equal("General news", General.Name);
             Assert.Equal("News for all of us", General.Description);
             Assert.DoesNotContain("editor [Description]", screen);
+
+            Do("back");
+            screen = OpenInfo("General news");
+            Assert.Contains("[Group name] General news", screen);
+            Assert.Contains("News for all of us", screen);
         }
 
         [Fact]
@@ -309,7 +314,7 @@ namespace ChatPointX.Tests
         [Fact]
         public void QuitAConferenceAsAParticipant()
         {
-            server.State.Groups.Add(new Group { Id = 4503, CompanyCode = "ACMEX", Name = "Device Rollout", OwnerId = 101, MemberIds = { 101 }, ConferenceId = 4001 });
+            server.State.Groups.Add(new Group { Id = 4503, CompanyCode = "ACMEX", Name = "Rollout team", OwnerId = 101, MemberIds = { 101 }, ConferenceId = 4001 });
             SignIn("olivia", "owner-pass");
             var screen = OpenInfo("Device Rollout");
             Assert.Contains("-- Lockdown Devices Host", screen);
@@ -321,7 +326,25 @@ namespace ChatPointX.Tests
             Do("wait 1");
 
             Assert.Equal(0, server.State.Groups.Single(g => g.Id == 4503).ConferenceId);
-            Assert.DoesNotContain("/ConferenceManagementPage", PathOf(Screen.Current.Render()));
+            screen = Screen.Current.Render();
+            Assert.EndsWith("/MyGroups", PathOf(screen));
+            Assert.DoesNotContain("| Device Rollout |", screen);
+            Assert.Contains("| Rollout team |", screen);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnInvitationAcceptedByTheOtherCompanyShowsOnTheReopenedPage()
+        {
+            HostSummit();
+            server.State.ConferenceInvitations.Add(new Invitation { Id = 4504, ConferenceId = 4501, InviterId = 101, InviteeId = 401, CreateDatetime = DateTime.UtcNow });
+            SignIn("olivia", "owner-pass");
+            Assert.Contains("Invitation sent", Line(OpenInfo("Summit"), "-- Northwind Partners"));
+            Do("back");
+
+            await PostAs("nina", "north-pass", "NORTHW", "/wcf_filefolder/svc/post/AcceptConferenceInvitationJson", "{\"invitation_ids\":[4504]}");
+            var screen = OpenInfo("Summit");
+            Assert.Contains("Work domains: 2", screen);
+            Assert.Contains("Members: 1", Line(screen, "-- Northwind Partners"));
         }
 
         [Fact]

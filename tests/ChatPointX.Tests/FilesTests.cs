@@ -173,6 +173,9 @@ namespace ChatPointX.Tests
             Tap("button Download");
             Do("wait 2");
             Assert.Single(server.State.Downloads, d => d.FileId == Welcome.Id && d.UserId == 101);
+            Do("back");
+            TapInRow("| welcome.pdf |", "button (button)");
+            Assert.Matches(@"\d+\.1 .*Olivia Owner \| 1 \| \d{4}-", Do("wait 1"));
         }
 
         /// <summary>Opens the key group Budget once the keys have loaded (the app keeps groups open

@@ -180,6 +180,8 @@ namespace ChatPointX.Tests
             Tap("toolbar Save");
 
             Assert.Equal("Peter Partner", server.State.DomainProfiles.Single(p => p.CompanyCode == "ACMEX").ContactPerson);
+            Do("back");
+            Assert.Contains("[Contact person] Peter Partner", Tap("button Domain"));
         }
 
         [Fact]

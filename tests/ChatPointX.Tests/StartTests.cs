@@ -81,6 +81,17 @@ namespace ChatPointX.Tests
 
         protected static async Task SignInThroughApi(string login, string password, string code = "ACMEX") =>
             await new ValnoDorAPIService().LoginValnoDor(login, password, code);
+
+        /// <summary>What another account's phone does: signs in (from its own device) and makes one call.</summary>
+        protected async Task PostAs(string login, string password, string code, string call, string body)
+        {
+            using var http = new System.Net.Http.HttpClient { BaseAddress = new Uri(server.BaseAddress) };
+            var answer = await http.PostAsync("/wcf_v2/svc/post/ValidLoginJson", new System.Net.Http.StringContent(
+                $"{{\"login_name\":\"{login}\",\"password\":\"{password}\",\"company_code\":\"{code}\",\"requestinfo\":{{\"deviceid\":\"{login}-phone\"}}}}"));
+            var token = System.Text.Json.JsonDocument.Parse(await answer.Content.ReadAsStringAsync()).RootElement.GetProperty("Result").GetProperty("login_info").GetProperty("session_token").GetString();
+            http.DefaultRequestHeaders.Add("user_key", token);
+            await http.PostAsync(call, new System.Net.Http.StringContent(body));
+        }
     }
 
     public class StartTests : ScreenTest

@@ -202,7 +202,7 @@ namespace ChatPointX.ViewModels {
             // If the text begins with the previous mention tag, that tag is replaced. Otherwise
             // the new tag is put in front with a space, so mentioning twice replaces the name and
             // does not stack tags.
-            if (!string.IsNullOrWhiteSpace(CurrentOutgoingMessage.OutGoingText)
+            if (!string.IsNullOrWhiteSpace(CurrentOutgoingMessage.OutGoingText) && !string.IsNullOrEmpty(CurrentOutgoingMessage.MentioningContact)
                 && CurrentOutgoingMessage.OutGoingText.StartsWith(CurrentOutgoingMessage.MentioningContact)) {
                 e_text = CurrentOutgoingMessage.OutGoingMentionUserTag + CurrentOutgoingMessage.OutGoingText.Substring(CurrentOutgoingMessage.MentioningContact.Length);
             }
