@@ -1189,7 +1189,7 @@ namespace ChatPointX.ViewModels
                         Group.Target.IsDisconnected = true;
 
                         // My groups reads its list from the cache first, so the cached list is renewed
-                        // without the conference before going back to it.
+                        // without the conference before going to it.
                         await api_service.GetMyChatGroupList(false, true);
                         await _navigationService.NavigateAsync("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=MyGroups");
                     }
@@ -1220,7 +1220,7 @@ namespace ChatPointX.ViewModels
                         Group.Target.IsDisconnected = true;
 
                         // My groups reads its list from the cache first, so the cached list is renewed
-                        // without the conference before going back to it.
+                        // without the conference before going to it.
                         await api_service.GetMyChatGroupList(false, true);
                         await _navigationService.NavigateAsync("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=MyGroups");
                     }

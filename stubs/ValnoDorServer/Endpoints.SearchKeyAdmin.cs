@@ -124,7 +124,7 @@ namespace ValnoDorServer
                 if (KeyInUse(state, key) && (changed.ValueType != key.ValueType || changed.DataType != key.DataType)) return Refuse("-210", "Search Key In Use");
                 var seq = Int(body?["p2"]?["seq"]) ?? key.Seq;
                 SetKeyFields(key, body?["p2"]);
-                Place(KeysOf(state, key.GroupId).ToList(), key, seq, k => k.Seq, (k, s) => k.Seq = s);
+                Place(KeysOf(state, key.GroupId), key, seq, k => k.Seq, (k, s) => k.Seq = s);
                 if (body?["p3"] != null) SetLov(state, key, body["p3"], body?["p4"]);
                 return Success(true);
             },
