@@ -30,7 +30,7 @@ namespace ChatPointX
         /// Chooses the first page: the chat list when a stored user entry exists and reads back
         /// non-null, the sign-in page otherwise.
         /// </summary>
-        protected override void OnInitialized()
+        protected override async void OnInitialized()
         {
             var _settingsService = Prism.PrismApplicationBase.Instance.Container.Resolve<ISettingsService>();
             // Set before SetLang below, so the plugin takes the culture i18n held before the saved
@@ -59,13 +59,13 @@ namespace ChatPointX
                 NavigationService.NavigateAsync("AccountLogin");
             }
 
-            var location_permission = Xamarin.Essentials.Permissions.CheckStatusAsync<Xamarin.Essentials.Permissions.LocationAlways>();
+            var location_permission = await Xamarin.Essentials.Permissions.CheckStatusAsync<Xamarin.Essentials.Permissions.LocationAlways>();
 
-            if (location_permission == null)
+            if (location_permission != Xamarin.Essentials.PermissionStatus.Granted)
             {
-                var _status = Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.LocationAlways>();
+                var _status = await Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.LocationAlways>();
 
-                if (_status == null)
+                if (_status != Xamarin.Essentials.PermissionStatus.Granted)
                     NavigationService.NavigateAsync("AccountLogin");
             }
         }
@@ -97,11 +97,11 @@ namespace ChatPointX
                 var _user = CrossSettings.Current.Get<UserResult>(GlobalWords.Userinfo);
 
                 if (_user != null)
-                    await NavigationService.NavigateAsync("MainActivity?isMainList=true");
+                    await NavigationService.NavigateAsync("/MainActivity?isMainList=true");
             }
             else
             {
-                await NavigationService.NavigateAsync("AccountLogin");
+                await NavigationService.NavigateAsync("/AccountLogin");
             }
         }
 
