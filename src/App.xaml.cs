@@ -128,10 +128,10 @@ namespace ChatPointX
                         {
                             if (ci.Name.StartsWith("zh"))
                             {
-                                // Only these exact names count as simplified Chinese. Every other
-                                // zh name, such as zh-TW, zh-HK, zh-Hant or a longer name like
-                                // zh-Hans-CN, gets code 1.
-                                if ((ci.Name == "zh-Hans") || (ci.Name == "zh-CN") || (ci.Name == "zh-SG"))
+                                // Names starting with zh-Hans, plus zh-CN and zh-SG, count as
+                                // simplified Chinese. Every other zh name, such as zh-TW, zh-HK or
+                                // zh-Hant, gets code 1.
+                                if ((ci.Name.StartsWith("zh-Hans")) || (ci.Name == "zh-CN") || (ci.Name == "zh-SG"))
                                 {
                                     Settings.Language = "2";
                                     CrossMultilingual.Current.CurrentCultureInfo = new CultureInfo("zh-Hans");
@@ -178,6 +178,7 @@ namespace ChatPointX
                     // is.
                     if (p.Data.Count > 0)
                     {
+                        App app = (App)Application.Current;
                         Dictionary<string, Dictionary<string, object>> AccountDirectory = Settings.AccountDirectory;
 
                         // 未登入
@@ -186,11 +187,11 @@ namespace ChatPointX
                             // 有可登入的帳號
                             if (AccountDirectory.Count > 0)
                             {
-                                NavigationService.NavigateAsync(new Uri("/CustomNavigationPage/AccountDirectoryPage", UriKind.Absolute));
+                                app.NavigationService.NavigateAsync(new Uri("/CustomNavigationPage/AccountDirectoryPage", UriKind.Absolute));
                             }
                             else // 無可登入的帳號
                             {
-                                NavigationService.NavigateAsync(new Uri("/LoginPage", UriKind.Absolute));
+                                app.NavigationService.NavigateAsync(new Uri("/LoginPage", UriKind.Absolute));
                             }
                             return;
                         }
@@ -203,21 +204,21 @@ namespace ChatPointX
                             // company the notification belongs to, shown inside the master-detail
                             // shell. With one account or none, routing matches
                             // NavigateToFirstPage.
-                            NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/AccountDirectoryPage", UriKind.Absolute));
+                            app.NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/AccountDirectoryPage", UriKind.Absolute));
                         }
                         else // 唯有一組 或 沒有已經登入的企業清單
                         {
                             if ((Settings.IsOwner) || (Settings.IsAdmin))
                             {
-                                NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=RecentMessages", UriKind.Absolute));
+                                app.NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=RecentMessages", UriKind.Absolute));
                             }
                             else if (Settings.IsExternal)
                             {
-                                NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/ExternalUserTabbedPage?selectedTab=RecentMessages", UriKind.Absolute));
+                                app.NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/ExternalUserTabbedPage?selectedTab=RecentMessages", UriKind.Absolute));
                             }
                             else
                             {
-                                NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=RecentMessages", UriKind.Absolute));
+                                app.NavigationService.NavigateAsync(new Uri("/CustomMasterDetailPage/CustomNavigationPage/CustomTabbedPage?selectedTab=RecentMessages", UriKind.Absolute));
                             }
                         }
                     }
