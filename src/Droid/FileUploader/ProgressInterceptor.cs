@@ -73,7 +73,7 @@ namespace ChatPointX.Droid.FileUploader
                 catch (Java.IO.IOException exception)
                 {
                     _parent?.progressListener?.OnError(_parent._tag, exception.ToString());
-                    return 0;
+                    throw;
                 }
             }
         }
