@@ -131,17 +131,18 @@ namespace ChatPointX.Droid.Services
             {
                 long file_id = 0;
                 // The server reply is JSON; status 0 means success, and fileid is read only then,
-                // so a non-zero status still raises OnFileUploaded with success true and file_id
+                // so a non-zero status raises OnFileUploaded with success false and file_id
                 // 0.
                 var respCompleted = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, object>>(response.Message);
-                if (Convert.ToInt32(respCompleted["status"])==0)
+                bool success = Convert.ToInt32(respCompleted["status"])==0;
+                if (success)
                 {
                     if (respCompleted.ContainsKey("fileid"))
                     {
                         file_id = Convert.ToInt64(respCompleted["fileid"]);
                     }
                 }
-                OnFileUploaded?.Invoke(this, new UploadEventArgs(true, file_id, response));
+                OnFileUploaded?.Invoke(this, new UploadEventArgs(success, file_id, response));
             }
             catch (Exception ex)
             {
