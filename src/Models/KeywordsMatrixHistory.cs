@@ -80,7 +80,7 @@ namespace ChatPointX.Models
         public KeywordsMatrixHistoryLog PopSearchKeyUpdateLog(long document_id, long search_key_id)
         {
             dynamic d = null;
-            if (SearchKeyUpdateLogStack.ContainsKey(document_id) && SearchKeyUpdateLogStack[document_id].ContainsKey(search_key_id))
+            if (SearchKeyUpdateLogStack.ContainsKey(document_id) && SearchKeyUpdateLogStack[document_id].ContainsKey(search_key_id) && SearchKeyUpdateLogStack[document_id][search_key_id].Count > 0)
             {
                 d = SearchKeyUpdateLogStack[document_id][search_key_id].Pop();
             }
