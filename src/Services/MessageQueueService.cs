@@ -82,10 +82,10 @@ namespace ChatPointX.Services
                 if (CrossConnectivity.Current.IsConnected && !isRunning )
                 {
                     isRunning = true;
-                    foreach (KeyValuePair<string, Dictionary<long, Queue<OutgoingMessage>>> accounts in message_queues)
+                    foreach (KeyValuePair<string, Dictionary<long, Queue<OutgoingMessage>>> accounts in message_queues.ToList())
                     {
                         string account_key = accounts.Key;
-                        foreach (KeyValuePair<long, Queue<OutgoingMessage>> rooms in accounts.Value)
+                        foreach (KeyValuePair<long, Queue<OutgoingMessage>> rooms in accounts.Value.ToList())
                         {
                             long document_id = rooms.Key;
                             Queue<OutgoingMessage> outgoing_message_queues = rooms.Value;
@@ -266,6 +266,10 @@ namespace ChatPointX.Services
                                         document_id_forReply = Convert.ToInt64(dyn["Result"]["ret_val"]["new_file_id"]);
 
                                         message_sendingchatmessagegroup.Remove(outgoing_message.SendingChatRoomMessage);
+                                    }
+                                    else
+                                    {
+                                        return false;
                                     }
                                 }
                                 else
