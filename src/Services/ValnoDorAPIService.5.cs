@@ -103,6 +103,7 @@ namespace ChatPointX.Services
             }
             else
             {
+                HttpClient client = null;
                 try
                 {
                     if (!Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
@@ -120,7 +121,7 @@ namespace ChatPointX.Services
                             throw new Exception("#ChatPointX_Exception#No_Internet_Connection#");
                         }
                     }
-                    HttpClient client = new HttpClient();
+                    client = new HttpClient();
 
                     StringContent queryString = new StringContent(dp_input_json, Encoding.UTF8, "application/json");
 
@@ -130,7 +131,8 @@ namespace ChatPointX.Services
                     {
                         try
                         {
-                            client.BaseAddress = new Uri(in_host);
+                            if (client.BaseAddress == null)
+                                client.BaseAddress = new Uri(in_host);
                             client.DefaultRequestHeaders.Clear();
                             client.DefaultRequestHeaders.Add("Accept", "application/json");
                             client.DefaultRequestHeaders.Add("user_key", in_token);
@@ -163,7 +165,7 @@ namespace ChatPointX.Services
                 }
                 catch (System.Exception ex)
                 {
-                    client.Dispose();
+                    client?.Dispose();
                     System.Threading.Thread.Sleep(100);
                     throw ex;
                 }
