@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -91,7 +92,7 @@ namespace ChatPointX.Models
 			// Only formula keys need per-row calculation, so only they raise the busy state.
 			// BusyCount counts the rows processed.
 			BusyCount = 0; IsBusy = csk.IsMathExpression;
-			await Task.Run(() => { this.ForEach(async x => { if (!ctoken.IsCancellationRequested) { await x.SetCurrentSearchKey(csk, ctoken); } if (!ctoken.IsCancellationRequested) { BusyCount += 1; } }); }, ctoken);
+			foreach (var x in this.ToList()) { if (!ctoken.IsCancellationRequested) { await x.SetCurrentSearchKey(csk, ctoken); } if (!ctoken.IsCancellationRequested) { BusyCount += 1; } }
 			if (!ctoken.IsCancellationRequested) { IsBusy = false; }
 		}
 		public void UpdateMathematicalExpression(List<SearchKey> math_expression_search_keys)
@@ -409,7 +410,7 @@ namespace ChatPointX.Models
 										// "5" the formula sees x1=3 and x3=5 and no x2.
 										// Relation-type keys never become arguments, even when
 										// their value parses as a number.
-										args_list.Add(new org.mariuszgromada.math.mxparser.Argument(String.Format("x{0}={1}", i, x.Value)));
+										args_list.Add(new org.mariuszgromada.math.mxparser.Argument(String.Format("x{0}={1}", i, v.ToString("R", CultureInfo.InvariantCulture))));
 									}
 									i++;
 								}
@@ -473,7 +474,7 @@ namespace ChatPointX.Models
 				{
 					// Builds a call such as "mean(1,5,6)" for mXparser from the key and the
 					// numbers.
-					string n = string.Join(",", numbers);
+					string n = string.Join(",", numbers.Select(x => x.ToString("R", CultureInfo.InvariantCulture)));
 					var exp = new org.mariuszgromada.math.mxparser.Expression(String.Format("{0}({1})", key, n));
 					var r = exp.calculate();
 					cal_result = r;
