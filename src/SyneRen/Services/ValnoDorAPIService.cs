@@ -146,9 +146,9 @@ namespace ChatPointX.Services
 
                     if (chatroom_preloaded)
                     {
-                        // Thread.Sleep blocks the calling thread rather than yielding; it spaces
+                        // Task.Delay yields rather than blocking the calling thread; it spaces
                         // out the requests made for consecutive preloaded rooms.
-                        System.Threading.Thread.Sleep(1000);     // pause between each chatroom preloaded
+                        await Task.Delay(1000);     // pause between each chatroom preloaded
                     }
 
                 }
