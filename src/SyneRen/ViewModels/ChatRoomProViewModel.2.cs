@@ -316,13 +316,13 @@ namespace ChatPointX.ViewModels {
             if (CurrentOutgoingMessage.OutGoingText.Trim() != string.Empty) {
                 Task.Run(() => {
                     string cur_text = CurrentOutgoingMessage.OutGoingText.Trim();
-                    UpdateTextTemplateSelector(cur_text);
+                    Device.BeginInvokeOnMainThread(() => UpdateTextTemplateSelector(CurrentOutgoingMessage.OutGoingText));
                     Thread.Sleep(1000);
                     // Runs on a pool thread after a one-second wait; the template list and link
                     // preview are built only if the trimmed text still matches what it was before
                     // the wait, so fast typing triggers them once, after the user pauses.
                     if (cur_text == CurrentOutgoingMessage.OutGoingText.Trim()) {
-                        CreateTextTemplateSelector(cur_text);
+                        Device.BeginInvokeOnMainThread(() => CreateTextTemplateSelector(cur_text));
                         CreateLinkPreview(CurrentOutgoingMessage);
                     }
                 }); // Not sync here. Do not slow down message editor.
@@ -374,27 +374,31 @@ namespace ChatPointX.ViewModels {
                     // Parse runs on a pool thread and can be slow, so its result is applied only
                     // if the trimmed text is still what was parsed; otherwise the preview fields
                     // are cleared rather than showing a preview for old text.
-                    if (link_result != null && outgoing_message.OutGoingText.Trim() == c_text) {
-                        outgoing_message.OutGoingLinkTitle = link_result.Title;
-                        outgoing_message.OutGoingLinkDesc = link_result.Description;
-                        outgoing_message.OutGoingLinkImage = link_result.Image;
-                        outgoing_message.OutGoingLinkImageIsLogo = link_result.IsLogo;
-                        outgoing_message.OutGoingLink = links_list[0];
-                    }
-                    else {
+                    Device.BeginInvokeOnMainThread(() => {
+                        if (link_result != null && outgoing_message.OutGoingText.Trim() == c_text) {
+                            outgoing_message.OutGoingLinkTitle = link_result.Title;
+                            outgoing_message.OutGoingLinkDesc = link_result.Description;
+                            outgoing_message.OutGoingLinkImage = link_result.Image;
+                            outgoing_message.OutGoingLinkImageIsLogo = link_result.IsLogo;
+                            outgoing_message.OutGoingLink = links_list[0];
+                        }
+                        else {
+                            outgoing_message.OutGoingLinkTitle = string.Empty;
+                            outgoing_message.OutGoingLinkDesc = string.Empty;
+                            outgoing_message.OutGoingLinkImage = string.Empty;
+                            outgoing_message.OutGoingLinkImageIsLogo = false;
+                            outgoing_message.OutGoingLink = string.Empty;
+                        }
+                    });
+                }
+                else {
+                    Device.BeginInvokeOnMainThread(() => {
                         outgoing_message.OutGoingLinkTitle = string.Empty;
                         outgoing_message.OutGoingLinkDesc = string.Empty;
                         outgoing_message.OutGoingLinkImage = string.Empty;
                         outgoing_message.OutGoingLinkImageIsLogo = false;
                         outgoing_message.OutGoingLink = string.Empty;
-                    }
-                }
-                else {
-                    outgoing_message.OutGoingLinkTitle = string.Empty;
-                    outgoing_message.OutGoingLinkDesc = string.Empty;
-                    outgoing_message.OutGoingLinkImage = string.Empty;
-                    outgoing_message.OutGoingLinkImageIsLogo = false;
-                    outgoing_message.OutGoingLink = string.Empty;
+                    });
                 }
             }
             else {
@@ -402,11 +406,13 @@ namespace ChatPointX.ViewModels {
                 // count is not one; only the second case clears the preview, which keeps the
                 // existing one.
                 if (links_list.Count != 1) {
-                    outgoing_message.OutGoingLinkTitle = string.Empty;
-                    outgoing_message.OutGoingLinkDesc = string.Empty;
-                    outgoing_message.OutGoingLinkImage = string.Empty;
-                    outgoing_message.OutGoingLinkImageIsLogo = false;
-                    outgoing_message.OutGoingLink = string.Empty;
+                    Device.BeginInvokeOnMainThread(() => {
+                        outgoing_message.OutGoingLinkTitle = string.Empty;
+                        outgoing_message.OutGoingLinkDesc = string.Empty;
+                        outgoing_message.OutGoingLinkImage = string.Empty;
+                        outgoing_message.OutGoingLinkImageIsLogo = false;
+                        outgoing_message.OutGoingLink = string.Empty;
+                    });
                 }
             }
         }
