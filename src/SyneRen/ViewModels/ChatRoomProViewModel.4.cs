@@ -30,6 +30,7 @@ namespace ChatPointX.ViewModels
 {
     public partial class ChatRoomProViewModel : BindableBase, INavigatedAware, IActiveAware, IDestructible
     {
+        private Action<ChatRoomMessage> selectCallBackHolder;
         private async Task GetChatTemplateList()
         {
             try
@@ -142,7 +143,11 @@ namespace ChatPointX.ViewModels
                 }
             }
             // A weak reference lets the message call back without keeping this view model alive.
-            cm.onSelectCallBack = new WeakReference<Action<ChatRoomMessage>>(this.UpdateSelectedItems);
+            if (selectCallBackHolder == null)
+            {
+                selectCallBackHolder = this.UpdateSelectedItems;
+            }
+            cm.onSelectCallBack = new WeakReference<Action<ChatRoomMessage>>(selectCallBackHolder);
             List<ChatRoomMessage> mm = this.SelectedItems.Where(x => x.ID == cm.ID).ToList();
             // This carries selection over to the rebuilt item: older copies with the same ID are
             // unselected, and the new one is marked selected.
