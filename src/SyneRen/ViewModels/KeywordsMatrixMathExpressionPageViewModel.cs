@@ -722,10 +722,9 @@ namespace ChatPointX.ViewModels
                     user_var_group.Add(new Selectable<KeyValueItem>(new KeyValueItem(item.Key, item_value)));
                     user_var_index++;
                     // Maps the keyword name to its variable token, so copying a keyword inserts
-                    // "x1" rather than the keyword text. Dictionary.Add throws on a duplicate key,
-                    // so a keyword name must not equal any operator, function or constant caption
-                    // already added.
-                    _math_copy_dictionary.Add(item.Key, item_value);
+                    // "x1" rather than the keyword text. The indexer overwrites an existing entry,
+                    // so loading the list again does not throw.
+                    _math_copy_dictionary[item.Key] = item_value;
                 }
             }
 
@@ -745,7 +744,7 @@ namespace ChatPointX.ViewModels
             // Constants copy the same token they display, e.g. "pi" or "[phi]".
             sys_const_group.ForEach(x =>
             {
-                _math_copy_dictionary.Add(x.Data.Key, x.Data.Value);
+                _math_copy_dictionary[x.Data.Key] = x.Data.Value;
             });
 
             // Final, load to global property, this will refresh the list in page
