@@ -717,6 +717,7 @@ namespace ChatPointX.ViewModels
                     }
                     // The full list is shown here and the current FilterTerm is not applied to it.
                     this.GroupItems = source_list;
+                    this.IsRecordNotFound = this.GroupItems.Count == 0;
                 }
                 else
                 {
