@@ -725,18 +725,25 @@ namespace ChatPointX.ViewModels
         /// </summary>
         private async void SetCompanyUserIcon(string file_name, string file_path)
         {
-            if (file_name != "" && file_path != "")
+            try
             {
-                // Resets the reload counter so the new icon gets its full five reload attempts.
-                _userIconImageSource_retry = 0;
-                // The server returns the stored file name, which can differ from the local one,
-                // and the image source is built from that returned name.
-                User.IconFileName = await _uploadService.UploadCompanyUserIcon(User.ID, file_name, file_path);
-                User.UserIconImageSource = ChatPointX.Helpers.Common.GetCompanyUserImageSource(
-                    User.ID.ToString()
-                    , User.IconFileName
-                    , ""
-                    );
+                if (file_name != "" && file_path != "")
+                {
+                    // Resets the reload counter so the new icon gets its full five reload attempts.
+                    _userIconImageSource_retry = 0;
+                    // The server returns the stored file name, which can differ from the local one,
+                    // and the image source is built from that returned name.
+                    User.IconFileName = await _uploadService.UploadCompanyUserIcon(User.ID, file_name, file_path);
+                    User.UserIconImageSource = ChatPointX.Helpers.Common.GetCompanyUserImageSource(
+                        User.ID.ToString()
+                        , User.IconFileName
+                        , ""
+                        );
+                }
+            }
+            catch (Exception ex)
+            {
+                Common.HandleCommonException(ex, _pageDialogService);
             }
         }
 
@@ -1064,6 +1071,10 @@ namespace ChatPointX.ViewModels
                     var result_dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>(result);
                     if (Convert.ToBoolean(result_dict["Result"]["success"]))
                     {
+                    }
+                    else
+                    {
+                        await _pageDialogService.DisplayAlertAsync(AppResources.Error, AppResources.ErrorMsg_SystemError, AppResources.OK);
                     }
                 }
                 else
