@@ -37,6 +37,7 @@ namespace ChatPointX.ViewModels
         private bool _showAddThisDevice;
         private bool _updateUserDevice;
         private bool _isRestrictionEnabledSwitchLoaded;
+        private bool _isRevertingRestriction;
 
         public DelegateCommand<UserDevice> ItemTappedCommand { get; set; }
         public DelegateCommand AddCurrentDeviceCommand { get; set; }
@@ -163,6 +164,10 @@ namespace ChatPointX.ViewModels
         }
         private async void ToggleEnableUserDeviceRestriction()
         {
+            if (_isRevertingRestriction)
+            {
+                return;
+            }
             // The first call after construction is only recorded and never sent. Only later calls
             // send the current IsRestrictionEnabled value to the server.
             if (!_isRestrictionEnabledSwitchLoaded)
@@ -180,6 +185,9 @@ namespace ChatPointX.ViewModels
                     {
                         return;
                     }
+                    _isRevertingRestriction = true;
+                    IsRestrictionEnabled = !IsRestrictionEnabled;
+                    _isRevertingRestriction = false;
                 }
                 else
                 {
@@ -360,7 +368,7 @@ namespace ChatPointX.ViewModels
                     // The flag is cleared before the send starts. An edit made while a send is
                     // running sets it again, so that edit goes out on the next tick.
                     UpdateUserDevice = false;
-                    Task.Run(() => UpdateUserDevices());
+                    Device.BeginInvokeOnMainThread(async () => await UpdateUserDevices());
                 }
                 return true;
             });
