@@ -565,7 +565,7 @@ namespace ChatPointX.ViewModels
                 {
                     chat_group = MyContact;
                 }
-                if (chat_group.GroupID > 0)
+                if (chat_group != null && chat_group.GroupID > 0)
                 {
                     param.Add("ChatGroup", chat_group);
                     await _navigationService.NavigateAsync(new Uri("GroupMainPage", UriKind.Relative), param, false, true);
