@@ -467,11 +467,8 @@ namespace ChatPointX.ViewModels
                 
                 Items = adminUsers;
                 IsLoading = false;
-                // This only ever sets the flag to true. ApplyFilter is what clears it.
-                if (Items.Count == 0)
-                {
-                    IsRecordNotFound = true;
-                }
+                // The flag follows whether the reloaded list is empty.
+                IsRecordNotFound = Items.Count == 0;
             }
             else
             {
