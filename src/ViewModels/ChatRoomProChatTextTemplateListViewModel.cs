@@ -268,6 +268,7 @@ namespace ChatPointX.ViewModels
                 {
                     // The local list is changed only after the server confirms the delete.
                     ChatTextTemplateList.Remove(s);
+                    _all_chat_text_template_list.Remove(s);
 
                     if (s == SelectedChatTextTemplate)
                     {
