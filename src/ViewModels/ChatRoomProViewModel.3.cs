@@ -106,9 +106,9 @@ namespace ChatPointX.ViewModels
                 new_cursor_pos = p0 + p1;
             }
 
-            // The text is trimmed before splicing, so the window indices refer to the trimmed
-            // text. Leading whitespace would shift the splice.
-            var t = CurrentOutgoingMessage.OutGoingText.Trim();
+            // The text is not trimmed before splicing, so the window indices refer to the same
+            // text they were computed on.
+            var t = CurrentOutgoingMessage.OutGoingText;
             // The trigger character and the filter, start..end inclusive, are replaced by the
             // template value. The text after the window is kept.
             CurrentOutgoingMessage.OutGoingText = t.Substring(0, _chat_text_template_selector_window_start)
