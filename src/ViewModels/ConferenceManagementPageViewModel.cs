@@ -701,6 +701,8 @@ namespace ChatPointX.ViewModels
 
         private async void SetConferenceIcon(string file_name, string file_path)
         {
+            try
+            {
             if (file_name != "" && file_path != "")
             {
                 // Resetting the counter gives ReloadConferenceIcon five fresh attempts for the
@@ -716,6 +718,11 @@ namespace ChatPointX.ViewModels
                 // Other views listening for ChangeChatGroupIconEvent use GroupID and the filename
                 // to update. EventTrigger tells them the change came from this page.
                 _eventAggregator.GetEvent<ChangeChatGroupIconEvent>().Publish(d);
+            }
+            }
+            catch (Exception e)
+            {
+                Common.HandleCommonException(e, _pageDialogService);
             }
         }
         private async void UnsetConferenceIcon()
