@@ -124,6 +124,7 @@ namespace ChatPointX.ViewModels
         }
 
         private List<long> _selected_document_ids = new List<long>();
+        private Dictionary<long, Document> _selected_documents = new Dictionary<long, Document>();
         private long _group_id;
         private long _current_folder_id;
         private long _parent_folder_id;
@@ -172,8 +173,8 @@ namespace ChatPointX.ViewModels
                 _parent_folder_id = ss.Data.ParentFolderID;
                 folder_names[ss.Data.ID] = ss.Data.Name;
                 _current_folder_id = ss.Data.ID;
-                await GetFolderAndFileList(ss.Data.ID);
                 FilterTerm = string.Empty;
+                await GetFolderAndFileList(ss.Data.ID);
             }
             else if (ss.Data.Type == "back")
             {
@@ -181,8 +182,8 @@ namespace ChatPointX.ViewModels
                 ss.Data.ParentFolderID = parent_folder_stack.Pop();
                 _parent_folder_id = ss.Data.ParentFolderID;
                 _current_folder_id = ss.Data.ID;
-                await GetFolderAndFileList(ss.Data.ID);
                 FilterTerm = string.Empty;
+                await GetFolderAndFileList(ss.Data.ID);
             }
             else if (ss.Data.Type == "file")
             {
@@ -201,6 +202,22 @@ namespace ChatPointX.ViewModels
                             x.Selected = false;
                         }
                     });
+                    _selected_document_ids.Clear();
+                    _selected_documents.Clear();
+                }
+
+                if (ss.Selected)
+                {
+                    if (!_selected_document_ids.Contains(ss.Data.ID))
+                    {
+                        _selected_document_ids.Add(ss.Data.ID);
+                    }
+                    _selected_documents[ss.Data.ID] = ss.Data;
+                }
+                else
+                {
+                    _selected_document_ids.Remove(ss.Data.ID);
+                    _selected_documents.Remove(ss.Data.ID);
                 }
             }
         }
@@ -215,13 +232,13 @@ namespace ChatPointX.ViewModels
 
                 try
                 {
+                    var picked = DocumentSelector.Documents
+                        .Where(d => _selected_document_ids.Contains(d.ID) && !_selected_documents.ContainsKey(d.ID))
+                        .Concat(_selected_documents.Values).ToList();
                     DocumentSelector.Reset();
-                    // Only items in the currently loaded folder are collected. The selector is
-                    // emptied first, so it holds exactly the picks from this folder.
-                    DocumentSelector.Documents.AddRange(
-                        _full_items.Where((x) => { return x.Selected; })
-                        .Select((y) => { return y.Data; }).ToList()
-                        );
+                    // Picks from every visited folder are collected. The selector is
+                    // emptied first, so it holds exactly the current picks.
+                    DocumentSelector.Documents.AddRange(picked);
                     DocumentSelector.Apply();
                     await _navigationService.GoBackAsync();
                 }
@@ -239,6 +256,8 @@ namespace ChatPointX.ViewModels
         private void Reset()
         {
             _full_items.ForEach(x => { x.Selected = false; });
+            _selected_document_ids.Clear();
+            _selected_documents.Clear();
         }
 
         private async Task Cancel()
@@ -526,7 +545,7 @@ namespace ChatPointX.ViewModels
                         DocumentSelector = parameters.GetValue<DocumentSelector>("DocumentSelector");
                         // Cleared on entry. The selector is only filled and applied in Confirm.
                         DocumentSelector.IsConfirmed = false;
-                        _selected_document_ids = DocumentSelector.DocumentIDs;
+                        _selected_document_ids = DocumentSelector.DocumentIDs.ToList();
                     }
                     await GetFolderAndFileList(_current_folder_id);
                     IsLoading = false;
@@ -707,6 +726,10 @@ namespace ChatPointX.ViewModels
                 // Files chosen before this page opened show as selected when their folder is
                 // listed.
                 sitem.Selected = _selected_document_ids.Contains(sitem.Data.ID);
+                if (sitem.Selected)
+                {
+                    _selected_documents[sitem.Data.ID] = sitem.Data;
+                }
                 _full_items.Add(sitem);
             }
 

@@ -184,6 +184,8 @@ namespace ChatPointX.Tests
             Assert.EndsWith("/DocumentSelectionPage", PathOf(screen));
 
             Tap("| q2-budget.xlsx |");
+            // A pick stays when another folder is opened before Apply.
+            Tap(".. | [Current folder: Budgets]");
             Tap("button Apply");
             screen = Do("wait 6");
             Assert.Contains("📄 q2-budget.xlsx", Line(screen, "q1-budget.xlsx |"));
