@@ -267,7 +267,7 @@ namespace ChatPointX.ViewModels
             {
                 System.Collections.ObjectModel.ObservableCollection<DocumentDownloadStatus> collection = new System.Collections.ObjectModel.ObservableCollection<DocumentDownloadStatus>();
 
-                if (FilterTerm.Trim() == string.Empty || group_owner["username"].ToString().ToLower().Contains(FilterTerm.Trim().ToLower()))
+                if (!Group.Target.IsConnectedConference && (FilterTerm.Trim() == string.Empty || group_owner["username"].ToString().ToLower().Contains(FilterTerm.Trim().ToLower())))
                 {
                     GroupMember groupMember = new GroupMember(group_owner);
                     DocumentDownloadStatus documentStatus = new DocumentDownloadStatus(groupMember, Document, GetUserDownloadStatistics(groupMember.ID));
@@ -284,11 +284,37 @@ namespace ChatPointX.ViewModels
                 }
                 else
                 {
+                    Dictionary<string, GroupMember> admin_user = new Dictionary<string, GroupMember>(StringComparer.OrdinalIgnoreCase);
                     foreach (Dictionary<string, object> item in group_member_list)
                     {
+                        if (Group.Target.IsConnectedConference)
+                        {
+                            string code = Convert.ToString(item["system_group_code"]);
+                            if (!admin_user.ContainsKey(code))
+                            {
+                                admin_user.Add(code, null);
+                                if (FilterTerm.Trim() == string.Empty || Convert.ToString(item["folder_owner_username"]).ToLower().Contains(FilterTerm.Trim().ToLower()))
+                                {
+                                    GroupMember admin_member = new GroupMember();
+                                    admin_member.ID = Convert.ToInt64(item["folder_owner_user_id"]);
+                                    admin_member.CompanyID = Convert.ToInt64(item["company_id"]);
+                                    admin_member.UserName = Convert.ToString(item["folder_owner_username"]);
+                                    admin_member.UserIconImageSource = Helpers.Common.GetCompanyUserImageSource(Convert.ToString(item["folder_owner_user_id"]), Convert.ToString(item["folder_owner_icon_filename"]));
+                                    admin_member.UserType = Convert.ToString(item["company_name"]);
+                                    admin_member.Email = Convert.ToString(item["folder_owner_email"]);
+                                    admin_member.GroupAdmin = true;
+                                    collection.Add(new DocumentDownloadStatus(admin_member, Document, GetUserDownloadStatistics(admin_member.ID)));
+                                }
+                            }
+                        }
+
                         if (FilterTerm.Trim() == string.Empty || item["username"].ToString().ToLower().Contains(FilterTerm.Trim().ToLower()))
                         {
                             GroupMember groupMember = new GroupMember(item);
+                            if (Group.Target.IsConnectedConference)
+                            {
+                                groupMember.UserType = Convert.ToString(item["company_name"]);
+                            }
                             collection.Add(new DocumentDownloadStatus(groupMember, Document, GetUserDownloadStatistics(groupMember.ID)));
                         }
                     }
@@ -601,7 +627,7 @@ namespace ChatPointX.ViewModels
 
             // This reads Document, which GetDetail has replaced with the loaded copy by this
             // point.
-            IsPhotoAnalysisVisible = Document.IsImage && (Helpers.Common.GetDomainLevel() >= Helpers.Common.RequiredDomainLevel_PhotoAnalysis);
+            IsPhotoAnalysisVisible = Document != null && Document.IsImage && (Helpers.Common.GetDomainLevel() >= Helpers.Common.RequiredDomainLevel_PhotoAnalysis);
             CanNavigate = true;
         }
 
