@@ -68,7 +68,7 @@ namespace ChatPointX.ViewModels
                     {
                         // On failure the row is taken out of a fresh copy, so the collection
                         // already assigned to Items is not changed in place.
-                        new_items = new ObservableCollection<Selectable<Document>>(new_items.ToList());
+                        new_items = new ObservableCollection<Selectable<Document>>(Items.ToList());
                         new_items.Remove(selectable_document);
                         Items = new_items;
                     }
