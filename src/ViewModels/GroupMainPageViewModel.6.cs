@@ -143,7 +143,7 @@ namespace ChatPointX.ViewModels
 
                     if (!Settings.IsExternal && Group.IsWritePermitted)
                     {
-                        if ((Common.GetDomainLevel() >= Common.RequiredDomainLevel_SharePublicLinks_File) && SelectedDocument.IsDownloadableFile)
+                        if ((Settings.IsOwner || Settings.IsAdmin || Group.IsOwner || Group.IsAdmin || Group.IsSupervisor) && (Common.GetDomainLevel() >= Common.RequiredDomainLevel_SharePublicLinks_File) && SelectedDocument.IsDownloadableFile)
                         {
                             list.Add(actionPublicShareLinkFolderForOffline);
                         }
