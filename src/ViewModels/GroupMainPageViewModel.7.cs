@@ -303,7 +303,7 @@ namespace ChatPointX.ViewModels
                             }
                             else
                             {
-                                DownloadFileForCrossForward(account_key, current_folder_id, forward_message.FileID, forward_message.FileName, forward_message);
+                                Device.BeginInvokeOnMainThread(() => DownloadFileForCrossForward(account_key, current_folder_id, forward_message.FileID, forward_message.FileName, forward_message));
                                 Thread.Sleep(1000);
                             }
                         }
@@ -312,17 +312,23 @@ namespace ChatPointX.ViewModels
                             // A token is sent only when the file came from another account; for
                             // the same account an empty token is passed.
                             string token = forward_message.FromAccount != account_key ? forward_message.FromToken : string.Empty;
-                            var result = await this.api_service.CopyFile(forward_message.FileID, forward_message.FileName, current_folder_id, token);
-                            // The reply is expected to hold a "Result" object with a "success"
-                            // flag; a missing key throws, and the exception goes unobserved
-                            // because the task is discarded.
-                            Dictionary<string, Dictionary<string, object>> json = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(result);
-                            if (Convert.ToBoolean(json["Result"]["success"]))
+                            try
                             {
-                                if (current_folder_id == CurrentFolderID)
+                                var result = await this.api_service.CopyFile(forward_message.FileID, forward_message.FileName, current_folder_id, token);
+                                // The reply is expected to hold a "Result" object with a "success"
+                                // flag; a missing key throws, and that forward is skipped so the
+                                // remaining ones still run.
+                                Dictionary<string, Dictionary<string, object>> json = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(result);
+                                if (Convert.ToBoolean(json["Result"]["success"]))
                                 {
-                                    await GetFolderAndFileList(current_folder_id, parent_folder_id, false, false);
-                                }                                
+                                    if (current_folder_id == CurrentFolderID)
+                                    {
+                                        await GetFolderAndFileList(current_folder_id, parent_folder_id, false, false);
+                                    }                                
+                                }
+                            }
+                            catch (Exception)
+                            {
                             }
                         }
                     }
