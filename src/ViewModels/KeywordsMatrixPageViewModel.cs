@@ -585,7 +585,7 @@ namespace ChatPointX.ViewModels
                         await _pageDialogService.DisplayAlertAsync(AppResources.Info, AppResources.KeywordsMatrix_MultipleSelectRelationType_SameGroup_Message, AppResources.OK);
                         return;
                     }
-                    _document_selection_affected_rows = new List<KeywordsMatrix.KeywordsMatrixRow> { s };
+                    _document_selection_affected_rows = KeywordsMatrix.SelectedRows.Where(x => x.Document.IsWritePermitted).ToList();
                 }
                 else
                 {
@@ -650,7 +650,7 @@ namespace ChatPointX.ViewModels
             if (CanNavigate && (Settings.IsOwner || (Settings.IsAdmin && Settings.AllowAdminCpSearchKey)))
             {
                 CanNavigate = false;
-                await UpdateKeywordsMatrix(KeywordsMatrix);
+                if (KeywordsMatrix != null) { await UpdateKeywordsMatrix(KeywordsMatrix); }
                 NavigationParameters nav_params = new NavigationParameters();
                 await _navigationService.NavigateAsync(new Uri("AdminSearchKeyPage", UriKind.Relative), nav_params, useModalNavigation: false);
             }
@@ -673,7 +673,7 @@ namespace ChatPointX.ViewModels
                     {
                         foreach (KeywordsMatrix.KeywordsMatrixRow i in matrix.SelectedRows)
                         {
-                            if (s.Document.IsWritePermitted && s != i && s.CurrentSearchKey.ID == i.CurrentSearchKey.ID)
+                            if (i.Document.IsWritePermitted && s != i && s.CurrentSearchKey.ID == i.CurrentSearchKey.ID)
                             {
                                 // Relation and date parts are copied before Value, and the combo
                                 // item is resolved only after Value is set.
@@ -889,11 +889,8 @@ namespace ChatPointX.ViewModels
         {
             var ret = (Dictionary<string, Dictionary<string, List<Dictionary<string, List<Dictionary<string, dynamic>>>>>>)JsonConvert
                                                         .DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, List<Dictionary<string, dynamic>>>>>>>(search_key_data_src);
-            // Only lowers the flag. A later load with keys does not raise it again here.
-            if (ret["Result"]["Table"][0].Count <= 0)
-            {
-                IsSearchKeyExist = false;
-            }
+            // The flag follows whether the latest load contains any keys.
+            IsSearchKeyExist = ret["Result"]["Table"][0].Count > 0;
 
             SearchKeyGroupList.Clear();
             search_key_group_dict.Clear();
@@ -1162,7 +1159,9 @@ namespace ChatPointX.ViewModels
                     {
                         // Reads KeywordsMatrix when the task runs, so it saves whatever matrix is
                         // current at that moment.
-                        return UpdateKeywordsMatrix(KeywordsMatrix);
+                        var km = KeywordsMatrix;
+                        if (km == null) { IsSaving = false; return Task.CompletedTask; }
+                        return UpdateKeywordsMatrix(km);
                     });
                 }
 
@@ -1180,7 +1179,8 @@ namespace ChatPointX.ViewModels
             {
                 Task.Run(async () =>
                 {
-                    await UpdateKeywordsMatrix(KeywordsMatrix);
+                    var km = KeywordsMatrix;
+                    if (km != null) { await UpdateKeywordsMatrix(km); }
                 });
             }
             catch (Exception) { }
