@@ -243,7 +243,7 @@ namespace ChatPointX.ViewModels
         /// </summary>
         private void ApplyFilter(string filter_term) {
             if(IsActive == true) {
-                if(chat_group_list["Result"]["Table"].Count > 0) {
+                if(chat_group_list.ContainsKey("Result") && chat_group_list["Result"]["Table"].Count > 0) {
                     ObservableCollection<ChatGroup> list = new ObservableCollection<ChatGroup>();
                     foreach(Dictionary<string, object> d in chat_group_list["Result"]["Table"].FindAll(delegate (Dictionary<string, dynamic> d) {return (d["folder_name"].ToString().ToLower().Contains(filter_term.Trim().ToLower()) || (d["folder_desc"] != null && d["folder_desc"].ToString().ToLower().Contains(filter_term.Trim().ToLower())));})) {
                         list.Add(new ChatGroup(d));
