@@ -34,14 +34,16 @@ namespace ChatPointX.ViewModels {
 					file_list = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(JsonConvert.SerializeObject(dict_results["Result"]["Table"]));
 					total_search_records_count = Convert.ToInt64(dict_results["Result"]["TotRec"]);
 					ApplyFilter();
-					// IsLoading is cleared only on this path; after a logout or an exception it
-					// keeps its value.
+					// IsLoading is cleared here and again in finally, so a logout or an exception
+					// also clears it.
 					IsLoading = false;
 				} else {
 					Common.Logout(_navigationService, "", false);
 				}
 			} catch (Exception e) {
 				Common.HandleCommonException(e, _pageDialogService);
+			} finally {
+				IsLoading = false;
 			}
 		}
 		/**
