@@ -243,8 +243,8 @@ namespace ChatPointX.ViewModels
 
                 // The date strings must keep the "MM/dd/yyyy HH:mm:ss" format written by the
                 // constructor and Reset, or ParseExact throws.
-                var date_from = Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateFrom_Date, "MM/dd/yyyy HH:mm:ss", null).Add(DateFrom_Time));
-                var date_to = Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateTo_Date, "MM/dd/yyyy HH:mm:ss", null).Add(DateTo_Time));
+                var date_from = Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateFrom_Date, "MM/dd/yyyy HH:mm:ss", null).Date.Add(DateFrom_Time));
+                var date_to = Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateTo_Date, "MM/dd/yyyy HH:mm:ss", null).Date.Add(DateTo_Time));
 
                 criteria.date_from = Common.ConvertToWCFDate(date_from);
                 criteria.date_to = Common.ConvertToWCFDate(date_to);

@@ -248,9 +248,9 @@ namespace ChatPointX.ViewModels
                     // constructor and Reset write. With a null provider, "/" means the current
                     // culture's date separator, so the bound strings must keep that form or
                     // ParseExact throws FormatException. The time span is then added to the parsed
-                    // value, converted to universal time and formatted for the service.
-                    searchMessageCriteria.date_from = Common.ConvertToWCFDate(Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateFrom_Date, "MM/dd/yyyy HH:mm:ss", null).Add(DateFrom_Time)));
-                    searchMessageCriteria.date_to = Common.ConvertToWCFDate(Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateTo_Date, "MM/dd/yyyy HH:mm:ss", null).Add(DateTo_Time)));
+                    // value's date, converted to universal time and formatted for the service.
+                    searchMessageCriteria.date_from = Common.ConvertToWCFDate(Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateFrom_Date, "MM/dd/yyyy HH:mm:ss", null).Date.Add(DateFrom_Time)));
+                    searchMessageCriteria.date_to = Common.ConvertToWCFDate(Common.ConvertToUniversalDateTime(DateTime.ParseExact(DateTo_Date, "MM/dd/yyyy HH:mm:ss", null).Date.Add(DateTo_Time)));
 
                     var parameters = new NavigationParameters();
                     parameters.Add("SearchMessageCriteria", searchMessageCriteria);
