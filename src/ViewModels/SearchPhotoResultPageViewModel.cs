@@ -418,7 +418,7 @@ namespace ChatPointX.ViewModels
                 // or the English name, ignoring case. The class keys are collected, not the
                 // display names.
                 filtered_class_name_list_2 = Common.Photo_Class_Dictionary
-                    .Where(d => d.Value[lang_code].Contains(this.FilterTerm, StringComparison.OrdinalIgnoreCase) || d.Value["en"].Contains(this.FilterTerm, StringComparison.OrdinalIgnoreCase))
+                    .Where(d => (d.Value.ContainsKey(lang_code) && d.Value[lang_code].Contains(this.FilterTerm, StringComparison.OrdinalIgnoreCase)) || d.Value["en"].Contains(this.FilterTerm, StringComparison.OrdinalIgnoreCase))
                     .Select(d => d.Key).ToList();
 
                 // With no matching class, the grid and the carousel source are emptied without any
@@ -663,6 +663,8 @@ namespace ChatPointX.ViewModels
             this.SelectedPhoto = ss;
             if (this.photo_face_dict.ContainsKey(ss.Data.ID))
             {
+                try
+                {
                 using (var photo_stream = await ImageService.Instance.LoadUrl(ss.Data.ImageSourceL).AsJPGStreamAsync(80))
                 {
                     var photo_data = photo_stream.ToByteArray();
@@ -682,6 +684,11 @@ namespace ChatPointX.ViewModels
                             }
                         }
                     }
+                }
+                }
+                catch (Exception exc)
+                {
+                    Common.HandleCommonException(exc, this._pageDialogService);
                 }
                 this.PhotoFaceItems = new ObservableCollection<PhotoFace>(this.photo_face_dict[ss.Data.ID]);
             }
