@@ -505,6 +505,8 @@ namespace ChatPointX.ViewModels
         /// </summary>
         private void UpdateGroupItemList(string my_chat_group_data_src, string other_chat_group_data_src, string stat_data_src)
         {
+            // Carries ticks made on the already shown list into the next load.
+            _selected_group_ids = _selected_group_ids.Where(id => !_full_group_items.Any(x => x.Data.GroupID == id)).Concat(_full_group_items.Where(x => x.Selected).Select(x => x.Data.GroupID)).ToList();
             _full_group_items.Clear();
             chat_group_list.Clear();
             if (!Settings.IsExternal)
@@ -547,6 +549,7 @@ namespace ChatPointX.ViewModels
 
         private void UpdateContactItemList(string company_user_data_src, string direct_contact_src)
         {
+            _selected_group_ids = _selected_group_ids.Where(id => !_full_contact_items.Any(x => x.Data.GroupID == id)).Concat(_full_contact_items.Where(x => x.Selected).Select(x => x.Data.GroupID)).ToList();
             _full_contact_items.Clear();
 
             var company_user_result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>>(company_user_data_src);

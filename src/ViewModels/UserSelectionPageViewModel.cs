@@ -319,6 +319,8 @@ namespace ChatPointX.ViewModels
 
         private void UpdateContactItemList(string company_user_data_src)
         {
+            // Carries ticks made on the already shown list into the next load.
+            _selected_user_ids = _selected_user_ids.Where(id => !_full_user_items.Any(x => x.Data.ID == id)).Concat(_full_user_items.Where(x => x.Selected).Select(x => x.Data.ID)).ToList();
             // Cleared on every call because the list is built twice, first from the cache and then
             // from the live source; without this the second load would add every user again.
             _full_user_items.Clear();
@@ -353,8 +355,8 @@ namespace ChatPointX.ViewModels
                             }
 
                             var user = new Selectable<User>(permission);
-                            // Ticks come only from the IDs passed in on entry, not from taps made
-                            // since, so the live reload re-ticks those original IDs.
+                            // Ticks come from the IDs passed in on entry, updated with taps made
+                            // on the previously shown list.
                             user.Selected = _selected_user_ids.Contains(user.Data.ID);
                             _full_user_items.Add(user);
                         }
