@@ -52,13 +52,14 @@ namespace ChatPointX.Views
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = 5 });
 
             // Row heights 8, 28, 24 and 20 pad the top and hold the name, folder path and
-            // uploader. The star row takes the size, time or message, and the last 5 pads the
-            // bottom.
+            // uploader. The star row takes the size and time, the auto row takes the message, and
+            // the last 5 pads the bottom.
             grid.RowDefinitions.Add(new RowDefinition { Height = 8 });
             grid.RowDefinitions.Add(new RowDefinition { Height = 28 });
             grid.RowDefinitions.Add(new RowDefinition { Height = 24 });
             grid.RowDefinitions.Add(new RowDefinition { Height = 20 });
             grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             grid.RowDefinitions.Add(new RowDefinition { Height = 5 });
 
             grid.Triggers.Add(CreateSelectionTrigger("0", Color.FromHex("#ccccff")));
@@ -237,8 +238,7 @@ namespace ChatPointX.Views
             fileUploaderLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("Data.IsFile"));
             grid.Children.Add(fileUploaderLabel);
 
-            // Size and last message both sit in row 4 from column 1, so they overlap when both are
-            // visible.
+            // Size sits in row 4 from column 1, and the last message sits below it in row 5.
             var fileSizeLabel = new Label();
             Grid.SetRow(fileSizeLabel, 4);
             Grid.SetColumn(fileSizeLabel, 1);
@@ -285,7 +285,7 @@ namespace ChatPointX.Views
             grid.Children.Add(togglePathButton);
 
             var lastMessageLabel = new Label();
-            Grid.SetRow(lastMessageLabel, 4);
+            Grid.SetRow(lastMessageLabel, 5);
             Grid.SetColumn(lastMessageLabel, 1);
             Grid.SetColumnSpan(lastMessageLabel, 3);
             // The band colour is a dynamic resource, so it follows theme changes without
