@@ -66,7 +66,7 @@ namespace ChatPointX.Views
 			// Share of the total as a percentage rounded to two places, midpoints away from zero:
 			// 1 of 3 gives 33.33, and 1 of 8 gives 12.5. Rounded shares need not add up to exactly
 			// 100.
-			float value_ratio = (float)Math.Round((float)(value / sum) * 100d, 2, MidpointRounding.AwayFromZero);
+			float value_ratio = (sum == 0) ? 0f : (float)Math.Round((float)(value / sum) * 100d, 2, MidpointRounding.AwayFromZero);
 
 			// create the chart entry
 			var entry = new ChartEntry(value_ratio)

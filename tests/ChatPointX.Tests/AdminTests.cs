@@ -298,6 +298,10 @@ namespace ChatPointX.Tests
             Assert.Contains("title: Mia Member", screen);
             // Mia's messages, a minute of use each.
             Assert.Contains("LineChart: 02-27 0m, 02-28 0m, 03-01 1m, 03-02 1m, 03-03 1m, 03-04 0m, 03-05 0m", screen);
+
+            // A week without use: each part of the day has 0 %.
+            Do($"type {Number("date ")} 2025-01-01");
+            Assert.Contains("LineChart: 00-06 0%, 06-12 0%, 12-18 0%, 18-24 0%", Do("wait 1"));
         }
 
         [Fact]
