@@ -308,7 +308,7 @@ namespace ChatPointX.Views {
             public object LoadDataTemplate() => LoadGroupHeaderTemplate();
         }
 
-        /// <summary>Rows of the group list (GroupContactSelectionPage.3.xaml.cs).</summary>
+        /// <summary>Rows of the group list (GroupContactSelectionPage.GroupRow.xaml.cs).</summary>
         private sealed class GroupItemTemplateLoader {
             public object[] parentValues;
             public GroupContactSelectionPage root;
@@ -324,7 +324,7 @@ namespace ChatPointX.Views {
             public object LoadDataTemplate() => LoadGroupHeaderTemplate();
         }
 
-        /// <summary>Rows of the contact list (GroupContactSelectionPage.5.xaml.cs).</summary>
+        /// <summary>Rows of the contact list (GroupContactSelectionPage.ContactRow.xaml.cs).</summary>
         private sealed class ContactItemTemplateLoader {
             public object[] parentValues;
             public GroupContactSelectionPage root;
