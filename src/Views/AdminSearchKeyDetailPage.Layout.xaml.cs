@@ -265,7 +265,7 @@ namespace ChatPointX.Views
 
 			// The template loader gets the page and, below, the template, list and grids it may
 			// need when building each cell.
-			var itemTemplateLoader = new es { root = this };
+			var itemTemplateLoader = new SearchKeyLovCellTemplate { root = this };
 			var itemTemplate = new DataTemplate (itemTemplateLoader.LoadDataTemplate);
 			// The array is filled after the DataTemplate exists, since the template itself is one
 			// of the entries.

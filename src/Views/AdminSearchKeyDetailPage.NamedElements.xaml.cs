@@ -9,7 +9,7 @@ namespace ChatPointX.Views
         private ListView lstView;
 
         // The list's row template (.2 builds it with the page and the elements it looks into).
-        private sealed partial class es
+        private sealed partial class SearchKeyLovCellTemplate
         {
             internal AdminSearchKeyDetailPage root;
             internal object[] parentValues;

@@ -4,7 +4,7 @@ namespace ChatPointX.Views
 {
 	public partial class AdminSearchKeyDetailPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible
 	{
-		private sealed partial class es
+		private sealed partial class SearchKeyLovCellTemplate
 		{
 			/// <summary>
 			/// Builds one row cell on each call, so every list item gets its own controls and

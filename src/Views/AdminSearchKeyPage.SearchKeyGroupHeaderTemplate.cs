@@ -1,7 +1,7 @@
 namespace ChatPointX.Views {
 public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible {
     
-    private sealed partial class eq {
+    private sealed partial class SearchKeyGroupHeaderTemplate {
 
         /// <summary>
         /// Builds one group header cell; every command goes to the list's BindingContext (the

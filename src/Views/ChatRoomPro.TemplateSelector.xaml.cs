@@ -2,7 +2,7 @@ namespace ChatPointX.Views
 {
     public partial class ChatRoomPro : global::ChatPointX.Helpers.KeyboardInputContentPage, global::Prism.Navigation.IDestructible
     {
-        private sealed partial class hx
+        private sealed partial class ChatTextTemplateSelectorRowTemplate
         {
             /// <summary>The elements the row's bindings look through for lstViewChatTextTemplateSelector, nearest first.</summary>
             internal object[] parentValues;

@@ -25,7 +25,7 @@ namespace ChatPointX.Views
             InitializeComponent();
             MessagesListView.GroupHeaderTemplate = CreateGroupHeaderTemplate();
             lstViewAction.ItemTemplate = new DataTemplate(LoadDataTemplate);
-            lstViewChatTextTemplateSelector.ItemTemplate = new DataTemplate(() => new hx { parentValues = new object[] { this } }.LoadDataTemplate());
+            lstViewChatTextTemplateSelector.ItemTemplate = new DataTemplate(() => new ChatTextTemplateSelectorRowTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
             lstViewEmoji.ItemTemplate = new DataTemplate(() => new EmojiRowTemplate { root = this }.LoadDataTemplate());
         }
 

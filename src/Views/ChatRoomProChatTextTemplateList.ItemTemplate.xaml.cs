@@ -7,7 +7,7 @@ namespace ChatPointX.Views
 {
 	public partial class ChatRoomProChatTextTemplateList : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible {
 
-		private sealed partial class fb
+		private sealed partial class ChatTextTemplateCellTemplate
 		{
 			/// <summary>The elements the row's bindings look through for lstView, nearest first.</summary>
 			internal object[] parentValues;

@@ -150,7 +150,7 @@ namespace ChatPointX.Views
             templateListView.Header = listHeader;
 
             var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new fb
+            var itemTemplateLoader = new ChatTextTemplateCellTemplate
             {
                 parentValues = new object[] { itemTemplate, templateListView, contentGrid, this },
                 root = this

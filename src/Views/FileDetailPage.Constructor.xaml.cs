@@ -11,7 +11,7 @@ namespace ChatPointX.Views
         public FileDetailPage()
         {
             InitializeComponent();
-            lstView.ItemTemplate = new DataTemplate(() => new ic { parentValues = new object[] { lstView, this } }.LoadDataTemplate());
+            lstView.ItemTemplate = new DataTemplate(() => new DownloadStatusCellTemplate { parentValues = new object[] { lstView, this } }.LoadDataTemplate());
         }
 
         void IDestructible.Destroy()

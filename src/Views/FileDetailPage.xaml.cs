@@ -7,7 +7,7 @@ namespace ChatPointX.Views
 {
     public partial class FileDetailPage : ContentPage, IDestructible
     {
-        private sealed partial class ic
+        private sealed partial class DownloadStatusCellTemplate
         {
             /// <summary>The elements whose resources the template looks through, nearest first.</summary>
             internal object[] parentValues;

@@ -6,7 +6,7 @@ namespace ChatPointX.Views {
     using FFImageLoading.Forms;
 
     public partial class GroupContactSelectionPage : global::Xamarin.Forms.ContentPage {
-        private sealed partial class fk {
+        private sealed partial class GroupCellTemplate {
             internal object[] parentValues;
 
             /// <summary>

@@ -313,7 +313,7 @@ namespace ChatPointX.Views {
             public object[] parentValues;
             public GroupContactSelectionPage root;
 
-            public object LoadDataTemplate() => new fk { parentValues = parentValues }.LoadDataTemplate();
+            public object LoadDataTemplate() => new GroupCellTemplate { parentValues = parentValues }.LoadDataTemplate();
         }
 
         /// <summary>Section headers of the contact list: the company's or the frequently used section's name.</summary>

@@ -9,7 +9,7 @@ namespace ChatPointX.Views {
     /// </summary>
     public partial class GroupMainPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible {
 
-        private sealed partial class ix {
+        private sealed partial class ActionItemTemplate {
         /// <summary>The elements the template's bindings look through for lstViewAction, nearest first.</summary>
         internal object[] parentValues;
 

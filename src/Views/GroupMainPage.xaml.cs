@@ -23,7 +23,7 @@ namespace ChatPointX.Views
         {
             InitializeComponent();
             cView.ItemTemplate = CreateDocumentRowTemplate();
-            lstViewAction.ItemTemplate = new DataTemplate(() => new ix { parentValues = new object[] { this } }.LoadDataTemplate());
+            lstViewAction.ItemTemplate = new DataTemplate(() => new ActionItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
 
             var vm = (GroupMainPageViewModel)BindingContext;
             vm.ScrollToDocumentAction = (Selectable<Document> doc, ScrollToPosition pos) =>

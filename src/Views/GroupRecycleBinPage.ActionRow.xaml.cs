@@ -6,7 +6,7 @@ namespace ChatPointX.Views
 {
     public partial class GroupRecycleBinPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible
     {
-        private sealed partial class il
+        private sealed partial class ActionItemTemplate
         {
             /// <summary>The elements the template's bindings look through for lstViewAction, nearest first.</summary>
             internal object[] parentValues;

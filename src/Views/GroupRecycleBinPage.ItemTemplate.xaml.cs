@@ -15,7 +15,7 @@ namespace ChatPointX.Views
         {
             InitializeComponent ();
             lstView.ItemTemplate = new DataTemplate(CreateItemCell);
-            lstViewAction.ItemTemplate = new DataTemplate(() => new il { parentValues = new object[] { this } }.LoadDataTemplate());
+            lstViewAction.ItemTemplate = new DataTemplate(() => new ActionItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
         }
 
         /// <summary>

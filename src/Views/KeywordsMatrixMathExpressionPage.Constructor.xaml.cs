@@ -25,7 +25,7 @@ namespace ChatPointX.Views
         public KeywordsMatrixMathExpressionPage ()
 		{
             InitializeComponent ();
-            lstView.GroupHeaderTemplate = new DataTemplate(new fp().LoadDataTemplate);
+            lstView.GroupHeaderTemplate = new DataTemplate(new VariableGroupHeaderTemplate().LoadDataTemplate);
             lstView2.ItemTemplate = new DataTemplate(CreateKeywordItemCell);
             lstView2.GroupHeaderTemplate = new DataTemplate(new GroupHeaderTemplateLoader { root = this }.LoadDataTemplate);
             lstView3.ItemTemplate = CreateKeywordItemTemplate();

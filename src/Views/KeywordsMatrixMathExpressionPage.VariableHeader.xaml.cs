@@ -9,7 +9,7 @@ namespace ChatPointX.Views {
     
     public partial class KeywordsMatrixMathExpressionPage : global::Xamarin.Forms.ContentPage {
         
-        private sealed partial class fp {
+        private sealed partial class VariableGroupHeaderTemplate {
             
             /// <summary>
             /// Builds a new header cell each time it is called, so no view is shared between

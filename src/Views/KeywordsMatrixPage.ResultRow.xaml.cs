@@ -4,7 +4,7 @@ namespace ChatPointX.Views
 {
     public partial class KeywordsMatrixPage : ContentPage, global::Prism.Navigation.IDestructible
     {
-        private sealed class fx
+        private sealed class CalculationResultCellTemplate
         {
             internal object[] parentValues;
             internal KeywordsMatrixPage root;

@@ -18,7 +18,7 @@ namespace ChatPointX.Views
         public KeywordsMatrixPage()
         {
             InitializeComponent();
-            calculationResultListView.ItemTemplate = new DataTemplate(new fx { root = this }.LoadDataTemplate);
+            calculationResultListView.ItemTemplate = new DataTemplate(new CalculationResultCellTemplate { root = this }.LoadDataTemplate);
         }
 
         private void Picker_Focused(object sender, FocusEventArgs e)

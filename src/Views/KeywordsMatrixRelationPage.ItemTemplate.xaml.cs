@@ -5,7 +5,7 @@ namespace ChatPointX.Views
 {
 public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentPage, global::Prism.Navigation.IDestructible
 {
-	private sealed partial class fz
+	private sealed partial class RelationCountCellTemplate
 	{
 		internal object[] parentValues;
 		internal KeywordsMatrixRelationPage root;
@@ -33,7 +33,7 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 			resolver.Add ("microcharts", "clr-namespace:Microcharts.Forms;assembly=Microcharts.Forms");
 			// Type names without an assembly qualifier resolve against the assembly that holds
 			// this class.
-			provider.Add (typeof (global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver (resolver, typeof (fz).GetTypeInfo ().Assembly));
+			provider.Add (typeof (global::Xamarin.Forms.Xaml.IXamlTypeResolver), new global::Xamarin.Forms.Xaml.Internals.XamlTypeResolver (resolver, typeof (RelationCountCellTemplate).GetTypeInfo ().Assembly));
 			provider.Add (typeof (global::Xamarin.Forms.Xaml.IXmlLineInfoProvider), new global::Xamarin.Forms.Xaml.Internals.XmlLineInfoProvider (new global::Xamarin.Forms.Xaml.XmlLineInfo (line, position)));
 			return provider;
 		}

@@ -388,7 +388,7 @@ namespace ChatPointX.Views
             lstView.Header = listHeader;
 
             var itemTemplate = new DataTemplate();
-            var itemTemplateLoader = new fz();
+            var itemTemplateLoader = new RelationCountCellTemplate();
             itemTemplateLoader.parentValues = new object[] { itemTemplate, lstView, mainGrid, this };
             itemTemplateLoader.root = this;
             ((Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = itemTemplateLoader.LoadDataTemplate;

@@ -6,7 +6,7 @@ namespace ChatPointX.Views
 {
     public partial class SearchDocumentPage : ContentPage
     {
-        private sealed partial class jd
+        private sealed partial class FileTypeItemTemplate
         {
             internal object[] parentValues;
 

@@ -14,7 +14,7 @@ namespace ChatPointX.Views
 		public SearchDocumentPage()
 		{
 			InitializeComponent();
-			lstViewFileType.ItemTemplate = new DataTemplate(() => new jd { parentValues = new object[] { lstViewFileType, this } }.LoadDataTemplate());
+			lstViewFileType.ItemTemplate = new DataTemplate(() => new FileTypeItemTemplate { parentValues = new object[] { lstViewFileType, this } }.LoadDataTemplate());
 			lstViewSearchHistory.ItemTemplate = new DataTemplate(() => new SearchHistoryItemTemplate { parentValues = new object[] { lstViewSearchHistory, this } }.LoadDataTemplate());
 		}
 

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace ChatPointX.Views {
     public partial class SearchLinkPage : ContentPage {
-        private sealed partial class gf {
+        private sealed partial class LinkCellTemplate {
             /// <summary>
             /// Builds one ViewCell per search-result link, bound to Image, IsLogo, Title,
             /// Description and Time.

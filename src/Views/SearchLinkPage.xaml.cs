@@ -22,7 +22,7 @@ namespace ChatPointX.Views
         public SearchLinkPage()
         {
             InitializeComponent();
-            lstView.ItemTemplate = new DataTemplate(new gf().LoadDataTemplate);
+            lstView.ItemTemplate = new DataTemplate(new LinkCellTemplate().LoadDataTemplate);
         }
 
         protected override void OnAppearing()
