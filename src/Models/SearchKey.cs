@@ -415,18 +415,18 @@ namespace ChatPointX.Models
         /// </summary>
         public dynamic PersistentDynamicObject()
         {
-            dynamic projeto = new ExpandoObject();
-            projeto.field_name = FieldName;
-            projeto.companyId = CompanyID;
-            projeto.seq = Seq;
-            projeto.search_key_groupid = SearchKeyGroupID;
-            projeto.searchkey = Key;
-            projeto.value_type = ValueType;
-            projeto.data_type = DataType;
-            projeto.format = Format;
-            projeto.field_length = FieldLength;
-            projeto.is_multiline = IsMultiline;
-            return projeto;
+            dynamic payload = new ExpandoObject();
+            payload.field_name = FieldName;
+            payload.companyId = CompanyID;
+            payload.seq = Seq;
+            payload.search_key_groupid = SearchKeyGroupID;
+            payload.searchkey = Key;
+            payload.value_type = ValueType;
+            payload.data_type = DataType;
+            payload.format = Format;
+            payload.field_length = FieldLength;
+            payload.is_multiline = IsMultiline;
+            return payload;
         }
     }
 }

@@ -724,13 +724,13 @@ namespace ChatPointX.Services
                         jsonObject.folder_id = folder_id;
                         jsonObject.content = Convert.ToString(note[0]["content"]);
                         jsonObject.type = Convert.ToString(note[0]["type"]);
-                        dynamic csrresults = await api_service.CreateChatGroupNote(jsonObject, account_key);
-                        if (csrresults != null)
+                        dynamic create_note_result = await api_service.CreateChatGroupNote(jsonObject, account_key);
+                        if (create_note_result != null)
                         {
-                            dynamic csrdyn = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(csrresults);
-                            if (Convert.ToBoolean(csrdyn["Result"]["success"]))
+                            dynamic create_note_dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(create_note_result);
+                            if (Convert.ToBoolean(create_note_dict["Result"]["success"]))
                             {
-                                new_file_id = Convert.ToInt64(csrdyn["Result"]["id"]);
+                                new_file_id = Convert.ToInt64(create_note_dict["Result"]["id"]);
                             }
                         }                            
                     }

@@ -65,12 +65,12 @@ namespace ChatPointX.Services
                         dynamic json_dyn = response;
                         Dictionary<string, Dictionary<string, dynamic>> dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>(json_dyn);
 
-                        List<Dictionary<string, object>> ientry_logs = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(JsonConvert.SerializeObject(dict["Result"]["Table"]));
+                        List<Dictionary<string, object>> message_rows = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(JsonConvert.SerializeObject(dict["Result"]["Table"]));
                         // The file id is read through its string form so any JSON numeric or
                         // string representation converts to long.
-                        long packingEntryFileID = Convert.ToInt64(Convert.ToString(dict["Result"]["file_id"]));
+                        long chatroom_file_id = Convert.ToInt64(Convert.ToString(dict["Result"]["file_id"]));
 
-                        foreach (var p in ientry_logs)
+                        foreach (var p in message_rows)
                         {
                             // Only messages carrying an attachment (file id above zero) get a
                             // preview prefetched.
@@ -125,20 +125,20 @@ namespace ChatPointX.Services
 
 
                         // *** Update The Message Read Status *** //
-                        string confirm_user_id_json = null;
+                        string read_status_options = null;
 
                         // Conference chats send an explicit login name list with the read-status
                         // request; other room types send null.
                         if (type == "conf.chat")
                         {
-                            confirm_user_id_json = JsonConvert.SerializeObject(new { login_name_list = new List<string>() { "1" } });
+                            read_status_options = JsonConvert.SerializeObject(new { login_name_list = new List<string>() { "1" } });
 
                         }
 
 
                         // Marking as read runs after the messages were fetched, so a room with
                         // unread messages is cached before its unread count is cleared.
-                        await GetChatMessageReadStatus(packingEntryFileID, confirm_user_id_json);
+                        await GetChatMessageReadStatus(chatroom_file_id, read_status_options);
 
                         chatroom_preloaded = true;
                     }

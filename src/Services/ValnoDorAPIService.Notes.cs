@@ -8,7 +8,7 @@ namespace ChatPointX.Services
     public partial class ValnoDorAPIService
     {
         /// <summary>The content of a note on another account's host (its own host and token), read before a forward copies it here.</summary>
-        public async Task<string> FirstTimeFileDownloadFileNetwork(string account_key, string host, string token, long note_id, string note_name, double note_size)
+        public async Task<string> GetRemoteNoteContent(string account_key, string host, string token, long note_id, string note_name, double note_size)
         {
             string allParameter = JsonConvert.SerializeObject(new { note_id = note_id });
             var res = await GetDataFromValnoDorAPI(wcf_filefolder_uri + "GetChatGroupNoteByIDJson", allParameter, false, in_host: host, in_token: token);

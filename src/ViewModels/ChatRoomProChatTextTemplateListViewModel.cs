@@ -531,8 +531,8 @@ namespace ChatPointX.ViewModels
                         if (response["Result"].ContainsKey("added_templates"))
                         {
                             // 取得新增的模板 id, 若為修改則 added_template_list 是0
-                            var temp4_get_id = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(JsonConvert.SerializeObject(response["Result"]["added_templates"]));
-                            ret.added_template_list = temp4_get_id;
+                            var added_templates = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(JsonConvert.SerializeObject(response["Result"]["added_templates"]));
+                            ret.added_template_list = added_templates;
                         }
                     }
                     else

@@ -151,11 +151,11 @@ namespace ChatPointX.ViewModels
             var response = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, Object>>>>>(conference_member_data_src);
             var rows = response["Result"]["Table"];
             var memberList = new List<GroupMember>();
-            var dict1 = new Dictionary<string, GroupMember>(StringComparer.OrdinalIgnoreCase);
+            var owners_by_group_code = new Dictionary<string, GroupMember>(StringComparer.OrdinalIgnoreCase);
             foreach (var row in rows)
             {
                 var key = Convert.ToString(row["system_group_code"]);
-                if (!dict1.ContainsKey(key))
+                if (!owners_by_group_code.ContainsKey(key))
                 {
                     var owner = new GroupMember();
                     owner.ID = Convert.ToInt64(row["folder_owner_user_id"]);
@@ -166,7 +166,7 @@ namespace ChatPointX.ViewModels
                     owner.Email = Convert.ToString(row["folder_owner_email"]);
                     memberList.Add(owner);
 
-                    dict1.Add(key, owner);
+                    owners_by_group_code.Add(key, owner);
                 }
 
                 var member = new GroupMember(row);

@@ -475,9 +475,9 @@ namespace ChatPointX.ViewModels
         // *********************************************** 核心功能 ***********************************************
         private async void OnAddDomain(ChatGroup s)
         {
-            var ConferenceMgmtPgVm_accpetMsg = i18n.AppResources.AddWorkDomainRepresentatives;
-            var ConferenceMgmtPgVm_accpetMsgQ = i18n.AppResources.ConfirmMsg_AddConferenceWorkDomain;
-            var result = await _pageDialogService.DisplayAlertAsync(ConferenceMgmtPgVm_accpetMsg, ConferenceMgmtPgVm_accpetMsgQ, i18n.AppResources.OK, i18n.AppResources.Cancel);
+            var alert_title = i18n.AppResources.AddWorkDomainRepresentatives;
+            var alert_message = i18n.AppResources.ConfirmMsg_AddConferenceWorkDomain;
+            var result = await _pageDialogService.DisplayAlertAsync(alert_title, alert_message, i18n.AppResources.OK, i18n.AppResources.Cancel);
             if (result)
             {
                 AddDomain(s);
@@ -1300,9 +1300,9 @@ namespace ChatPointX.ViewModels
         }
         private async void CancelInvitation(ConferenceDomain s)
         {
-            var ConferenceMgmtPgVm_accpetMsg = i18n.AppResources.Cancel;
-            var ConferenceMgmtPgVm_accpetMsgQ = i18n.AppResources.ConfirmMsg_CancelInvitation;
-            var result = await _pageDialogService.DisplayAlertAsync(ConferenceMgmtPgVm_accpetMsg, ConferenceMgmtPgVm_accpetMsgQ, i18n.AppResources.OK, i18n.AppResources.Cancel);
+            var alert_title = i18n.AppResources.Cancel;
+            var alert_message = i18n.AppResources.ConfirmMsg_CancelInvitation;
+            var result = await _pageDialogService.DisplayAlertAsync(alert_title, alert_message, i18n.AppResources.OK, i18n.AppResources.Cancel);
             if (result)
             {
                 try

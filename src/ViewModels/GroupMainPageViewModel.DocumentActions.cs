@@ -390,11 +390,11 @@ namespace ChatPointX.ViewModels
             try
             {
                 // The note content is fetched from the source host first, and the value it returns
-                // is passed on to CreateNote as the creator.
-                string creator= await api_service.FirstTimeFileDownloadFileNetwork(forward_message.FromAccount,
+                // is passed on to CreateNote as the note's content.
+                string note_content= await api_service.GetRemoteNoteContent(forward_message.FromAccount,
                     forward_message.FromHost, forward_message.FromToken, forward_message.FileID,
                     forward_message.FileName, forward_message.FileSize);
-                return await api_service.CreateNote(forward_message.FileName, "", "Draft", "", "", account_key, folder_id, creator);
+                return await api_service.CreateNote(forward_message.FileName, "", "Draft", "", "", account_key, folder_id, note_content);
             }
             catch (Exception ex)
             {

@@ -111,9 +111,9 @@ namespace ChatPointX.ViewModels
 
         private void CastReleaseMemoryMagic()
         {
-            var magic_stick = new Selectable<Document>(
+            var dummy_item = new Selectable<Document>(
                 new Document(-1, -1, "dummy", "", "..", "", "0"));
-            Items.Insert(0, magic_stick);
+            Items.Insert(0, dummy_item);
         }
 
         public void Destroy()

@@ -109,8 +109,8 @@ namespace ChatPointX.ViewModels
             {
                 // The API takes 1 for a folder and 0 for anything else, so every non-folder type
                 // is sent as a file.
-                int SelectNode = d.Type == "folder" ? 1 : 0;
-                var response = await api_service.GetShareLink(d.ID, SelectNode);
+                int folder_flag = d.Type == "folder" ? 1 : 0;
+                var response = await api_service.GetShareLink(d.ID, folder_flag);
                 if (response != null)
                 {
                     // Only the first row of Result.Table is read. An empty table throws here and

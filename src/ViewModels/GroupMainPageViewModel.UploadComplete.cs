@@ -30,25 +30,25 @@ namespace ChatPointX.ViewModels {
 
                 async void InvokeTask(UploadEventArgs e) {
                     try {
-                        int start_uuid_index = e.FileUploadResponse.Tag.IndexOf("#");
-                        int last_uuid_index = e.FileUploadResponse.Tag.LastIndexOf("#");
-                        long cb = Convert.ToInt64(e.FileUploadResponse.Tag.Substring(0, start_uuid_index));
-                        string filename = e.FileUploadResponse.Tag.Substring(start_uuid_index + 1, last_uuid_index - (start_uuid_index + 1));
-                        // The tag is parsed as "<cb>#<filename>#<ticks>"; for example
-                        // "12#report.pdf#6377" gives cb 12, filename "report.pdf" and ticks 6377.
+                        int first_hash_index = e.FileUploadResponse.Tag.IndexOf("#");
+                        int last_hash_index = e.FileUploadResponse.Tag.LastIndexOf("#");
+                        long folder_id = Convert.ToInt64(e.FileUploadResponse.Tag.Substring(0, first_hash_index));
+                        string filename = e.FileUploadResponse.Tag.Substring(first_hash_index + 1, last_hash_index - (first_hash_index + 1));
+                        // The tag is parsed as "<folder_id>#<filename>#<ticks>"; for example
+                        // "12#report.pdf#6377" gives folder_id 12, filename "report.pdf" and ticks 6377.
                         // A tag without '#' makes Substring throw, which the empty catch swallows.
-                        if ((long)Convert.ToInt64(e.FileUploadResponse.Tag.Substring(last_uuid_index + 1)) == this._timer_ticks) {
+                        if ((long)Convert.ToInt64(e.FileUploadResponse.Tag.Substring(last_hash_index + 1)) == this._timer_ticks) {
                             Dictionary<string,object> dict = JsonConvert.DeserializeObject<Dictionary<string,object>>((string)e.FileUploadResponse.Message);
                             if(Convert.ToInt32(dict["status"]) == -402) {
                                 Helpers.Common.HandleNotEnoughSpaceError(filename);
                             } else if(Convert.ToInt32(dict["status"]) == -405) {
                                 Helpers.Common.HandleMaxUploadLimitError(filename, Convert.ToInt32(dict["max_file_size_mb"]));
                             }
-                            if (uploading_documents.ContainsKey(cb)) {
+                            if (uploading_documents.ContainsKey(folder_id)) {
                                 List<Document> delete_documenets = new List<Document>();
                                 // Iterates over a copy and removes in a second pass, because
                                 // removing from the list while enumerating it would throw.
-                                foreach (var document in uploading_documents[cb].ToList()) {
+                                foreach (var document in uploading_documents[folder_id].ToList()) {
                                     // Matching is by substring, so every uploading document whose
                                     // name contains the filename is removed, not only an exact
                                     // match.
@@ -57,12 +57,12 @@ namespace ChatPointX.ViewModels {
                                     }
                                 }
                                 foreach (var document in delete_documenets) {
-                                    uploading_documents[cb].Remove(document);
+                                    uploading_documents[folder_id].Remove(document);
                                 }
                             }
-                            // Published even when no entry for cb exists, so subscribers are
+                            // Published even when no entry for folder_id exists, so subscribers are
                             // notified for every handled completion.
-                            _eventAggregator.GetEvent<GroupMainUploadCompleteEvent>().Publish(cb);
+                            _eventAggregator.GetEvent<GroupMainUploadCompleteEvent>().Publish(folder_id);
                         }
                     } catch (Exception ) { }
                 }

@@ -23,16 +23,16 @@ namespace ChatPointX.ViewModels
                 // The tag is expected as "<folder id>#<name>#<timer ticks>"; a tag without '#' or
                 // with non-numeric ends throws, and the empty catch drops that progress update.
                 dynamic info = e.FileUploadProgress.Tag;
-                int index_0 = info.IndexOf("#");
-                int index_1 = info.LastIndexOf("#");
-                long _upload_doc_id = System.Convert.ToInt64(info.Substring(0, index_0));
-                string name = info.Substring(index_0 + 1, index_1 - (index_0 + 1));
+                int first_hash_index = info.IndexOf("#");
+                int last_hash_index = info.LastIndexOf("#");
+                long folder_id = System.Convert.ToInt64(info.Substring(0, first_hash_index));
+                string name = info.Substring(first_hash_index + 1, last_hash_index - (first_hash_index + 1));
 
                 // Progress from an upload started under a different _timer_ticks value, or for a
                 // folder no longer tracked, is ignored.
-                if (System.Convert.ToInt64(info.Substring(index_1 + 1)) == _timer_ticks && uploading_documents.ContainsKey(_upload_doc_id))
+                if (System.Convert.ToInt64(info.Substring(last_hash_index + 1)) == _timer_ticks && uploading_documents.ContainsKey(folder_id))
                 {
-                    foreach (var doc in uploading_documents[_upload_doc_id].ToList())
+                    foreach (var doc in uploading_documents[folder_id].ToList())
                     {
                         // Matching is by substring, so every tracked document whose name contains
                         // the tagged name gets this progress.

@@ -1125,10 +1125,10 @@ namespace ChatPointX.ViewModels
                 // The stored JSON maps account key, then key group ID, to that group's saved
                 // expressions. Any parse failure, or a missing account, leaves the current
                 // dictionary unchanged.
-                var km_math_exp_bool_str = Preferences.Get("KeywordsMatrixMathExpressions", string.Empty);
-                if (!string.IsNullOrWhiteSpace(km_math_exp_bool_str))
+                var km_math_exp_json = Preferences.Get("KeywordsMatrixMathExpressions", string.Empty);
+                if (!string.IsNullOrWhiteSpace(km_math_exp_json))
                 {
-                    var dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<long, ObservableCollection<KeyValueItem>>>>(km_math_exp_bool_str);
+                    var dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<long, ObservableCollection<KeyValueItem>>>>(km_math_exp_json);
                     string acc_key = Common.GetAccountKey();
                     if (dict.ContainsKey(acc_key))
                     {

@@ -56,14 +56,14 @@ namespace ChatPointX.Views
                 System.Collections.Generic.IReadOnlyList<Page> pages = this.Navigation.NavigationStack;
                 int cnt = this.Navigation.NavigationStack.Count((p) => p is CustomTabbedPage);
                 System.Collections.Generic.List<Page> cleans = new System.Collections.Generic.List<Page>();
-                int exipry = 1;
+                int max_tabbed_pages = 1;
                 // On Android a CustomTabbedPage on top of the stack is left out of the count, so
                 // only the tabbed pages below it decide whether to clean up.
                 if (Device.RuntimePlatform == Device.Android && pages.Last() is CustomTabbedPage) { cnt -= 1; }
                 // Removes the pages after the first CustomTabbedPage, up to and including the
                 // second one. For [Tab, A, Tab, ChatRoomPro] it removes A and the second Tab.
                 // Pages above the second tabbed page stay.
-                if (cnt > exipry)
+                if (cnt > max_tabbed_pages)
                 {
                     bool bFound = false;
                     foreach (var page in this.Navigation.NavigationStack)
