@@ -371,12 +371,12 @@ namespace ChatPointX.ViewModels
                     // A failure reply does not match this nested Table shape, so deserializing it
                     // throws JsonSerializationException, which the catch below re-reads as a flat
                     // success/error_code object.
-                    Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>> JsonVar_json = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>>(data_src);
+                    Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>> domain_result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>>(data_src);
 
                     // With an empty Table, the user list is not loaded and IsLoading stays true.
-                    if (JsonVar_json["Result"]["Table"].Count > 0)
+                    if (domain_result["Result"]["Table"].Count > 0)
                     {
-                        Domain = new Domain(JsonVar_json["Result"]["Table"][0]);
+                        Domain = new Domain(domain_result["Result"]["Table"][0]);
                         await GetUserList();
                         return;
                     }
@@ -390,10 +390,10 @@ namespace ChatPointX.ViewModels
             {
                 try
                 {
-                    Dictionary<string, Dictionary<string, object>> JsonVar_json = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(data_src);
-                    if (!Convert.ToBoolean(JsonVar_json["Result"]["success"]))
+                    Dictionary<string, Dictionary<string, object>> error_result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(data_src);
+                    if (!Convert.ToBoolean(error_result["Result"]["success"]))
                     {
-                        if ((string)JsonVar_json["Result"]["error_code"] == "-900")
+                        if ((string)error_result["Result"]["error_code"] == "-900")
                         {
                             // An absolute URI replaces the whole navigation stack instead of
                             // pushing onto this page.
@@ -418,8 +418,8 @@ namespace ChatPointX.ViewModels
 
             if (data_src != null)
             {
-                Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>> JsonVar_json = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>>(data_src);
-                user_list = JsonVar_json["Result"]["Table"];
+                Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>> user_list_result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>>(data_src);
+                user_list = user_list_result["Result"]["Table"];
 
                 ObservableCollection<User> adminUsers = new ObservableCollection<User>();
                 // The counters are reset before recounting so that repeated loads, such as the one
@@ -484,8 +484,8 @@ namespace ChatPointX.ViewModels
                 dynamic data_src = await api_service.DeleteCompanyUser(user.PersistentDynamicObject());
                 if (data_src != null)
                 {
-                    Dictionary<string, Dictionary<string, object>> JsonVar_json = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(data_src);
-                    if (Convert.ToBoolean(JsonVar_json["Result"]["success"]))
+                    Dictionary<string, Dictionary<string, object>> delete_result = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>(data_src);
+                    if (Convert.ToBoolean(delete_result["Result"]["success"]))
                     {
                         await GetDomainInfoAndLicense();
                         await GetUserList();

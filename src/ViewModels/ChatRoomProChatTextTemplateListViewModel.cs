@@ -317,19 +317,19 @@ namespace ChatPointX.ViewModels
             if (s.IsTextKeyValid)
             {
                 //判斷是 新增 OR 修改
-                dynamic obj1;
+                dynamic save_result;
                 List<dynamic> new_template_list = new List<dynamic>();
                 new_template_list.Add(s.PersistentDynamicObject());
 
-                obj1 = await SetChatTemplates(new_template_list);
+                save_result = await SetChatTemplates(new_template_list);
 
-                if (obj1.result)
+                if (save_result.result)
                 {
                     // ID 0 marks a template that has never been saved, so only a new template
                     // takes its server-assigned copy back from the response.
-                    if (s.ID == 0 && obj1.added_template_list.Count > 0)
+                    if (s.ID == 0 && save_result.added_template_list.Count > 0)
                     {
-                        List<Dictionary<string, object>> temp = obj1.added_template_list;
+                        List<Dictionary<string, object>> temp = save_result.added_template_list;
                         EditingChatTextTemplate = new ChatTextTemplate(temp[0]);
                         // The reload that follows matches this new selection by ID, so it must be
                         // set before GetChatTemplateList for ScrollToChatTemplate to point at the
@@ -359,17 +359,17 @@ namespace ChatPointX.ViewModels
                 if (s.ID == 0)
                 {
                     //判斷是 新增 OR 修改
-                    dynamic obj2;
+                    dynamic save_result;
                     List<dynamic> new_template_list = new List<dynamic>();
                     new_template_list.Add(s.PersistentDynamicObject());
 
-                    obj2 = await SetChatTemplates(new_template_list);
+                    save_result = await SetChatTemplates(new_template_list);
 
-                    if (obj2.result)
+                    if (save_result.result)
                     {
-                        if (obj2.added_template_list.Count > 0)
+                        if (save_result.added_template_list.Count > 0)
                         {
-                            List<Dictionary<string, object>> temp = obj2.added_template_list;
+                            List<Dictionary<string, object>> temp = save_result.added_template_list;
                             EditingChatTextTemplate = new ChatTextTemplate(temp[0]);
                             SelectedChatTextTemplate = new Selectable<ChatTextTemplate>(EditingChatTextTemplate, true);
                         }

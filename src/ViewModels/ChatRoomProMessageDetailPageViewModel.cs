@@ -237,7 +237,7 @@ namespace ChatPointX.ViewModels
             // convert list to dictionary for buffer operation
             Dictionary<long, Dictionary<string, object>> read_dict = new Dictionary<long, Dictionary<string, object>>();
             // provisional company structure with first to match company_id
-            Dictionary<long, Dictionary<string, object>> invisible_department_dict = new Dictionary<long, Dictionary<string, object>>();
+            Dictionary<long, Dictionary<string, object>> company_fallback_rows = new Dictionary<long, Dictionary<string, object>>();
 
             foreach (Dictionary<string, object> s in read_data)
             {
@@ -248,10 +248,10 @@ namespace ChatPointX.ViewModels
 
                 long company_id = Convert.ToInt64(s["company_id"]);
                 // Only the first row per company is kept as the fallback.
-                if (!invisible_department_dict.ContainsKey(company_id))
+                if (!company_fallback_rows.ContainsKey(company_id))
                 {
                     // set first original record
-                    invisible_department_dict[company_id] = s;
+                    company_fallback_rows[company_id] = s;
                 }
             }
 
@@ -274,7 +274,7 @@ namespace ChatPointX.ViewModels
                     // A member without a row of their own borrows the first row of the same
                     // company. If no row has that CompanyID, the indexer throws
                     // KeyNotFoundException and Items stays partly filled.
-                    ChatRoomMessageReadStatus temp_crmrs = new ChatRoomMessageReadStatus(m, Message, _hide_past_messages, null, invisible_department_dict[m.CompanyID]);
+                    ChatRoomMessageReadStatus temp_crmrs = new ChatRoomMessageReadStatus(m, Message, _hide_past_messages, null, company_fallback_rows[m.CompanyID]);
                     Items.Add(temp_crmrs);
                 }
             }

@@ -189,13 +189,13 @@ namespace ChatPointX.ViewModels
         /// </summary>
         void ReloadContactList(string group_owner_data_src, string group_member_data_src)
         {
-            var ownerRow = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, Object>>>>>(group_owner_data_src);
-            var bpg = ownerRow["Result"]["Table"][0];
+            var ownerResponse = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, Object>>>>>(group_owner_data_src);
+            var ownerRow = ownerResponse["Result"]["Table"][0];
 
             var response = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, Object>>>>>(group_member_data_src);
             var rows = response["Result"]["Table"];
             var memberList = new List<GroupMember>();
-            memberList.Add(new GroupMember(bpg));
+            memberList.Add(new GroupMember(ownerRow));
             foreach (var row in rows)
             {
                 memberList.Add(new GroupMember(row));

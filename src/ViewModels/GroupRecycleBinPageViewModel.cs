@@ -744,8 +744,8 @@ namespace ChatPointX.ViewModels
 
                 if(cache_folder_ids != null)
                 {
-                    Dictionary<string, List<Dictionary<string, dynamic>>> d1 = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, dynamic>>>>(cache_folder_ids);
-                    foreach (var d in d1["Result"])
+                    Dictionary<string, List<Dictionary<string, dynamic>>> cached_folder_ids_dict = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, dynamic>>>>(cache_folder_ids);
+                    foreach (var d in cached_folder_ids_dict["Result"])
                     {
                         if (!folder_ids.Contains(Convert.ToInt64(d["folder_id"])))
                         {
@@ -767,12 +767,12 @@ namespace ChatPointX.ViewModels
                 }
 
 
-                dynamic folder_ids2 = await api_service.GetAllFoldersByParentFolderIdList((new List<long> { folder_id }));
+                dynamic api_folder_ids = await api_service.GetAllFoldersByParentFolderIdList((new List<long> { folder_id }));
 
-                if (folder_ids2 != null)
+                if (api_folder_ids != null)
                 {
-                    Dictionary<string, List<Dictionary<string, dynamic>>> d3 = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, dynamic>>>>(folder_ids2);
-                    foreach (var d in d3["Result"])
+                    Dictionary<string, List<Dictionary<string, dynamic>>> api_folder_ids_dict = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, dynamic>>>>(api_folder_ids);
+                    foreach (var d in api_folder_ids_dict["Result"])
                     {
                         if (!folder_ids.Contains(Convert.ToInt64(d["folder_id"])))
                         {

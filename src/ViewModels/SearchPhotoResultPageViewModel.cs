@@ -972,9 +972,9 @@ namespace ChatPointX.ViewModels
                 }
 
                 this.SearchPhotoCriteria.search_mode = 1;
-                var request_body = await this.api_service.SearchPhoto(this.SearchPhotoCriteria, 1, 500, false);
+                var search_result_src = await this.api_service.SearchPhoto(this.SearchPhotoCriteria, 1, 500, false);
                 // A null response is treated as a lost session, and the user is logged out.
-                if (request_body == null)
+                if (search_result_src == null)
                 {
                     Common.Logout(_navigationService, "", false);
                     return;
@@ -983,7 +983,7 @@ namespace ChatPointX.ViewModels
                 // Expected shape is {"Result": {"Table": [...], "Table_HRD": [...], "Table_RS":
                 // [...], "Table_FR": [...]}}. Each table is re-serialized and parsed again to turn
                 // the JSON array into a list of dictionaries.
-                Dictionary<string, object> search_photo_result_dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>((string)request_body)["Result"];
+                Dictionary<string, object> search_photo_result_dict = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, object>>>((string)search_result_src)["Result"];
                 this.photo_list = JsonConvert.DeserializeObject<List<Dictionary<String, Object>>>(JsonConvert.SerializeObject(search_photo_result_dict["Table"]));
 
                 // Once held-back rows are shown, Table_HRD is read without a key check and
@@ -1116,8 +1116,8 @@ namespace ChatPointX.ViewModels
 
             try
             {
-                var request_body = await cache_service.ListPhotoSearchHint(group_ids, false);
-                UpdateSearchHintList(request_body, lang_code);
+                var hint_list_src = await cache_service.ListPhotoSearchHint(group_ids, false);
+                UpdateSearchHintList(hint_list_src, lang_code);
             }
             catch (Exception)
             {
@@ -1126,13 +1126,13 @@ namespace ChatPointX.ViewModels
 
             try
             {
-                var request_body = await api_service.ListPhotoSearchHint(group_ids, false);
-                if (request_body == null)
+                var hint_list_src = await api_service.ListPhotoSearchHint(group_ids, false);
+                if (hint_list_src == null)
                 {
                     Common.Logout(_navigationService, "", false);
                     return;
                 }
-                UpdateSearchHintList(request_body, lang_code);
+                UpdateSearchHintList(hint_list_src, lang_code);
             }
             catch (Exception exc)
             {

@@ -23,22 +23,22 @@ namespace ChatPointX.Views
 					VerticalOptions = global::Xamarin.Forms.LayoutOptions.CenterAndExpand,
 				};
 				{
-					var __row0 = new global::Xamarin.Forms.ColumnDefinition ();
+					var __valueColumn = new global::Xamarin.Forms.ColumnDefinition ();
 					// Column widths are star, 60 and 40. The value box takes whatever the two
 					// fixed columns leave; on a 360-wide list that is 360 - 10 margin - 60 - 40 =
 					// 250.
-					__row0.Width = (global::Xamarin.Forms.GridLength)new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*");
-					__gridLayout1.ColumnDefinitions.Add (__row0);
+					__valueColumn.Width = (global::Xamarin.Forms.GridLength)new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*");
+					__gridLayout1.ColumnDefinitions.Add (__valueColumn);
 				}
 				{
-					var __row1 = new global::Xamarin.Forms.ColumnDefinition ();
-					__row1.Width = (global::Xamarin.Forms.GridLength)new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("60");
-					__gridLayout1.ColumnDefinitions.Add (__row1);
+					var __arrowsColumn = new global::Xamarin.Forms.ColumnDefinition ();
+					__arrowsColumn.Width = (global::Xamarin.Forms.GridLength)new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("60");
+					__gridLayout1.ColumnDefinitions.Add (__arrowsColumn);
 				}
 				{
-					var __row2 = new global::Xamarin.Forms.ColumnDefinition ();
-					__row2.Width = (global::Xamarin.Forms.GridLength)new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("40");
-					__gridLayout1.ColumnDefinitions.Add (__row2);
+					var __deleteColumn = new global::Xamarin.Forms.ColumnDefinition ();
+					__deleteColumn.Width = (global::Xamarin.Forms.GridLength)new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("40");
+					__gridLayout1.ColumnDefinitions.Add (__deleteColumn);
 				}
 				{
 					var __row3 = new global::Xamarin.Forms.RowDefinition ();
@@ -80,98 +80,98 @@ namespace ChatPointX.Views
 				__entry0.SetBinding (global::Xamarin.Forms.Entry.ReturnCommandParameterProperty, __binding4);
 				__gridLayout1.Children.Add (__entry0);
 
-				var __gridLayout2 = new global::Xamarin.Forms.StackLayout {
+				var __arrowsStack = new global::Xamarin.Forms.StackLayout {
 					Orientation = global::Xamarin.Forms.StackOrientation.Horizontal,
 				};
-				global::Xamarin.Forms.Grid.SetRow (__gridLayout2, 0);
+				global::Xamarin.Forms.Grid.SetRow (__arrowsStack, 0);
 				// Both arrows sit in the 60-wide column. Two 20-wide buttons scaled by 1.3 draw
 				// about 26 each, about 52 together, which still fits.
-				global::Xamarin.Forms.Grid.SetColumn (__gridLayout2, 1);
+				global::Xamarin.Forms.Grid.SetColumn (__arrowsStack, 1);
 				{
-					var __gridLayout3 = new global::Xamarin.Forms.Button {
+					var __moveUpButton = new global::Xamarin.Forms.Button {
 					};
-					__gridLayout3.SetValue (global::Xamarin.Forms.Button.TextProperty, "▲");
-					__gridLayout3.SetValue (global::Xamarin.Forms.Button.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
-					__gridLayout3.SetValue (global::Xamarin.Forms.Button.TextColorProperty, new global::Xamarin.Forms.Color (0.46666666865348816, 0.46666666865348816, 0.7333333492279053, 1));
-					__gridLayout3.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, Convert.ToDouble ("38", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout3.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, Convert.ToDouble ("20", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout3.SetValue (global::Xamarin.Forms.Button.PaddingProperty, new global::Xamarin.Forms.Thickness (2));
+					__moveUpButton.SetValue (global::Xamarin.Forms.Button.TextProperty, "▲");
+					__moveUpButton.SetValue (global::Xamarin.Forms.Button.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
+					__moveUpButton.SetValue (global::Xamarin.Forms.Button.TextColorProperty, new global::Xamarin.Forms.Color (0.46666666865348816, 0.46666666865348816, 0.7333333492279053, 1));
+					__moveUpButton.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, Convert.ToDouble ("38", global::System.Globalization.CultureInfo.InvariantCulture));
+					__moveUpButton.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, Convert.ToDouble ("20", global::System.Globalization.CultureInfo.InvariantCulture));
+					__moveUpButton.SetValue (global::Xamarin.Forms.Button.PaddingProperty, new global::Xamarin.Forms.Thickness (2));
 					// Scale only enlarges the drawing, not the layout size, so the arrows look
 					// bigger without widening column 1.
-					__gridLayout3.SetValue (global::Xamarin.Forms.VisualElement.ScaleProperty, Convert.ToDouble ("1.3", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout3.SetValue (global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness (0, 2, 0, 0));
+					__moveUpButton.SetValue (global::Xamarin.Forms.VisualElement.ScaleProperty, Convert.ToDouble ("1.3", global::System.Globalization.CultureInfo.InvariantCulture));
+					__moveUpButton.SetValue (global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness (0, 2, 0, 0));
 					// End on the up arrow and Start on the down arrow push the two arrows toward
 					// the middle of their column.
-					__gridLayout3.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.EndAndExpand);
-					__gridLayout3.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
+					__moveUpButton.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.EndAndExpand);
+					__moveUpButton.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
 					// The move-up binding uses the same list lookup and passes the row item, so
 					// the command can find the item's position.
 					var __binding5 = new global::Xamarin.Forms.Binding {
 						Source = FindReference ("lstView"),
 						Path = "BindingContext.MoveUpSearchKeyLovCommand",
 					};
-					__gridLayout3.SetBinding (global::Xamarin.Forms.Button.CommandProperty, __binding5);
+					__moveUpButton.SetBinding (global::Xamarin.Forms.Button.CommandProperty, __binding5);
 					var __binding6 = new global::Xamarin.Forms.Binding {
 						Path = ".",
 					};
-					__gridLayout3.SetBinding (global::Xamarin.Forms.Button.CommandParameterProperty, __binding6);
-					__gridLayout2.Children.Add (__gridLayout3);
+					__moveUpButton.SetBinding (global::Xamarin.Forms.Button.CommandParameterProperty, __binding6);
+					__arrowsStack.Children.Add (__moveUpButton);
 				}
 				{
-					var __gridLayout4 = new global::Xamarin.Forms.Button {
+					var __moveDownButton = new global::Xamarin.Forms.Button {
 					};
-					__gridLayout4.SetValue (global::Xamarin.Forms.Button.TextProperty, "▼");
-					__gridLayout4.SetValue (global::Xamarin.Forms.Button.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
-					__gridLayout4.SetValue (global::Xamarin.Forms.Button.TextColorProperty, new global::Xamarin.Forms.Color (0.46666666865348816, 0.46666666865348816, 0.7333333492279053, 1));
-					__gridLayout4.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, Convert.ToDouble ("38", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout4.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, Convert.ToDouble ("20", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout4.SetValue (global::Xamarin.Forms.Button.PaddingProperty, new global::Xamarin.Forms.Thickness (2));
-					__gridLayout4.SetValue (global::Xamarin.Forms.VisualElement.ScaleProperty, Convert.ToDouble ("1.3", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout4.SetValue (global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness (0, 2, 0, 0));
-					__gridLayout4.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.StartAndExpand);
-					__gridLayout4.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
+					__moveDownButton.SetValue (global::Xamarin.Forms.Button.TextProperty, "▼");
+					__moveDownButton.SetValue (global::Xamarin.Forms.Button.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
+					__moveDownButton.SetValue (global::Xamarin.Forms.Button.TextColorProperty, new global::Xamarin.Forms.Color (0.46666666865348816, 0.46666666865348816, 0.7333333492279053, 1));
+					__moveDownButton.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, Convert.ToDouble ("38", global::System.Globalization.CultureInfo.InvariantCulture));
+					__moveDownButton.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, Convert.ToDouble ("20", global::System.Globalization.CultureInfo.InvariantCulture));
+					__moveDownButton.SetValue (global::Xamarin.Forms.Button.PaddingProperty, new global::Xamarin.Forms.Thickness (2));
+					__moveDownButton.SetValue (global::Xamarin.Forms.VisualElement.ScaleProperty, Convert.ToDouble ("1.3", global::System.Globalization.CultureInfo.InvariantCulture));
+					__moveDownButton.SetValue (global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness (0, 2, 0, 0));
+					__moveDownButton.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.StartAndExpand);
+					__moveDownButton.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
 					// The move-down binding mirrors move-up and also passes the row item.
 					var __binding7 = new global::Xamarin.Forms.Binding {
 						Source = FindReference ("lstView"),
 						Path = "BindingContext.MoveDownSearchKeyLovCommand",
 					};
-					__gridLayout4.SetBinding (global::Xamarin.Forms.Button.CommandProperty, __binding7);
+					__moveDownButton.SetBinding (global::Xamarin.Forms.Button.CommandProperty, __binding7);
 					var __binding8 = new global::Xamarin.Forms.Binding {
 						Path = ".",
 					};
-					__gridLayout4.SetBinding (global::Xamarin.Forms.Button.CommandParameterProperty, __binding8);
-					__gridLayout2.Children.Add (__gridLayout4);
+					__moveDownButton.SetBinding (global::Xamarin.Forms.Button.CommandParameterProperty, __binding8);
+					__arrowsStack.Children.Add (__moveDownButton);
 				}
 				// The stack is added only after both arrows are in it, which fixes the up arrow
 				// before the down arrow in the horizontal order.
-				__gridLayout1.Children.Add (__gridLayout2);
+				__gridLayout1.Children.Add (__arrowsStack);
 				{
-					var __gridLayout5 = new global::Xamarin.Forms.ImageButton {
+					var __deleteButton = new global::Xamarin.Forms.ImageButton {
 					};
-					global::Xamarin.Forms.Grid.SetRow (__gridLayout5, 0);
-					global::Xamarin.Forms.Grid.SetColumn (__gridLayout5, 2);
-					__gridLayout5.SetValue (global::Xamarin.Forms.ImageButton.SourceProperty, new global::Xamarin.Forms.ImageSourceConverter ().ConvertFromInvariantString ("cp_remove_w.png"));
-					__gridLayout5.SetValue (global::Xamarin.Forms.VisualElement.BackgroundColorProperty, new global::Xamarin.Forms.Color (0.46666666865348816, 0.46666666865348816, 0.7333333492279053, 1));
-					__gridLayout5.SetValue (global::Xamarin.Forms.ImageButton.CornerRadiusProperty, Convert.ToInt32 ("10", global::System.Globalization.CultureInfo.InvariantCulture));
+					global::Xamarin.Forms.Grid.SetRow (__deleteButton, 0);
+					global::Xamarin.Forms.Grid.SetColumn (__deleteButton, 2);
+					__deleteButton.SetValue (global::Xamarin.Forms.ImageButton.SourceProperty, new global::Xamarin.Forms.ImageSourceConverter ().ConvertFromInvariantString ("cp_remove_w.png"));
+					__deleteButton.SetValue (global::Xamarin.Forms.VisualElement.BackgroundColorProperty, new global::Xamarin.Forms.Color (0.46666666865348816, 0.46666666865348816, 0.7333333492279053, 1));
+					__deleteButton.SetValue (global::Xamarin.Forms.ImageButton.CornerRadiusProperty, Convert.ToInt32 ("10", global::System.Globalization.CultureInfo.InvariantCulture));
 					// A height of 30 inside the 40-unit row leaves room for vertical centering.
-					__gridLayout5.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, Convert.ToDouble ("30", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout5.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, Convert.ToDouble ("25", global::System.Globalization.CultureInfo.InvariantCulture));
-					__gridLayout5.SetValue (global::Xamarin.Forms.ImageButton.AspectProperty, global::Xamarin.Forms.Aspect.AspectFit);
-					__gridLayout5.SetValue (global::Xamarin.Forms.ImageButton.PaddingProperty, new global::Xamarin.Forms.Thickness (3));
-					__gridLayout5.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
-					__gridLayout5.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
+					__deleteButton.SetValue (global::Xamarin.Forms.VisualElement.HeightRequestProperty, Convert.ToDouble ("30", global::System.Globalization.CultureInfo.InvariantCulture));
+					__deleteButton.SetValue (global::Xamarin.Forms.VisualElement.WidthRequestProperty, Convert.ToDouble ("25", global::System.Globalization.CultureInfo.InvariantCulture));
+					__deleteButton.SetValue (global::Xamarin.Forms.ImageButton.AspectProperty, global::Xamarin.Forms.Aspect.AspectFit);
+					__deleteButton.SetValue (global::Xamarin.Forms.ImageButton.PaddingProperty, new global::Xamarin.Forms.Thickness (3));
+					__deleteButton.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
+					__deleteButton.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
 					// The delete binding also gets the row item, so the command knows which value
 					// to remove.
 					var __binding9 = new global::Xamarin.Forms.Binding {
 						Source = FindReference ("lstView"),
 						Path = "BindingContext.DeleteSearchKeyLovCommand",
 					};
-					__gridLayout5.SetBinding (global::Xamarin.Forms.ImageButton.CommandProperty, __binding9);
+					__deleteButton.SetBinding (global::Xamarin.Forms.ImageButton.CommandProperty, __binding9);
 					var __binding10 = new global::Xamarin.Forms.Binding {
 						Path = ".",
 					};
-					__gridLayout5.SetBinding (global::Xamarin.Forms.ImageButton.CommandParameterProperty, __binding10);
-					__gridLayout1.Children.Add (__gridLayout5);
+					__deleteButton.SetBinding (global::Xamarin.Forms.ImageButton.CommandParameterProperty, __binding10);
+					__gridLayout1.Children.Add (__deleteButton);
 				}
 				// The grid becomes the cell's only view. Anything placed outside column indexes 0
 				// to 2 would not have a defined column.

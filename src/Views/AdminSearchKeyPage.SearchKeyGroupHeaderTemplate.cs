@@ -8,10 +8,10 @@ public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, glo
         /// screen's view model), with the header's own group item passed as the parameter.
         /// </summary>
         internal object LoadDataTemplate() {
-            var view8 = new global::Xamarin.Forms.ViewCell() {
+            var headerCell = new global::Xamarin.Forms.ViewCell() {
                 Height = 40
             };
-            global::Xamarin.Forms.Internals.NameScope.SetNameScope(view8, new global::Xamarin.Forms.Internals.NameScope());
+            global::Xamarin.Forms.Internals.NameScope.SetNameScope(headerCell, new global::Xamarin.Forms.Internals.NameScope());
             var view = new global::Xamarin.Forms.Grid() {
                 ColumnSpacing = 0
             };
@@ -28,15 +28,15 @@ public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, glo
             // name do nothing.
             view.GestureRecognizers.Add(new global::Xamarin.Forms.TapGestureRecognizer());
             {
-                var view0 = new global::Xamarin.Forms.StackLayout() {
+                var toggleAndNameStack = new global::Xamarin.Forms.StackLayout() {
                     Orientation = global::Xamarin.Forms.StackOrientation.Horizontal
                 };
-                global::Xamarin.Forms.Grid.SetColumn(view0, 0);
+                global::Xamarin.Forms.Grid.SetColumn(toggleAndNameStack, 0);
                 // The toggle buttons and the name span the star column and the 30-unit column, so
                 // only the move buttons and the more button get fixed widths.
-                global::Xamarin.Forms.Grid.SetColumnSpan(view0, 2);
+                global::Xamarin.Forms.Grid.SetColumnSpan(toggleAndNameStack, 2);
                 {
-                    var view1 = new global::Xamarin.Forms.Button {
+                    var expandButton = new global::Xamarin.Forms.Button {
                         Text = "+"
                         , BackgroundColor = global::Xamarin.Forms.Color.FromRgba(136, 136, 136, 255)
                         , TextColor = global::Xamarin.Forms.Color.FromRgba(0, 0, 0, 255)
@@ -52,16 +52,16 @@ public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, glo
                     // cell's BindingContext is the group item, which has no commands. If no
                     // "lstView" is found in the parent scopes, the source is null and the button
                     // gets no command.
-                    view1.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.ExpandSearchKeyGroupCommand", source: FindByName("lstView")));
+                    expandButton.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.ExpandSearchKeyGroupCommand", source: FindByName("lstView")));
                     // "." passes the whole group object, so the view model knows which group to
                     // expand.
-                    view1.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
+                    expandButton.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
                     // "+" is shown only while the group is collapsed; the "-" button below uses
                     // the same flag through the "negator" converter, so exactly one of the two is
                     // visible at a time.
-                    view1.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("IsCollapsed"));
-                    view0.Children.Add(view1);
-                    var view2 = new global::Xamarin.Forms.Button {
+                    expandButton.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("IsCollapsed"));
+                    toggleAndNameStack.Children.Add(expandButton);
+                    var collapseButton = new global::Xamarin.Forms.Button {
                         Text = "-"
                         , BackgroundColor = global::Xamarin.Forms.Color.FromRgba(136, 136, 136, 255)
                         , TextColor = global::Xamarin.Forms.Color.FromRgba(0, 0, 0, 255)
@@ -73,42 +73,42 @@ public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, glo
                         , HorizontalOptions = global::Xamarin.Forms.LayoutOptions.Start
                         , VerticalOptions = global::Xamarin.Forms.LayoutOptions.CenterAndExpand
                     };
-                    view2.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.CollapseSearchKeyGroupCommand", source: FindByName("lstView")));
-                    view2.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
+                    collapseButton.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.CollapseSearchKeyGroupCommand", source: FindByName("lstView")));
+                    collapseButton.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
                     // If "negator" is not found, FindResource returns null and the binding runs
                     // without a converter, so "-" would show together with "+".
-                    view2.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("IsCollapsed", converter: (global::Xamarin.Forms.IValueConverter)FindResource("negator")));
-                    view0.Children.Add(view2);
-                    var view3 = new global::Xamarin.Forms.Label();
-                    view3.SetBinding(global::Xamarin.Forms.Label.TextProperty, new global::Xamarin.Forms.Binding("GroupName"));
-                    view3.BackgroundColor = global::Xamarin.Forms.Color.Transparent;
-                    view3.SetDynamicResource(global::Xamarin.Forms.VisualElement.StyleProperty, "GroupHeaderTextStyle");
+                    collapseButton.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("IsCollapsed", converter: (global::Xamarin.Forms.IValueConverter)FindResource("negator")));
+                    toggleAndNameStack.Children.Add(collapseButton);
+                    var groupNameLabel = new global::Xamarin.Forms.Label();
+                    groupNameLabel.SetBinding(global::Xamarin.Forms.Label.TextProperty, new global::Xamarin.Forms.Binding("GroupName"));
+                    groupNameLabel.BackgroundColor = global::Xamarin.Forms.Color.Transparent;
+                    groupNameLabel.SetDynamicResource(global::Xamarin.Forms.VisualElement.StyleProperty, "GroupHeaderTextStyle");
                     #pragma warning disable CS0618
                     // Font is obsolete, hence the warning suppression around this line; the string
                     // sets a bold 13-point font.
-                    view3.Font = (global::Xamarin.Forms.Font)new global::Xamarin.Forms.FontTypeConverter().ConvertFromInvariantString("Bold,13");
+                    groupNameLabel.Font = (global::Xamarin.Forms.Font)new global::Xamarin.Forms.FontTypeConverter().ConvertFromInvariantString("Bold,13");
                     #pragma warning restore CS0618
-                    view3.Margin = new global::Xamarin.Forms.Thickness(0, 0, 0, 0);
+                    groupNameLabel.Margin = new global::Xamarin.Forms.Thickness(0, 0, 0, 0);
                     // Long group names are cut at the end so they do not push the move and more
                     // buttons out of their columns.
-                    view3.LineBreakMode = global::Xamarin.Forms.LineBreakMode.TailTruncation;
-                    view3.HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand;
-                    view3.VerticalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand;
-                    view3.VerticalTextAlignment = global::Xamarin.Forms.TextAlignment.Center;
+                    groupNameLabel.LineBreakMode = global::Xamarin.Forms.LineBreakMode.TailTruncation;
+                    groupNameLabel.HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand;
+                    groupNameLabel.VerticalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand;
+                    groupNameLabel.VerticalTextAlignment = global::Xamarin.Forms.TextAlignment.Center;
                     // Tapping the name toggles the group, as an alternative to the "+" and "-"
                     // buttons.
                     var tapGesture = new global::Xamarin.Forms.TapGestureRecognizer();
                     tapGesture.SetBinding(global::Xamarin.Forms.TapGestureRecognizer.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.ExpandCollapseSearchKeyGroupCommand", source: FindByName("lstView")));
                     tapGesture.SetBinding(global::Xamarin.Forms.TapGestureRecognizer.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
-                    view3.GestureRecognizers.Add(tapGesture);
-                    view0.Children.Add(view3);
-                    view.Children.Add(view0);
-                    var view4 = new global::Xamarin.Forms.StackLayout() {
+                    groupNameLabel.GestureRecognizers.Add(tapGesture);
+                    toggleAndNameStack.Children.Add(groupNameLabel);
+                    view.Children.Add(toggleAndNameStack);
+                    var moveButtonsStack = new global::Xamarin.Forms.StackLayout() {
                         Orientation = global::Xamarin.Forms.StackOrientation.Horizontal
                     };
-                    global::Xamarin.Forms.Grid.SetColumn(view4, 2);
+                    global::Xamarin.Forms.Grid.SetColumn(moveButtonsStack, 2);
                     {
-                        var view5 = new global::Xamarin.Forms.Button {
+                        var moveUpButton = new global::Xamarin.Forms.Button {
                             Text = "▲"
                             , BackgroundColor = global::Xamarin.Forms.Color.Transparent
                             , TextColor = global::Xamarin.Forms.Color.FromRgba(255, 255, 255, 255)
@@ -120,10 +120,10 @@ public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, glo
                             , HorizontalOptions = global::Xamarin.Forms.LayoutOptions.EndAndExpand
                             , VerticalOptions = global::Xamarin.Forms.LayoutOptions.EndAndExpand
                         };
-                        view5.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.MoveUpSearchKeyGroupCommand", source: FindByName("lstView")));
-                        view5.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
-                        view4.Children.Add(view5);
-                        var view6 = new global::Xamarin.Forms.Button {
+                        moveUpButton.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.MoveUpSearchKeyGroupCommand", source: FindByName("lstView")));
+                        moveUpButton.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
+                        moveButtonsStack.Children.Add(moveUpButton);
+                        var moveDownButton = new global::Xamarin.Forms.Button {
                             Text = "▼"
                             , BackgroundColor = global::Xamarin.Forms.Color.Transparent
                             , TextColor = global::Xamarin.Forms.Color.FromRgba(255, 255, 255, 255)
@@ -135,11 +135,11 @@ public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, glo
                             , HorizontalOptions = global::Xamarin.Forms.LayoutOptions.StartAndExpand
                             , VerticalOptions = global::Xamarin.Forms.LayoutOptions.EndAndExpand
                         };
-                        view6.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.MoveDownSearchKeyGroupCommand", source: FindByName("lstView")));
-                        view6.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
-                        view4.Children.Add(view6);
-                        view.Children.Add(view4);
-                        var view7 = new global::Xamarin.Forms.ImageButton {
+                        moveDownButton.SetBinding(global::Xamarin.Forms.Button.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.MoveDownSearchKeyGroupCommand", source: FindByName("lstView")));
+                        moveDownButton.SetBinding(global::Xamarin.Forms.Button.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
+                        moveButtonsStack.Children.Add(moveDownButton);
+                        view.Children.Add(moveButtonsStack);
+                        var moreButton = new global::Xamarin.Forms.ImageButton {
                             Source = "cp_more_w.png"
                             , BackgroundColor = global::Xamarin.Forms.Color.Transparent
                             , HeightRequest = 25
@@ -150,15 +150,15 @@ public partial class AdminSearchKeyPage : global::Xamarin.Forms.ContentPage, glo
                         };
                         // The more button is added straight into the grid, not into the
                         // move-button stack, so it gets its own column.
-                        global::Xamarin.Forms.Grid.SetColumn(view7, 3);
-                        view7.SetBinding(global::Xamarin.Forms.ImageButton.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.ShowSearchKeyGroupMoreActionsCommand", source: FindByName("lstView")));
-                        view7.SetBinding(global::Xamarin.Forms.ImageButton.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
-                        view.Children.Add(view7);
+                        global::Xamarin.Forms.Grid.SetColumn(moreButton, 3);
+                        moreButton.SetBinding(global::Xamarin.Forms.ImageButton.CommandProperty, new global::Xamarin.Forms.Binding("BindingContext.ShowSearchKeyGroupMoreActionsCommand", source: FindByName("lstView")));
+                        moreButton.SetBinding(global::Xamarin.Forms.ImageButton.CommandParameterProperty, new global::Xamarin.Forms.Binding("."));
+                        view.Children.Add(moreButton);
                     }
                 }
             }
-            view8.View = view;
-            return view8;
+            headerCell.View = view;
+            return headerCell;
         }
 
         /// <summary>

@@ -44,29 +44,29 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 		/// bottom up, so every parent is complete before it becomes the cell's view.
 		/// </summary>
 		internal object LoadDataTemplate () {
-			global::Xamarin.Forms.ColumnDefinition column_column_equalto_0000;
+			global::Xamarin.Forms.ColumnDefinition thumbnailColumn;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(column_column_equalto_0000 = new global::Xamarin.Forms.ColumnDefinition ())
+				(global::System.Object)(thumbnailColumn = new global::Xamarin.Forms.ColumnDefinition ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 111, 38);
-			global::Xamarin.Forms.ColumnDefinition column_column_minimum_0001;
+			global::Xamarin.Forms.ColumnDefinition nameColumn;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(column_column_minimum_0001 = new global::Xamarin.Forms.ColumnDefinition ())
+				(global::System.Object)(nameColumn = new global::Xamarin.Forms.ColumnDefinition ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 112, 38);
-			global::Xamarin.Forms.ColumnDefinition column_limitless_0002;
+			global::Xamarin.Forms.ColumnDefinition countColumn;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(column_limitless_0002 = new global::Xamarin.Forms.ColumnDefinition ())
+				(global::System.Object)(countColumn = new global::Xamarin.Forms.ColumnDefinition ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 113, 38);
-			global::Xamarin.Forms.RowDefinition row_row_equalto_0004;
+			global::Xamarin.Forms.RowDefinition cellRow;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(row_row_equalto_0004 = new global::Xamarin.Forms.RowDefinition ())
+				(global::System.Object)(cellRow = new global::Xamarin.Forms.RowDefinition ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 116, 38);
-			global::Xamarin.Forms.Xaml.BindingExtension cellname;
+			global::Xamarin.Forms.Xaml.BindingExtension nameBinding;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(cellname = new global::Xamarin.Forms.Xaml.BindingExtension ())
+				(global::System.Object)(nameBinding = new global::Xamarin.Forms.Xaml.BindingExtension ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 119, 44);
-			global::Xamarin.Forms.Xaml.DynamicResourceExtension getcontentlabelstyle;
+			global::Xamarin.Forms.Xaml.DynamicResourceExtension contentLabelStyleResource;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(getcontentlabelstyle = new global::Xamarin.Forms.Xaml.DynamicResourceExtension ())
+				(global::System.Object)(contentLabelStyleResource = new global::Xamarin.Forms.Xaml.DynamicResourceExtension ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 119, 66);
 			global::Xamarin.Forms.Label label;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
@@ -76,9 +76,9 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
 				(global::System.Object)(cellnamestacklayout = new global::Xamarin.Forms.StackLayout ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 118, 34);
-			global::Xamarin.Forms.Xaml.BindingExtension logothumbnail;
+			global::Xamarin.Forms.Xaml.BindingExtension thumbnailBinding;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(logothumbnail = new global::Xamarin.Forms.Xaml.BindingExtension ())
+				(global::System.Object)(thumbnailBinding = new global::Xamarin.Forms.Xaml.BindingExtension ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 122, 14);
 			global::FFImageLoading.Transformations.CornersTransformation cornerstransformation;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
@@ -88,37 +88,37 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
 				(global::System.Object)(cachedImage = new global::FFImageLoading.Forms.CachedImage ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 121, 34);
-			global::Xamarin.Forms.ColumnDefinition column_column_equalto_0005;
+			global::Xamarin.Forms.ColumnDefinition countGridColumn;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(column_column_equalto_0005 = new global::Xamarin.Forms.ColumnDefinition ())
+				(global::System.Object)(countGridColumn = new global::Xamarin.Forms.ColumnDefinition ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 131, 42);
-			global::Xamarin.Forms.RowDefinition row_row_equalto_0007;
+			global::Xamarin.Forms.RowDefinition countGridRow;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(row_row_equalto_0007 = new global::Xamarin.Forms.RowDefinition ())
+				(global::System.Object)(countGridRow = new global::Xamarin.Forms.RowDefinition ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 134, 42);
 			global::Xamarin.Forms.Xaml.BindingExtension countbinding;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
 				(global::System.Object)(countbinding = new global::Xamarin.Forms.Xaml.BindingExtension ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 137, 48);
-			global::Xamarin.Forms.Xaml.DynamicResourceExtension getentrystyle;
+			global::Xamarin.Forms.Xaml.DynamicResourceExtension entryStyleResource;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(getentrystyle = new global::Xamarin.Forms.Xaml.DynamicResourceExtension ())
+				(global::System.Object)(entryStyleResource = new global::Xamarin.Forms.Xaml.DynamicResourceExtension ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 137, 71);
 			global::Xamarin.Forms.Xaml.BindingExtension countvisibilitybinding;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
 				(global::System.Object)(countvisibilitybinding = new global::Xamarin.Forms.Xaml.BindingExtension ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 137, 282);
-			global::Xamarin.Forms.Label label2;
+			global::Xamarin.Forms.Label countLabel;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(label2 = new global::Xamarin.Forms.Label ())
+				(global::System.Object)(countLabel = new global::Xamarin.Forms.Label ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 137, 42);
 			global::Xamarin.Forms.Frame cellgridcountframe;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
 				(global::System.Object)(cellgridcountframe = new global::Xamarin.Forms.Frame ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 136, 38);
-			global::Xamarin.Forms.Grid cellgridcountcolumn;
+			global::Xamarin.Forms.Grid countGrid;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
-				(global::System.Object)(cellgridcountcolumn = new global::Xamarin.Forms.Grid ())
+				(global::System.Object)(countGrid = new global::Xamarin.Forms.Grid ())
 				, new global::System.Uri("Views/KeywordsMatrixRelationPage.xaml;assembly=ChatPointX.Android", global::System.UriKind.RelativeOrAbsolute), 129, 35);
 			global::Xamarin.Forms.Grid grid;
 			global::Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo (
@@ -143,33 +143,33 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 			// Outer layout, 60 wide for the thumbnail, a star column for the name, and 80 wide for
 			// the count. The 55 image plus its 5 margin on each side needs 65, which is more than
 			// the first column's 60, so the image will not fit without being clipped or squeezed.
-			column_column_equalto_0000.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("60"));
-			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (column_column_equalto_0000);
-			column_column_minimum_0001.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
-			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (column_column_minimum_0001);
-			column_limitless_0002.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("80"));
-			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (column_limitless_0002);
-			row_row_equalto_0004.SetValue (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
-			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.RowDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.RowDefinitionsProperty)).Add (row_row_equalto_0004);
+			thumbnailColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("60"));
+			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (thumbnailColumn);
+			nameColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
+			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (nameColumn);
+			countColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("80"));
+			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (countColumn);
+			cellRow.SetValue (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
+			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.RowDefinition>)(object)grid.GetValue (global::Xamarin.Forms.Grid.RowDefinitionsProperty)).Add (cellRow);
 			// The name sits in column 1, the star column, so long names take the leftover width
 			// and are cut off by tail truncation after three lines.
 			cellnamestacklayout.SetValue (global::Xamarin.Forms.StackLayout.OrientationProperty, global::Xamarin.Forms.StackOrientation.Horizontal);
 			cellnamestacklayout.SetValue (global::Xamarin.Forms.Grid.RowProperty, 0);
 			cellnamestacklayout.SetValue (global::Xamarin.Forms.Grid.ColumnProperty, 1);
 			cellnamestacklayout.SetValue (global::Xamarin.Forms.Grid.ColumnSpanProperty, 1);
-			cellname.Path = "Name";
-			var _cellname = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)cellname).ProvideValue (null);
-			label.SetBinding (global::Xamarin.Forms.Label.TextProperty, _cellname);
-			getcontentlabelstyle.Key = "ViewCellContentLabelStyle";
+			nameBinding.Path = "Name";
+			var _nameBinding = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)nameBinding).ProvideValue (null);
+			label.SetBinding (global::Xamarin.Forms.Label.TextProperty, _nameBinding);
+			contentLabelStyleResource.Key = "ViewCellContentLabelStyle";
 			// The service provider receives the chain of enclosing elements, innermost first and
 			// ending with the values passed in from outside the template. The dynamic resource
 			// lookup uses that chain as its context, so the order must stay label, stack layout,
 			// grid, cell.
-			var _getcontentlabelstyle = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.Internals.DynamicResource>)getcontentlabelstyle).ProvideValue (CreateServiceProvider (new object[] { label, cellnamestacklayout, grid, viewcell, }.Concat (parentValues).ToArray (), global::Xamarin.Forms.VisualElement.StyleProperty, ns, 119, 66));
+			var _contentLabelStyleResource = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.Internals.DynamicResource>)contentLabelStyleResource).ProvideValue (CreateServiceProvider (new object[] { label, cellnamestacklayout, grid, viewcell, }.Concat (parentValues).ToArray (), global::Xamarin.Forms.VisualElement.StyleProperty, ns, 119, 66));
 			// A dynamic resource reference follows later changes to ViewCellContentLabelStyle in
 			// the resources. The values set directly below are local values and win over any
 			// matching setters in that style.
-			label.SetDynamicResource (global::Xamarin.Forms.VisualElement.StyleProperty, _getcontentlabelstyle.Key);
+			label.SetDynamicResource (global::Xamarin.Forms.VisualElement.StyleProperty, _contentLabelStyleResource.Key);
 			label.SetValue (global::Xamarin.Forms.Label.FontProperty, new global::Xamarin.Forms.FontTypeConverter ().ConvertFromInvariantString ("12"));
 			label.SetValue (global::Xamarin.Forms.Label.FontAttributesProperty, new global::Xamarin.Forms.FontAttributesConverter ().ConvertFromInvariantString ("Bold"));
 			label.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.Start);
@@ -190,9 +190,9 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 			cachedImage.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.Center);
 			cachedImage.SetValue (global::FFImageLoading.Forms.CachedImage.DownsampleToViewSizeProperty, true);
 			// Thumbnail on the item is the image source. When it is null, no image is loaded.
-			logothumbnail.Path = "Thumbnail";
-			var _logothumbnail = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)logothumbnail).ProvideValue (null);
-			cachedImage.SetBinding (global::FFImageLoading.Forms.CachedImage.SourceProperty, _logothumbnail);
+			thumbnailBinding.Path = "Thumbnail";
+			var _thumbnailBinding = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)thumbnailBinding).ProvideValue (null);
+			cachedImage.SetBinding (global::FFImageLoading.Forms.CachedImage.SourceProperty, _thumbnailBinding);
 			// The same image serves as the loading placeholder and the error placeholder, so a
 			// thumbnail that fails after its one retry looks the same as one still loading.
 			cachedImage.SetValue (global::FFImageLoading.Forms.CachedImage.ErrorPlaceholderProperty, new global::FFImageLoading.Forms.ImageSourceConverter ().ConvertFromInvariantString ("cp_loading_img.png"));
@@ -215,51 +215,51 @@ public partial class KeywordsMatrixRelationPage : global::Xamarin.Forms.ContentP
 			((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.View>)grid.Children).Add (cachedImage);
 			// The count sits in an inner single-cell grid in column 2. Its frame fills that cell
 			// with a margin of 5 on each side, leaving 70 of the 80 column width for the frame.
-			cellgridcountcolumn.SetValue (global::Xamarin.Forms.Grid.RowProperty, 0);
-			cellgridcountcolumn.SetValue (global::Xamarin.Forms.Grid.ColumnProperty, 2);
-			cellgridcountcolumn.SetValue (global::Xamarin.Forms.Grid.ColumnSpanProperty, 1);
-			column_column_equalto_0005.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
-			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)cellgridcountcolumn.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (column_column_equalto_0005);
-			row_row_equalto_0007.SetValue (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
-			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.RowDefinition>)(object)cellgridcountcolumn.GetValue (global::Xamarin.Forms.Grid.RowDefinitionsProperty)).Add (row_row_equalto_0007);
+			countGrid.SetValue (global::Xamarin.Forms.Grid.RowProperty, 0);
+			countGrid.SetValue (global::Xamarin.Forms.Grid.ColumnProperty, 2);
+			countGrid.SetValue (global::Xamarin.Forms.Grid.ColumnSpanProperty, 1);
+			countGridColumn.SetValue (global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
+			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.ColumnDefinition>)(object)countGrid.GetValue (global::Xamarin.Forms.Grid.ColumnDefinitionsProperty)).Add (countGridColumn);
+			countGridRow.SetValue (global::Xamarin.Forms.RowDefinition.HeightProperty, new global::Xamarin.Forms.GridLengthTypeConverter ().ConvertFromInvariantString ("*"));
+			((global::Xamarin.Forms.DefinitionCollection<global::Xamarin.Forms.RowDefinition>)(object)countGrid.GetValue (global::Xamarin.Forms.Grid.RowDefinitionsProperty)).Add (countGridRow);
 			cellgridcountframe.SetValue (global::Xamarin.Forms.VisualElement.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
 			cellgridcountframe.SetValue (global::Xamarin.Forms.Frame.BorderColorProperty, global::Xamarin.Forms.Color.Gray);
 			cellgridcountframe.SetValue (global::Xamarin.Forms.Frame.HasShadowProperty, false);
-			// With zero padding, label2 fills the frame's inner area, and its centred text
+			// With zero padding, countLabel fills the frame's inner area, and its centred text
 			// alignment puts the count in the middle of the frame.
 			cellgridcountframe.SetValue (global::Xamarin.Forms.Layout.PaddingProperty, new global::Xamarin.Forms.Thickness (0d));
 			cellgridcountframe.SetValue (global::Xamarin.Forms.View.MarginProperty, new global::Xamarin.Forms.Thickness (5.0));
 			// Count on the item supplies the text. A null count shows an empty label.
 			countbinding.Path = "Count";
 			var _countbinding = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)countbinding).ProvideValue (null);
-			label2.SetBinding (global::Xamarin.Forms.Label.TextProperty, _countbinding);
-			getentrystyle.Key = "EntryStyle";
+			countLabel.SetBinding (global::Xamarin.Forms.Label.TextProperty, _countbinding);
+			entryStyleResource.Key = "EntryStyle";
 			// This uses the same parent chain as the name label, with the frame and the inner grid
-			// inserted between label2 and the outer grid, because label2 sits two layouts deeper.
-			var _getentrystyle = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.Internals.DynamicResource>)getentrystyle).ProvideValue (CreateServiceProvider (new object[] { label2, cellgridcountframe, cellgridcountcolumn, grid, viewcell, }.Concat (parentValues).ToArray (), global::Xamarin.Forms.VisualElement.StyleProperty, ns, 137, 71));
-			label2.SetDynamicResource (global::Xamarin.Forms.VisualElement.StyleProperty, _getentrystyle.Key);
-			label2.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
-			label2.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
+			// inserted between countLabel and the outer grid, because countLabel sits two layouts deeper.
+			var _entryStyleResource = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.Internals.DynamicResource>)entryStyleResource).ProvideValue (CreateServiceProvider (new object[] { countLabel, cellgridcountframe, countGrid, grid, viewcell, }.Concat (parentValues).ToArray (), global::Xamarin.Forms.VisualElement.StyleProperty, ns, 137, 71));
+			countLabel.SetDynamicResource (global::Xamarin.Forms.VisualElement.StyleProperty, _entryStyleResource.Key);
+			countLabel.SetValue (global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
+			countLabel.SetValue (global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
 			// Font size goes through the extended converter together with a service provider
 			// because that converter can take named sizes as well as numbers. Here "16" parses as
 			// a plain number.
-			label2.SetValue (global::Xamarin.Forms.Label.FontSizeProperty, ((global::Xamarin.Forms.IExtendedTypeConverter)new global::Xamarin.Forms.FontSizeConverter ()).ConvertFromInvariantString ("16", CreateServiceProvider (new object[] { label2, cellgridcountframe, cellgridcountcolumn, grid, viewcell, }.Concat (parentValues).ToArray (), global::Xamarin.Forms.Label.FontSizeProperty, ns, 137, 174)));
-			label2.SetValue (global::Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter ().ConvertFromInvariantString ("Center"));
-			label2.SetValue (global::Xamarin.Forms.Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter ().ConvertFromInvariantString ("Center"));
-			label2.SetValue (global::Xamarin.Forms.VisualElement.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
+			countLabel.SetValue (global::Xamarin.Forms.Label.FontSizeProperty, ((global::Xamarin.Forms.IExtendedTypeConverter)new global::Xamarin.Forms.FontSizeConverter ()).ConvertFromInvariantString ("16", CreateServiceProvider (new object[] { countLabel, cellgridcountframe, countGrid, grid, viewcell, }.Concat (parentValues).ToArray (), global::Xamarin.Forms.Label.FontSizeProperty, ns, 137, 174)));
+			countLabel.SetValue (global::Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter ().ConvertFromInvariantString ("Center"));
+			countLabel.SetValue (global::Xamarin.Forms.Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter ().ConvertFromInvariantString ("Center"));
+			countLabel.SetValue (global::Xamarin.Forms.VisualElement.BackgroundColorProperty, global::Xamarin.Forms.Color.Transparent);
 			// The path resolves against the row's binding context, which is the list item, so each
 			// item must expose CurrentSearchKey with a boolean IsMathExpression. If
 			// CurrentSearchKey is null, the binding falls back to the property default and the
 			// count label stays visible.
 			countvisibilitybinding.Path = "CurrentSearchKey.IsMathExpression";
 			var _countvisibilitybinding = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)countvisibilitybinding).ProvideValue (null);
-			// Only label2's visibility follows the search key. The frame around it, with its gray
+			// Only countLabel's visibility follows the search key. The frame around it, with its gray
 			// border and margin, stays in column 2 either way, so that column keeps its 80 width
 			// whether or not the count shows.
-			label2.SetBinding (global::Xamarin.Forms.VisualElement.IsVisibleProperty, _countvisibilitybinding);
-			cellgridcountframe.SetValue (global::Xamarin.Forms.ContentView.ContentProperty, label2);
-			((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.View>)cellgridcountcolumn.Children).Add (cellgridcountframe);
-			((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.View>)grid.Children).Add (cellgridcountcolumn);
+			countLabel.SetBinding (global::Xamarin.Forms.VisualElement.IsVisibleProperty, _countvisibilitybinding);
+			cellgridcountframe.SetValue (global::Xamarin.Forms.ContentView.ContentProperty, countLabel);
+			((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.View>)countGrid.Children).Add (cellgridcountframe);
+			((global::System.Collections.Generic.ICollection<global::Xamarin.Forms.View>)grid.Children).Add (countGrid);
 			// The grid becomes the cell's view only after all of its children are in place.
 			// Returning the cell ends this row's build, and nothing here is shared between rows.
 			viewcell.View = grid;

@@ -14,7 +14,7 @@ namespace ChatPointX.Views
     {
         private KeywordsMatrixRelationPage keywords_matrix_relation_page;
         private Entry filter_bar;
-        private Entry filter_bar2;
+        private Entry key_filter_entry;
         private ListView lstView;
         private ChartView chartView;
 
@@ -313,7 +313,7 @@ namespace ChatPointX.Views
             Grid.SetColumn(keyFilterBar, 2);
             keyFilterBar.SetBinding(VisualElement.IsVisibleProperty, "IsShowingFilter");
 
-            filter_bar2 = new Entry
+            key_filter_entry = new Entry
             {
                 FontSize = 12,
                 Placeholder = Translate("QuantityFilter"),
@@ -321,13 +321,13 @@ namespace ChatPointX.Views
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Keyboard = Keyboard.Numeric
             };
-            filter_bar2.SetBinding(Entry.TextProperty, "KeyFilter");
-            filter_bar2.SetDynamicResource(VisualElement.StyleProperty, "EntryStyle");
-            filter_bar2.SetBinding(Entry.ReturnCommandProperty, "ApplyFilterCommand");
+            key_filter_entry.SetBinding(Entry.TextProperty, "KeyFilter");
+            key_filter_entry.SetDynamicResource(VisualElement.StyleProperty, "EntryStyle");
+            key_filter_entry.SetBinding(Entry.ReturnCommandProperty, "ApplyFilterCommand");
             var keyFilterBehavior = new EventToCommandBehavior { EventName = "TextChanged" };
             keyFilterBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "ApplyFilterCommand");
-            filter_bar2.Behaviors.Add(keyFilterBehavior);
-            keyFilterBar.Children.Add(filter_bar2);
+            key_filter_entry.Behaviors.Add(keyFilterBehavior);
+            keyFilterBar.Children.Add(key_filter_entry);
             toolGrid.Children.Add(keyFilterBar);
 
             mainGrid.Children.Add(toolGrid);

@@ -219,22 +219,22 @@ namespace ChatPointX.Views
 				contentGrid.Children.Add(headerLabel);
 
 				// Spans columns 1 and 2 so the text can use the flexible column as well.
-				var contentLabel1 = new Label();
-				Grid.SetRow(contentLabel1, 2);
-				Grid.SetColumn(contentLabel1, 1);
-				Grid.SetColumnSpan(contentLabel1, 2);
-				contentLabel1.SetBinding(Label.TextProperty, new Binding("Data.FolderPath", stringFormat: "📁  {0:N}"));
-				contentLabel1.SetDynamicResource(Label.StyleProperty, "ViewCellContentLabelStyle");
-				contentGrid.Children.Add(contentLabel1);
+				var folderPathLabel = new Label();
+				Grid.SetRow(folderPathLabel, 2);
+				Grid.SetColumn(folderPathLabel, 1);
+				Grid.SetColumnSpan(folderPathLabel, 2);
+				folderPathLabel.SetBinding(Label.TextProperty, new Binding("Data.FolderPath", stringFormat: "📁  {0:N}"));
+				folderPathLabel.SetDynamicResource(Label.StyleProperty, "ViewCellContentLabelStyle");
+				contentGrid.Children.Add(folderPathLabel);
 
-				var contentLabel5 = new Label();
-				Grid.SetRow(contentLabel5, 3);
-				Grid.SetColumn(contentLabel5, 1);
-				Grid.SetColumnSpan(contentLabel5, 2);
-				contentLabel5.SetBinding(Label.TextProperty, new Binding("Data.UploadedBy", stringFormat: "👤  {0:N}"));
-				contentLabel5.SetDynamicResource(Label.StyleProperty, "ViewCellContentLabelStyle");
+				var uploadedByLabel = new Label();
+				Grid.SetRow(uploadedByLabel, 3);
+				Grid.SetColumn(uploadedByLabel, 1);
+				Grid.SetColumnSpan(uploadedByLabel, 2);
+				uploadedByLabel.SetBinding(Label.TextProperty, new Binding("Data.UploadedBy", stringFormat: "👤  {0:N}"));
+				uploadedByLabel.SetDynamicResource(Label.StyleProperty, "ViewCellContentLabelStyle");
 
-				contentGrid.Children.Add(contentLabel5);
+				contentGrid.Children.Add(uploadedByLabel);
 
 				var bottomSizeLabel = new Label();
 				Grid.SetRow(bottomSizeLabel, 4);
