@@ -74,7 +74,7 @@ namespace ChatPointX.ViewModels
 						parent_folder_stack.Push(0);
 						foreach (Dictionary<string, object> r in response["Result"]["Table"])
 						{
-							var id = (long)Convert.ToInt64(r["id"]);
+							var id = Convert.ToInt64(r["id"]);
 							var folder_name = Convert.ToString(r["folder_name"]);
 							if (id == CurrentFolderID)
 							{

@@ -37,7 +37,7 @@ namespace ChatPointX.ViewModels {
                         // The tag is parsed as "<folder_id>#<filename>#<ticks>"; for example
                         // "12#report.pdf#6377" gives folder_id 12, filename "report.pdf" and ticks 6377.
                         // A tag without '#' makes Substring throw, which the empty catch swallows.
-                        if ((long)Convert.ToInt64(e.FileUploadResponse.Tag.Substring(last_hash_index + 1)) == this._timer_ticks) {
+                        if (Convert.ToInt64(e.FileUploadResponse.Tag.Substring(last_hash_index + 1)) == this._timer_ticks) {
                             Dictionary<string,object> dict = JsonConvert.DeserializeObject<Dictionary<string,object>>((string)e.FileUploadResponse.Message);
                             if(Convert.ToInt32(dict["status"]) == -402) {
                                 Helpers.Common.HandleNotEnoughSpaceError(filename);

@@ -188,9 +188,9 @@ namespace ChatPointX.ViewModels
 				// Case-insensitive substring match on the link, title or description; a row
 				// matching any one is kept.
 				link_list_tmp = link_list.FindAll(
-					d => ((string)Convert.ToString(d["link"])).ToLower().Contains(FilterTerm.Trim().ToLower()) ||
-					((string)Convert.ToString(d["link_title"])).ToLower().Contains(FilterTerm.Trim().ToLower()) ||
-					((string)Convert.ToString(d["link_desc"])).ToLower().Contains(FilterTerm.Trim().ToLower())
+					d => Convert.ToString(d["link"]).ToLower().Contains(FilterTerm.Trim().ToLower()) ||
+					Convert.ToString(d["link_title"]).ToLower().Contains(FilterTerm.Trim().ToLower()) ||
+					Convert.ToString(d["link_desc"]).ToLower().Contains(FilterTerm.Trim().ToLower())
 				);
 			}
 
