@@ -296,6 +296,6 @@ namespace ChatPointX.Helpers
         /// an internal user with write rights 1, an external one 0, no write rights -1.
         /// </summary>
         public static int GetMyAccountLevel(bool is_owner, bool is_admin, bool is_read_write_allowed) =>
-            is_owner ? 3 : is_admin ? 2 : !is_read_write_allowed ? -1 : Settings.IsExternal ? 0 : 1;
+            is_owner ? GroupWritePolicyLevel_BusinessOwner : is_admin ? GroupWritePolicyLevel_BusinessOwnerAndAdministrator : !is_read_write_allowed ? -1 : Settings.IsExternal ? GroupWritePolicyLevel_AllUsers : GroupWritePolicyLevel_InternalUsers;
     }
 }
