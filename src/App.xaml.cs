@@ -336,7 +336,6 @@ namespace ChatPointX
         {
             // Prism registers each page under its class name, which is the segment name used in
             // the navigation URIs. Renaming a class breaks those URIs.
-            // The pages commented out are not in the build yet; each comes back with its issue.
             containerRegistry.RegisterForNavigation<NavigationPage>();
 
             containerRegistry.RegisterForNavigation<CustomTabbedPage, CustomTabbedPageViewModel>();
