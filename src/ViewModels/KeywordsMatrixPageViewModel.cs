@@ -650,7 +650,7 @@ namespace ChatPointX.ViewModels
             if (CanNavigate && (Settings.IsOwner || (Settings.IsAdmin && Settings.AllowAdminCpSearchKey)))
             {
                 CanNavigate = false;
-                if (KeywordsMatrix != null) { await UpdateKeywordsMatrix(KeywordsMatrix); }
+                await UpdateKeywordsMatrix(KeywordsMatrix);
                 NavigationParameters nav_params = new NavigationParameters();
                 await _navigationService.NavigateAsync(new Uri("AdminSearchKeyPage", UriKind.Relative), nav_params, useModalNavigation: false);
             }
@@ -1041,6 +1041,8 @@ namespace ChatPointX.ViewModels
         {
             try
             {
+                // No matrix is loaded while there are no keys or a new one is being built.
+                if (k == null) { return; }
                 Dictionary<long, Dictionary<long, dynamic>> matrix_changed_rows = k.GetChangedMatrixElements();
                 List<object> input_matrix_elements = new List<object>();
                 if (matrix_changed_rows.Count > 0)
@@ -1159,9 +1161,7 @@ namespace ChatPointX.ViewModels
                     {
                         // Reads KeywordsMatrix when the task runs, so it saves whatever matrix is
                         // current at that moment.
-                        var km = KeywordsMatrix;
-                        if (km == null) { IsSaving = false; return Task.CompletedTask; }
-                        return UpdateKeywordsMatrix(km);
+                        return UpdateKeywordsMatrix(KeywordsMatrix);
                     });
                 }
 
@@ -1179,8 +1179,7 @@ namespace ChatPointX.ViewModels
             {
                 Task.Run(async () =>
                 {
-                    var km = KeywordsMatrix;
-                    if (km != null) { await UpdateKeywordsMatrix(km); }
+                    await UpdateKeywordsMatrix(KeywordsMatrix);
                 });
             }
             catch (Exception) { }
