@@ -295,14 +295,7 @@ namespace ChatPointX.ViewModels
                                 admin_user.Add(code, null);
                                 if (FilterTerm.Trim() == string.Empty || Convert.ToString(item["folder_owner_username"]).ToLower().Contains(FilterTerm.Trim().ToLower()))
                                 {
-                                    GroupMember admin_member = new GroupMember();
-                                    admin_member.ID = Convert.ToInt64(item["folder_owner_user_id"]);
-                                    admin_member.CompanyID = Convert.ToInt64(item["company_id"]);
-                                    admin_member.UserName = Convert.ToString(item["folder_owner_username"]);
-                                    admin_member.UserIconImageSource = Helpers.Common.GetCompanyUserImageSource(Convert.ToString(item["folder_owner_user_id"]), Convert.ToString(item["folder_owner_icon_filename"]));
-                                    admin_member.UserType = Convert.ToString(item["company_name"]);
-                                    admin_member.Email = Convert.ToString(item["folder_owner_email"]);
-                                    admin_member.GroupAdmin = true;
+                                    GroupMember admin_member = ConferenceAdmin(item);
                                     collection.Add(new DocumentDownloadStatus(admin_member, Document, GetUserDownloadStatistics(admin_member.ID)));
                                 }
                             }
@@ -853,14 +846,7 @@ namespace ChatPointX.ViewModels
                         string code = Convert.ToString(record["system_group_code"]);
                         if (!admin_user.ContainsKey(code))
                         {
-                            GroupMember admin_member = new GroupMember();
-                            admin_member.ID = Convert.ToInt64(record["folder_owner_user_id"]);
-                            admin_member.CompanyID = Convert.ToInt64(record["company_id"]);
-                            admin_member.UserName = Convert.ToString(record["folder_owner_username"]);
-                            admin_member.UserIconImageSource = Helpers.Common.GetCompanyUserImageSource(Convert.ToString(record["folder_owner_user_id"]), Convert.ToString(record["folder_owner_icon_filename"]));
-                            admin_member.UserType = Convert.ToString(record["company_name"]);
-                            admin_member.Email = Convert.ToString(record["folder_owner_email"]);
-                            admin_member.GroupAdmin = true;
+                            GroupMember admin_member = ConferenceAdmin(record);
                             collection.Add(new DocumentDownloadStatus(admin_member, Document, GetUserDownloadStatistics(admin_member.ID)));
 
                             admin_user.Add(code, groupMember);
@@ -878,6 +864,23 @@ namespace ChatPointX.ViewModels
 
             GroupMemberItems = collection;
             IsRecordNotFound = GroupMemberItems.Count == 0;
+        }
+
+        /// <summary>
+        /// The admin row of a conference company, read from the owner fields of one of its members'
+        /// records.
+        /// </summary>
+        private GroupMember ConferenceAdmin(Dictionary<string, object> record)
+        {
+            GroupMember admin_member = new GroupMember();
+            admin_member.ID = Convert.ToInt64(record["folder_owner_user_id"]);
+            admin_member.CompanyID = Convert.ToInt64(record["company_id"]);
+            admin_member.UserName = Convert.ToString(record["folder_owner_username"]);
+            admin_member.UserIconImageSource = Helpers.Common.GetCompanyUserImageSource(Convert.ToString(record["folder_owner_user_id"]), Convert.ToString(record["folder_owner_icon_filename"]));
+            admin_member.UserType = Convert.ToString(record["company_name"]);
+            admin_member.Email = Convert.ToString(record["folder_owner_email"]);
+            admin_member.GroupAdmin = true;
+            return admin_member;
         }
 
         /// <summary>
