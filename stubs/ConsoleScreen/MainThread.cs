@@ -34,6 +34,10 @@ namespace ConsoleScreen
         ProcessContext process;
         public ProcessContext Process => process;
 
+        /// <summary>The process whose work runs here: flows from the main thread into what it starts off it.</summary>
+        static readonly AsyncLocal<ProcessContext> owner = new AsyncLocal<ProcessContext>();
+        public static bool InEndedProcess => owner.Value?.Ended == true;
+
         public MainThread(Action afterEach, Action<Exception> onError)
         {
             process = new ProcessContext(this);
@@ -67,7 +71,7 @@ namespace ConsoleScreen
         {
             lock (gate) { queue.Clear(); process = new ProcessContext(this); }
             Forget();
-            if (IsCurrent) SetSynchronizationContext(process);
+            if (IsCurrent) { SetSynchronizationContext(process); owner.Value = process; }
         }
 
         public void Enqueue(Action action)
@@ -107,6 +111,7 @@ namespace ConsoleScreen
             while (true)
             {
                 SetSynchronizationContext(process);
+                owner.Value = process;
                 Action next = null;
                 bool byTimer = false;
                 lock (gate)
@@ -157,6 +162,8 @@ namespace ConsoleScreen
         {
             if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
             {
+                // An ended process's threads are gone with it: what it started off the main thread sends nothing more.
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start" && MainThread.InEndedProcess) throw new OperationCanceledException("The app's process has ended.");
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") { Interlocked.Exchange(ref lastAnswer, DateTime.UtcNow.Ticks); Interlocked.Decrement(ref inFlight); }
             }));
@@ -177,7 +184,7 @@ namespace ConsoleScreen
     {
         readonly MainThread main;
         public ProcessContext(MainThread main) { this.main = main; }
-        bool Ended => main.Process != this;
+        public bool Ended => main.Process != this;
         public override void Post(SendOrPostCallback d, object state) { if (!Ended) main.Post(d, state); }
         public override void Send(SendOrPostCallback d, object state) { if (!Ended) main.Send(d, state); }
         public override SynchronizationContext CreateCopy() => this;
