@@ -118,7 +118,6 @@ namespace ChatPointX.ViewModels
                 if (string.IsNullOrEmpty(error_msg))
                 {
                     await UpdateDomainInfo();
-                    Domain.MarkChanged = false;
                 }
                 else
                 {
@@ -292,6 +291,11 @@ namespace ChatPointX.ViewModels
                             // Assigned back so the change goes through the setting's setter.
                             Settings.AccountDirectory = accDir;
                         }
+                        Domain.MarkChanged = false;
+                    }
+                    else
+                    {
+                        await _pageDialogService.DisplayAlertAsync(AppResources.Error, AppResources.ErrorMsg_SystemError, AppResources.OK);
                     }
                 }
                 else

@@ -182,6 +182,14 @@ namespace ChatPointX.Tests
             Assert.Equal("Peter Partner", server.State.DomainProfiles.Single(p => p.CompanyCode == "ACMEX").ContactPerson);
             Do("back");
             Assert.Contains("[Contact person] Peter Partner", Tap("button Domain"));
+
+            // A save that the server refuses (the owner lost the rights meanwhile) is said, and stays to be saved.
+            server.State.Users.Single(u => u.LoginName == "olivia").TeamOwner = false;
+            Type("[Contact person]", "Paula Partner");
+            screen = Tap("toolbar Save");
+            Assert.Contains("-- alert: Error", screen);
+            Assert.Contains("button Save", Do("answer OK"));
+            Assert.Equal("Peter Partner", server.State.DomainProfiles.Single(p => p.CompanyCode == "ACMEX").ContactPerson);
         }
 
         [Fact]
