@@ -254,14 +254,16 @@ namespace ChatPointX.ViewModels
             try
             {
                 List<object> devices = new List<object>();
+                List<UserDevice> sent = new List<UserDevice>();
                 foreach (var item in UserDeviceItems)
                 {
                     if (item.MarkChanged)
                     {
-                        // MarkChanged is cleared before the request is made. If the send fails or
-                        // returns no success, these rows are not sent again unless they are edited
-                        // again.
+                        // MarkChanged is cleared before the request is made. If the server returns
+                        // no success, these rows are marked again and go out with the next send; if
+                        // the send fails, they are not sent again unless they are edited again.
                         item.MarkChanged = false;
+                        sent.Add(item);
                         dynamic device = new ExpandoObject();
                         device.id = item.ID;
                         device.device_id = item.DeviceID;
@@ -281,6 +283,8 @@ namespace ChatPointX.ViewModels
                         {
                             return;
                         }
+                        sent.ForEach(item => item.MarkChanged = true);
+                        await _pageDialogService.DisplayAlertAsync(AppResources.Error, AppResources.ErrorMsg_SystemError, AppResources.OK);
                     }
                     else
                     {

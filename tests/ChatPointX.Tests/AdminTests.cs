@@ -167,6 +167,21 @@ namespace ChatPointX.Tests
 
             Assert.True(server.State.FindCompany("ACMEX").DeviceRestriction);
             Assert.Contains(Common.GetDeviceId(), server.State.Users.Single(u => u.LoginName == "olivia").Devices);
+
+            // A change that the server refuses (the plan lapsed meanwhile) is said, and goes out with the next one.
+            var mia = server.State.Users.Single(u => u.LoginName == "mia");
+            mia.Devices.Add("MIA-PHONE");
+            Tap("button Device administration");
+            Do("wait 1");
+            server.State.SetPlan("ACMEX", "F");
+            Do($"toggle {Number("Mia Member").Split('.')[0]}.{Number("Mia Member").Split('.')[1]}.{RowPart("Mia Member", "switch on")}");
+            Assert.Contains("-- alert: Error", Do("wait 6"));
+            Do("answer OK");
+            server.State.SetPlan("ACMEX", "P");
+            Do($"toggle {Number("Olivia Owner").Split('.')[0]}.{Number("Olivia Owner").Split('.')[1]}.{RowPart("Olivia Owner", "switch on")}");
+            Do("back");
+            Do("wait 1");
+            Assert.DoesNotContain("MIA-PHONE", mia.Devices);
         }
 
         /// <summary>The place (from 1) of the part of a list row that shows the text.</summary>
