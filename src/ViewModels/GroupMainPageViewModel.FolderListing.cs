@@ -185,17 +185,17 @@ namespace ChatPointX.ViewModels
             IsLoading = false;
             var folder_data = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>>(folder_list_data_src);
             var file_data = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, List<Dictionary<string, object>>>>>(file_list_data_src);
+            // A response for a folder the user has already left must not replace the lists or
+            // redraw the visible items.
+            if (id != CurrentFolderID)
+            {
+                return;
+            }
             // Each response is expected to hold its rows under "Result" then "Table"; a missing
             // key throws and is handled by the caller's catch.
             folder_list = folder_data["Result"]["Table"];
             file_list = file_data["Result"]["Table"];
 
-            // Both lists are stored before this check, but a response for a folder the user has
-            // already left must not redraw the visible items.
-            if (id != CurrentFolderID)
-            {
-                return;
-            }
             if (!is_back_navigation)
             {
                 Items.Clear();
