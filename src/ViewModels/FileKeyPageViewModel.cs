@@ -136,11 +136,18 @@ namespace ChatPointX.ViewModels
 
                 if (answer == true)
                 {
-                    // Values are reloaded from cache_service, while the key definitions loaded
-                    // earlier are reused.
-                    this.file_search_key_index_data_src = await this.cache_service.GetFileSearchKeyIndexList(this.IDs);
-                    this.UpdateItemList(this.search_key_data_src, this.file_search_key_index_data_src);
-                    this.UpdateSearchKey = false;
+                    try
+                    {
+                        // Values are reloaded from cache_service, while the key definitions loaded
+                        // earlier are reused.
+                        this.file_search_key_index_data_src = await this.cache_service.GetFileSearchKeyIndexList(this.IDs);
+                        this.UpdateItemList(this.search_key_data_src, this.file_search_key_index_data_src);
+                        this.UpdateSearchKey = false;
+                    }
+                    catch (Exception ex)
+                    {
+                        Common.HandleCommonException(ex, this._pageDialogService);
+                    }
                 }
             }
         }
