@@ -103,7 +103,7 @@ namespace ChatPointX.Services
                 if (info.FileType == "#chat#" && ct.IsConnectedContact)
                 {
                     var source = company_host; // this device's company
-                    var target = company_host;
+                    var target = string.IsNullOrWhiteSpace(ct.ContactHost) ? company_host : new Uri(ct.ContactHost.ToLower()).Host.Split('.')[0]; // the contact's company
 
                     if (!String.Equals(source, target, StringComparison.Ordinal))
                     {
