@@ -578,8 +578,8 @@ namespace ChatPointX.ViewModels
                 {
                     dynamic api_return = await this.api_service.UpdateFileSearchKeyIndex(this.IDs, search_key_data);
 
-                    // A null reply logs the user out. A reply with success false changes nothing
-                    // on screen.
+                    // A null reply logs the user out. A reply with success false is shown as an
+                    // error; the values stay on screen, and all are sent with the next change.
                     if (api_return != null)
                     {
                         Dictionary<string, Dictionary<string, dynamic>> ao = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, dynamic>>>(api_return);
@@ -589,6 +589,10 @@ namespace ChatPointX.ViewModels
                         {
                             // Renewed, so the cache holds the saved values for the next visit.
                             await this.api_service.GetFileSearchKeyIndexList(this.IDs, cache_renew: true);
+                        }
+                        else
+                        {
+                            await this._pageDialogService.DisplayAlertAsync(AppResources.Error, AppResources.ErrorMsg_SystemError, AppResources.OK);
                         }
                     }
                     else

@@ -205,7 +205,7 @@ namespace ChatPointX.Tests
             Do($"type {Part("Tax", "entry")} lots");
             Do($"type {Part("Amount", "entry")} 900");
             Tap("button Save");
-            Do("wait 1");
+            Assert.Contains("-- alert: Error", Do("wait 1"));
             Assert.Equal("", server.State.SearchValue(Welcome.Id, 8102));
             Assert.Equal("1500", server.State.SearchValue(Welcome.Id, 8101));
         }
