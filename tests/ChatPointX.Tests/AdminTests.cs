@@ -161,7 +161,7 @@ namespace ChatPointX.Tests
             Assert.Contains("Olivia Owner", screen);
 
             Do($"toggle {Number("switch off")}");       // the restriction
-            Do($"toggle {Number("Olivia Owner").Split('.')[0]}.{Number("Olivia Owner").Split('.')[1]}.{RowPart("Olivia Owner", "switch off")}");
+            Do($"toggle {RowPart("Olivia Owner", "switch off")}");
             Do("back");
             Do("wait 1");
 
@@ -174,23 +174,23 @@ namespace ChatPointX.Tests
             Tap("button Device administration");
             Do("wait 1");
             server.State.SetPlan("ACMEX", "F");
-            Do($"toggle {Number("Mia Member").Split('.')[0]}.{Number("Mia Member").Split('.')[1]}.{RowPart("Mia Member", "switch on")}");
+            Do($"toggle {RowPart("Mia Member", "switch on")}");
             Assert.Contains("-- alert: Error", Do("wait 6"));
             Do("answer OK");
             server.State.SetPlan("ACMEX", "P");
-            Do($"toggle {Number("Olivia Owner").Split('.')[0]}.{Number("Olivia Owner").Split('.')[1]}.{RowPart("Olivia Owner", "switch on")}");
+            Do($"toggle {RowPart("Olivia Owner", "switch on")}");
             Do("back");
             Do("wait 1");
             Assert.DoesNotContain("MIA-PHONE", mia.Devices);
         }
 
-        /// <summary>The place (from 1) of the part of a list row that shows the text.</summary>
-        static int RowPart(string rowText, string text)
+        /// <summary>The number of the part of a list row that shows the text: the row's number, then its place (from 1).</summary>
+        static string RowPart(string rowText, string text)
         {
             var row = Number(rowText);
             row = row.Substring(0, row.IndexOf('.', row.IndexOf('.') + 1) < 0 ? row.Length : row.IndexOf('.', row.IndexOf('.') + 1));
             var line = Screen.Current.Render().Split('\n').First(l => l.StartsWith(row + " "));
-            return System.Array.FindIndex(line.Substring(row.Length + 1).Split(" | "), p => p.Contains(text)) + 1;
+            return $"{row}.{System.Array.FindIndex(line.Substring(row.Length + 1).Split(" | "), p => p.Contains(text)) + 1}";
         }
 
         [Fact]
